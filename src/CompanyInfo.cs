@@ -7,7 +7,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using MiniJSON;
 using System;
-using UnityEngine.Rendering.PostProcessing;
 using System.Text.RegularExpressions;
 using System.Text;
 

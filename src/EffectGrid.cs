@@ -1,5 +1,4 @@
 using MiniJSON;
-using SimpleJSON;
 using System;
 using System.Collections;
 using System.Collections.Generic;

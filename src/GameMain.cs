@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Dreamteck.Splines;
 using UnityEngine;
 using UnityEngine.Events;
 

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Xml;
 using HedgehogTeam.EasyTouch;
 using MiniJSON;
-using uTools;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;

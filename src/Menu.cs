@@ -9,7 +9,6 @@ using UnityEngine.UI;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using MiniJSON;
-using NativeCameraNamespace;
 using System.Text.RegularExpressions;
 
 

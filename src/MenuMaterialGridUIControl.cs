@@ -69,7 +69,7 @@ public class MenuMaterialGridUIControl : MonoBehaviour
                         else if(i==17)
                         {
                             temp.GetComponentInChildren<UILabel>().text = btnNum.ToString();
-                            EventDelegate ed = new EventDelegate(_furnitureClassesObj.GetComponent<MenuProduct>(), "MaterialListInit");
+                            EventDelegate ed = new EventDelegate(_furnitureClassesObj.GetComponent<MenuProduct>(), "InitFurnitureMaterial");
                             ed.parameters[0].obj = temp.GetComponentInChildren<UILabel>().gameObject;
                             temp.GetComponent<UIButton>().onClick.Add(ed);
                             return;
@@ -77,7 +77,7 @@ public class MenuMaterialGridUIControl : MonoBehaviour
                         else
                         {
                             temp.GetComponentInChildren<UILabel>().text = (i + 1).ToString();
-                            EventDelegate ed = new EventDelegate(_furnitureClassesObj.GetComponent<MenuProduct>(), "MaterialListInit");
+                            EventDelegate ed = new EventDelegate(_furnitureClassesObj.GetComponent<MenuProduct>(), "InitFurnitureMaterial");
                             ed.parameters[0].obj = temp.GetComponentInChildren<UILabel>().gameObject;
                             temp.GetComponent<UIButton>().onClick.Add(ed);
                         }
@@ -97,7 +97,7 @@ public class MenuMaterialGridUIControl : MonoBehaviour
                         if (i == btnNumTemp)
                         {
                             temp.GetComponentInChildren<UILabel>().text = "1";
-                            EventDelegate ed = new EventDelegate(_furnitureClassesObj.GetComponent<MenuProduct>(), "MaterialListInit");
+                            EventDelegate ed = new EventDelegate(_furnitureClassesObj.GetComponent<MenuProduct>(), "InitFurnitureMaterial");
                             ed.parameters[0].obj = temp.GetComponentInChildren<UILabel>().gameObject;
                             temp.GetComponent<UIButton>().onClick.Add(ed);
                         }
@@ -108,7 +108,7 @@ public class MenuMaterialGridUIControl : MonoBehaviour
                         else if (i == btnNum)
                         {
                             temp.GetComponentInChildren<UILabel>().text = btnNum.ToString();
-                            EventDelegate ed = new EventDelegate(_furnitureClassesObj.GetComponent<MenuProduct>(), "MaterialListInit");
+                            EventDelegate ed = new EventDelegate(_furnitureClassesObj.GetComponent<MenuProduct>(), "InitFurnitureMaterial");
                             ed.parameters[0].obj = temp.GetComponentInChildren<UILabel>().gameObject;
                             temp.GetComponent<UIButton>().onClick.Add(ed);
                             return;
@@ -116,7 +116,7 @@ public class MenuMaterialGridUIControl : MonoBehaviour
                         else
                         {
                             temp.GetComponentInChildren<UILabel>().text = i.ToString();
-                            EventDelegate ed = new EventDelegate(_furnitureClassesObj.GetComponent<MenuProduct>(), "MaterialListInit");
+                            EventDelegate ed = new EventDelegate(_furnitureClassesObj.GetComponent<MenuProduct>(), "InitFurnitureMaterial");
                             ed.parameters[0].obj = temp.GetComponentInChildren<UILabel>().gameObject;
                             temp.GetComponent<UIButton>().onClick.Add(ed);
                         }
@@ -138,7 +138,7 @@ public class MenuMaterialGridUIControl : MonoBehaviour
                         if (i == 0)
                         {
                             temp.GetComponentInChildren<UILabel>().text = "1";
-                            EventDelegate ed = new EventDelegate(_furnitureClassesObj.GetComponent<MenuProduct>(), "MaterialListInit");
+                            EventDelegate ed = new EventDelegate(_furnitureClassesObj.GetComponent<MenuProduct>(), "InitFurnitureMaterial");
                             ed.parameters[0].obj = temp.GetComponentInChildren<UILabel>().gameObject;
                             temp.GetComponent<UIButton>().onClick.Add(ed);
                         }
@@ -153,17 +153,17 @@ public class MenuMaterialGridUIControl : MonoBehaviour
                         else if (i == btnNum)
                         {
                             temp.GetComponentInChildren<UILabel>().text = btnNum.ToString();
-                            EventDelegate ed = new EventDelegate(_furnitureClassesObj.GetComponent<MenuProduct>(), "MaterialListInit");
+                            EventDelegate ed = new EventDelegate(_furnitureClassesObj.GetComponent<MenuProduct>(), "InitFurnitureMaterial");
                             ed.parameters[0].obj = temp.GetComponentInChildren<UILabel>().gameObject;
                             temp.GetComponent<UIButton>().onClick.Add(ed);
                             return;
                         }
                         else
                         {
-                            // The label text is what MaterialListInit receives, by way of the
+                            // The label text is what InitFurnitureMaterial receives, by way of the
                             // label object, to decide which page to load.
                             temp.GetComponentInChildren<UILabel>().text = (page + i - 6).ToString();
-                            EventDelegate ed = new EventDelegate(_furnitureClassesObj.GetComponent<MenuProduct>(), "MaterialListInit");
+                            EventDelegate ed = new EventDelegate(_furnitureClassesObj.GetComponent<MenuProduct>(), "InitFurnitureMaterial");
                             ed.parameters[0].obj = temp.GetComponentInChildren<UILabel>().gameObject;
                             temp.GetComponent<UIButton>().onClick.Add(ed);
                         }
@@ -181,7 +181,7 @@ public class MenuMaterialGridUIControl : MonoBehaviour
                         if (i == btnNumTemp)
                         {
                             temp.GetComponentInChildren<UILabel>().text = "1";
-                            EventDelegate ed = new EventDelegate(_furnitureClassesObj.GetComponent<MenuProduct>(), "MaterialListInit");
+                            EventDelegate ed = new EventDelegate(_furnitureClassesObj.GetComponent<MenuProduct>(), "InitFurnitureMaterial");
                             ed.parameters[0].obj = temp.GetComponentInChildren<UILabel>().gameObject;
                             temp.GetComponent<UIButton>().onClick.Add(ed);
                         }
@@ -192,7 +192,7 @@ public class MenuMaterialGridUIControl : MonoBehaviour
                         else if (i == btnNum)
                         {
                             temp.GetComponentInChildren<UILabel>().text = btnNum.ToString();
-                            EventDelegate ed = new EventDelegate(_furnitureClassesObj.GetComponent<MenuProduct>(), "MaterialListInit");
+                            EventDelegate ed = new EventDelegate(_furnitureClassesObj.GetComponent<MenuProduct>(), "InitFurnitureMaterial");
                             ed.parameters[0].obj = temp.GetComponentInChildren<UILabel>().gameObject;
                             temp.GetComponent<UIButton>().onClick.Add(ed);
                             return;
@@ -200,7 +200,7 @@ public class MenuMaterialGridUIControl : MonoBehaviour
                         else
                         {
                             temp.GetComponentInChildren<UILabel>().text = i.ToString();
-                            EventDelegate ed = new EventDelegate(_furnitureClassesObj.GetComponent<MenuProduct>(), "MaterialListInit");
+                            EventDelegate ed = new EventDelegate(_furnitureClassesObj.GetComponent<MenuProduct>(), "InitFurnitureMaterial");
                             ed.parameters[0].obj = temp.GetComponentInChildren<UILabel>().gameObject;
                             temp.GetComponent<UIButton>().onClick.Add(ed);
                         }
@@ -218,7 +218,7 @@ public class MenuMaterialGridUIControl : MonoBehaviour
                 temp.transform.localScale = Vector3.one;
                 temp.transform.localPosition = new Vector3(260 + 100 * i, 0, 0);
                 temp.GetComponentInChildren<UILabel>().text = (i + 1).ToString();
-				EventDelegate ed = new EventDelegate(_furnitureClassesObj.GetComponent<MenuProduct>(), "MaterialListInit");
+				EventDelegate ed = new EventDelegate(_furnitureClassesObj.GetComponent<MenuProduct>(), "InitFurnitureMaterial");
 				ed.parameters[0].obj = temp.GetComponentInChildren<UILabel>().gameObject;
 				temp.GetComponent<UIButton>().onClick.Add(ed);
             }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
 using MiniJSON;
-using LitJson;
 using System;
 using System.Text.RegularExpressions;
 

@@ -1,5 +1,3 @@
-using NativeCameraNamespace;
-using SimpleSQL;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;

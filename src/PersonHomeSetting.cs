@@ -163,6 +163,12 @@ public class PersonHomeSetting : MonoBehaviour
         }
     }
 
+    //无网络提示显示3秒后隐藏（由 Invoke("UnInternetTipsHide", 3f) 调用）
+    void UnInternetTipsHide()
+    {
+        _unInternetTipsObj.SetActive(false);
+    }
+
     //更新密码（请求服务器）
     IEnumerator UpdatePwd(string oldPwd, string newPwd)
     {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using MiniJSON;
-using SimpleSQL;
 
 public class ProductStyle : MonoBehaviour
 {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;					//使用了文件，所以要加上这个命名空间
 using UnityEngine;
-using PublicTool;
 using Redspots.Plugins;
 
 
