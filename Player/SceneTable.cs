@@ -18,6 +18,7 @@ namespace ShowroomPlayer
         static SceneTable()
         {
             // layers the code names (LayerMask.NameToLayer): house surfaces (MaterialControl, DragDropItem), models (TouchControl)
+            Placeholders.StartsHidden = Hidden;
             foreach (var l in new[] { "MeshRender", "Model" }) if (!LayerMask.Names.Contains(l)) LayerMask.Names.Add(l);
 
             // page sizes: the pagers divide by _perNumber and slice pages of that many tiles
@@ -40,11 +41,11 @@ namespace ShowroomPlayer
             foreach (var k in new[] { "MaterialControl._sellectMeshRenderObj", "MaterialControl._groundPlaneStageObj", "RPCControl._pickedRPCObj", "RPCControl._moveRPCObj", "DragDropItem._sellectedMeshRenderObj" })
                 Placeholders.Values[k] = null;
 
-            // names the code compares (cells' button sprites; slot 2 of a highlighted surface)
+            // names the code compares (cells' button sprites; slot 2 of a highlighted surface reads "outline (Instance)")
             Placeholders.AssetNames["_btnFurnitureDownloadTex"] = "btn-furniture-download";
             Placeholders.AssetNames["_btnFurnitureUpdateTex"] = "btn-furniture-update";
             Placeholders.AssetNames["_btnFurnitureSellectBgTex"] = "btn-furniture-sellect-bg";
-            Placeholders.AssetNames["MaterialControl._outlineMaterial"] = "outline (Instance)";
+            Placeholders.AssetNames["MaterialControl._outlineMaterial"] = "outline";
         }
 
         static readonly List<GameObject> _roots = new List<GameObject>();
@@ -143,19 +144,13 @@ namespace ShowroomPlayer
         }
 
         /// <summary>Pop-up panels that handlers open (besides the tips, by their field names).</summary>
-        static readonly HashSet<string> Popups = new HashSet<string> { "_oftimePanelObj", "_logoutPanelObj", "_deleteAccountPanelObj", "_quitAcountPanelObj", "_userAgreementObj", "_userPrivateObj", "_uiHelpObj", "_uiAboutObj", "_uiContactObj" };
+        static bool Hidden(string field) => field.Contains("Tip") || field.Contains("unInternet") || Popups.Contains(field);
+        static readonly HashSet<string> Popups = new HashSet<string> { "_oftimePanelObj", "_logoutPanelObj", "_deleteAccountPanelObj", "_quitAcountPanelObj", "_userAgreementObj", "_userPrivateObj", "_uiHelpObj", "_uiAboutObj", "_uiContactObj",
+            "_downloading", "_stateObj" };   // progress and state marks of the list cells, shown by the code while it works
 
         /// <summary>After the references are filled, before Awake: the tips and pop-ups that the load made
         /// (GameObject fields named *Tip*, *unInternet* or listed above) start hidden, as the code shows them.</summary>
-        public static void AfterLoad(string scene)
-        {
-            foreach (var root in SceneManager.GetSceneByName(scene).GetRootGameObjects())
-                foreach (var c in root.GetComponents<MonoBehaviour>())
-                    foreach (var f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
-                        if (f.FieldType == typeof(GameObject) && (f.Name.Contains("Tip") || f.Name.Contains("unInternet") || Popups.Contains(f.Name))
-                            && f.GetValue(c) is GameObject g && g && g.isPlaceholder && g.name == f.Name && g.transform.parent == c.transform)
-                            g.SetActive(false);
-        }
+        public static void AfterLoad(string scene) { }
 
         static GameObject Root(string name, params Type[] components)
         {

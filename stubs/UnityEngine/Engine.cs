@@ -133,7 +133,8 @@ namespace UnityEngine
             if (o is GameObject go)
             {
                 foreach (var ch in go.transform._children.ToList()) DestroyNow(ch.gameObject);
-                foreach (var c in go._components.ToList()) DestroyNow(c);
+                foreach (var c in go._components.ToList()) if (!(c is Transform)) DestroyNow(c);
+                go.transform._destroyed = true;
                 if (go.transform._parent != null) go.transform._parent._children.Remove(go.transform);
                 _roots.Remove(go);
                 go._destroyed = true;
@@ -149,7 +150,7 @@ namespace UnityEngine
                     _invokes.RemoveAll(i => i.mb == mb);
                 }
                 c._destroyed = true;
-                c.gameObject?._components.Remove(c);
+                c.gameObject?._components.RemoveAll(x => ReferenceEquals(x, c));
             }
             else o._destroyed = true;
         }

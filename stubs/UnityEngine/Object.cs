@@ -29,7 +29,7 @@ namespace UnityEngine
             return !IsNull(b) && ReferenceEquals(a, b);
         }
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public override bool Equals(object o) => o is Object ob ? this == ob : o == null && IsNull(this);
+        public override bool Equals(object o) => o is Object ob ? ReferenceEquals(this, ob) : o == null && IsNull(this);
         public override int GetHashCode() => _id;
 
         public static void Destroy(Object o) { if (o) Engine.QueueDestroy(o); }

@@ -232,7 +232,7 @@ namespace UnityEngine
         public bool enabled = true;
         public bool isVisible => enabled && gameObject.activeInHierarchy;
         public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
-        /// <summary>The renderer's own copies: made from the shared materials at first read and named "… (Instance)".</summary>
+        /// <summary>The renderer's own copies: made from the materials it was given at the first read after, named "… (Instance)".</summary>
         public Material[] materials
         {
             get
@@ -244,7 +244,7 @@ namespace UnityEngine
                 }
                 return (Material[])_shared.Clone();
             }
-            set { _shared = (Material[])(value ?? new Material[0]).Clone(); _instanced = true; }
+            set { _shared = (Material[])(value ?? new Material[0]).Clone(); _instanced = false; }
         }
         public Material[] sharedMaterials { get => (Material[])_shared.Clone(); set { _shared = (Material[])(value ?? new Material[0]).Clone(); _instanced = false; } }
         public Material material

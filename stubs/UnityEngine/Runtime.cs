@@ -178,6 +178,8 @@ namespace UnityEngine
         public static readonly Dictionary<string, string> AssetNames = new Dictionary<string, string>();
         /// <summary>Plain values of scene components, by "Type.field" (the Player's scene table).</summary>
         public static readonly Dictionary<string, object> Values = new Dictionary<string, object>();
+        /// <summary>Which placeholder objects of GameObject fields start hidden, by field name (the Player's table: tips, pop-ups).</summary>
+        public static Func<string, bool> StartsHidden = _ => false;
         static Assembly _engine = typeof(GameObject).Assembly;
         [ThreadStatic] static int _depth;
 
@@ -228,7 +230,7 @@ namespace UnityEngine
                     if (engine) continue;
                     var ft = f.FieldType;
                     if (f.GetValue(c) is Object cur && cur) continue;
-                    if (ft == typeof(GameObject)) f.SetValue(c, Child(c.gameObject, f.Name));
+                    if (ft == typeof(GameObject)) { var ch = Child(c.gameObject, f.Name); ch._activeSelf = !StartsHidden(f.Name); f.SetValue(c, ch); }
                     else if (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract)
                     {
                         Component existing = null;
