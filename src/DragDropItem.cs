@@ -124,7 +124,7 @@ public class DragDropItem : MonoBehaviour,IPointerDownHandler, IDragHandler, IPo
         }
         // The dropped swatch is marked green as the one now in use.
         _furnitureSpecilicationsObj._btnToggleObj.GetComponent<Image>().color = Color.green;
-        string fileUrl = Application.persistentDataPath + "/ProductMaterial/" + ID + ".torleto";
+        string fileUrl = Application.persistentDataPath + "/ProductMaterial/" + ID + ".uphom";
         print(fileUrl);
         WWW asset = new WWW("file://" + fileUrl);
         yield return asset;

@@ -204,7 +204,7 @@ public class FurnitureSpecilications : MonoBehaviour
                     _unInternetObj.SetActive(true);
                     return;
                 }
-                string modelAssetPath = Application.persistentDataPath + "/ProductMaterial/" + _materialIndex + ".torleto";
+                string modelAssetPath = Application.persistentDataPath + "/ProductMaterial/" + _materialIndex + ".uphom";
                 // LoadedAssetbundle is keyed by the package file's hash. The old bundle has to be
                 // found and unloaded before the file is deleted, because once the file is gone its
                 // hash can no longer be computed.
@@ -231,7 +231,7 @@ public class FurnitureSpecilications : MonoBehaviour
                 //下载
                 DeleteModelRes(_materialIndex.ToString().Trim());
                 _downloading.SetActive(true);
-                DownLoadModelAsset(_resServicePath, string.Format("{0}.torleto", _materialIndex));
+                DownLoadModelAsset(_resServicePath, string.Format("{0}.uphom", _materialIndex));
             }
             else  //换贴图
             {
@@ -281,7 +281,7 @@ public class FurnitureSpecilications : MonoBehaviour
         _btnToggleObj.
             GetComponent<Image>().
             color = Color.green;
-        string fileUrl = Application.persistentDataPath + "/ProductMaterial/" + ID + ".torleto";
+        string fileUrl = Application.persistentDataPath + "/ProductMaterial/" + ID + ".uphom";
         print(fileUrl);
         WWW asset = new WWW("file://" + fileUrl);
         yield return asset;
@@ -416,7 +416,7 @@ public class FurnitureSpecilications : MonoBehaviour
 
     private void DeleteModelRes(string id)
     {
-        string url = string.Format("{0}/ProductMaterial/{1}.torleto", Application.persistentDataPath, id);
+        string url = string.Format("{0}/ProductMaterial/{1}.uphom", Application.persistentDataPath, id);
         try
         {
             if (File.Exists(url))

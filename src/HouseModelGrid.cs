@@ -77,7 +77,7 @@ public class HouseModelGrid : MonoBehaviour {
         // The half-second delay runs before the update check. A missing file gives an empty hash,
         // which also marks the tile as needing a download.
         yield return new WaitForSeconds(0.5f);
-        string path = Application.persistentDataPath + "/Model/" + ID + ".torleto";
+        string path = Application.persistentDataPath + "/Model/" + ID + ".uphom";
         string hashMd5 = MD5Control.GetInstance().GetFileHash(path);
         if (_stateObj)
         {
@@ -216,7 +216,7 @@ public class HouseModelGrid : MonoBehaviour {
             }
             else
             {
-                string modelPath = Application.persistentDataPath + "/Model/" + ID + ".torleto";
+                string modelPath = Application.persistentDataPath + "/Model/" + ID + ".uphom";
                 print(modelPath);
                 // A bundle loaded under the current file's MD5 is unloaded first, so the file can
                 // be replaced and loaded again. Unload(false) keeps objects already instantiated
@@ -241,14 +241,14 @@ public class HouseModelGrid : MonoBehaviour {
                         Directory.CreateDirectory(_modelAssetPath);
                     }
                     print(_fileurl);
-                    StartCoroutine(loadasset(_fileurl, string.Format("{0}.torleto", ID)));
+                    StartCoroutine(loadasset(_fileurl, string.Format("{0}.uphom", ID)));
                 }
                 else
                 {
                     _downloading.GetComponent<UITexture>().fillAmount += 0.5f;
                     wwwDownloadAssetFinished = true;
                 }
-                string outDoorModelPath = Application.persistentDataPath + "/Model/" + GameMain.GetInstance().OutDoorModelId + ".torleto";
+                string outDoorModelPath = Application.persistentDataPath + "/Model/" + GameMain.GetInstance().OutDoorModelId + ".uphom";
                 if (GameMain.GetInstance().LoadedAssetbundle.ContainsKey(MD5Control.GetInstance().GetFileHash(outDoorModelPath)))
                 {
                     print("清理旧assetbunddle");
@@ -292,7 +292,7 @@ public class HouseModelGrid : MonoBehaviour {
                         
 
                         GameMain.GetInstance()._outdoorDownloading = true;
-                        StartCoroutine(LoadOutdoorAsset(downloadPath, string.Format("{0}.torleto", GameMain.GetInstance().OutDoorModelId)));
+                        StartCoroutine(LoadOutdoorAsset(downloadPath, string.Format("{0}.uphom", GameMain.GetInstance().OutDoorModelId)));
                     }
                     else
                     {
@@ -430,7 +430,7 @@ public class HouseModelGrid : MonoBehaviour {
     //删除模型分类下的户型文件夹
     void DeleteModelRes(string id)
     {
-        string path = string.Format("{0}/Model/{1}.torleto", Application.persistentDataPath, id);
+        string path = string.Format("{0}/Model/{1}.uphom", Application.persistentDataPath, id);
         try
         {
             if (File.Exists(path))

@@ -275,7 +275,7 @@ public class OutdoorControl : MonoBehaviour
                 item.GetComponent<OutdoorGrid>().BtnFavorOnClicked();
             });
 
-            string localFileMD5 = MD5Control.GetInstance().GetFileHash(string.Format("{0}/Model/{1}.torleto", Application.persistentDataPath, dic["itemid"].ToString().Trim()));
+            string localFileMD5 = MD5Control.GetInstance().GetFileHash(string.Format("{0}/Model/{1}.uphom", Application.persistentDataPath, dic["itemid"].ToString().Trim()));
             // GetFileHash is compared with "" to mean that no local model has been downloaded for
             // this itemid.
             if (localFileMD5 != "")
@@ -430,7 +430,7 @@ public class OutdoorControl : MonoBehaviour
                 item.GetComponent<RPCGrid>().BtnFavorOnClicked();
             });
 
-            string localFileMD5 = MD5Control.GetInstance().GetFileHash(string.Format("{0}/Model/{1}.torleto", Application.persistentDataPath, dic["itemid"].ToString().Trim()));
+            string localFileMD5 = MD5Control.GetInstance().GetFileHash(string.Format("{0}/Model/{1}.uphom", Application.persistentDataPath, dic["itemid"].ToString().Trim()));
             if (localFileMD5 != "")
             {
                 if (localFileMD5 != dic["new_androidmodel_md5"].ToString().Trim())
@@ -577,7 +577,7 @@ public class OutdoorControl : MonoBehaviour
                 item.GetComponent<SkyboxGrid>().BtnFavorOnClicked();
             });
 
-            string localFileMD5 = MD5Control.GetInstance().GetFileHash(string.Format("{0}/Model/{1}.torleto", Application.persistentDataPath, dic["itemid"].ToString().Trim()));
+            string localFileMD5 = MD5Control.GetInstance().GetFileHash(string.Format("{0}/Model/{1}.uphom", Application.persistentDataPath, dic["itemid"].ToString().Trim()));
             if (localFileMD5 != "")
             {
                 if (localFileMD5 != dic["new_androidmodel_md5"].ToString().Trim())

@@ -303,7 +303,7 @@ public class OutdoorDiyGrid : MonoBehaviour
         if (_outDoorModelNodeList.Count > 0)
         {
             string outDoorModelId = _outDoorModelNodeList[0]["id"].InnerText.ToString().Trim();
-            string fileModelName = string.Format("{0}.torleto", outDoorModelId);
+            string fileModelName = string.Format("{0}.uphom", outDoorModelId);
             // Each part loads only if its bundle is already on disk; a missing one is skipped
             // without an error.
             if (ISModelAssetExists(Application.persistentDataPath + "/Model/", fileModelName))
@@ -322,7 +322,7 @@ public class OutdoorDiyGrid : MonoBehaviour
             Vector3 modelPos = new Vector3(float.Parse(modelNode["pos"]["x"].InnerText.ToString()), float.Parse(modelNode["pos"]["y"].InnerText.ToString()), float.Parse(modelNode["pos"]["z"].InnerText.ToString()));
             Vector3 modelRotation = new Vector3(float.Parse(modelNode["rotation"]["x"].InnerText.ToString()), float.Parse(modelNode["rotation"]["y"].InnerText.ToString()), float.Parse(modelNode["rotation"]["z"].InnerText.ToString()));
             Vector3 modelScale = new Vector3(float.Parse(modelNode["scale"]["x"].InnerText.ToString()), float.Parse(modelNode["scale"]["y"].InnerText.ToString()), float.Parse(modelNode["scale"]["z"].InnerText.ToString()));
-            if (ISModelAssetExists(Application.persistentDataPath + "/Model/",string.Format("{0}.torleto", modelId)))
+            if (ISModelAssetExists(Application.persistentDataPath + "/Model/",string.Format("{0}.uphom", modelId)))
             {
                 StartCoroutine(RPCInit(modelId, modelPos, modelRotation, modelScale));
             }
@@ -333,7 +333,7 @@ public class OutdoorDiyGrid : MonoBehaviour
         if (skyboxNodeList.Count > 0)
         {
             string skyboxId = skyboxNodeList[0]["id"].InnerText.ToString().Trim();
-            string fileModelName = string.Format("{0}.torleto", skyboxId);
+            string fileModelName = string.Format("{0}.uphom", skyboxId);
             if (ISModelAssetExists(Application.persistentDataPath + "/Model/", fileModelName))
             {
                 StartCoroutine(ChangeSkybox(skyboxId));
@@ -349,7 +349,7 @@ public class OutdoorDiyGrid : MonoBehaviour
     /// <returns></returns>
     public IEnumerator ChangeSkybox(string ID)
     {
-        string fileUrl = Application.persistentDataPath + "/Model/" + ID + ".torleto";
+        string fileUrl = Application.persistentDataPath + "/Model/" + ID + ".uphom";
         
         print(fileUrl);
         using (WWW asset = new WWW("file://" + fileUrl))
@@ -403,7 +403,7 @@ public class OutdoorDiyGrid : MonoBehaviour
 
     public IEnumerator RPCInit(string ID,Vector3 pos,Vector3 rotation ,Vector3 scale)
     {
-        string fileUrl = Application.persistentDataPath + "/Model/" + ID + ".torleto";
+        string fileUrl = Application.persistentDataPath + "/Model/" + ID + ".uphom";
         print(fileUrl);
         using (WWW asset = new WWW("file://" + fileUrl))
         {
@@ -592,14 +592,14 @@ public class OutdoorDiyGrid : MonoBehaviour
                     print(_modelProgress + "......." + _modelCount);
                     // A model is fetched again when its file is absent or its hash differs from
                     // the server's new_androidmodel_md5; otherwise the local copy is kept.
-                    if (!ISModelAssetExists(Application.persistentDataPath + "/Model/", string.Format("{0}.torleto", deserialized["itemid"].ToString().Trim())) || MD5Control.GetInstance().GetFileHash(string.Format("{0}/Model/{1}.torleto", Application.persistentDataPath, deserialized["itemid"].ToString().Trim())) != deserialized["new_androidmodel_md5"].ToString().Trim())
+                    if (!ISModelAssetExists(Application.persistentDataPath + "/Model/", string.Format("{0}.uphom", deserialized["itemid"].ToString().Trim())) || MD5Control.GetInstance().GetFileHash(string.Format("{0}/Model/{1}.uphom", Application.persistentDataPath, deserialized["itemid"].ToString().Trim())) != deserialized["new_androidmodel_md5"].ToString().Trim())
                     {
                         print("sssssssssssssssssss");
                         // The outdated bundle is removed first so the renamed download can take
                         // its place, since File.Move does not overwrite an existing file.
                         DeleteProductModelRes(deserialized["itemid"].ToString().Trim());
                         print("cccccccccccccc");
-                        StartCoroutine(ProductModelLoadAsset(deserialized["new_androidmodel"].ToString().Trim(), string.Format("{0}.torleto", deserialized["itemid"].ToString().Trim())));
+                        StartCoroutine(ProductModelLoadAsset(deserialized["new_androidmodel"].ToString().Trim(), string.Format("{0}.uphom", deserialized["itemid"].ToString().Trim())));
 
                     }
                     else
@@ -637,7 +637,7 @@ public class OutdoorDiyGrid : MonoBehaviour
         {
             Directory.CreateDirectory(_modelAssetPath);
         }
-        // Downloads land under a ".downloading" name and only take the final ".torleto" name once
+        // Downloads land under a ".downloading" name and only take the final ".uphom" name once
         // the request has finished, so ISModelAssetExists never sees a half-written bundle as
         // present. A failed rename leaves the partial file behind and does not advance the
         // progress count.
@@ -707,7 +707,7 @@ public class OutdoorDiyGrid : MonoBehaviour
 
     private void DeleteProductModelRes(string id)
     {
-        string oldFile = string.Format("{0}/Model/{1}.torleto", Application.persistentDataPath, id);
+        string oldFile = string.Format("{0}/Model/{1}.uphom", Application.persistentDataPath, id);
         try
         {
             if (!IsInsideFolder(Application.persistentDataPath + "/Model/", oldFile))

@@ -213,7 +213,7 @@ public class PingFaMaterial : MonoBehaviour
                 }
 
                 //先清理原来在内存中的偏乏包
-                string UrlLocalPath = Application.persistentDataPath + "/ProductMaterial/" + _materialIndex + ".torleto";
+                string UrlLocalPath = Application.persistentDataPath + "/ProductMaterial/" + _materialIndex + ".uphom";
                 // Bundles are cached in LoadedAssetbundle keyed by the hash of the local file, so
                 // the old bundle must be unloaded before its file is deleted and replaced, or a
                 // stale entry would stay keyed under the old hash.
@@ -235,7 +235,7 @@ public class PingFaMaterial : MonoBehaviour
                 _btnToggleObj.GetComponent<Image>().sprite = _btnFurnitureSellectBgTex;
                 DeleteModelRes(_materialIndex.ToString().Trim());//删除原来的偏乏资源包
                 _downloading.SetActive(true);
-                DownLoadModelAsset(_resServicePath, string.Format("{0}.torleto", _materialIndex));
+                DownLoadModelAsset(_resServicePath, string.Format("{0}.uphom", _materialIndex));
 
             }
             else//更改材质
@@ -273,7 +273,7 @@ public class PingFaMaterial : MonoBehaviour
     public IEnumerator ChangePingFaFromMaterial(string ID, string strMaterial)
     {
         //遍历每个材质。
-        string fileUrl = Application.persistentDataPath + "/ProductMaterial/" + ID + ".torleto";
+        string fileUrl = Application.persistentDataPath + "/ProductMaterial/" + ID + ".uphom";
         print(fileUrl);
 
         WWW asset = new WWW("file://" + fileUrl);
@@ -385,7 +385,7 @@ public class PingFaMaterial : MonoBehaviour
     public IEnumerator ChangePingFaMaterial(string ID,GameObject meshRender)
     {
         //遍历每个材质。
-        string fileUrl = Application.persistentDataPath + "/ProductMaterial/" + ID + ".torleto";
+        string fileUrl = Application.persistentDataPath + "/ProductMaterial/" + ID + ".uphom";
         print(fileUrl);
 
         WWW asset = new WWW("file://" + fileUrl);
@@ -443,7 +443,7 @@ public class PingFaMaterial : MonoBehaviour
 
     void DeleteModelRes(string id)
     {
-        string urlLocalPath = string.Format("{0}/ProductMaterial/{1}.torleto", Application.persistentDataPath, id);
+        string urlLocalPath = string.Format("{0}/ProductMaterial/{1}.uphom", Application.persistentDataPath, id);
 
         try
         {

@@ -219,7 +219,7 @@ public class ProductGridInfo : MonoBehaviour
                 }
 
                 //如果是更新清理缓存
-                string assetBundlePath = Application.persistentDataPath + "/ProductMaterial/" + _materialIndex + ".torleto";
+                string assetBundlePath = Application.persistentDataPath + "/ProductMaterial/" + _materialIndex + ".uphom";
                 // Loaded bundles are keyed by the MD5 of the local file. The old bundle must be
                 // unloaded before its file is replaced, while the old file still exists to hash.
                 if (GameMain.GetInstance().LoadedAssetbundle.ContainsKey(
@@ -246,7 +246,7 @@ public class ProductGridInfo : MonoBehaviour
                 _downloading.SetActive(true);
 
                 DownLoadModelAsset(_resServicePath,
-                    string.Format("{0}.torleto", _materialIndex));
+                    string.Format("{0}.uphom", _materialIndex));
             }
             else //加载物品
             {
@@ -262,7 +262,7 @@ public class ProductGridInfo : MonoBehaviour
     /// </summary>
     public IEnumerator ChangeFurnitureSpecilication(string ID, GameObject meshRender)
     {
-        var fileUrl = Application.persistentDataPath + "/ProductMaterial/" + ID + ".torleto";
+        var fileUrl = Application.persistentDataPath + "/ProductMaterial/" + ID + ".uphom";
         print(fileUrl);
         using (var asset = new WWW("file://" + fileUrl)
         )
@@ -371,7 +371,7 @@ public class ProductGridInfo : MonoBehaviour
 
     private void DeleteModelRes(string id)
     {
-        var localFile = string.Format("{0}/ProductMaterial/{1}.torleto", Application.persistentDataPath, id);
+        var localFile = string.Format("{0}/ProductMaterial/{1}.uphom", Application.persistentDataPath, id);
 
         try
         {
