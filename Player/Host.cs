@@ -113,9 +113,12 @@ namespace ShowroomPlayer
             var i = rest.IndexOf(' ');
             var target = i < 0 ? rest : rest[..i];
             var arg = i < 0 ? null : rest[(i + 1)..];
+            GameObject on = null;   // "PATH:Component.Method" calls the component on that object
+            var colon = target.LastIndexOf(':');
+            if (colon > 0) { on = Find(target[..colon]); target = target[(colon + 1)..]; }
             var dot = target.LastIndexOf('.');
             var type = App.GetType(target[..dot]) ?? throw new ArgumentException("no component " + target[..dot]);
-            var comp = ComponentOf(type);
+            var comp = on != null ? on.GetComponent(type) : ComponentOf(type);
             var m = type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
                 .Where(x => x.Name == target[(dot + 1)..]).OrderBy(x => Math.Abs(x.GetParameters().Length - (arg == null ? 0 : 1))).First();
             var ps = m.GetParameters();
