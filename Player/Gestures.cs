@@ -32,6 +32,7 @@ namespace ShowroomPlayer
         public static void Swipe(Host host, float dx, float dy)
         {
             var p = Centre; var step = new Vector2(dx, dy) / Steps;
+            Input.touches = new[] { T(0, p, Vector2.zero, TouchPhase.Began) };   // the finger is down when TouchStart is raised (RPCControl reads it)
             EasyTouch.Raise("TouchStart", G(p));
             Touches(host, T(0, p, Vector2.zero, TouchPhase.Began));
             for (int i = 1; i <= Steps; i++)

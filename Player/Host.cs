@@ -90,6 +90,8 @@ namespace ShowroomPlayer
         /// <summary>An object by path: "Root/Child/..." from a root, else from any object named like the first part.</summary>
         public GameObject Find(string path)
         {
+            var whole = Engine.AllObjects().Where(g => g.name == path).OrderByDescending(g => g.activeInHierarchy).FirstOrDefault();
+            if (whole != null) return whole;   // objects named by a file path (the clear-cache rows)
             var parts = path.Split('/');
             var starts = Engine.AllObjects().Where(g => g.name == parts[0]).OrderByDescending(g => g.activeInHierarchy).ToList();
             foreach (var s in starts)
@@ -97,7 +99,11 @@ namespace ShowroomPlayer
                 var t = s.transform;
                 foreach (var p in parts.Skip(1))
                 {
-                    t = t?.Cast<Transform>().Where(c => c.name == p).OrderByDescending(c => c.gameObject.activeInHierarchy).FirstOrDefault();
+                    // "NAME#N": the N-th (from 0) of the children so named, e.g. the second page button "BtnPage(Clone)#1"
+                    var hash = p.LastIndexOf('#');
+                    var nth = hash > 0 && int.TryParse(p[(hash + 1)..], out var n) ? n : -1;
+                    var name = nth >= 0 ? p[..hash] : p;
+                    t = t?.Cast<Transform>().Where(c => c.name == name).OrderByDescending(c => c.gameObject.activeInHierarchy).ElementAtOrDefault(Math.Max(nth, 0));
                 }
                 if (t != null) return t.gameObject;
             }
@@ -159,6 +165,8 @@ namespace ShowroomPlayer
         {
             var ngui = go.GetComponents<UIInput>().FirstOrDefault();
             if (ngui != null) { ngui.value = text; ngui.Submit(); return; }
+            var popup = go.GetComponents<UIPopupList>().FirstOrDefault();   // a popup list: the item chosen
+            if (popup != null) { popup.value = text; return; }
             var ugui = go.GetComponents<UnityEngine.UI.InputField>().FirstOrDefault() ?? throw new ArgumentException(go.name + " is no input field");
             ugui.text = text;
             ugui.onEndEdit?.Invoke(text);

@@ -27,7 +27,7 @@ namespace ShowroomPlayer
             Placeholders.Values["PersonHomeCleanData._scrollViewControlPerNum"] = 10;   // rows listed per getInfo()
             // pooled lists: InitData stops on a 0 row/column count; a strip of 10 cells of 200 px
             Placeholders.Values["UIHorizontal.itemWidth"] = 200;
-            Placeholders.Values["UIHorizontal.itemHeight"] = 200;
+            Placeholders.Values["UIHorizontal.itemHeight"] = 160;
             Placeholders.Values["UIHorizontal.columnCount"] = 10;
             Placeholders.Values["UIHorizontal.rowCount"] = 1;
             Placeholders.Values["MList.rowDistance"] = 60f;                             // BaseList spaces rows by it
@@ -38,7 +38,7 @@ namespace ShowroomPlayer
             Placeholders.Values["ToggleButton._normalSprite"] = "btn-search";
             Placeholders.Values["ToggleButton._selectedSprite"] = "btn-close";
             // references that the code sets at run time and tests for null: they start empty
-            foreach (var k in new[] { "MaterialControl._sellectMeshRenderObj", "MaterialControl._groundPlaneStageObj", "RPCControl._pickedRPCObj", "RPCControl._moveRPCObj", "DragDropItem._sellectedMeshRenderObj" })
+            foreach (var k in new[] { "MaterialControl._sellectMeshRenderObj", "MaterialControl._groundPlaneStageObj", "RPCControl._pickedRPCObj", "RPCControl._moveRPCObj", "DragDropItem._sellectedMeshRenderObj", "DragDropItem._furnitureSpecilicationsObj" })
                 Placeholders.Values[k] = null;
 
             // names the code compares (cells' button sprites; slot 2 of a highlighted surface reads "outline (Instance)")
@@ -46,6 +46,8 @@ namespace ShowroomPlayer
             Placeholders.AssetNames["_btnFurnitureUpdateTex"] = "btn-furniture-update";
             Placeholders.AssetNames["_btnFurnitureSellectBgTex"] = "btn-furniture-sellect-bg";
             Placeholders.AssetNames["MaterialControl._outlineMaterial"] = "outline";
+            // the outline box that a placed object gets (RPCGrid, OutdoorDiyGrid) carries the outline component
+            Placeholders.PrefabComponents["OutlineCube"] = new[] { typeof(Outline) };
         }
 
         static readonly List<GameObject> _roots = new List<GameObject>();
@@ -65,7 +67,10 @@ namespace ShowroomPlayer
                 case "UIController":
                     Placeholders.Child(Root("UIController", typeof(MList), typeof(UIController)), "Item");   // BaseList's template
                     break;
-                case "MenuControl": Root("MenuControl", typeof(MenuControl)); break;   // the stand-alone house list
+                case "MenuControl":   // the stand-alone house list and the picture viewer that its tiles open (Init shows it)
+                    Root("MenuControl", typeof(MenuControl));
+                    Root("ModelHouseThumb", typeof(ModelHouseThumb)).SetActive(false);
+                    break;
                 default: return false;
             }
             foreach (var r in _roots) r.isPlaceholder = true;   // only now, so that the load fills every reference
@@ -80,6 +85,7 @@ namespace ShowroomPlayer
             var product = Root("MenuProduct", typeof(MenuProduct)).GetComponent<MenuProduct>();
             var sample = Root("MenuSample", typeof(MenuSample)).GetComponent<MenuSample>();
             var order = Root("SellerOrder", typeof(SellerOrder)).GetComponent<SellerOrder>();
+            ProductViews(product, sample);
             Root("ModelHouseThumb", typeof(ModelHouseThumb)).SetActive(false);   // Init shows it
             Root("LoadLogo", typeof(LoadLogo));
             Root("UserLogo", typeof(UserLogo));
@@ -93,6 +99,51 @@ namespace ShowroomPlayer
             // Menu_Class builds the class bar and Menu selects in it
             foreach (var f in new[] { "_menuMainClassGridObj", "_menuMainProjectGridObj" })
                 Share(menu, f, true, menu.GetComponent<Menu>(), menu.GetComponent<Menu_Class>());
+            // the class editor's items are NGUI drag items with a collider on the UI layer (Menu_Class raycasts the UI camera for the drop slot)
+            var classItem = (GameObject)Resources.Load("ClassesGrid");
+            classItem.layer = LayerMask.NameToLayer("UI");
+            classItem.GetComponent<ExampleDragDropItem>();
+            classItem.GetComponent<BoxCollider>();
+            // my projects' grids keep a fixed first cell (the code clears them from child 1; UpdateInit keeps "BtnAddNewProject")
+            Placeholders.Child(menu.GetComponent<Menu>()._menuMainProjectGridObj, "BtnAddNewProject");
+            Placeholders.Child(Share(menu, "_searchMenuMainProjectGridObj", true, menu.GetComponent<Menu>()), "BtnAddNewProject");
+            // the order list of my projects: buttons named by orderid (newest, most viewed, oldest)
+            var orderList = Share(menu, "_orderListPanelObj", false, menu.GetComponent<Menu>());
+            foreach (var (id, label) in new[] { ("1", "最新"), ("2", "最热"), ("3", "最早") }) Placeholders.Child(orderList, id).GetComponent<UILabel>().text = label;
+            // the system projects' own order list holds the same buttons
+            var systemOrder = Share(menu, "_orderListPanelObj", false, menu.GetComponent<SystemProjectPanel>());
+            foreach (var (id, label) in new[] { ("1", "最新"), ("2", "最热"), ("3", "最早") }) Placeholders.Child(systemOrder, id).GetComponent<UILabel>().text = label;
+        }
+
+        /// <summary>What the product and sample pages find in the scene: the camera under MenuProduct (ProductGrid hides it, the
+        /// detail's close shows it again), the series bar's fixed first button "全部" (show all), and the views over the menu that
+        /// tiles open: product pictures, the sample gallery (images under Content) and its zoom view, whose swipe steps through them.</summary>
+        static void ProductViews(MenuProduct product, MenuSample sample)
+        {
+            var cam = Placeholders.Child(product.gameObject, "Camera");
+            cam.AddComponent<Camera>();
+            var detail = Root("UIProductDetail", typeof(UIProductDetail));
+            detail.GetComponent<UIProductDetail>()._nguiCameraObj = cam;
+            detail.SetActive(false);
+            product._UIProductDetailObj = detail;
+            product._materialSeriesObj = Placeholders.Child(product.gameObject, "_materialSeriesObj").AddComponent<UIGrid>();
+            var all = Placeholders.Child(product._materialSeriesObj.gameObject, "BtnAll");
+            all.AddComponent<ProductStyle>();
+            Placeholders.Child(all, "Label").AddComponent<UILabel>().text = "全部";
+            var onAll = new EventDelegate(product, "BtnSellectMaterialSeriesOnClicked");
+            onAll.parameters[0].obj = all;
+            all.AddComponent<UIButton>().onClick.Add(onAll);
+            var gallery = Root("SampleDetail");
+            gallery.SetActive(false);
+            sample._sampleDetailPanelObj = gallery;
+            sample._sampleImgContentObj = Placeholders.Child(gallery, "Content");
+            var zoom = Root("SampleDetailScale", typeof(SampleDetailScale), typeof(SampleDetailScaleControl));
+            zoom.SetActive(false);
+            var zoomControl = zoom.GetComponent<SampleDetailScaleControl>();
+            zoomControl._scalePanelObj = Placeholders.Child(zoom, "ScalePanel");
+            zoom.GetComponent<SampleDetailScale>()._contentObj = Placeholders.Child(zoomControl._scalePanelObj, "Content");
+            zoomControl._sampelDetailPanelContentObj = sample._sampleImgContentObj;
+            sample._UISampleDetailScaleObj = zoom;
         }
 
         static void MainScene()
@@ -108,9 +159,11 @@ namespace ShowroomPlayer
             Share(ui, "_myMaterialPanelObj", false, mc);
             Set("_pingFaPanelObj", Share(ui, "_pingFaMaterialPanelObj", false, mc), ui.GetComponent<PingFaControl>());
             Share(ui, "_outdoorPanelObj", false, mc, ui.GetComponent<OutdoorControl>());
+            OutdoorPanel(ui.GetComponent<OutdoorControl>(), cam.GetComponent<RPCControl>());
             // bars hidden by the whole-screen toggle (each gets its TweenPosition on demand); nothing kept across loads
             mc._wholeScreenHideUI = new List<GameObject> { Placeholders.Child(ui, "TopBar"), Placeholders.Child(ui, "BottomBar") };
             mc._dontDestroyObj = new List<GameObject>();
+            ViewerParts(ui, mc, cam.GetComponent<Camera>());
 
             var poster = Root("PosterControl", typeof(PosterControl), typeof(ScreenshotCapture360), typeof(Panoramic360Control), typeof(cn.sharesdk.unity3d.ShareSDK), typeof(cn.sharesdk.unity3d.MobSDK));
             var tip = Root("PanoramicTip", typeof(PanoramicTip));   // found by PosterControl/VrGridControl._panoramicTipObj
@@ -138,7 +191,11 @@ namespace ShowroomPlayer
         {
             Root("PersonHome", typeof(PersonHome));
             Root("PersonHomeSetting", typeof(PersonHomeSetting));
-            Root("PersonHomeCleanData", typeof(PersonHomeCleanData));
+            var clean = Root("PersonHomeCleanData", typeof(PersonHomeCleanData));
+            // the sort popup that PopupListSortValueOnChanged is given, and the cache row prefab: a toggle (select-all reads it on the row root; the row's button reads its new value)
+            Placeholders.Child(clean, "PopupListSort").AddComponent<UIPopupList>().items.AddRange(new[] { "大小", "时间顺序", "时间倒序" });
+            var row = (GameObject)Resources.Load("CleanDataChild");
+            if (row.GetComponents<UIToggle>().Length == 0) row.AddComponent<UIToggle>();
             var city = Root("SearchCity", typeof(SearchCity));
             foreach (var f in new[] { "_UIPrinceObj", "_UICityObj" }) Share(city, f, false, city.GetComponent<SearchCity>());   // drop-downs the buttons toggle
         }
@@ -146,11 +203,72 @@ namespace ShowroomPlayer
         /// <summary>Pop-up panels that handlers open (besides the tips, by their field names).</summary>
         static bool Hidden(string field) => field.Contains("Tip") || field.Contains("unInternet") || Popups.Contains(field);
         static readonly HashSet<string> Popups = new HashSet<string> { "_oftimePanelObj", "_logoutPanelObj", "_deleteAccountPanelObj", "_quitAcountPanelObj", "_userAgreementObj", "_userPrivateObj", "_uiHelpObj", "_uiAboutObj", "_uiContactObj",
-            "_downloading", "_stateObj" };   // progress and state marks of the list cells, shown by the code while it works
+            "_settingPanelObj", "_updatePwdObj", "_cleanDataPanelObj",
+            "_downloading", "_stateObj",   // progress and state marks of the list cells, shown by the code while it works
+            "_menuClassPanelObj", "_addNewProjectPanelObj", "_projectClassChooseObj", "_styleListPanelObj", "_orderListPanelObj", "_floorListPanelObj", "_searchMyProjectUIObj" };   // menu editors, pickers and filter lists that their buttons open
 
         /// <summary>After the references are filled, before Awake: the tips and pop-ups that the load made
         /// (GameObject fields named *Tip*, *unInternet* or listed above) start hidden, as the code shows them.</summary>
         public static void AfterLoad(string scene) { }
+
+        /// <summary>The outdoor panel's four tabs (one toggle group), its series bar and save dialog, and the picked object's panel with its scale
+        /// and rotation sliders (0..1, 0..360 degrees), wired to their handlers as the scene wires them.</summary>
+        static void OutdoorPanel(OutdoorControl oc, RPCControl rpc)
+        {
+            var group = oc._outdoorPanelObj.AddComponent<UnityEngine.UI.ToggleGroup>();
+            UnityEngine.UI.Toggle Tab(string name, Action<UnityEngine.UI.Toggle> handler)
+            {
+                var t = Placeholders.Child(oc._outdoorPanelObj, name).AddComponent<UnityEngine.UI.Toggle>();
+                t.group = group;
+                t.onValueChanged.AddListener(_ => handler(t));
+                return t;
+            }
+            Tab("BtnOutdoor", oc.BtnOpenOutdoorPanelOnClicked);
+            Tab("BtnRPC", oc.BtnOpenRPCPanelOnClicked);
+            Tab("BtnSkybox", oc.BtnOpenSkyboxPanelOnClicked);
+            oc._btnOpenMyOutdoorDIYPanelObj = Tab("_btnOpenMyOutdoorDIYPanelObj", oc.BtnOpenMyOutdoorDIYPanelOnClicked);
+            Share(oc._outdoorPanelObj, "_materialSeriesObj", true, oc);   // the outdoor series bar (MaterialControl and PingFaControl have their own)
+            Share(oc.gameObject, "_saveOutdoorDiyPanelObj", false, oc);
+            var panel = Share(rpc.gameObject, "_rpcPanelObj", false, rpc);
+            UnityEngine.UI.Slider Slider(string name, float max, Action<UnityEngine.UI.Slider> handler)
+            {
+                var s = Placeholders.Child(panel, name).AddComponent<UnityEngine.UI.Slider>();
+                s.maxValue = max;
+                s.onValueChanged.AddListener(_ => handler(s));
+                return s;
+            }
+            rpc._btnSliderRPCScaleObj = Slider("_btnSliderRPCScaleObj", 1, rpc.BtnSliderRPCScaleOnValueChanged);
+            rpc._btnSliderRPCRotationObj = Slider("_btnSliderRPCRotationObj", 360, rpc.BtnSliderRPCRotationOnValueChanged);
+        }
+
+        /// <summary>The viewer's own controls as the scene wires them: the bars that the whole-screen toggle slides out (150 px),
+        /// that toggle, the light and texture-scale sliders (light starts at 1), and the system swatch cell's long-press child
+        /// with the one drag image that it lifts.</summary>
+        static void ViewerParts(GameObject ui, MaterialControl mc, Camera cam)
+        {
+            foreach (var bar in mc._wholeScreenHideUI)
+            {
+                var tween = bar.AddComponent<TweenPosition>();
+                tween.to = new Vector3(0, bar.name == "TopBar" ? 150 : -150, 0);
+                tween.enabled = false;
+            }
+            var whole = Placeholders.Child(ui, "BtnWholeScreen").AddComponent<UnityEngine.UI.Toggle>();
+            whole.onValueChanged.AddListener(_ => mc.BtnWholeScreenToggleOnClicked(whole.gameObject));
+            foreach (var (name, handler) in new (string, Action<UnityEngine.UI.Slider>)[] { ("BtnSliderLight", mc.BtnSliderLightOnValueChanged), ("BtnSliderMaterialScale", mc.BtnSliderMaterialScaleOnValueChanged) })
+            {
+                var s = Placeholders.Child(ui, name).AddComponent<UnityEngine.UI.Slider>();
+                s.value = name == "BtnSliderLight" ? 1 : 0;
+                s.onValueChanged.AddListener(_ => handler(s));
+            }
+            var drag = Root("DragDropItem", typeof(DragDropItem));
+            drag.GetComponent<DragDropItem>()._cameraObj = cam;
+            drag.SetActive(false);
+            var item = Placeholders.Child(Placeholders.Child(Share(ui, "_systemMaterialPanelGridObj", true, mc), "Viewport"), "item");
+            var swatch = Placeholders.Child(item, "Swatch");
+            swatch.isPlaceholder = false;   // its own parts only: an image and the trigger
+            swatch.AddComponent<UnityEngine.UI.Image>();
+            swatch.AddComponent<LongPressOrClickEventTrigger>()._dragDropItemObj = drag;
+        }
 
         static GameObject Root(string name, params Type[] components)
         {

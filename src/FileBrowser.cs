@@ -320,6 +320,8 @@ public class FileBrowser : MonoBehaviour
 		Material[] newMaterials = gameObject.GetComponent<MaterialControl>()._sellectMeshRenderObj.GetComponent<MeshRenderer>().materials;
         newMaterials[0].CopyPropertiesFromMaterial(copymat);
 		gameObject.GetComponent<MaterialControl>()._sellectMeshRenderObj.GetComponent<MeshRenderer>().materials = newMaterials;
+		gameObject.GetComponent<MaterialControl>()._sellectMeshRenderObj.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMaterialIndex = "";
+		gameObject.GetComponent<MaterialControl>()._sellectMeshRenderObj.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMyMaterialIndex = itemId;
 		_chooseMyMaterialPanelObj.SetActive(false);
 
 		gameObject.GetComponent<MaterialControl>().BtnMyMaterialOnClicked();

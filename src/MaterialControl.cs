@@ -1502,8 +1502,8 @@ public class MaterialControl : MonoBehaviour
             else if (body == "1")
             {
                 Debug.Log("删除效果成功");
-                // The panel is reopened to refresh the list after a delete; the list is fetched
-                // again only while the load flag is clear.
+                // The load flag is cleared so that reopening the panel fetches the list again.
+                _myMaterialInit = false;
                 BtnMyMaterialOnClicked();
             }
         }

@@ -297,6 +297,7 @@ public class Menu : MonoBehaviour
         }
         else
         {
+            if (_offlineNewProjectCount + _offlineUpdateProjectCount != _offlineNewPorjectUploadCount + _offlineUpdatePorjectUploadCount) return;   // offline projects are still being uploaded
             print(PlayerPrefs.GetString(string.Format("MyProjectes_{0}", PlayerPrefs.GetString("UserId"))));
             print(_offlineNewProjectCount + "," + _offlineUpdateProjectCount);
             if (!string.IsNullOrEmpty(PlayerPrefs.GetString(string.Format("MyProjectes_{0}", PlayerPrefs.GetString("UserId")))))//有网络
@@ -329,7 +330,7 @@ public class Menu : MonoBehaviour
                     {
                         Dictionary<string, object> projectInfo = project as Dictionary<string, object>;
                         print(projectInfo["itemid"].ToString().Trim());
-                        if (ISXMLAssetExists(projectInfo["itemid"].ToString().Trim()))
+                        if (projectInfo.ContainsKey("state") && ISXMLAssetExists(projectInfo["itemid"].ToString().Trim()))
                         {
                             if (projectInfo["state"].ToString().Trim() == "OfflineNewProject")
                             {
@@ -472,16 +473,19 @@ public class Menu : MonoBehaviour
             projectBtn.name = itmeInfor["itemid"].ToString().Trim();
             projectBtn.transform.parent = _searchMenuMainProjectGridObj.transform;
             projectBtn.transform.localScale = Vector3.one;
+            projectBtn.GetComponentInChildren<UIInput>().value = itmeInfor["title"].ToString().Trim();
 
             ////绑定事件
             EventDelegate ProjectClassManageOnClicked = new EventDelegate(GetComponent<ProjectClassManage>(), "BtnProjectClassManageOnClicked");
             ProjectClassManageOnClicked.parameters[0].obj = projectBtn;
+            projectBtn.transform.Find("BtnProjectClassManage").GetComponent<UIButton>().onClick.Add(ProjectClassManageOnClicked);
             EventDelegate BtnEditorTextOnSubmited = new EventDelegate(this, "BtnEditorTextOnSubmited");
             BtnEditorTextOnSubmited.parameters[0].obj = projectBtn;
             projectBtn.GetComponentInChildren<UIInput>().onSubmit.Add(BtnEditorTextOnSubmited);
 
             EventDelegate BtnCopyProjectOnClicked = new EventDelegate(this, "BtnCopyProjectOnClicked");
             BtnCopyProjectOnClicked.parameters[0].obj = projectBtn;
+            projectBtn.transform.Find("BtnCopyProject").GetComponent<UIButton>().onClick.Add(BtnCopyProjectOnClicked);
         }
         _searchMenuMainProjectGridObj.GetComponent<UIGrid>().repositionNow = true;
         _searchMenuMainProjectGridObj.GetComponent<UIGrid>().Reposition();
@@ -743,8 +747,8 @@ public class Menu : MonoBehaviour
 
         if (_menuMainProjectListObj._pagePanelObj.transform.childCount > 0 && (_currentPage - 1)>=0)
         {
-            _menuMainProjectListObj._pagePanelObj.transform.GetChild(_currentPage - 1).gameObject.GetComponentInChildren<UILabel>().text = _currentPage.ToString().Trim();
-            InitBtnProjectObj(_menuMainProjectListObj._pagePanelObj.transform.GetChild(_currentPage - 1).gameObject);
+            _menuMainProjectListObj._pagePanelObj.transform.GetChild(_menuMainProjectListObj._currentPageIndex).gameObject.GetComponentInChildren<UILabel>().text = _currentPage.ToString().Trim();
+            InitBtnProjectObj(_menuMainProjectListObj._pagePanelObj.transform.GetChild(_menuMainProjectListObj._currentPageIndex).gameObject);
         }
     }
     private IEnumerator GetOutdoorListFromServe()
@@ -799,8 +803,9 @@ public class Menu : MonoBehaviour
                 i++;
                 Dictionary<string, object> pInfo = p as Dictionary<string, object>;
                 print(pInfo["itemid"].ToString().Trim());
+                if (pInfo["itemid"].ToString().Trim() == o.name) { pInfo["title"] = o.GetComponentInChildren<UIInput>().value.Trim(); pInfo["state"] = "OfflineUpdateProject"; }
                 string projectStr = MiniJSON.Json.Serialize(pInfo);
-                myMpStr = myMpStr + projectStr;
+                myMpStr = myMpStr + projectStr + (i < myMplist.Count ? "," : "");
             }
             myMpStr = myMpStr + "]";
             print(myMpStr);
@@ -809,6 +814,9 @@ public class Menu : MonoBehaviour
         else
         {
             XmlDocument xmlDoc = new XmlDocument();
+            xmlDoc.Load(string.Format("{0}/MyProject/{1}/{2}.xml", Application.persistentDataPath, PlayerPrefs.GetString("UserId"), o.name));
+            _offlineUpdateProjectCount++;
+            StartCoroutine(UpdateProject(xmlDoc.OuterXml, xmlDoc, o.name, o.GetComponentInChildren<UIInput>().value.Trim()));
         }
     }
     public void BtnProjectClassOnClicked(GameObject o)
@@ -1051,7 +1059,7 @@ public class Menu : MonoBehaviour
             _currentPage = 1;
             _searchMenuMainProjectListObj._productData = _searchScrollViewControlData;
             _searchMenuMainProjectListObj.Init(_currentPage);
-            InitSearchBtnProjectObj(_menuMainProjectListObj._pagePanelObj.transform.GetChild(0).gameObject);
+            InitSearchBtnProjectObj(_searchMenuMainProjectListObj._pagePanelObj.transform.GetChild(0).gameObject);
     }
     private static bool IsPathInFolder(string folder, string filePath)
     {
@@ -1075,7 +1083,20 @@ public class Menu : MonoBehaviour
             string title = o.GetComponentInChildren<UIInput>().value.ToString().Trim();
             
             string mydata = PlayerPrefs.GetString(string.Format("MyProjectes_{0}", PlayerPrefs.GetString("UserId")));
+            File.Copy(string.Format("{0}/MyProject/{1}/{2}.xml", Application.persistentDataPath, PlayerPrefs.GetString("UserId"), o.name), sceneUrl);
+            File.Copy(string.Format("{0}/MyProject/{1}/{2}.png", Application.persistentDataPath, PlayerPrefs.GetString("UserId"), o.name), imageUrl);
+            List<object> mylist = MiniJSON.Json.Deserialize(mydata) as List<object>;
+            Dictionary<string, object> copy = new Dictionary<string, object>(mylist.Find(p => (p as Dictionary<string, object>)["itemid"].ToString().Trim() == o.name) as Dictionary<string, object>);
+            copy["itemid"] = uuid; copy["title"] = title; copy["state"] = "OfflineNewProject";
+            mylist.Insert(0, copy);
+            PlayerPrefs.SetString(string.Format("MyProjectes_{0}", PlayerPrefs.GetString("UserId")), MiniJSON.Json.Serialize(mylist));
+            _uploadingTipObj.SetActive(false);
             UpdateInit();
+        }
+        else
+        {
+            xmlDoc.Load(string.Format("{0}/MyProject/{1}/{2}.xml", Application.persistentDataPath, PlayerPrefs.GetString("UserId"), o.name));
+            StartCoroutine(CopyProject(xmlDoc.OuterXml, xmlDoc, o.name));
         }
     }
     private IEnumerator CopyProject(string XMLRequest, XmlDocument xmlDoc, string projectid)

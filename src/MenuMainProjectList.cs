@@ -48,8 +48,7 @@ public class MenuMainProjectList : MonoBehaviour
             // short.
             if (10 - page >= 5)
             {
-                // Layout is pages 1 to 8, then "...", then the last page, in slots 0 to 9. The
-                // return on slot 9 ends Init before the current-page check runs for that slot.
+                // Layout is pages 1 to 8, then "...", then the last page, in slots 0 to 9.
                 if (btnNum - page > 6)
                 {
                     for (int i = 0; i < 10; i++)
@@ -71,7 +70,6 @@ public class MenuMainProjectList : MonoBehaviour
                             EventDelegate ed = new EventDelegate(_menuObj.GetComponent<Menu>(), "InitBtnProjectObj");
                             ed.parameters[0].obj = temp.GetComponentInChildren<UILabel>().gameObject;
                             temp.GetComponent<UIButton>().onClick.Add(ed);
-                            return;
                         }
                         else
                         {
@@ -119,9 +117,6 @@ public class MenuMainProjectList : MonoBehaviour
                             EventDelegate ed = new EventDelegate(_menuObj.GetComponent<Menu>(), "InitBtnProjectObj");
                             ed.parameters[0].obj = temp.GetComponentInChildren<UILabel>().gameObject;
                             temp.GetComponent<UIButton>().onClick.Add(ed);
-                            // Returning here ends Init, so the last page is never checked against
-                            // Menu._currentPage.
-                            return;
                         }
                         else
                         {
@@ -141,8 +136,8 @@ public class MenuMainProjectList : MonoBehaviour
             else
             {
                 // Here page is above 5 and more than 6 pages remain: slot 0 shows "1", slot 1 and
-                // slot 8 show "...", and the middle slots show page + i - 6. With page 8, slots 2
-                // to 7 show 4 to 9.
+                // slot 8 show "...", the middle slots show page + i - 6 and slot 9 the last page.
+                // With page 8, slots 2 to 7 show 4 to 9.
                 if (btnNum - page > 6)
                 {
                     for (int i = 0; i < 10; i++)
@@ -166,13 +161,12 @@ public class MenuMainProjectList : MonoBehaviour
                         {
                             temp.GetComponentInChildren<UILabel>().text = "...";
                         }
-                        else if (i == btnNum)
+                        else if (i == 9)
                         {
                             temp.GetComponentInChildren<UILabel>().text = btnNum.ToString();
                             EventDelegate ed = new EventDelegate(_menuObj.GetComponent<Menu>(), "InitBtnProjectObj");
                             ed.parameters[0].obj = temp.GetComponentInChildren<UILabel>().gameObject;
                             temp.GetComponent<UIButton>().onClick.Add(ed);
-                            return;
                         }
                         else
                         {
@@ -216,7 +210,6 @@ public class MenuMainProjectList : MonoBehaviour
                             EventDelegate ed = new EventDelegate(_menuObj.GetComponent<Menu>(), "InitBtnProjectObj");
                             ed.parameters[0].obj = temp.GetComponentInChildren<UILabel>().gameObject;
                             temp.GetComponent<UIButton>().onClick.Add(ed);
-                            return;
                         }
                         else
                         {

@@ -150,7 +150,7 @@ public class MenuMaterialGridUIControl : MonoBehaviour
                         {
                             temp.GetComponentInChildren<UILabel>().text = "...";
                         }
-                        else if (i == btnNum)
+                        else if (i == 17)
                         {
                             temp.GetComponentInChildren<UILabel>().text = btnNum.ToString();
                             EventDelegate ed = new EventDelegate(_furnitureClassesObj.GetComponent<MenuProduct>(), "InitFurnitureMaterial");

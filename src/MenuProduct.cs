@@ -412,6 +412,8 @@ public class MenuProduct : MonoBehaviour
             furnitureDetail.GetComponent<ProductGridInfo>()._imgUrl = materialInfo["thumb"].ToString().Trim();
             furnitureDetail.GetComponent<ProductGridInfo>()._imgMD5 = materialInfo["thumb_md5"].ToString().Trim();
             furnitureDetail.GetComponent<ProductGridInfo>()._resServicePath = materialInfo["new_androidmodel"].ToString().Trim();
+            furnitureDetail.GetComponent<ProductGridInfo>()._content = materialInfo["content"].ToString().Trim();
+            furnitureDetail.GetComponent<ProductGridInfo>()._UIProductDetailObj = _UIProductDetailObj;
 
             // Each grid cell needs the camera under this menu and the detail panel so it can open
             // product details on its own.

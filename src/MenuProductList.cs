@@ -75,10 +75,6 @@ public class MenuProductList : MonoBehaviour
                             EventDelegate onPageEvent = new EventDelegate(_menuProductObj.GetComponent<MenuProduct>(), "InitFurnitureMaterial");
                             onPageEvent.parameters[0].obj = btnPage.GetComponentInChildren<UILabel>().gameObject;
                             btnPage.GetComponent<UIButton>().onClick.Add(onPageEvent);
-                            // The last slot returns at once, so the current-page toggle check
-                            // below never runs for it. If the last page is current, no button is
-                            // toggled.
-                            return;
                         }
                         else
                         {
@@ -125,7 +121,6 @@ public class MenuProductList : MonoBehaviour
                             EventDelegate onPageEvent = new EventDelegate(_menuProductObj.GetComponent<MenuProduct>(), "InitFurnitureMaterial");
                             onPageEvent.parameters[0].obj = btnPage.GetComponentInChildren<UILabel>().gameObject;
                             btnPage.GetComponent<UIButton>().onClick.Add(onPageEvent);
-                            return;
                         }
                         else
                         {
@@ -175,13 +170,12 @@ public class MenuProductList : MonoBehaviour
                             EventDelegate onPageEvent = new EventDelegate(_menuProductObj.GetComponent<MenuProduct>(), "InitFurnitureMaterial");
                             onPageEvent.parameters[0].obj = btnPage.GetComponentInChildren<UILabel>().gameObject;
                             btnPage.GetComponent<UIButton>().onClick.Add(onPageEvent);
-                            return;
                         }
                         else
                         {
-                            // Slots 2 to 7 show page-4 to page+1. Example: page 8 shows 4 to 9,
+                            // Slots 2 to 7 show page-3 to page+2. Example: page 8 shows 5 to 10,
                             // between "1 ..." and "... last".
-                            btnPage.GetComponentInChildren<UILabel>().text = (page + i - 6).ToString();
+                            btnPage.GetComponentInChildren<UILabel>().text = (page + i - 5).ToString();
                             EventDelegate onPageEvent = new EventDelegate(_menuProductObj.GetComponent<MenuProduct>(), "InitFurnitureMaterial");
                             onPageEvent.parameters[0].obj = btnPage.GetComponentInChildren<UILabel>().gameObject;
                             btnPage.GetComponent<UIButton>().onClick.Add(onPageEvent);
@@ -221,7 +215,6 @@ public class MenuProductList : MonoBehaviour
                             EventDelegate onPageEvent = new EventDelegate(_menuProductObj.GetComponent<MenuProduct>(), "InitFurnitureMaterial");
                             onPageEvent.parameters[0].obj = btnPage.GetComponentInChildren<UILabel>().gameObject;
                             btnPage.GetComponent<UIButton>().onClick.Add(onPageEvent);
-                            return;
                         }
                         else
                         {

@@ -602,6 +602,7 @@ public class Menu_Class : MonoBehaviour
 				int oldIndex=System.Convert.ToInt16(obj.GetComponent<ExampleDragDropItem>().realName);  
 				print(newIndex);
 				print(oldIndex);
+				obj.name="";
 				if(newIndex>oldIndex)
 				{
 						for (int i = oldIndex; i <newIndex;i++) {  
@@ -618,6 +619,7 @@ public class Menu_Class : MonoBehaviour
 								this._menuClassGridObj.transform.Find((i-1).ToString()).name = i.ToString();  
 						}  
 				}
+				obj.name=newIndex.ToString();
 
 				_menuClassGridObj.GetComponent<UIGrid>().repositionNow=true;
 

@@ -206,7 +206,6 @@ public class ModelHouseProjectList : MonoBehaviour
 							EventDelegate ed = new EventDelegate(_modelHouseProjectObj.GetComponent<ModelHouseProjectPanel>(), "InitModelHouseProject");
 							ed.parameters[0].obj = newItem.GetComponentInChildren<UILabel>().gameObject;
 							newItem.GetComponent<UIButton>().onClick.Add(ed);
-							break;
 						}
 						else
 						{

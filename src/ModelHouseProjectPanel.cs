@@ -178,7 +178,7 @@ public class ModelHouseProjectPanel : MonoBehaviour {
                 if (_project["fileurl_md5"].ToString().Trim() != MD5Control.GetInstance().GetFileHash(Application.persistentDataPath + "/ModelHouseProject/" + _project["itemid"].ToString().Trim() + ".xml")) {//判断文件的MD5是否和服务器返回一致
                     print("ccccccccc");
                     //删除本地文件
-                    File.Delete(Application.persistentDataPath + "/ModelHouseProject/" + _project["itemid"].ToString().Trim() + ".png");
+                    File.Delete(Application.persistentDataPath + "/ModelHouseProject/" + _project["itemid"].ToString().Trim() + ".xml");
 
                     //向服务器发送请求
                     StartCoroutine(DownloadProjectFileFromServe(_project["fileurl"].ToString().Trim(), _project));

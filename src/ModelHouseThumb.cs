@@ -105,8 +105,8 @@ public class ModelHouseThumb : MonoBehaviour {
                 if (www.isDone) {
                     byte[] _bytes = www.bytes;
                     int _length = _bytes.Length;
-                    // The texture handed to the slot is then destroyed, so the slot may end up
-                    // holding a destroyed texture.
+                    // Each www.texture read makes a new texture, so this destroys a spare copy,
+                    // not the one handed to the slot.
                     _thumbTex.Add(www.texture);
                     _midThumb.mainTexture = _thumbTex[_currentThumbIndex];
 

@@ -70,9 +70,24 @@ public class OrderGridProductImg : MonoBehaviour
         {
             print("读取缓存数据");
             var data = productContentDic[_productId];
-            // picList is parsed from the cached response but is not used after this point.
-            List<object> picList = Json.Deserialize(data.ToString().Trim()) as List<object>;
+            Dictionary<string, object> productContent = Json.Deserialize(data.ToString().Trim()) as Dictionary<string, object>;
+            ShowProductDetail(productContent["content"].ToString());
         }
+    }
+
+    /// <summary>
+    /// Shows the product's pictures in the detail view that the product tiles open (ProductGrid).
+    /// </summary>
+    void ShowProductDetail(string content)
+    {
+        MenuProduct menuProduct = FindObjectOfType<MenuProduct>();
+        ProductGrid productGrid = gameObject.GetComponent<ProductGrid>();
+        if (!productGrid) productGrid = gameObject.AddComponent<ProductGrid>();
+        productGrid._uguiCamObj = menuProduct.gameObject.GetComponentInChildren<Camera>().gameObject;
+        productGrid.ID = _productId;
+        productGrid._content = content;
+        productGrid._UIProductDetailObj = menuProduct._UIProductDetailObj;
+        productGrid.BtnFurnitureDetailOnClicked();
     }
 
     /// <summary>
@@ -151,6 +166,7 @@ public class OrderGridProductImg : MonoBehaviour
                 productContent += "}";
                 print(productContent);
                 PlayerPrefs.SetString("ProductContent", productContent);
+                ShowProductDetail(message["content"].ToString());
             }
             else //其他情况报错
             {

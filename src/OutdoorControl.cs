@@ -173,7 +173,7 @@ public class OutdoorControl : MonoBehaviour
 
         // The "全部" label bypasses filtering and reuses the unfiltered list itself rather than a
         // copy.
-        if (toggle.GetComponentInChildren<UILabel>().text != "全部")
+        if (toggle.GetComponentInChildren<Text>().text != "全部")
         {
             foreach (var temp in _scrollViewControlData)
             {
@@ -374,10 +374,6 @@ public class OutdoorControl : MonoBehaviour
             RPCListDeviceInit();
         }
     }
-    /// <summary>
-    /// The offline path writes to _scrollViewControlData, the outdoor list used for series
-    /// filtering, not to _scrollViewControlDataRPC.
-    /// </summary>
     private void RPCListDeviceInit()
     {
         List<object> productMaterialList = new List<object>();
@@ -387,7 +383,7 @@ public class OutdoorControl : MonoBehaviour
             productMaterialList = MiniJSON.Json.Deserialize(PlayerPrefs.GetString(string.Format("RPC"))) as List<object>;
         }
 
-        _scrollViewControlData = productMaterialList;
+        _scrollViewControlDataRPC = productMaterialList;
         RPCListLoad(productMaterialList);
     }
     /// <summary>
@@ -521,10 +517,6 @@ public class OutdoorControl : MonoBehaviour
             SkyboxListDeviceInit();
         }
     }
-    /// <summary>
-    /// Like RPCListDeviceInit, this writes the cached list into _scrollViewControlData, not into
-    /// the skybox field.
-    /// </summary>
     private void SkyboxListDeviceInit()
     {
         List<object> productMaterialList = new List<object>();
@@ -534,7 +526,7 @@ public class OutdoorControl : MonoBehaviour
             productMaterialList = MiniJSON.Json.Deserialize(PlayerPrefs.GetString(string.Format("Skybox"))) as List<object>;
         }
 
-        _scrollViewControlData = productMaterialList;
+        _scrollViewControlDataSkybox = productMaterialList;
         SkyboxListLoad(productMaterialList);
     }
     /// <summary>
@@ -1127,7 +1119,7 @@ public class OutdoorControl : MonoBehaviour
 
     /// <summary>
     /// Posts the layout XML and the PNG snapshot as one multipart form; the server's reply supplies
-    /// the itemid. The XML and image are then written to OutdoorDiy/&lt;UserId&gt;/&lt;itemid&gt;
+    /// the itemid. The XML and image are then written to MyOutdoorDiy/&lt;UserId&gt;/&lt;itemid&gt;
     /// under persistent data.
     /// </summary>
     IEnumerator AddNewOutdoorDiy(string XMLRequest, XmlDocument xmlDoc, Texture2D m_tex)
@@ -1167,7 +1159,7 @@ public class OutdoorControl : MonoBehaviour
 
                 #region 存本地文件
 
-                string projectPath = string.Format("{0}/OutdoorDiy/{1}",
+                string projectPath = string.Format("{0}/MyOutdoorDiy/{1}",
                     _rootPath, PlayerPrefs.GetString("UserId"));
                 if (!System.IO.Directory.Exists(projectPath))
                 {
@@ -1234,7 +1226,7 @@ public class OutdoorControl : MonoBehaviour
 
                 #region 存本地文件
 
-                string projectPath = string.Format("{0}/OutdoorDiy/{1}",
+                string projectPath = string.Format("{0}/MyOutdoorDiy/{1}",
                     _rootPath, PlayerPrefs.GetString("UserId"));
                 if (!System.IO.Directory.Exists(projectPath))
                 {
@@ -1272,7 +1264,7 @@ public class OutdoorControl : MonoBehaviour
     /// </summary>
     private void SaveOutdoorDiyImg(string projectId, byte[] info)
     {
-        var projectPath = string.Format("{0}/OutdoorDiy/{1}",
+        var projectPath = string.Format("{0}/MyOutdoorDiy/{1}",
         _rootPath, PlayerPrefs.GetString("UserId"));
         if (!System.IO.Directory.Exists(projectPath))
         {

@@ -490,6 +490,7 @@ public class OutdoorDiyGrid : MonoBehaviour
 
     IEnumerator CheckUpdate()
     {
+        productModelList.Clear(); _modelCount = 0; _modelProgress = 0;
         // XMLControl reads from this static path, so it must be set before any GetAllNodes call
         // and points every later read at this tile's design.
         XMLControl.xmlUrl = string.Format("{0}/{1}", Application.persistentDataPath, string.Format("MyOutdoorDiy/{0}/{1}.xml", PlayerPrefs.GetString("UserId"), this.gameObject.GetComponent<OutdoorDiyGrid>().ID));
@@ -577,8 +578,6 @@ public class OutdoorDiyGrid : MonoBehaviour
                     Debug.Log("获取场景DIY模型更新成功");
                     listModel = deserialized["rows"] as List<object>;
 
-                    // The count is added to rather than reset, and _modelProgress is never reset
-                    // either, so both keep growing across repeated selections of this tile.
                     _modelCount += listModel.Count;
                 }
             }

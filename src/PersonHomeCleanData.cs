@@ -203,6 +203,7 @@ public class PersonHomeCleanData : MonoBehaviour
         _btnDeleteObj.GetComponentInChildren<UILabel>().text = string.Format("删除({0})", _deleteModelAssetCount);
 
         _btnChooseAllObj.GetComponentInChildren<UILabel>().text = "全选";
+        _isChooseAll = false;
     }
 
     void SortAsFileCreationTime(ref FileInfo[] arrFi)
@@ -362,8 +363,8 @@ public class PersonHomeCleanData : MonoBehaviour
                 if (www.isDone)
                 {
                     o.GetComponentInChildren<UITexture>().mainTexture = www.texture;
-                    // Destroying the texture right after assigning it leaves the UITexture
-                    // pointing at a destroyed object.
+                    // Each read of www.texture makes a new copy, so this destroys a copy, not the
+                    // texture shown.
                     DestroyImmediate(www.texture);
                     www.Dispose();
                     Resources.UnloadUnusedAssets();

@@ -44,6 +44,7 @@ public class ProjectClassManage : MonoBehaviour
             prefab.name = index.ToString();
             prefab.transform.GetComponentInChildren<UILabel>().text = subObj["classname"].ToString().Trim();
             prefab.GetComponent<ProjectClassChoose>()._projectClassId = subObj["id"].ToString().Trim();
+            prefab.GetComponent<ProjectClassChoose>()._projectId = o.name;
             // The handler takes one GameObject parameter, so each button passes its own prefab to
             // say which category was chosen.
             EventDelegate para = new EventDelegate(GetComponent<ProjectClassManage>(), "BtnProjectClassChooseOnClicked");

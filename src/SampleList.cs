@@ -26,7 +26,7 @@ public class SampleList : MonoBehaviour
 
     /// <summary>
     /// The page argument decides which window of page numbers is shown. The highlighted button is
-    /// the one whose label equals Menu._currentPage.
+    /// the one whose label equals MenuSample._currentPage.
     /// </summary>
     public void Init(int page)
     {
@@ -65,7 +65,6 @@ public class SampleList : MonoBehaviour
                             EventDelegate para = new EventDelegate(_menuProductObj.GetComponent<MenuSample>(), "InitSample");
                             para.parameters[0].obj = prefab.GetComponentInChildren<UILabel>().gameObject;
                             prefab.GetComponent<UIButton>().onClick.Add(para);
-                            break;
                         }
                         else
                         {
@@ -74,7 +73,7 @@ public class SampleList : MonoBehaviour
                             para.parameters[0].obj = prefab.GetComponentInChildren<UILabel>().gameObject;
                             prefab.GetComponent<UIButton>().onClick.Add(para);
                         }
-                        if (prefab.GetComponentInChildren<UILabel>().text == Menu._currentPage.ToString())
+                        if (prefab.GetComponentInChildren<UILabel>().text == _menuProductObj._currentPage.ToString())
                         {
                             prefab.GetComponent<UIToggle>().value = true;
                         }
@@ -112,7 +111,6 @@ public class SampleList : MonoBehaviour
                                 EventDelegate para = new EventDelegate(_menuProductObj.GetComponent<MenuSample>(), "InitSample");
                                 para.parameters[0].obj = prefab.GetComponentInChildren<UILabel>().gameObject;
                                 prefab.GetComponent<UIButton>().onClick.Add(para);
-                                break;
                             }
                             else
                             {
@@ -123,7 +121,7 @@ public class SampleList : MonoBehaviour
                             }
 
                         }
-                        if (prefab.GetComponentInChildren<UILabel>().text == Menu._currentPage.ToString())
+                        if (prefab.GetComponentInChildren<UILabel>().text == _menuProductObj._currentPage.ToString())
                         {
                             prefab.GetComponent<UIToggle>().value = true;
                         }
@@ -133,8 +131,8 @@ public class SampleList : MonoBehaviour
             }
             else
             {
-                // Middle pages: "1", "...", then slots 2-7 labeled page-4 to page+1, "..." at slot
-                // 8. For page 12 that gives 8 to 13.
+                // Middle pages: "1", "...", then slots 2-7 labeled page-3 to page+2, "..." at slot
+                // 8 and the last page at slot 9. For page 12 that gives 9 to 14.
                 if (totalPageNumber - page > 6)
                 {
                     for (int i = 0; i < 10; i++)
@@ -158,23 +156,22 @@ public class SampleList : MonoBehaviour
                         {
                             prefab.GetComponentInChildren<UILabel>().text = "...";
                         }
-                        else if (i == totalPageNumber)
+                        else if (i == 9)
                         {
                             prefab.GetComponentInChildren<UILabel>().text = totalPageNumber.ToString();
                             EventDelegate para = new EventDelegate(_menuProductObj.GetComponent<MenuSample>(), "InitSample");
                             para.parameters[0].obj = prefab.GetComponentInChildren<UILabel>().gameObject;
                             prefab.GetComponent<UIButton>().onClick.Add(para);
-                            break;
                         }
                         else
                         {
-                            prefab.GetComponentInChildren<UILabel>().text = (page + i - 6).ToString();
+                            prefab.GetComponentInChildren<UILabel>().text = (page + i - 5).ToString();
                             EventDelegate para = new EventDelegate(_menuProductObj.GetComponent<MenuSample>(), "InitSample");
                             para.parameters[0].obj = prefab.GetComponentInChildren<UILabel>().gameObject;
                             prefab.GetComponent<UIButton>().onClick.Add(para);
                         }
 
-                        if (prefab.GetComponentInChildren<UILabel>().text == Menu._currentPage.ToString())
+                        if (prefab.GetComponentInChildren<UILabel>().text == _menuProductObj._currentPage.ToString())
                         {
                             prefab.GetComponent<UIToggle>().value = true;
                         }
@@ -210,7 +207,6 @@ public class SampleList : MonoBehaviour
                                 EventDelegate para = new EventDelegate(_menuProductObj.GetComponent<MenuSample>(), "InitSample");
                                 para.parameters[0].obj = prefab.GetComponentInChildren<UILabel>().gameObject;
                                 prefab.GetComponent<UIButton>().onClick.Add(para);
-                                break;
                             }
                             else
                             {
@@ -221,7 +217,7 @@ public class SampleList : MonoBehaviour
                             }
 
                         }
-                        if (prefab.GetComponentInChildren<UILabel>().text == Menu._currentPage.ToString())
+                        if (prefab.GetComponentInChildren<UILabel>().text == _menuProductObj._currentPage.ToString())
                         {
                             prefab.GetComponent<UIToggle>().value = true;
                         }
@@ -244,7 +240,7 @@ public class SampleList : MonoBehaviour
                 EventDelegate para = new EventDelegate(_menuProductObj.GetComponent<MenuSample>(), "InitSample");
                 para.parameters[0].obj = prefab.GetComponentInChildren<UILabel>().gameObject;
                 prefab.GetComponent<UIButton>().onClick.Add(para);
-                if (prefab.GetComponentInChildren<UILabel>().text == Menu._currentPage.ToString())
+                if (prefab.GetComponentInChildren<UILabel>().text == _menuProductObj._currentPage.ToString())
                 {
                     prefab.GetComponent<UIToggle>().value = true;
                 }

@@ -85,10 +85,6 @@ public class SearchMenuMainProjectList : MonoBehaviour {
                             em.parameters[0].obj = go.GetComponentInChildren<UILabel>().gameObject;
 
                             go.GetComponent<UIButton>().onClick.Add(em);
-
-                            // Button 17 is the last one; breaking here keeps the row at 18
-                            // buttons.
-                            break;
                         }
                         else
                         {
@@ -142,8 +138,6 @@ public class SearchMenuMainProjectList : MonoBehaviour {
                             em.parameters[0].obj = go.GetComponentInChildren<UILabel>().gameObject;
 
                             go.GetComponent<UIButton>().onClick.Add(em);
-
-                            break;
                         }
                         else
                         {
@@ -199,8 +193,6 @@ public class SearchMenuMainProjectList : MonoBehaviour {
                             em.parameters[0].obj = go.GetComponentInChildren<UILabel>().gameObject;
 
                             go.GetComponent<UIButton>().onClick.Add(em);
-
-                            break;
                         }
                         else
                         {
@@ -254,8 +246,6 @@ public class SearchMenuMainProjectList : MonoBehaviour {
                             em.parameters[0].obj = go.GetComponentInChildren<UILabel>().gameObject;
 
                             go.GetComponent<UIButton>().onClick.Add(em);
-
-                            break;
                         }
                         else
                         {

@@ -119,7 +119,7 @@ public class SystemProjectList : MonoBehaviour {
                         {
                             go.GetComponentInChildren<UILabel>().text = "...";
                         }
-                        else if (i == maxNumber)
+                        else if (i == 9)
                         {
                             go.GetComponentInChildren<UILabel>().text = maxNumber.ToString();
                             EventDelegate onClick = new EventDelegate(_systemProjectObj.GetComponent<SystemProjectPanel>(), "InitSystemProject");

@@ -139,6 +139,7 @@ public class SystemProjectPanel : MonoBehaviour
         _inputSearchSystemProjectObj.value = "";
         _kw = "";
         _searchPanelObj.SetActive(false);
+        _classUIObj.SetActive(true);
         // The input was just cleared, so kw is empty here and the full cached list is reloaded.
         string kw = _inputSearchSystemProjectObj.value.ToString().Trim();
         ProductDeviceInit(kw);

@@ -90,6 +90,7 @@ public class UIHorizontal : MonoBehaviour
         scrollRect = transform.GetComponent<ScrollRect>();
         if (scrollRect != null)
         {
+            scrollRect.onValueChanged.RemoveListener(OnValueChange);
             scrollRect.onValueChanged.AddListener(OnValueChange);
         }
 
@@ -255,10 +256,10 @@ public class UIHorizontal : MonoBehaviour
     {
         //左边少
         int lastMore = 0;
-        //offsetX是横向偏移 0 ， offsetY是纵向偏移 itemHeight是面板高
+        //offsetX是横向偏移 0 ， offsetY是纵向偏移
         return new Vector2(
-            index / rowCount * (itemHeight + offsetX), //横坐标  
-            -(index % rowCount) * (itemWidth + offsetY) - lastMore ); //纵坐标
+            index / rowCount * (itemWidth + offsetX), //横坐标  
+            -(index % rowCount) * (itemHeight + offsetY) - lastMore ); //纵坐标
     }
     /// <summary>
     /// 计算开始位置

@@ -69,6 +69,8 @@ namespace UnityEngine
         {
             var m = FindMethod(mb.GetType(), name);
             if (m == null) return null;
+            var ps = m.GetParameters();
+            if (ps.Length == 1 && arg != null && !ps[0].ParameterType.IsInstanceOfType(arg)) return null;   // another message of that name
             try
             {
                 var r = m.Invoke(mb, m.GetParameters().Length == 0 ? null : new[] { arg });

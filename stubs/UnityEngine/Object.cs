@@ -180,15 +180,15 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
         public Component GetComponentInChildren(Type t, bool includeInactive = false)
         {
-            var found = Find(this, t, includeInactive);
+            var found = Find(this, t, true, includeInactive);   // the object itself is searched even when inactive
             if (found == null && isPlaceholder && !t.IsAbstract && !t.IsInterface) return AddComponent(t);
             return found;
         }
-        static Component Find(GameObject g, Type t, bool inactive)
+        static Component Find(GameObject g, Type t, bool self, bool inactive)
         {
-            if (!inactive && !g.activeInHierarchy) return null;
+            if (!self && !inactive && !g.activeInHierarchy) return null;
             foreach (var c in g._components) if (!c._destroyed && t.IsInstanceOfType(c)) return c;
-            foreach (var ch in g.transform._children) { var r = Find(ch.gameObject, t, inactive); if (r != null) return r; }
+            foreach (var ch in g.transform._children) { var r = Find(ch.gameObject, t, false, inactive); if (r != null) return r; }
             return null;
         }
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);

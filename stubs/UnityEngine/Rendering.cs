@@ -44,8 +44,9 @@ namespace UnityEngine
         public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors)
         {
             for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
+                for (int i = 0; i < blockWidth; i++) Put(x + i, y + j, colors[j * blockWidth + i]);
         }
+        void Put(int x, int y, Color32 c) { if (x >= 0 && y >= 0 && x < width && y < height) _pixels[y * width + x] = c; }
         public void SetPixels32(Color32[] p) => _pixels = (Color32[])p.Clone();
         public Color[] GetPixels() => _pixels.Select(c => (Color)c).ToArray();
         public void SetPixels(Color[] p) => _pixels = p.Select(c => (Color32)c).ToArray();
@@ -72,9 +73,12 @@ namespace UnityEngine
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
         {
             var rt = RenderTexture.active;
+            bool drawn = rt != null && (object)rt._blit != null;
+            var blank = new Color32(205, 205, 205, 255);
+            int x0 = Math.Max(destX, 0), x1 = Math.Min(destX + (int)source.width, width);
             for (int y = 0; y < (int)source.height; y++)
-                for (int x = 0; x < (int)source.width; x++)
-                    SetPixel(destX + x, destY + y, rt != null ? rt.Sample((int)source.x + x, (int)source.y + y) : new Color32(205, 205, 205, 255));
+                if (!drawn) { if (destY + y >= 0 && destY + y < height && x1 > x0) Array.Fill(_pixels, blank, (destY + y) * width + x0, x1 - x0); }
+                else for (int x = 0; x < (int)source.width; x++) Put(destX + x, destY + y, rt.Sample((int)source.x + x, (int)source.y + y));
         }
 
         /// <summary>Decodes PNG/JPG bytes (rows bottom-up, as the engine keeps them); false when they are no image.</summary>
@@ -98,12 +102,8 @@ namespace UnityEngine
         byte[] TopDownRgba()
         {
             var b = new byte[width * height * 4];
-            for (int y = 0; y < height; y++)
-                for (int x = 0; x < width; x++)
-                {
-                    var c = _pixels[y * width + x]; int i = ((height - 1 - y) * width + x) * 4;
-                    b[i] = c.r; b[i + 1] = c.g; b[i + 2] = c.b; b[i + 3] = c.a;
-                }
+            for (int y = 0; y < height; y++)   // Color32 is r, g, b, a bytes: rows copy as they are
+                System.Runtime.InteropServices.MemoryMarshal.AsBytes(_pixels.AsSpan(y * width, width)).CopyTo(b.AsSpan((height - 1 - y) * width * 4));
             return b;
         }
         public byte[] EncodeToPNG()

@@ -183,9 +183,12 @@ namespace UnityEngine
         static Assembly _engine = typeof(GameObject).Assembly;
         [ThreadStatic] static int _depth;
 
+        /// <summary>Components that a Resources prefab carries, by prefab name (the Player's table).</summary>
+        public static readonly Dictionary<string, Type[]> PrefabComponents = new Dictionary<string, Type[]>();
         public static GameObject Prefab(string name)
         {
             var go = new GameObject(name, false) { isPlaceholder = true, _isAsset = true };
+            if (PrefabComponents.TryGetValue(name, out var types)) foreach (var t in types) go.AddComponent(t);
             return go;
         }
         public static GameObject Child(GameObject parent, string name)

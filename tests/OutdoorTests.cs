@@ -1,0 +1,175 @@
+// V11-V13: the outdoor panel of the Main scene (outdoor models, skyboxes, placed objects, my outdoor scenes).
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+public class OutdoorTests : JobTest
+{
+    readonly ITestOutputHelper _out;
+    public OutdoorTests(ITestOutputHelper o) { _out = o; }
+    const string Grid = "Menu/_menuMainProjectGridObj/HouseModelGrid(Clone)";
+    const string Outdoor = "_outdoorPanelGridObj/Viewport/Content/", Rpc = "_rpcPanelGridObj/Viewport/Content/",
+        Sky = "_skyboxPanelGridObj/Viewport/Content/", Diy = "_myOutdoorDIYPanelGridObj/Viewport/Content/";
+
+    /// <summary>Signed in, the first house of the Menu opened (downloaded, then loaded) and the outdoor panel open.</summary>
+    void OpenOutdoorPanel()
+    {
+        SignedIn();
+        Host.Load("Menu");
+        for (int i = 0; i < 2; i++) Run($"call {Grid}:HouseModelGrid.BtnDownloadModelFromServe {Grid}", "wait");
+        Run("call MaterialControl.BtnSellectOutdoorCategoryOnClicked", "wait");
+    }
+    /// <summary>Downloads a catalogue cell's bundle (first tap), then applies or places it (second tap).</summary>
+    void DownloadAndUse(string cell, string grid)
+    {
+        Run($"call {cell}:{grid}.BtnChange{grid[..^4]}OnClicked", "wait");
+        Run($"call {cell}:{grid}.BtnChange{grid[..^4]}OnClicked", "wait");
+    }
+    string Persistent(string path) => Path.Combine(Application.persistentDataPath, path);
+    JsonArray Table(string name) => JsonNode.Parse(File.ReadAllText(Path.Combine(Dir, "server", "data.json")))[name].AsArray();
+    GameObject Obj(string path) => Host.Find(path);
+    /// <summary>No exception from the outdoor code (other panels' faults belong to their own tests).</summary>
+    void NoErrors() => Assert.DoesNotContain(Host.Errors, e => new[] { "Outdoor", "RPC", "Skybox" }.Any(e.StackTrace.Contains));
+    static Color SkyColor => Camera.main.GetComponent<Skybox>().material.color;
+
+    [Fact]
+    public void Explore()
+    {
+        OpenOutdoorPanel();
+        _out.WriteLine(Run("show MaterialControl", "show Main Camera"));
+        foreach (var e in Host.Errors) _out.WriteLine(e.ToString());
+    }
+
+    [Fact]
+    public void OutdoorModelsAndSkyboxesAreListedDownloadedAppliedAndFavoured()   // V11
+    {
+        OpenOutdoorPanel();
+        var cells = Run("show _outdoorPanelGridObj");
+        Assert.Contains("花园庭院", cells);
+        Assert.Contains("湖畔草坪", cells);
+        Assert.Contains("_btnToggleObj [image btn-furniture-download]", Run("show " + Outdoor + "1"));
+
+        DownloadAndUse(Outdoor + "1", "OutdoorGrid");
+        Assert.True(File.Exists(Persistent("Model/41.uphom")));
+        Assert.Contains("_btnToggleObj [image btn-furniture-sellect-bg]", Run("show " + Outdoor + "1"));
+        Assert.Equal("41", MaterialControl._aroundModelObj.name);
+        Assert.Throws<ArgumentException>(() => Obj("40"));   // the old around model is gone
+        var logo = MaterialControl._aroundModelObj.GetComponent<OutdoorModel>()._logoObj.GetComponent<MeshRenderer>().material.mainTexture;
+        Assert.NotNull(logo);
+        Assert.Same(Host.Component<HouseLogo>()._houseLogo, logo);
+        Assert.Equal("skybox_lake", Camera.main.GetComponent<Skybox>().material.name);
+
+        Run("tap " + Outdoor + "0/_btnFavorObj", "wait");
+        Assert.Contains(Table("favorites"), f => (string)f["userid"] == "1" && (string)f["infoid"] == "40");
+
+        // the series bar (catid 36 as the scene passes it): "全部" first, then the filter by the rows' seriesid
+        Run("call OutdoorControl.GetSeries 36", "wait", "tap _outdoorPanelObj/_materialSeriesObj/Viewport/Content/1", "wait");
+        cells = Run("show _outdoorPanelGridObj");
+        Assert.Contains("现代庭院", cells);
+        Assert.DoesNotContain("花园庭院", cells);
+
+        Run("tap _outdoorPanelObj/BtnSkybox", "wait");
+        Assert.Contains("黄昏", Run("show _skyboxPanelGridObj"));
+        DownloadAndUse(Sky + "1", "SkyboxGrid");
+        Assert.Equal("61", GameMain.GetInstance().OutdoorSkyboxId);
+        Assert.Equal(0.95f, SkyColor.r, 3);
+
+        NoErrors();
+    }
+
+    [Fact]
+    public void ObjectsArePlacedPickedDraggedScaledRotatedCopiedAndDeleted()   // V12
+    {
+        OpenOutdoorPanel();
+        Run("tap _outdoorPanelObj/BtnRPC", "wait");
+        Assert.Contains("庭院路灯", Run("show _rpcPanelGridObj"));
+        DownloadAndUse(Rpc + "0", "RPCGrid");
+        DownloadAndUse(Rpc + "1", "RPCGrid");
+        var list = GameMain.GetInstance().RPCList;
+        Assert.Equal(new[] { "50", "51" }, list.Select(o => o.name));
+        var tree = list[0].transform;
+        var cam = Camera.main.transform;
+        Assert.Equal(0, tree.position.y, 3);
+        Assert.True(Vector3.Dot(tree.position - cam.position, cam.forward) > 0);   // in front of the camera
+        Assert.Equal(new Vector3(1.2f, 3, 1.2f), tree.Find("OutlineCube(Clone)").localScale);
+        var rpc = Host.Component<RPCControl>();
+        Assert.Same(list[1], rpc._pickedRPCObj);   // the object placed last is picked, its panel open
+        Assert.Contains("_rpcPanelObj", Run("show Main Camera"));
+
+        Run("point 50", "swipe 0 0");   // a tap on the tree picks it
+        Assert.Same(list[0], rpc._pickedRPCObj);
+        Assert.Equal(Color.red, tree.GetComponentInChildren<Outline>().OutlineColor);
+        var at = tree.position; var view = cam.position;
+        Run("swipe 150 0");            // dragged on the ground; the camera stays
+        Assert.NotEqual(at, tree.position);
+        Assert.Equal(0, tree.position.y, 3);
+        Assert.Equal(view, cam.position);
+
+        Run("drag _btnSliderRPCRotationObj 25 0", "drag _btnSliderRPCScaleObj -50 0");
+        Assert.Equal(90, tree.localEulerAngles.y, 1);
+        Assert.Equal(0.5f, tree.localScale.x, 3);
+        Run("call RPCControl.BtnCopyRPCOnClicked");
+        Assert.Equal(3, list.Count);
+        Assert.Equal(1.2f, Vector3.Distance(tree.position, list[2].transform.position), 3);
+        Run("call RPCControl.BtnDeleteRPCOnClicked");
+        Assert.Equal(2, list.Count);
+        Assert.DoesNotContain("_rpcPanelObj", Run("show Main Camera"));
+        Assert.Throws<ArgumentException>(() => Obj("50"));
+
+        Run("point", "swipe 150 0");   // nothing picked: the camera turns
+        Host.Frames(1);
+        Assert.NotEqual(view, cam.position);
+        NoErrors();
+    }
+
+    [Fact]
+    public void MyOutdoorScenesAreSavedUpdatedListedAppliedAndDeleted()   // V13
+    {
+        OpenOutdoorPanel();
+        Run("tap _outdoorPanelObj/BtnRPC", "wait");
+        DownloadAndUse(Rpc + "0", "RPCGrid");
+
+        Run("call OutdoorControl.BtnSaveOutdoorDiyOnClicked");
+        var screen = Run("show MaterialControl");
+        Assert.Contains("_saveOutdoorDiyPanelObj", screen);
+        Assert.Contains("_btnSaveOrUpdateObj [text \"保　　存\"]", screen);
+        Run("type _inputMyOutdoorDiyNameObj 我的庭院", "call OutdoorControl.BtnSaveOutdoorDiyComfirmOnClicked", "wait");
+        var row = Table("outdoordiy").Last();
+        var id = (string)row["itemid"];
+        Assert.Equal("我的庭院", (string)row["title"]);
+        Assert.Equal(id, GameMain.GetInstance().OutdoorDiyId);
+        Assert.Contains("<RPC><id>50</id>", File.ReadAllText(Persistent($"MyOutdoorDiy/1/{id}.xml")).Replace("\n", "").Replace(" ", ""));
+        Assert.True(File.Exists(Persistent($"MyOutdoorDiy/1/{id}.png")));
+
+        Run("call OutdoorControl.BtnSaveOutdoorDiyOnClicked");
+        Assert.Contains("_btnSaveOrUpdateObj [text \"修　　改\"]", Run("show MaterialControl"));
+        Run("type _inputMyOutdoorDiyNameObj 前院", "call OutdoorControl.BtnSaveOutdoorDiyComfirmOnClicked", "wait");
+        Run("call OutdoorControl.BtnSaveOutdoorDiyOnClicked", "type _inputMyOutdoorDiyNameObj 后院", "call OutdoorControl.BtnSaveAnotherOutdoorDiyComfirmOnClicked", "wait");
+        Assert.Equal(new[] { "庭院布置", "前院", "后院" }, Table("outdoordiy").Select(r => (string)r["title"]));
+
+        Run("call MaterialControl.BtnSellectOutdoorCategoryOnClicked", "tap _outdoorPanelObj/_btnOpenMyOutdoorDIYPanelObj", "wait");
+        var cells = Run("show _myOutdoorDIYPanelGridObj");
+        Assert.True(cells.IndexOf("后院") < cells.IndexOf("前院") && cells.IndexOf("前院") < cells.IndexOf("庭院布置"));   // newest first
+
+        Run($"call {Diy}2:OutdoorDiyGrid.BtnSellectMyOutdoorDiy", "wait");   // 庭院布置: garden, bench, lamp, clear sky
+        var live = GameMain.GetInstance().RPCList.Where(o => o).ToList();
+        Assert.Equal(new[] { "51", "52" }, live.Select(o => o.name));
+        Assert.Equal(new Vector3(-2, 0, 4), live[0].transform.position);
+        Assert.Equal(90, live[0].transform.eulerAngles.y, 1);
+        Assert.Equal("40", MaterialControl._aroundModelObj.name);
+        Assert.Equal("60", GameMain.GetInstance().OutdoorSkyboxId);
+        Assert.Equal(0.5f, SkyColor.r, 3);
+        Assert.Throws<ArgumentException>(() => Obj("50"));
+
+        Run($"tap {Diy}0/_btnDeleteObj");
+        Assert.Contains("_deleteMyOutdoorDIYTipsObj", Run("show MaterialControl"));
+        Run("tap _btnDeleteMyOutdoorDIYComfirmObj", "wait");
+        Assert.Equal(new[] { "庭院布置", "前院" }, Table("outdoordiy").Select(r => (string)r["title"]));
+        Assert.DoesNotContain("后院", Run("show _myOutdoorDIYPanelGridObj"));
+        NoErrors();
+    }
+}
