@@ -47,6 +47,23 @@ namespace ShowroomPlayer
             Release(host);
         }
 
+        /// <summary>Two fingers side by side from the centre by (dx, dy) pixels (a two-finger swipe: the pan).</summary>
+        public static void Swipe2(Host host, float dx, float dy)
+        {
+            var p = Centre; var step = new Vector2(dx, dy) / Steps; var gap = new Vector2(100, 0);
+            EasyTouch.Raise("TouchStart2Fingers", G(p, 2));
+            EasyTouch.Raise("SwipeStart2Fingers", G(p, 2));
+            Touches(host, T(0, p - gap, Vector2.zero, TouchPhase.Began), T(1, p + gap, Vector2.zero, TouchPhase.Began));
+            for (int i = 1; i <= Steps; i++)
+            {
+                p += step;
+                EasyTouch.Raise("Swipe2Fingers", new Gesture { position = p, swipeVector = step * i, touchCount = 2 });
+                Touches(host, T(0, p - gap, step, TouchPhase.Moved), T(1, p + gap, step, TouchPhase.Moved));
+            }
+            Touches(host, T(0, p - gap, Vector2.zero, TouchPhase.Ended), T(1, p + gap, Vector2.zero, TouchPhase.Ended));
+            Release(host);
+        }
+
         /// <summary>Two fingers moving apart (d &gt; 0) or together by d pixels.</summary>
         public static void Pinch(Host host, float d)
         {

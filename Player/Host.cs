@@ -46,7 +46,7 @@ namespace ShowroomPlayer
                 case "type": { var i = rest.IndexOf(' '); Type(Find(i < 0 ? rest : rest[..i]), i < 0 ? "" : rest[(i + 1)..]); Frames(0.1f); return ""; }
                 case "point": Physics.PointedObject = rest == "" ? null : Find(rest); return "";
                 case "drag": { var a = rest.Split(' '); Gestures.Drag(this, Find(a[0]), F(a[1]), F(a[2])); return ""; }
-                case "swipe": { var a = rest.Split(' '); Gestures.Swipe(this, F(a[0]), F(a[1])); return ""; }
+                case "swipe": { var a = rest.Split(' '); if (a.Length > 2 && a[2] == "2") Gestures.Swipe2(this, F(a[0]), F(a[1])); else Gestures.Swipe(this, F(a[0]), F(a[1])); return ""; }   // "swipe DX DY 2": two fingers
                 case "pinch": Gestures.Pinch(this, F(rest)); return "";
                 case "hold": { var a = rest.Split(' '); Gestures.Hold(this, Find(a[0]), a.Length > 1 ? F(a[1]) : 1f); return ""; }
                 case "key": Input.KeysDown.Add(Enum.Parse<KeyCode>(rest)); Frames(0); Input.KeysDown.Clear(); return "";
@@ -201,6 +201,7 @@ namespace ShowroomPlayer
                 case UITexture tx when tx.mainTexture != null: sb.Append(" [image ").Append(tx.mainTexture.width).Append('x').Append(tx.mainTexture.height).Append(']'); break;
                 case UnityEngine.UI.RawImage ri when ri.texture != null: sb.Append(" [image ").Append(ri.texture.width).Append('x').Append(ri.texture.height).Append(']'); break;
                 case UnityEngine.UI.Image im when im.sprite != null: sb.Append(" [image ").Append(im.sprite.name).Append(']'); break;
+                case Renderer r: sb.Append(" [materials ").Append(string.Join(", ", r.sharedMaterials.Select(m => m ? m.name : "None"))).Append(']'); break;   // as set, without making instances
             }
         }
     }

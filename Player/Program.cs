@@ -9,14 +9,17 @@ namespace ShowroomPlayer
     {
         public static int Main(string[] args)
         {
+            var screen = Console.Out;   // what the Player shows; the app's own log (Debug and Console) goes to the log
             UnityEngine.Debug.Out = Environment.GetEnvironmentVariable("PLAYER_LOG") == "1" ? Console.Error : TextWriter.Null;
+            Console.SetOut(UnityEngine.Debug.Out);
             var host = new Host();
             host.Load(args.Length > 0 ? args[0] : "Menu");
             string line;
             while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
             {
-                try { Console.Write(host.Run(line)); }
-                catch (Exception e) { Console.WriteLine("error: " + e.Message); }
+                try { screen.Write(host.Run(line)); }
+                catch (Exception e) { screen.WriteLine("error: " + e.Message); }
+                screen.Flush();
             }
             return 0;
         }

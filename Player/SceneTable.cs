@@ -157,7 +157,9 @@ namespace ShowroomPlayer
             // tabs that open only while their panel is hidden (activeSelf checks); outdoor and overlay panels are one object each
             Share(ui, "_systemMaterialPanelObj", false, mc);
             Share(ui, "_myMaterialPanelObj", false, mc);
-            Set("_pingFaPanelObj", Share(ui, "_pingFaMaterialPanelObj", false, mc), ui.GetComponent<PingFaControl>());
+            var pingFa = Share(ui, "_pingFaMaterialPanelObj", false, mc);
+            Set("_pingFaPanelObj", pingFa, ui.GetComponent<PingFaControl>());
+            foreach (var f in new[] { "_materialSeriesObj", "_pingFaPanelGridObj" }) Share(pingFa, f, true, ui.GetComponent<PingFaControl>());   // the overlay panel's own series bar and list
             Share(ui, "_outdoorPanelObj", false, mc, ui.GetComponent<OutdoorControl>());
             OutdoorPanel(ui.GetComponent<OutdoorControl>(), cam.GetComponent<RPCControl>());
             // bars hidden by the whole-screen toggle (each gets its TweenPosition on demand); nothing kept across loads
@@ -171,6 +173,10 @@ namespace ShowroomPlayer
             var capture = poster.GetComponent<ScreenshotCapture360>();
             capture._panoramicTipPanelObj = tip;
             capture._playerCamera = cam.GetComponent<Camera>();
+            // the result tip shows the progress text, then the code image
+            capture._panoramicTipTextObj = Placeholders.Child(tip, "_panoramicTipTextObj").GetComponent<UnityEngine.UI.Text>();
+            capture._panoramicCodeObj = Placeholders.Child(tip, "_panoramicCodeObj").GetComponent<UnityEngine.UI.Image>();
+            PosterPanel(poster.GetComponent<PosterControl>());
             var code = Root("VrCode", typeof(VrCode));   // the code panel; VrCode loads its picture when shown
             code.SetActive(false);
             ui.GetComponent<VrGridControl>()._vrCodePanelObj = code;
@@ -180,11 +186,43 @@ namespace ShowroomPlayer
             var toast = Root("SaveScreenshotSuccessTips", typeof(SaveScreenshotSuccessTips));
             toast.SetActive(false);
             Set("_saveScreenshotSuccessTipsObj", toast, poster.GetComponent<PosterControl>(), shot.GetComponent<ScreenShootControl>());
-            Root("ScreenShotRect", typeof(ScreenShotRect));
+            // the long panel: full screen, its scroll content 2500 high (captured a screen at a time)
+            var longPanel = Root("ScreenShotRect", typeof(ScreenShotRect));
+            ((RectTransform)longPanel.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
+            Placeholders.Child(longPanel, "Scroll").GetComponent<InfiniteVerticalScroll>().content.sizeDelta = new Vector2(Screen.width, 2500);
             Root("BtnSliderMaterialScaleInfo", typeof(BtnSliderMaterialScaleInfo));
             Root("NguiSafeAreaBg", typeof(NguiSafeAreaBg));
             Root("NguiSafeAreaPatch", typeof(NguiSafeAreaPatch));
             Root("SafeAreaPanel", typeof(SafeAreaPanel));
+        }
+
+        /// <summary>The poster: a hidden full-screen panel whose scroll content (_contentObj, 2500 high) keeps the main
+        /// picture and the title as children 0 and 1 (BtnCloseOnClicked keeps those); a material row prefab holds a left
+        /// and a right card, hidden until filled; the footer prefab carries its script.</summary>
+        static void PosterPanel(PosterControl pc)
+        {
+            var panel = Share(pc.gameObject, "_posterUIObj", false, pc);
+            ((RectTransform)panel.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
+            var scroll = Placeholders.Child(panel, "Scroll").GetComponent<InfiniteVerticalScroll>();
+            scroll.content = (RectTransform)Share(scroll.gameObject, "_contentObj", true, pc).transform;
+            scroll.content.sizeDelta = new Vector2(Screen.width, 2500);
+            pc._mainTexPanelObj = Placeholders.Child(pc._contentObj, "_mainTexPanelObj").GetComponent<UnityEngine.UI.Image>();
+            pc._mainTexObj = Placeholders.Child(pc._mainTexPanelObj.gameObject, "_mainTexObj").GetComponent<UnityEngine.UI.Image>();
+            var title = Placeholders.Child(pc._contentObj, "Title");
+            pc._inputTitleObj = Placeholders.Child(title, "_inputTitleObj").GetComponent<UnityEngine.UI.InputField>();
+            pc._lblDateObj = Placeholders.Child(title, "_lblDateObj").GetComponent<UnityEngine.UI.Text>();
+            var row = (GameObject)Resources.Load("PosterMaterialGrid");
+            if (row.GetComponents<PosterMaterial>().Length == 0)
+            {
+                row.isPlaceholder = false;   // added bare: its two cards are its children, not itself
+                var pm = row.AddComponent<PosterMaterial>();
+                row.isPlaceholder = true;
+                pm._posterMaterialGridLeft = Placeholders.Child(row, "Left").GetComponent<PosterMaterialGrid>();
+                pm._posterMaterialGridRight = Placeholders.Child(row, "Right").GetComponent<PosterMaterialGrid>();
+                pm._posterMaterialGridLeft.gameObject.SetActive(false);
+                pm._posterMaterialGridRight.gameObject.SetActive(false);
+            }
+            ((GameObject)Resources.Load("PosterBottom")).GetComponent<PosterBottom>();
         }
 
         static void PersonHomeScene()
@@ -205,7 +243,7 @@ namespace ShowroomPlayer
         static readonly HashSet<string> Popups = new HashSet<string> { "_oftimePanelObj", "_logoutPanelObj", "_deleteAccountPanelObj", "_quitAcountPanelObj", "_userAgreementObj", "_userPrivateObj", "_uiHelpObj", "_uiAboutObj", "_uiContactObj",
             "_settingPanelObj", "_updatePwdObj", "_cleanDataPanelObj",
             "_downloading", "_stateObj",   // progress and state marks of the list cells, shown by the code while it works
-            "_menuClassPanelObj", "_addNewProjectPanelObj", "_projectClassChooseObj", "_styleListPanelObj", "_orderListPanelObj", "_floorListPanelObj", "_searchMyProjectUIObj" };   // menu editors, pickers and filter lists that their buttons open
+            "_screenshotCapture360ProjectPanelObj", "_vrListPanelObj", "_menuClassPanelObj", "_addNewProjectPanelObj", "_projectClassChooseObj", "_styleListPanelObj", "_orderListPanelObj", "_floorListPanelObj", "_searchMyProjectUIObj" };   // menu editors, pickers and filter lists that their buttons open
 
         /// <summary>After the references are filled, before Awake: the tips and pop-ups that the load made
         /// (GameObject fields named *Tip*, *unInternet* or listed above) start hidden, as the code shows them.</summary>
@@ -242,8 +280,8 @@ namespace ShowroomPlayer
         }
 
         /// <summary>The viewer's own controls as the scene wires them: the bars that the whole-screen toggle slides out (150 px),
-        /// that toggle, the light and texture-scale sliders (light starts at 1), and the system swatch cell's long-press child
-        /// with the one drag image that it lifts.</summary>
+        /// that toggle, the light and texture-scale sliders (light starts at 1), the strips' toggle groups, and the system
+        /// swatch cell's long-press child with the one drag image that it lifts.</summary>
         static void ViewerParts(GameObject ui, MaterialControl mc, Camera cam)
         {
             foreach (var bar in mc._wholeScreenHideUI)
@@ -260,6 +298,9 @@ namespace ShowroomPlayer
                 s.value = name == "BtnSliderLight" ? 1 : 0;
                 s.onValueChanged.AddListener(_ => handler(s));
             }
+            // the strips' toggle groups are the scene's own: they start with the scene, before any cell exists, so none switches a cell on
+            foreach (var f in new[] { "_meshesCategoryObj", "_meshesCategoryPingFaObj", "_meshesCategoryMyMaterialObj", "_materialCategoryObj", "_materialSeriesObj", "_myMaterialSeriesObj" })
+                Placeholders.Child(Placeholders.Child(Share(ui, f, true, mc), "Viewport"), "Content").AddComponent<UnityEngine.UI.ToggleGroup>();
             var drag = Root("DragDropItem", typeof(DragDropItem));
             drag.GetComponent<DragDropItem>()._cameraObj = cam;
             drag.SetActive(false);

@@ -19,8 +19,8 @@ public class CompanyInfoImg : MonoBehaviour
             print("未链接网络，提示链接网络");
             if (ISImgAssetExists(_localFileUrl + _imgFileName))
             {
-                // The existence check joins the folder and name directly, while the load URL puts
-                // a slash between them, so _localFileUrl is expected to end without a separator.
+                // The existence check joins the folder and name directly, so _localFileUrl ends
+                // with a separator; the load URL's extra slash is harmless.
                 StartCoroutine(DownloadImgAssetFromDevice(string.Format("file://{0}/{1}", _localFileUrl, _imgFileName)));
             }
         }

@@ -91,6 +91,7 @@ public class DragDropItem : MonoBehaviour,IPointerDownHandler, IDragHandler, IPo
             if (_sellectedMeshRenderObj&&!string.IsNullOrEmpty(_materialid))
             {
                 StartCoroutine(ChangeFurnitureSpecilication(_materialid,_sellectedMeshRenderObj.gameObject));
+                _sellectedMeshRenderObj = null;
             }
             _scrollRect.gameObject.GetComponent<ScrollRect>().enabled = true;
         }

@@ -120,8 +120,8 @@ public class FurnitureResourceInfoMeshRender : MonoBehaviour
         Vector2 _mainTexureOffsetTemp = this.gameObject.GetComponent<MeshRenderer>().materials[0].GetTextureOffset("_MainTex");
         _mainTextureOffset = new Vector2(_mainTexureOffsetTemp.x + _mainTexureOffsetSpeed, _mainTexureOffsetTemp.y);
         this.gameObject.GetComponent<MeshRenderer>().materials[0].SetTextureOffset("_MainTex", _mainTextureOffset);
-        // Slot 3 copies the new offset straight away; this line assumes the renderer has at least
-        // four materials.
+        // Slot 3, when the renderer has one, copies the new offset straight away.
+        if (this.gameObject.GetComponent<MeshRenderer>().materials.Length > 3)
         this.gameObject.GetComponent<MeshRenderer>().materials[3].SetTextureOffset("_MainTex", this.gameObject.GetComponent<MeshRenderer>().materials[0].GetTextureOffset("_MainTex"));
     }
 
@@ -130,16 +130,16 @@ public class FurnitureResourceInfoMeshRender : MonoBehaviour
         Vector2 _mainTexureOffsetTemp = this.gameObject.GetComponent<MeshRenderer>().materials[0].GetTextureOffset("_MainTex");
         _mainTextureOffset = new Vector2(_mainTexureOffsetTemp.x, _mainTexureOffsetTemp.y - _mainTexureOffsetSpeed);
         this.gameObject.GetComponent<MeshRenderer>().materials[0].SetTextureOffset("_MainTex", _mainTextureOffset);
+        if (this.gameObject.GetComponent<MeshRenderer>().materials.Length > 3)
         this.gameObject.GetComponent<MeshRenderer>().materials[3].SetTextureOffset("_MainTex", this.gameObject.GetComponent<MeshRenderer>().materials[0].GetTextureOffset("_MainTex"));
     }
 
     /// <summary>
-    /// Works on the live, already-scaled tiling, so the stored base then includes the current scale
-    /// factor.
+    /// Steps the stored base tiling; FixedUpdate applies the material and model scale to it.
     /// </summary>
     public void MainTextureTilingChange(float _mainTextureTilingSpeed)
     {
-        Vector2 _mainTextureTilingTemp = this.gameObject.GetComponent<MeshRenderer>().materials[0].GetTextureScale("_MainTex");
+        Vector2 _mainTextureTilingTemp = _mainTextureTiling;
 		if ((_mainTextureTilingTemp.x + _mainTextureTilingSpeed) > 0 && (_mainTextureTilingTemp.y + _mainTextureTilingSpeed) > 0)
 		{
 			var _scale= _mainTextureTilingTemp.y/_mainTextureTilingTemp.x;

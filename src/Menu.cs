@@ -298,6 +298,7 @@ public class Menu : MonoBehaviour
         else
         {
             if (_offlineNewProjectCount + _offlineUpdateProjectCount != _offlineNewPorjectUploadCount + _offlineUpdatePorjectUploadCount) return;   // offline projects are still being uploaded
+            _offlineNewProjectCount = _offlineNewPorjectUploadCount = _offlineUpdateProjectCount = _offlineUpdatePorjectUploadCount = 0;
             print(PlayerPrefs.GetString(string.Format("MyProjectes_{0}", PlayerPrefs.GetString("UserId"))));
             print(_offlineNewProjectCount + "," + _offlineUpdateProjectCount);
             if (!string.IsNullOrEmpty(PlayerPrefs.GetString(string.Format("MyProjectes_{0}", PlayerPrefs.GetString("UserId")))))//有网络

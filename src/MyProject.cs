@@ -194,6 +194,7 @@ public class MyProject : MonoBehaviour
         {
             print("未链接网络，提示链接网络");
             _unInternetTipObj.SetActive(true);
+            _savingTipObj.SetActive(false);
             return;
 
         }
@@ -532,6 +533,7 @@ public class MyProject : MonoBehaviour
             }
 
         }
+        _savingTipObj.SetActive(false);
 
     }
 
@@ -601,6 +603,7 @@ public class MyProject : MonoBehaviour
             }
 
         }
+        _savingTipObj.SetActive(false);
 
 
 
@@ -649,8 +652,6 @@ public class MyProject : MonoBehaviour
         {
             fs.Write(info, 0, info.Length);
         }
-        // The saving tip is cleared only here, at the end of a successful save. On a network error
-        // or a failure reply the tip stays visible.
         _savingTipObj.SetActive(false);
         // After saving, the app moves on to the user's scheme list through MaterialControl.
         gameObject.GetComponent<MaterialControl>().BtnMyEffectOnClicked();

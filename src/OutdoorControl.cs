@@ -1012,6 +1012,7 @@ public class OutdoorControl : MonoBehaviour
             print("未链接网络，提示链接网络");
 
             _unInternetTipObj.SetActive(true);
+            _savingTipObj.SetActive(false);
             return;
         }
 

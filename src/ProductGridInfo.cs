@@ -124,7 +124,8 @@ public class ProductGridInfo : MonoBehaviour
                 {
                     if (www.isDone)
                     {
-                        // The texture is destroyed right after it is assigned.
+                        // Each read of www.texture makes a new texture, so this destroys a copy,
+                        // not the one shown.
                         _imgObj.mainTexture = www.texture;
                         DestroyImmediate(www.texture);
                         www.Dispose();

@@ -108,8 +108,8 @@ public class SampleImg : MonoBehaviour
                     gameObject.GetComponent<RectTransform>().sizeDelta = new Vector2(1080, www.texture.height * 1080  / www.texture.width);
 
 
-                    // The texture was just assigned to the RawImage; destroying it here also
-                    // clears what that image shows.
+                    // Each read of www.texture makes a new texture, so this destroys a copy, not
+                    // the one the RawImage shows.
                     DestroyImmediate(www.texture);
                     www.Dispose();
                     Resources.UnloadUnusedAssets();

@@ -366,7 +366,7 @@ public class ScreenshotCapture360 : MonoBehaviour {
         // Positional arguments 1 to 8 fill the query in this order: user, plan, panoramic type,
         // material ids, title, user material ids, material groups, user material groups.
         string url = string.Format("{0}/app/fangan/add_fangan_new_panoramic.php?userid={1}&planId={2}&panoramic_type={3}&material_id={4}&title={5}&my_material_id={6}&material_class={7}&my_material_class={8}",
-            UserActivation.GetInstance().ServiceRootURL, PlayerPrefs.GetString("UserId"), GameMain.GetInstance().EffectId, GameMain._panoramicType, material_id, _inputPanoramicNameObj.text, my_material_id, material_class, my_material_class);
+            UserActivation.GetInstance().ServiceRootURL, PlayerPrefs.GetString("UserId"), GameMain.GetInstance().EffectId, GameMain._panoramicType, material_id, UnityWebRequest.EscapeURL(_inputPanoramicNameObj.text), my_material_id, material_class, my_material_class);
         print(url);
         // 建立表单
         WWWForm form = new WWWForm();
@@ -407,6 +407,7 @@ public class ScreenshotCapture360 : MonoBehaviour {
             {
                 Debug.Log("生成全景图失败");
                 Debug.Log(analysis["msg"].ToString().Trim());
+                _panoramicTipTextObj.text = "生成全景图失败，请重试！";
             }
             else if (body == "1")
             {

@@ -127,7 +127,8 @@ public class TouchControl : MonoBehaviour
 
     private void LateUpdate()
     {
-        if (_rpcControlObj._pickedRPCObj)
+        // The top and front editor views keep the pose BtnFurnitureEditorOnClicked gave them.
+        if (_rpcControlObj._pickedRPCObj || _furnitureEditorState != FurnitureEditorState.FullView)
         {
             return;
         }

@@ -118,8 +118,8 @@ public class UserLogo : MonoBehaviour
                     gameObject.GetComponent<UITexture>().width = Convert.ToInt32(gameObject.GetComponent<UITexture>().height * aspectRatio);
 
                     gameObject.GetComponent<UITexture>().mainTexture = www.texture;
-                    // The texture is destroyed right after it is assigned, so mainTexture then
-                    // refers to a destroyed texture.
+                    // Each read of www.texture makes a new copy, so this destroys a copy, not the
+                    // texture shown.
                     UnityEngine.Object.DestroyImmediate(www.texture);
                     www.Dispose();
 

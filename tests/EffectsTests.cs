@@ -1,86 +1,189 @@
-// V5-V7: my effects, my materials and overlay materials in the house viewer (Main scene).
+// V5-V7: my effects, my materials and overlay (PingFa) materials in the house viewer (Main scene).
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
-using Xunit.Abstractions;
 
 public class EffectsTests : JobTest
 {
-    readonly ITestOutputHelper _out;
-    public EffectsTests(ITestOutputHelper o) { _out = o; }
-    const string Grid = "Menu/_menuMainProjectGridObj/HouseModelGrid(Clone)";
+    const string House = "Menu/_menuMainProjectGridObj/HouseModelGrid(Clone)";
+    const string Effects = "_myEffectPanelGridObj/Viewport/Content/";
+    const string Mats = "_myMaterialPanelGridObj/Viewport/Content/";
+    const string Overlays = "_pingFaPanelGridObj/Viewport/Content/";
 
+    /// <summary>Signed in, the first house of the Menu clicked twice: downloads, then opens Main.</summary>
     void OpenMain()
     {
         SignedIn();
         Host.Load("Menu");
-        for (int i = 0; i < 2; i++) Run($"call {Grid}:HouseModelGrid.BtnDownloadModelFromServe {Grid}", "wait");
+        for (int i = 0; i < 2; i++) Run($"call {House}:HouseModelGrid.BtnDownloadModelFromServe {House}", "wait");
     }
 
-    static string Slots(GameObject g) => string.Join(", ", g.GetComponent<MeshRenderer>().materials.Select(m => m.name + " " + m.color + " tex=" + (m.mainTexture ? m.mainTexture.width + "x" + m.mainTexture.height : "-") + " " + m.mainTextureScale+ " "+ m.mainTextureOffset))
-        + " idx=" + g.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMaterialIndex + " my=" + g.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMyMaterialIndex + " pf=" + g.GetComponent<FurnitureResourceInfoMeshRender>().SellectedPingFaIndex + " pu=" + g.GetComponent<FurnitureResourceInfoMeshRender>().PuFaId;
+    string[] Titles(string content) => Host.Find(content.TrimEnd('/')).transform.Cast<Transform>().Where(t => t.gameObject.activeInHierarchy)
+        .Select(t => t.Find("_titleObj").GetComponent<Text>().text).ToArray();
+    JsonArray Rows(string table) => JsonNode.Parse(File.ReadAllText(Path.Combine(Dir, "server", "data.json")))[table].AsArray();
+    static Material[] Slots(GameObject g) => g.GetComponent<MeshRenderer>().materials;
+    static FurnitureResourceInfoMeshRender Surface(GameObject g) => g.GetComponent<FurnitureResourceInfoMeshRender>();
+    string Mine(string path) => Path.Combine(Application.persistentDataPath, path);
 
     [Fact]
-    public void Explore7()
+    public void MyEffects_ApplySaveAsSaveAndDelete()   // V5
     {
         OpenMain();
-        const string cell = "_pingFaPanelGridObj/Viewport/Content/";
+        Run("call MaterialControl.BtnMyEffectOnClicked", "wait");
+        Assert.Equal(new[] { "暖色效果" }, Titles(Effects));   // the open house's effects only
+
+        Run($"call {Effects}0:EffectGrid.BtnSellectMyEffect", "wait");
         var wall = Host.Find("101/Wall_A");
-        _out.WriteLine(Run("call MaterialControl.BtnSellectPingFaCategoryOnClicked", "wait", "show _pingFaMaterialPanelObj", "show _pingFaMaterialPanelObj_panel", "show _materialSeriesObj", $"show _pingFaPanelGridObj"));
-        _out.WriteLine(Run("tap MaterialControl/_materialSeriesObj/Viewport/Content/2", "wait", "show _pingFaPanelGridObj"));
-        _out.WriteLine(Run("tap MaterialControl/_materialSeriesObj/Viewport/Content/0", "wait", "show _pingFaPanelGridObj"));
-        _out.WriteLine(Run($"call {cell}1:PingFaMaterial.BtnChangePingFaMaterialOnClicked", "wait", $"show {cell}1", $"call {cell}1:PingFaMaterial.BtnChangePingFaMaterialOnClicked", "wait"));
-        _out.WriteLine(Slots(wall));
-        _out.WriteLine(Run($"call {cell}0:PingFaMaterial.BtnChangePingFaMaterialOnClicked", "wait"));
-        _out.WriteLine(Slots(wall));
-        _out.WriteLine(Run($"call {cell}1:PingFaMaterial.BtnChangePingFaMaterialOnClicked", "wait"));
-        _out.WriteLine(Run("call PingFaControl.BtnChangeMainTextureTilingMin", "call PingFaControl.BtnChangeMainTextureOffsetLeft", "call PingFaControl.BtnChangeMainTextureOffsetUp", "wait 0.5"));
-        _out.WriteLine(Slots(wall) + " " + wall.GetComponent<FurnitureResourceInfoMeshRender>()._pingFaMainTextureTiling);
-        _out.WriteLine(Run($"tap {cell}2/_btnFavorObj", "wait"));
-        _out.WriteLine(File.ReadAllText(Path.Combine(Dir, "server", "data.json")).Split("\"favorites\"")[1][..700]);
-        foreach (var e in Host.Errors) _out.WriteLine(e.ToString());
+        Assert.Equal("暖色效果", Host.Component<MaterialControl>()._lblTitleObj.text);
+        Assert.Equal(("301", "401"), (Surface(wall).SellectedMaterialIndex, Surface(wall).SellectedPingFaIndex));
+        Assert.Equal(0.95f, Slots(wall)[0].color.r, 3);                    // mat_a on slot 0, overlay_a on slot 1
+        Assert.Equal(0.6f, Slots(wall)[1].color.a, 3);
+        Assert.Equal(4, Slots(Host.Find("101/Floor")).Length);            // 311 brings its slot-3 part
+        Assert.True(Host.Find("41").activeInHierarchy);                   // outdoor model, placed object and skybox of the XML
+        Assert.Equal("50", GameMain.GetInstance().RPCList.Single().name);
+        Assert.Equal(("41", "61", "601"), (GameMain.GetInstance().OutDoorModelId, GameMain.GetInstance().OutdoorSkyboxId, GameMain.GetInstance().EffectId));
+
+        Run("call MaterialControl.BtnSellectPingFaCategoryOnClicked", "wait", "call PingFaControl.BtnChangeMainTextureTilingMin");   // an overlay tiling step to save
+        var stepped = GameMain.GetInstance().SellectedChangeMesh.name;
+        var project = Host.Component<MyProject>();
+        Run("call MyProject.BtnSaveProjectOnClicked");
+        Assert.EndsWith("-米白墙纸-橡木地板", project._inputMyEffectNameObj.text);
+        Assert.Equal("修　　改", project._btnSaveOrUpdateObj.GetComponent<Text>().text);
+        Run("type _inputMyEffectNameObj 新效果", "call MyProject.BtnSaveAnotherProjectComfirmOnClicked", "wait");
+        var id = GameMain.GetInstance().EffectId;
+        var row = Rows("effects").Single(r => (string)r["itemid"] == id);
+        Assert.Equal(("新效果", "101"), ((string)row["title"], (string)row["houseid"]));
+        var xml = System.Xml.Linq.XDocument.Load(Mine($"MyProject/1/{id}.xml"));
+        Assert.Equal(new[] { "301", "", "311" }, xml.Descendants("sellectedMaterialIndex").Select(e => e.Value));
+        Assert.Equal(new[] { "41", "50", "61" }, new[] { "outDoorModel", "RPC", "Skybox" }.Select(n => xml.Descendants(n).Single().Element("id").Value));
+        var index = GameMain.GetInstance().Model.GetComponent<FurnitureResourceInfo>()._furnitureMeshRenderer.FindIndex(r => r.name == stepped).ToString();
+        Assert.Equal(1.1f, float.Parse(xml.Descendants("meshRender").Single(m => m.Element("name").Value == index).Element("pingFaTextureTiling").Element("x").Value), 3);
+        var thumb = new Texture2D(2, 2);
+        Assert.True(thumb.LoadImage(File.ReadAllBytes(Mine($"MyProject/1/{id}.png"))));
+        Assert.Equal((400, 400), (thumb.width, thumb.height));
+        Assert.Equal(new[] { "新效果", "暖色效果" }, Titles(Effects));
+        Run($"call {Effects}0:EffectGrid.BtnSellectMyEffect", "wait");   // the saved effect applied again: the step is restored
+        Assert.Equal(1.1f, Slots(Host.Find("101/" + stepped))[1].mainTextureScale.x, 3);
+        Assert.Equal("301", Surface(Host.Find("101/Wall_A")).SellectedMaterialIndex);
+
+        Run("call MyProject.BtnSaveProjectOnClicked", "type _inputMyEffectNameObj 改名效果", "call MyProject.BtnSaveProjectComfirmOnClicked", "wait");
+        Assert.Equal("改名效果", (string)Rows("effects").Single(r => (string)r["itemid"] == id)["title"]);   // the open effect edited
+        Assert.Equal(new[] { "改名效果", "暖色效果" }, Titles(Effects));
+
+        Run($"tap {Effects}0/_btnDeleteObj");
+        Assert.True(Host.Component<MaterialControl>()._deleteMyEffectTipsObj.activeSelf);
+        Run("tap _btnDeleteMyEffectComfirmObj", "wait");
+        Assert.DoesNotContain(Rows("effects"), r => (string)r["itemid"] == id);
+        Assert.Equal(new[] { "暖色效果" }, Titles(Effects));
+        Assert.Equal("", GameMain.GetInstance().EffectId);
     }
 
     [Fact]
-    public void Explore6()
+    public void MyMaterials_FilterAddUseSaveApplyAndDelete()   // V6
     {
-        var pick = Path.Combine(Dir, "pick");
-        Directory.CreateDirectory(pick);
-        var t = new Texture2D(64, 32);
-        File.WriteAllBytes(Path.Combine(pick, "a.png"), t.EncodeToPNG());
-        Environment.SetEnvironmentVariable("NATIVE_GALLERY_PICK", pick);
-        OpenMain();
-        const string tile = "_myMaterialPanelGridObj/Viewport/Content/";
-        _out.WriteLine(Run("call MaterialControl.BtnMyMaterialOnClicked", "wait", "show _myMaterialPanelObj", "show _myMaterialSeriesObj", "show _myMaterialPanelGridObj"));
-        _out.WriteLine(Run("tap _myMaterialSeriesObj/Viewport/Content/1", "wait", "show _myMaterialPanelGridObj"));
-        _out.WriteLine(Run("tap _myMaterialSeriesObj/Viewport/Content/0", "wait", "show _myMaterialPanelGridObj"));
-        _out.WriteLine(Run($"tap {tile}0", "show _addMyMaterialPanelObj", "call FileBrowser.OpenSingleFile", "show _chooseMyMaterialPanelObj", "call FileBrowser.BtnChooseMyMaterialOnClicked"));
-        var wall = Host.Find("101/Wall_A");
-        _out.WriteLine(Slots(wall));
-        _out.WriteLine(Run("call FileBrowser.BtnNativeCameraOnClicked", "type _inputMyMaterialNameObj 新素材", "call FileBrowser.BtnSaveAndChooseMyMaterialOnClicked", "wait", "show _myMaterialPanelGridObj"));
-        _out.WriteLine(Slots(wall));
-        _out.WriteLine(Run("tap _meshesCategoryMyMaterialObj/Viewport/Content/1", $"tap {tile}4", "wait"));
-        _out.WriteLine(Slots(Host.Find("101/Floor")));
-        _out.WriteLine(Run($"call MaterialControl.BtnDeleteMyMaterialOnClicked {tile}1", "tap _btnDeleteMyMaterialComfirmObj", "wait", "show _myMaterialPanelGridObj"));
-        _out.WriteLine(string.Join(",", Directory.GetFiles(Application.persistentDataPath, "*", SearchOption.AllDirectories).Select(f => f[Application.persistentDataPath.Length..])));
-        foreach (var e in Host.Errors) _out.WriteLine(e.ToString());
+        string Picture(string folder, int w, int h)
+        {
+            var dir = Path.Combine(Dir, folder);
+            Directory.CreateDirectory(dir);
+            File.WriteAllBytes(Path.Combine(dir, "pick.png"), new Texture2D(w, h).EncodeToPNG());
+            return dir;
+        }
+        Environment.SetEnvironmentVariable("NATIVE_GALLERY_PICK", Picture("gallery", 64, 32));
+        Environment.SetEnvironmentVariable("NATIVE_CAMERA_PICK", Picture("camera", 48, 48));
+        try
+        {
+            OpenMain();
+            Run("call MaterialControl.BtnMyMaterialOnClicked", "wait");
+            Assert.Equal(new[] { "", "我的布艺", "我的石材", "我的木纹" }, Titles(Mats));   // the "add" tile first
+            Run("tap _myMaterialSeriesObj/Viewport/Content/1", "wait");
+            Assert.Equal(new[] { "", "我的木纹" }, Titles(Mats));
+            Run("tap _myMaterialSeriesObj/Viewport/Content/0", "wait");
+
+            var wall = Host.Find("101/Wall_A");
+            Run($"tap {Mats}0", "call FileBrowser.OpenSingleFile", "call FileBrowser.BtnChooseMyMaterialOnClicked");   // gallery, used without saving
+            Assert.Equal(64, Slots(wall)[0].mainTexture.width);
+
+            Run($"tap {Mats}0", "call FileBrowser.BtnNativeCameraOnClicked", "type _inputMyMaterialNameObj 新素材", "call FileBrowser.BtnSaveAndChooseMyMaterialOnClicked", "wait");
+            var id = (string)Rows("mymaterials").Single(r => (string)r["title"] == "新素材")["itemid"];
+            Assert.Equal(48, Slots(wall)[0].mainTexture.width);
+            Assert.Equal(id, Surface(wall).SellectedMyMaterialIndex);     // recorded on the surface for saved effects
+            Assert.True(File.Exists(Mine($"MyMaterialFile/1/{id}.png")) && File.Exists(Mine($"MyMaterialImg/1/{id}.png")));
+            Assert.Equal(new[] { "", "新素材", "我的布艺", "我的石材", "我的木纹" }, Titles(Mats));
+
+            Run("tap _meshesCategoryMyMaterialObj/Viewport/Content/1", $"tap {Mats}4", "wait");   // the floor gets 我的木纹, downloaded
+            Assert.Equal("501", Surface(Host.Find("101/Floor")).SellectedMyMaterialIndex);
+            Assert.True(File.Exists(Mine("MyMaterialFile/1/501.png")));
+
+            Run($"tap {Mats}1/_btnDeleteObj", "tap _btnDeleteMyMaterialComfirmObj", "wait");
+            Assert.DoesNotContain(Rows("mymaterials"), r => (string)r["itemid"] == id);
+            Assert.Equal(new[] { "", "我的布艺", "我的石材", "我的木纹" }, Titles(Mats));   // the deleted tile is gone
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("NATIVE_GALLERY_PICK", null);
+            Environment.SetEnvironmentVariable("NATIVE_CAMERA_PICK", null);
+        }
     }
 
     [Fact]
-    public void Explore()
+    public void Overlays_SeriesApplyStepsFavouriteVariantsAndTint()   // V7
     {
         OpenMain();
-        const string tile = "_myEffectPanelGridObj/Viewport/Content/";
-        _out.WriteLine(Run("call MaterialControl.BtnMyEffectOnClicked", "wait", $"call {tile}0:EffectGrid.BtnSellectMyEffect", "wait"));
-        _out.WriteLine(Run("call MyProject.BtnSaveProjectOnClicked", "show _saveProjectPanelObj", "type _inputMyEffectNameObj 新效果", "call MyProject.BtnSaveAnotherProjectComfirmOnClicked", "wait", "show _myEffectPanelObj", "show _myEffectPanelGridObj"));
-        _out.WriteLine(File.ReadAllText(Path.Combine(Dir, "server", "data.json")).Split("\"effects\"")[1][..900]);
-        _out.WriteLine(string.Join(",", Directory.GetFiles(Application.persistentDataPath, "*", SearchOption.AllDirectories).Select(f => f[Application.persistentDataPath.Length..])));
-        _out.WriteLine("eff " + GameMain.GetInstance().EffectId);
-        _out.WriteLine(Run("call MyProject.BtnSaveProjectOnClicked", "show _btnSaveOrUpdateObj", "type _inputMyEffectNameObj 改名效果", "call MyProject.BtnSaveProjectComfirmOnClicked", "wait", "show _myEffectPanelGridObj"));
-        _out.WriteLine(Run($"call MaterialControl.BtnDeleteMyEffectOnClicked {tile}0", "show _deleteMyEffectTipsObj", "tap _btnDeleteMyEffectComfirmObj", "wait", "show _myEffectPanelGridObj"));
-        _out.WriteLine(File.ReadAllText(Path.Combine(Dir, "server", "data.json")).Split("\"effects\"")[1][..900]);
-        foreach (var e in Host.Errors) _out.WriteLine(e.ToString());
+        Run("call MaterialControl.BtnSellectPingFaCategoryOnClicked", "wait");
+        var wall = GameMain.GetInstance().SellectedChangeMesh;           // the panel works on the selected (outlined) surface
+        Assert.Equal("outline (Instance)", Slots(wall)[2].name);
+        Assert.Equal(new[] { "全部", "经典品法", "时尚品法" }, Host.Find("_pingFaMaterialPanelObj/_materialSeriesObj/Viewport/Content").transform.Cast<Transform>()
+            .Select(t => t.GetComponentInChildren<Text>().text));
+        Assert.Equal(new[] { "无", "经典品法", "斜纹品法", "人字品法", "鱼骨品法" }, Titles(Overlays));
+        Assert.Equal("btn-furniture-sellect-bg", Host.Find($"{Overlays}0/_btnToggleObj").GetComponent<Image>().sprite.name);   // "无" is no download
+        Run("tap _pingFaMaterialPanelObj/_materialSeriesObj/Viewport/Content/2", "wait");
+        Assert.Equal(new[] { "无", "人字品法", "鱼骨品法" }, Titles(Overlays));
+        Run("tap _pingFaMaterialPanelObj/_materialSeriesObj/Viewport/Content/0", "wait");
+
+        Run($"call {Overlays}1:PingFaMaterial.BtnChangePingFaMaterialOnClicked", "wait", $"call {Overlays}1:PingFaMaterial.BtnChangePingFaMaterialOnClicked", "wait");
+        Assert.Equal("401", Surface(wall).SellectedPingFaIndex);       // downloaded, then on slot 1
+        Assert.Equal((0.6f, 4f), (Slots(wall)[1].color.a, Slots(wall)[1].mainTextureScale.x));
+        Run("call PingFaControl.BtnChangeMainTextureTilingMin", "call PingFaControl.BtnChangeMainTextureOffsetLeft", "call PingFaControl.BtnChangeMainTextureOffsetUp", "wait 0.2");
+        Assert.Equal(4.1f, Slots(wall)[1].mainTextureScale.x, 3);
+        Assert.Equal((0.1f, -0.1f), (Slots(wall)[1].mainTextureOffset.x, Slots(wall)[1].mainTextureOffset.y));
+        Run($"tap {Overlays}2/_btnFavorObj", "wait");
+        Assert.Contains(Rows("favorites"), r => (string)r["kind"] == "material" && (string)r["infoid"] == "402");
+
+        // named variants and tint need a system material with them (302) and its slot-3 part
+        const string sys = "_systemMaterialPanelGridObj/Viewport/Content/1:FurnitureSpecilications.BtnChangeFurnitureSpecilicationOnClicked";
+        Run("call MaterialControl.BtnChangeMaterialOnClicked", "wait", $"call {sys}", "wait", $"call {sys}", "wait", "call MaterialControl.BtnSellectPingFaCategoryOnClicked", "wait");
+        wall = GameMain.GetInstance().SellectedChangeMesh;
+        Assert.Equal("302", Surface(wall).SellectedMaterialIndex);
+        Assert.True(Host.Component<MaterialControl>()._pingFaMaterialPanelObj_panel1.activeSelf);   // four slots: the variant panel
+        Run($"call {Overlays}1:PingFaMaterial.BtnChangePingFaFromMaterialOnClicked gong", "wait");
+        Assert.Equal(("2", 0.6f, 0.7f), (Surface(wall).PuFaId, Slots(wall)[0].color.r, Slots(wall)[3].color.r));
+        Run($"call {Overlays}1:PingFaMaterial.BtnChangePingFaFromMaterialOnClicked 37", "wait");
+        Assert.Equal(("3", 0.4f, 0.5f), (Surface(wall).PuFaId, Slots(wall)[0].color.r, Slots(wall)[3].color.r));
+        new GameObject("Red").AddComponent<Image>().color = Color.red;
+        Run("call PingFaControl.BtnChangePingFaColorOnClicked Red");
+        Assert.Equal(Color.red, Slots(wall)[3].color);
+    }
+
+    [Fact]
+    public void Offline_SaveAndDeleteAreRefusedAndListsComeFromTheCache()
+    {
+        OpenMain();
+        Run("call MaterialControl.BtnMyEffectOnClicked", "wait", "call MaterialControl.BtnMyMaterialOnClicked", "wait", "offline on");
+        var project = Host.Component<MyProject>();
+        Run("call MyProject.BtnSaveProjectOnClicked", "call MyProject.BtnSaveAnotherProjectComfirmOnClicked", "wait");
+        Assert.True(project._unInternetTipObj.activeSelf);
+        Assert.False(project._savingTipObj.activeSelf);                  // no "saving" tip left behind
+        Assert.Equal(2, Rows("effects").Count);
+
+        Run($"tap {Mats}1/_btnDeleteObj", "tap _btnDeleteMyMaterialComfirmObj", "wait 0.5");
+        Assert.True(Host.Find($"{Mats}1/_unInternetObj").activeSelf);
+        Assert.Equal(3, Rows("mymaterials").Count);
+
+        Run("call MaterialControl.BtnMyEffectOnClicked", "wait");
+        Assert.Equal(new[] { "暖色效果" }, Titles(Effects));
     }
 }

@@ -14,9 +14,9 @@ public class MenuPanelsTests : JobTest
 {
     string Pdp(string path) => Path.Combine(Application.persistentDataPath, path);
 
-    /// <summary>The labels (or inputs) of the objects named <paramref name="name"/> that the screen shows under a path.</summary>
-    string Shown(string path, string name = "_lblTitle", string kind = "label") =>
-        string.Join(",", Regex.Matches(Run("show " + path), Regex.Escape(name) + " \\[" + kind + " \"([^\"]*)\"\\]").Select(m => m.Groups[1].Value));
+    /// <summary>The labels of the objects named <paramref name="name"/> that the screen shows under a path.</summary>
+    string Shown(string path, string name = "_lblTitle") =>
+        string.Join(",", Regex.Matches(Run("show " + path), Regex.Escape(name) + " \\[label \"([^\"]*)\"\\]").Select(m => m.Groups[1].Value));
 
     /// <summary>A pager's buttons as shown, the marked one with a star: "1 2*".</summary>
     string Pages(string pager) =>

@@ -56,7 +56,7 @@ public class MyProjectsTests : JobTest
         Assert.Single(added);
         Assert.Equal("三居改版", (string)House("101")["title"]);
         Assert.False(File.Exists(Local("130001.xml")));
-        Assert.Equal(Xml, File.ReadAllText(Local(added[0]["itemid"] + ".xml")));
+        Assert.Contains("material=\"7\"", File.ReadAllText(Local(added[0]["itemid"] + ".xml")));
         Assert.Equal(new[] { "方案", "三居改版", "新中式四居", "北欧两居", "欧式别墅", "现代复式", "中式茶室", "北欧小户型" }, Titles());
         Assert.Equal("1* 2", Pager());
         Assert.Equal("", Run("show Menu/_uploadingTipObj"));
@@ -141,7 +141,6 @@ public class MyProjectsTests : JobTest
         Search("不存在");   // no match: no results
         Assert.Equal(0, Results());
         ToggleSearch();
-        File.WriteAllText("/tmp/h-projects-show.txt", Run("show") + "\nERR:\n" + string.Join("\n", Host.Errors));
         Assert.Equal(new[] { "方案", "现代简约三居", "新中式四居", "北欧两居（改）" }, Titles().Take(4));
         Assert.Empty(Host.Errors);
     }

@@ -5,12 +5,9 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 public class OutdoorTests : JobTest
 {
-    readonly ITestOutputHelper _out;
-    public OutdoorTests(ITestOutputHelper o) { _out = o; }
     const string Grid = "Menu/_menuMainProjectGridObj/HouseModelGrid(Clone)";
     const string Outdoor = "_outdoorPanelGridObj/Viewport/Content/", Rpc = "_rpcPanelGridObj/Viewport/Content/",
         Sky = "_skyboxPanelGridObj/Viewport/Content/", Diy = "_myOutdoorDIYPanelGridObj/Viewport/Content/";
@@ -35,14 +32,6 @@ public class OutdoorTests : JobTest
     /// <summary>No exception from the outdoor code (other panels' faults belong to their own tests).</summary>
     void NoErrors() => Assert.DoesNotContain(Host.Errors, e => new[] { "Outdoor", "RPC", "Skybox" }.Any(e.StackTrace.Contains));
     static Color SkyColor => Camera.main.GetComponent<Skybox>().material.color;
-
-    [Fact]
-    public void Explore()
-    {
-        OpenOutdoorPanel();
-        _out.WriteLine(Run("show MaterialControl", "show Main Camera"));
-        foreach (var e in Host.Errors) _out.WriteLine(e.ToString());
-    }
 
     [Fact]
     public void OutdoorModelsAndSkyboxesAreListedDownloadedAppliedAndFavoured()   // V11
@@ -71,6 +60,8 @@ public class OutdoorTests : JobTest
         cells = Run("show _outdoorPanelGridObj");
         Assert.Contains("现代庭院", cells);
         Assert.DoesNotContain("花园庭院", cells);
+        Run("tap _outdoorPanelObj/_materialSeriesObj/Viewport/Content/0", "wait");
+        Assert.Contains("花园庭院", Run("show _outdoorPanelGridObj"));
 
         Run("tap _outdoorPanelObj/BtnSkybox", "wait");
         Assert.Contains("黄昏", Run("show _skyboxPanelGridObj"));
@@ -170,6 +161,55 @@ public class OutdoorTests : JobTest
         Run("tap _btnDeleteMyOutdoorDIYComfirmObj", "wait");
         Assert.Equal(new[] { "庭院布置", "前院" }, Table("outdoordiy").Select(r => (string)r["title"]));
         Assert.DoesNotContain("后院", Run("show _myOutdoorDIYPanelGridObj"));
+        NoErrors();
+    }
+
+    [Fact]
+    public void OfflineTheListsComeFromTheCacheAndDownloadsAreRefused()   // V11, V12 offline
+    {
+        OpenOutdoorPanel();
+        Run("call OutdoorControl.GetSeries 36", "wait", "tap _outdoorPanelObj/BtnRPC", "wait", "tap _outdoorPanelObj/BtnSkybox", "wait");
+        Run("offline on");
+        Host.Load("Main");
+        Run("call MaterialControl.BtnSellectOutdoorCategoryOnClicked", "wait", "call OutdoorControl.InitSeries 36", "wait");
+        Assert.Contains("湖畔草坪", Run("show _outdoorPanelGridObj"));
+        Run($"call {Outdoor}1:OutdoorGrid.BtnChangeOutdoorOnClicked");
+        Assert.Contains("_unInternetObj", Run("show " + Outdoor + "1"));
+        Assert.False(File.Exists(Persistent("Model/41.uphom")));
+
+        Run("tap _outdoorPanelObj/BtnRPC", "wait");
+        Assert.Contains("庭院路灯", Run("show _rpcPanelGridObj"));
+        Run($"call {Rpc}0:RPCGrid.BtnChangeRPCOnClicked");
+        Assert.Contains("_unInternetObj", Run("show " + Rpc + "0"));
+        Assert.Empty(GameMain.GetInstance().RPCList);
+        Run("tap _outdoorPanelObj/BtnSkybox", "wait");
+        Assert.Contains("晴空", Run("show _skyboxPanelGridObj"));
+
+        // "全部" again after the cached object and sky lists were shown: still the outdoor models
+        Run("tap _outdoorPanelObj/BtnOutdoor", "tap _outdoorPanelObj/_materialSeriesObj/Viewport/Content/1", "tap _outdoorPanelObj/_materialSeriesObj/Viewport/Content/0");
+        var cells = Run("show _outdoorPanelGridObj");
+        Assert.Contains("花园庭院", cells);
+        Assert.DoesNotContain("晴空", cells);
+        NoErrors();
+    }
+
+    [Fact]
+    public void OfflineSavingAndDeletingAreRefusedAndALayoutIsBuiltFromWhatIsCached()   // V13 offline
+    {
+        OpenOutdoorPanel();
+        Run("tap _outdoorPanelObj/_btnOpenMyOutdoorDIYPanelObj", "wait", "offline on");
+        Run("call OutdoorControl.BtnSaveOutdoorDiyOnClicked", "call OutdoorControl.BtnSaveAnotherOutdoorDiyComfirmOnClicked", "wait");
+        var screen = Run("show MaterialControl");
+        Assert.Contains("_unInternetTipObj", screen);
+        Assert.DoesNotContain("_savingTipObj", screen);   // nothing is being saved
+
+        Run($"tap {Diy}0/_btnDeleteObj", "tap _btnDeleteMyOutdoorDIYComfirmObj", "wait 0.5");
+        Assert.Contains("_unInternetObj", Run("show " + Diy + "0"));
+        Assert.Single(Table("outdoordiy"));
+
+        Run($"call {Diy}0:OutdoorDiyGrid.BtnSellectMyOutdoorDiy", "wait");   // garden (on the device), bench and lamp (not)
+        Assert.Equal("40", MaterialControl._aroundModelObj.name);
+        Assert.DoesNotContain(GameMain.GetInstance().RPCList, o => o);
         NoErrors();
     }
 }

@@ -164,11 +164,10 @@ public class ProductsTests : JobTest
         SignedIn();
         Host.Load("Menu");
         Run("call SellerOrder.BtnOrderListOnClicked", "wait");
-        var rows = Run("show SellerOrder/_orderListGridObj");
-        Assert.Contains("_lblOrderId [label \"202405010001\"]", rows);
-        Assert.Contains("_lblOrderBuyerNameObj [label \"张先生\"]\n      _lblOrderBuyerMobileObj [label \"13900000001\"]\n      _lblOrderAllCountObj [label \"3\"]\n      _lblOrderAllPriceObj [label \"208.5\"]", rows);
-        Assert.Contains("_lblOrderAllPriceObj [label \"60\"]", rows);
-        Assert.Equal(2, Host.Find("SellerOrder/_orderListGridObj/OrderGrid(Clone)#0/_orderGridProductImgGridObj").transform.childCount);
+        var rows = "SellerOrder/_orderListGridObj/OrderGrid(Clone)";   // order number, date, buyer, mobile, count, amount
+        Assert.Matches("^202405010001 .+ 张先生 13900000001 3 208.5$", Labels(rows + "#0"));
+        Assert.Matches("^202405030002 .+ 李女士 13900000002 3 60$", Labels(rows + "#1"));
+        Assert.Equal(2, Host.Find(rows + "#0/_orderGridProductImgGridObj").transform.childCount);
 
         var img = "SellerOrder/_orderListGridObj/OrderGrid(Clone)#0/_orderGridProductImgGridObj/OrderGridProductImg(Clone)";
         Run($"call {img}:OrderGridProductImg.BtnFurnitureDetailOnClicked", "wait");   // product 301: two pictures
@@ -191,7 +190,7 @@ public class ProductsTests : JobTest
         var img = "SellerOrder/_orderListGridObj/OrderGrid(Clone)#1/_orderGridProductImgGridObj/OrderGridProductImg(Clone)";
         Run("call SellerOrder.BtnOrderListOnClicked", "wait", $"call {img}:OrderGridProductImg.BtnFurnitureDetailOnClicked", "wait", "call UIProductDetail.BtnCloseProductDetailOnClicked", "wait");
         Run("offline on", "call SellerOrder.BtnOrderListOnClicked", "wait");
-        Assert.Contains("_lblOrderAllCountObj [label \"3\"]\n      _lblOrderAllPriceObj [label \"208.5\"]", Run("show SellerOrder"));
+        Assert.Matches("^202405010001 .+ 张先生 13900000001 3 208.5$", Labels("SellerOrder/_orderListGridObj/OrderGrid(Clone)#0"));
         Run($"call {img}:OrderGridProductImg.BtnFurnitureDetailOnClicked", "wait");   // product 305, fetched online before
         Assert.Contains("ProductDetailImg(Clone) [image 4x4]\n    ProductDetailImg(Clone) [image 4x4]", Run("show UIProductDetail"));
         Assert.Empty(Host.Errors);

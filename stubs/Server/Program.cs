@@ -199,13 +199,13 @@ public static class ServerHost
             s.Save();
             return Ok("修改成功", ("itemid", S(row, "itemid")));
         }
-        JsonObject AddPanorama(Req r, string kind)
+        JsonObject AddPanorama(Req r)
         {
             if (User(r) == null) return Fail("请先登录");
             var main = r.File("uploaded") ?? r.Files?.FirstOrDefault();
             if (main == null) return Fail("没有上传全景图");
             var id = s.NewId();
-            var row = new JsonObject { ["itemid"] = id, ["userid"] = r["userid"], ["kind"] = kind, ["title"] = r["title"] == "" ? "全景图" : r["title"] };
+            var row = new JsonObject { ["itemid"] = id, ["userid"] = r["userid"], ["kind"] = "pano", ["title"] = r["title"] == "" ? "全景图" : r["title"] };
             foreach (var k in new[] { "planId", "panoramic_type", "material_id", "my_material_id", "material_class", "my_material_class" }) row[k] = r[k];
             row["houseid"] = r["houseid"] != "" ? r["houseid"] : S(s.Row("effects", "itemid", r["planId"]), "houseid");
             var (url, md5) = s.Put(main);
@@ -213,14 +213,11 @@ public static class ServerHost
             row["imgurl_md5"] = md5;
             Files(row, r, ("uploadedFront", "front"), ("uploadedRight", "right"), ("uploadedBack", "back"),
                 ("uploadedLeft", "left"), ("uploadedTop", "top"), ("uploadedBottom", "bottom"));
-            var code = kind == "360" ? "panoramic360Code" : "panoramicCode";
-            row[code] = "{ROOT}/files/code" + id + ".png";
+            row["panoramicCode"] = "{ROOT}/files/code" + id + ".png";
             row["websiteurl"] = "{ROOT}/vr/" + id;
             s.T("panoramas").Add(row);
             s.Save();
-            var o = Ok("生成成功", ("itemid", id), ("mainImgUrl", S(row, "imgurl")), ("websiteurl", S(row, "websiteurl")), (code, S(row, code)));
-            if (code != "panoramicCode") o["panoramicCode"] = S(row, code);
-            return o;
+            return Ok("生成成功", ("itemid", id), ("mainImgUrl", S(row, "imgurl")), ("websiteurl", S(row, "websiteurl")), ("panoramicCode", S(row, "panoramicCode")));
         }
         JsonObject EditPanorama(Req r, string kind)
         {
@@ -431,8 +428,7 @@ public static class ServerHost
                 if (kw != "") rows = rows.Where(x => S(x, "title").Contains(kw, StringComparison.OrdinalIgnoreCase));
                 return List(rows.Select(x => s.Out(x, "itemid", "title", "thumb", "fileurl", "catid", "areaname")), r);
             },
-            ["fangan/add_fangan_new_panoramic.php"] = r => AddPanorama(r, "pano"),
-            ["fangan/add_fangan_360.php"] = r => AddPanorama(r, "360"),
+            ["fangan/add_fangan_new_panoramic.php"] = AddPanorama,
             ["fangan/list_fangan_panoramic.php"] = r =>
             {
                 string hid = r["houseid"];
