@@ -160,6 +160,7 @@ namespace ShowroomPlayer
             var pingFa = Share(ui, "_pingFaMaterialPanelObj", false, mc);
             Set("_pingFaPanelObj", pingFa, ui.GetComponent<PingFaControl>());
             foreach (var f in new[] { "_materialSeriesObj", "_pingFaPanelGridObj" }) Share(pingFa, f, true, ui.GetComponent<PingFaControl>());   // the overlay panel's own series bar and list
+            Placeholders.Child(Placeholders.Child(ui.GetComponent<PingFaControl>()._materialSeriesObj, "Viewport"), "Content").AddComponent<UnityEngine.UI.ToggleGroup>();   // the bar's group starts with the scene, as the strips' do
             Share(ui, "_outdoorPanelObj", false, mc, ui.GetComponent<OutdoorControl>());
             OutdoorPanel(ui.GetComponent<OutdoorControl>(), cam.GetComponent<RPCControl>());
             // bars hidden by the whole-screen toggle (each gets its TweenPosition on demand); nothing kept across loads

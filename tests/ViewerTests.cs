@@ -18,7 +18,7 @@ public class ViewerTests : JobTest
         Run("call Menu/_menuMainProjectGridObj/HouseModelGrid(Clone):HouseModelGrid.BtnDownloadModelFromServe Menu/_menuMainProjectGridObj/HouseModelGrid(Clone)", "wait");
     }
 
-    /// <summary>The system materials panel open on the first wall, then the i-th swatch's bundle downloaded.</summary>
+    /// <summary>The system materials panel open (on a wall), then the given swatches' bundles downloaded.</summary>
     void OpenMaterials(params int[] download)
     {
         OpenMain();
@@ -35,7 +35,8 @@ public class ViewerTests : JobTest
     {
         OpenMain();
         Assert.Equal("101", GameMain.GetInstance().Model.name);
-        Assert.NotNull(GameObject.Find("40"));   // the outdoor model
+        Assert.NotNull(GameObject.Find("40"));   // the outdoor model, its sky on the camera
+        Assert.Equal("skybox_garden", Camera.main.GetComponent<Skybox>().material.name);
         foreach (var strip in new[] { "_meshesCategoryObj", "_meshesCategoryPingFaObj", "_meshesCategoryMyMaterialObj" })
         {
             var screen = Run("show " + strip);
@@ -59,8 +60,7 @@ public class ViewerTests : JobTest
         Run("tap " + walls);
         Assert.Equal("Wall_B", Outlined());                  // the same category again: its next surface, the old one back to normal
         Run("tap _meshesCategoryObj/Viewport/Content/1");
-        var dbg = Run("show 101"); System.IO.File.WriteAllText("/tmp/hv/show.txt", dbg);
-        Assert.Contains("Floor [materials Floor_base (Instance), Floor_pingfa (Instance), outline]", dbg);
+        Assert.Contains("Floor [materials Floor_base (Instance), Floor_pingfa (Instance), outline (Instance)]", Run("show 101"));
         Assert.Equal("Floor", Outlined());
         Assert.Equal("Floor", GameMain.GetInstance().SellectedChangeMesh.name);
         Run("call MaterialControl.BtnChangeMaterialOnClicked", "wait");
@@ -153,7 +153,7 @@ public class ViewerTests : JobTest
         OpenMain();
         Run("call MaterialControl.BtnChangeMainTextureTilingChange 1");   // no surface chosen yet: nothing changes
         Assert.All(new[] { "Wall_A", "Wall_B", "Floor" }, s => Assert.Equal(Vector2.one, Info(s)._mainTextureTiling));
-        Run("tap _meshesCategoryObj/Viewport/Content/1");
+        Run("tap _meshesCategoryObj/Viewport/Content/1");       // the floor
         const string wall = "Floor";
         Run("drag MaterialControl/BtnSliderMaterialScale 50 0");   // slider 0.5: textures at half scale
         Assert.Equal(0.5f, GameMain.GetInstance().MaterialScale, 3);
