@@ -9,19 +9,11 @@ using Xunit;
 
 public class EffectsTests : JobTest
 {
-    const string House = "Menu/_menuMainProjectGridObj/HouseModelGrid(Clone)";
     const string Effects = "_myEffectPanelGridObj/Viewport/Content/";
     const string Mats = "_myMaterialPanelGridObj/Viewport/Content/";
     const string Overlays = "_pingFaPanelGridObj/Viewport/Content/";
 
     /// <summary>Signed in, the first house of the Menu clicked twice: downloads, then opens Main.</summary>
-    void OpenMain()
-    {
-        SignedIn();
-        Host.Load("Menu");
-        for (int i = 0; i < 2; i++) Run($"call {House}:HouseModelGrid.BtnDownloadModelFromServe {House}", "wait");
-    }
-
     string[] Titles(string content) => Host.Find(content.TrimEnd('/')).transform.Cast<Transform>().Where(t => t.gameObject.activeInHierarchy)
         .Select(t => t.Find("_titleObj").GetComponent<Text>().text).ToArray();
     JsonArray Rows(string table) => JsonNode.Parse(File.ReadAllText(Path.Combine(Dir, "server", "data.json")))[table].AsArray();

@@ -43,6 +43,15 @@ public abstract class JobTest : IDisposable
         PlayerPrefs.SetString("UserId", id);
     }
 
+    /// <summary>The viewer (Main scene) opened on the first house of the signed-in Menu: its tile's handler downloads, then opens.</summary>
+    protected void OpenMain()
+    {
+        SignedIn();
+        Host.Load("Menu");
+        const string tile = "Menu/_menuMainProjectGridObj/HouseModelGrid(Clone)";
+        for (int i = 0; i < 2; i++) Run($"call {tile}:HouseModelGrid.BtnDownloadModelFromServe {tile}", "wait");
+    }
+
     protected string Run(params string[] lines) => string.Concat(lines.Select(Host.Run));
 
     /// <summary>The app's static fields as they were before the first test (each test starts the app afresh).</summary>

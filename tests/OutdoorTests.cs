@@ -8,16 +8,13 @@ using Xunit;
 
 public class OutdoorTests : JobTest
 {
-    const string Grid = "Menu/_menuMainProjectGridObj/HouseModelGrid(Clone)";
     const string Outdoor = "_outdoorPanelGridObj/Viewport/Content/", Rpc = "_rpcPanelGridObj/Viewport/Content/",
         Sky = "_skyboxPanelGridObj/Viewport/Content/", Diy = "_myOutdoorDIYPanelGridObj/Viewport/Content/";
 
     /// <summary>Signed in, the first house of the Menu opened (downloaded, then loaded) and the outdoor panel open.</summary>
     void OpenOutdoorPanel()
     {
-        SignedIn();
-        Host.Load("Menu");
-        for (int i = 0; i < 2; i++) Run($"call {Grid}:HouseModelGrid.BtnDownloadModelFromServe {Grid}", "wait");
+        OpenMain();
         Run("call MaterialControl.BtnSellectOutdoorCategoryOnClicked", "wait");
     }
     /// <summary>Downloads a catalogue cell's bundle (first tap), then applies or places it (second tap).</summary>

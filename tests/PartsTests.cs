@@ -83,10 +83,7 @@ public class PartsTests : JobTest
     [Fact]
     public void ViewerCameraKeepsTheSafeAreaAndSurfacesGetTheirDetailMap()
     {
-        SignedIn();
-        Host.Load("Menu");
-        const string tile = "Menu/_menuMainProjectGridObj/HouseModelGrid(Clone)";
-        Run($"call {tile}:HouseModelGrid.BtnDownloadModelFromServe {tile}", "wait", $"call {tile}:HouseModelGrid.BtnDownloadModelFromServe {tile}", "wait", "wait");
+        OpenMain();
         Assert.Equal(new Rect(0, 0, 1, 1), Camera.main.rect);   // the whole screen is safe here
         var wall = Host.Find("101/Wall_A").GetComponent<MeshRenderer>().materials[0];
         Assert.True(wall.IsKeywordEnabled("_DETAIL_MULX2"));

@@ -10,14 +10,6 @@ public class ViewerTests : JobTest
     const string Grid = "_systemMaterialPanelGridObj/Viewport/Content";
 
     /// <summary>Signed in, the first house tile of the Menu clicked twice: the first click downloads, the second opens Main.</summary>
-    protected void OpenMain()
-    {
-        SignedIn();
-        Host.Load("Menu");
-        Run("call Menu/_menuMainProjectGridObj/HouseModelGrid(Clone):HouseModelGrid.BtnDownloadModelFromServe Menu/_menuMainProjectGridObj/HouseModelGrid(Clone)", "wait");
-        Run("call Menu/_menuMainProjectGridObj/HouseModelGrid(Clone):HouseModelGrid.BtnDownloadModelFromServe Menu/_menuMainProjectGridObj/HouseModelGrid(Clone)", "wait");
-    }
-
     /// <summary>The system materials panel open (on a wall), then the given swatches' bundles downloaded.</summary>
     void OpenMaterials(params int[] download)
     {
