@@ -673,8 +673,8 @@ public class Menu : MonoBehaviour
     private IEnumerator GetProjectListFromServe()
     {
         _uploadingTipObj.SetActive(false);
-        string projectListRequest = string.Format("{0}/app/house/list_house.php?userid={1}&type={2}&page={3}&rows={4}&house_type={5}&styleid={6}&orderid={7}&floorid={8}",
-        UserActivation.GetInstance().ServiceRootURL, PlayerPrefs.GetString("UserId"), 1, 1, 1000, 0, _styleId, _orderId, _floorId);
+        string projectListRequest = string.Format("{0}/app/house/list_house.php?userid={1}&type={2}&page={3}&rows={4}&house_type={5}&styleid={6}&orderid={7}&floorid={8}&classid={9}",
+        UserActivation.GetInstance().ServiceRootURL, PlayerPrefs.GetString("UserId"), 1, 1, 1000, 0, _styleId, _orderId, _floorId, Menu_Class.CurrentSelectedProjectClassId);
         print(projectListRequest);
         UnityWebRequest www = UnityWebRequest.Get(projectListRequest);
 

@@ -16,10 +16,8 @@ public class EffectsTests : JobTest
     /// <summary>Signed in, the first house of the Menu clicked twice: downloads, then opens Main.</summary>
     string[] Titles(string content) => Host.Find(content.TrimEnd('/')).transform.Cast<Transform>().Where(t => t.gameObject.activeInHierarchy)
         .Select(t => t.Find("_titleObj").GetComponent<Text>().text).ToArray();
-    JsonArray Rows(string table) => JsonNode.Parse(File.ReadAllText(Path.Combine(Dir, "server", "data.json")))[table].AsArray();
     static Material[] Slots(GameObject g) => g.GetComponent<MeshRenderer>().materials;
     static FurnitureResourceInfoMeshRender Surface(GameObject g) => g.GetComponent<FurnitureResourceInfoMeshRender>();
-    string Mine(string path) => Path.Combine(Application.persistentDataPath, path);
 
     [Fact]
     public void MyEffects_ApplySaveAsSaveAndDelete()   // V5
@@ -47,15 +45,15 @@ public class EffectsTests : JobTest
         Assert.Equal("修　　改", project._btnSaveOrUpdateObj.GetComponent<Text>().text);
         Run("type _inputMyEffectNameObj 新效果", "call MyProject.BtnSaveAnotherProjectComfirmOnClicked", "wait");
         var id = GameMain.GetInstance().EffectId;
-        var row = Rows("effects").Single(r => (string)r["itemid"] == id);
+        var row = Table("effects").Single(r => (string)r["itemid"] == id);
         Assert.Equal(("新效果", "101"), ((string)row["title"], (string)row["houseid"]));
-        var xml = System.Xml.Linq.XDocument.Load(Mine($"MyProject/1/{id}.xml"));
+        var xml = System.Xml.Linq.XDocument.Load(Persistent($"MyProject/1/{id}.xml"));
         Assert.Equal(new[] { "301", "", "311" }, xml.Descendants("sellectedMaterialIndex").Select(e => e.Value));
         Assert.Equal(new[] { "41", "50", "61" }, new[] { "outDoorModel", "RPC", "Skybox" }.Select(n => xml.Descendants(n).Single().Element("id").Value));
         var index = GameMain.GetInstance().Model.GetComponent<FurnitureResourceInfo>()._furnitureMeshRenderer.FindIndex(r => r.name == stepped).ToString();
         Assert.Equal(1.1f, float.Parse(xml.Descendants("meshRender").Single(m => m.Element("name").Value == index).Element("pingFaTextureTiling").Element("x").Value), 3);
         var thumb = new Texture2D(2, 2);
-        Assert.True(thumb.LoadImage(File.ReadAllBytes(Mine($"MyProject/1/{id}.png"))));
+        Assert.True(thumb.LoadImage(File.ReadAllBytes(Persistent($"MyProject/1/{id}.png"))));
         Assert.Equal((400, 400), (thumb.width, thumb.height));
         Assert.Equal(new[] { "新效果", "暖色效果" }, Titles(Effects));
         Run($"call {Effects}0:EffectGrid.BtnSellectMyEffect", "wait");   // the saved effect applied again: the step is restored
@@ -63,13 +61,13 @@ public class EffectsTests : JobTest
         Assert.Equal("301", Surface(Host.Find("101/Wall_A")).SellectedMaterialIndex);
 
         Run("call MyProject.BtnSaveProjectOnClicked", "type _inputMyEffectNameObj 改名效果", "call MyProject.BtnSaveProjectComfirmOnClicked", "wait");
-        Assert.Equal("改名效果", (string)Rows("effects").Single(r => (string)r["itemid"] == id)["title"]);   // the open effect edited
+        Assert.Equal("改名效果", (string)Table("effects").Single(r => (string)r["itemid"] == id)["title"]);   // the open effect edited
         Assert.Equal(new[] { "改名效果", "暖色效果" }, Titles(Effects));
 
         Run($"tap {Effects}0/_btnDeleteObj");
         Assert.True(Host.Component<MaterialControl>()._deleteMyEffectTipsObj.activeSelf);
         Run("tap _btnDeleteMyEffectComfirmObj", "wait");
-        Assert.DoesNotContain(Rows("effects"), r => (string)r["itemid"] == id);
+        Assert.DoesNotContain(Table("effects"), r => (string)r["itemid"] == id);
         Assert.Equal(new[] { "暖色效果" }, Titles(Effects));
         Assert.Equal("", GameMain.GetInstance().EffectId);
     }
@@ -100,18 +98,18 @@ public class EffectsTests : JobTest
             Assert.Equal(64, Slots(wall)[0].mainTexture.width);
 
             Run($"tap {Mats}0", "call FileBrowser.BtnNativeCameraOnClicked", "type _inputMyMaterialNameObj 新素材", "call FileBrowser.BtnSaveAndChooseMyMaterialOnClicked", "wait");
-            var id = (string)Rows("mymaterials").Single(r => (string)r["title"] == "新素材")["itemid"];
+            var id = (string)Table("mymaterials").Single(r => (string)r["title"] == "新素材")["itemid"];
             Assert.Equal(48, Slots(wall)[0].mainTexture.width);
             Assert.Equal(id, Surface(wall).SellectedMyMaterialIndex);     // recorded on the surface for saved effects
-            Assert.True(File.Exists(Mine($"MyMaterialFile/1/{id}.png")) && File.Exists(Mine($"MyMaterialImg/1/{id}.png")));
+            Assert.True(File.Exists(Persistent($"MyMaterialFile/1/{id}.png")) && File.Exists(Persistent($"MyMaterialImg/1/{id}.png")));
             Assert.Equal(new[] { "", "新素材", "我的布艺", "我的石材", "我的木纹" }, Titles(Mats));
 
             Run("tap _meshesCategoryMyMaterialObj/Viewport/Content/1", $"tap {Mats}4", "wait");   // the floor gets 我的木纹, downloaded
             Assert.Equal("501", Surface(Host.Find("101/Floor")).SellectedMyMaterialIndex);
-            Assert.True(File.Exists(Mine("MyMaterialFile/1/501.png")));
+            Assert.True(File.Exists(Persistent("MyMaterialFile/1/501.png")));
 
             Run($"tap {Mats}1/_btnDeleteObj", "tap _btnDeleteMyMaterialComfirmObj", "wait");
-            Assert.DoesNotContain(Rows("mymaterials"), r => (string)r["itemid"] == id);
+            Assert.DoesNotContain(Table("mymaterials"), r => (string)r["itemid"] == id);
             Assert.Equal(new[] { "", "我的布艺", "我的石材", "我的木纹" }, Titles(Mats));   // the deleted tile is gone
         }
         finally
@@ -143,7 +141,7 @@ public class EffectsTests : JobTest
         Assert.Equal(4.1f, Slots(wall)[1].mainTextureScale.x, 3);
         Assert.Equal((0.1f, -0.1f), (Slots(wall)[1].mainTextureOffset.x, Slots(wall)[1].mainTextureOffset.y));
         Run($"tap {Overlays}2/_btnFavorObj", "wait");
-        Assert.Contains(Rows("favorites"), r => (string)r["kind"] == "material" && (string)r["infoid"] == "402");
+        Assert.Contains(Table("favorites"), r => (string)r["kind"] == "material" && (string)r["infoid"] == "402");
 
         // named variants and tint need a system material with them (302) and its slot-3 part
         const string sys = "_systemMaterialPanelGridObj/Viewport/Content/1:FurnitureSpecilications.BtnChangeFurnitureSpecilicationOnClicked";
@@ -169,11 +167,11 @@ public class EffectsTests : JobTest
         Run("call MyProject.BtnSaveProjectOnClicked", "call MyProject.BtnSaveAnotherProjectComfirmOnClicked", "wait");
         Assert.True(project._unInternetTipObj.activeSelf);
         Assert.False(project._savingTipObj.activeSelf);                  // no "saving" tip left behind
-        Assert.Equal(2, Rows("effects").Count);
+        Assert.Equal(2, Table("effects").Count);
 
         Run($"tap {Mats}1/_btnDeleteObj", "tap _btnDeleteMyMaterialComfirmObj", "wait 0.5");
         Assert.True(Host.Find($"{Mats}1/_unInternetObj").activeSelf);
-        Assert.Equal(3, Rows("mymaterials").Count);
+        Assert.Equal(3, Table("mymaterials").Count);
 
         Run("call MaterialControl.BtnMyEffectOnClicked", "wait");
         Assert.Equal(new[] { "暖色效果" }, Titles(Effects));

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
 using ShowroomPlayer;
 using StandInServer;
@@ -51,6 +52,11 @@ public abstract class JobTest : IDisposable
         const string tile = "Menu/_menuMainProjectGridObj/HouseModelGrid(Clone)";
         for (int i = 0; i < 2; i++) Run($"call {tile}:HouseModelGrid.BtnDownloadModelFromServe {tile}", "wait");
     }
+
+    protected string Persistent(string path) => Path.Combine(Application.persistentDataPath, path);
+
+    /// <summary>A table of the server stand-in's working data.</summary>
+    protected JsonArray Table(string name) => JsonNode.Parse(File.ReadAllText(Path.Combine(Dir, "server", "data.json")))[name].AsArray();
 
     protected string Run(params string[] lines) => string.Concat(lines.Select(Host.Run));
 

@@ -12,7 +12,6 @@ using Xunit;
 
 public class MenuPanelsTests : JobTest
 {
-    string Pdp(string path) => Path.Combine(Application.persistentDataPath, path);
 
     /// <summary>The labels of the objects named <paramref name="name"/> that the screen shows under a path.</summary>
     string Shown(string path, string name = "_lblTitle") =>
@@ -49,12 +48,12 @@ public class MenuPanelsTests : JobTest
         Host.Load("Menu");
         TapThumbs("_menuMainProjectGridObj", "现代简约三居");   // three pictures
         Assert.Equal("_midThumb,_nextThumb", Slots());
-        Assert.True(File.Exists(Pdp("HouseThumes/p101.jpg")) && File.Exists(Pdp("HouseThumes/p101_1.jpg")));
-        Assert.False(File.Exists(Pdp("HouseThumes/p101_2.jpg")));
+        Assert.True(File.Exists(Persistent("HouseThumes/p101.jpg")) && File.Exists(Persistent("HouseThumes/p101_1.jpg")));
+        Assert.False(File.Exists(Persistent("HouseThumes/p101_2.jpg")));
 
         Run("call ModelHouseThumb.BtnNextThumbOnClicked", "wait");
         Assert.Equal("_preThumb,_midThumb,_nextThumb", Slots());
-        Assert.True(File.Exists(Pdp("HouseThumes/p101_2.jpg")));   // the next one is fetched ahead
+        Assert.True(File.Exists(Persistent("HouseThumes/p101_2.jpg")));   // the next one is fetched ahead
         Run("call ModelHouseThumb.BtnNextThumbOnClicked", "wait");
         Assert.Equal("_preThumb,_midThumb", Slots());              // the last picture: nothing further
         Run("call ModelHouseThumb.BtnPreThumbOnClicked", "call ModelHouseThumb.BtnPreThumbOnClicked");
@@ -190,20 +189,20 @@ public class MenuPanelsTests : JobTest
         var shown = Shown("Menu/_modelHouseProjectListGridObj", "_lblAreaNameObj");
         Assert.Equal(8, shown.Split(',').Length);
         Assert.Equal("1* 2", Pages("ModelHouseProjectList"));
-        var plan = File.ReadAllText(Pdp("ModelHouseProject/901.xml"));
+        var plan = File.ReadAllText(Persistent("ModelHouseProject/901.xml"));
         Assert.StartsWith("<?xml", plan);
-        Assert.True(File.Exists(Pdp("ModelHouseProject/908.xml")) && File.Exists(Pdp("ModelHouseProject/901.png")));
+        Assert.True(File.Exists(Persistent("ModelHouseProject/908.xml")) && File.Exists(Persistent("ModelHouseProject/901.png")));
 
         TapPage("ModelHouseProjectList", "2");
         Assert.Equal(new[] { "909", "910", "911", "912" }, Regex.Matches(Run("show Menu/_modelHouseProjectListGridObj"), "^  (\\d+) \\[input \"样板间", RegexOptions.Multiline).Select(m => m.Groups[1].Value).OrderBy(x => x));
         Assert.Equal("1 2*", Pages("ModelHouseProjectList"));
 
-        File.WriteAllText(Pdp("ModelHouseProject/901.xml"), "<Data/>");   // an older scheme
+        File.WriteAllText(Persistent("ModelHouseProject/901.xml"), "<Data/>");   // an older scheme
         var thumb = new Texture2D(2, 2).EncodeToPNG();
-        File.WriteAllBytes(Pdp("ModelHouseProject/901.png"), thumb);
+        File.WriteAllBytes(Persistent("ModelHouseProject/901.png"), thumb);
         TapPage("ModelHouseProjectList", "1");
-        Assert.Equal(plan, File.ReadAllText(Pdp("ModelHouseProject/901.xml")));
-        Assert.Equal(thumb, File.ReadAllBytes(Pdp("ModelHouseProject/901.png")));
+        Assert.Equal(plan, File.ReadAllText(Persistent("ModelHouseProject/901.xml")));
+        Assert.Equal(thumb, File.ReadAllBytes(Persistent("ModelHouseProject/901.png")));
         Assert.Contains("[image 2x2]", Run("show Menu/_modelHouseProjectListGridObj/901"));
     }
 

@@ -8,7 +8,6 @@ using Xunit;
 
 public class MenuStartTests : JobTest
 {
-    string Persistent(string path) => Path.Combine(Application.persistentDataPath, path);
 
     [Fact]
     public void SignsInAgainAndFillsThePrefs()

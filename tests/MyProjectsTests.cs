@@ -62,12 +62,12 @@ public class MyProjectsTests : JobTest
         Assert.Equal("", Run("show Menu/_uploadingTipObj"));
 
         TapPage("2");
-        Assert.Equal(new[] { "欧式客厅", "简约卧室", "新中式书房", "北欧儿童房", "现代厨房" }, Titles());
+        Assert.Equal(new[] { "新中式书房", "北欧儿童房", "现代厨房" }, Titles());
         Assert.Equal("1 2*", Pager());
 
         Run("offline on");
         Host.Load("Menu");   // the list from the cache, on the page left open
-        Assert.Equal(new[] { "欧式客厅", "简约卧室", "新中式书房", "北欧儿童房", "现代厨房" }, Titles());
+        Assert.Equal(new[] { "新中式书房", "北欧儿童房", "现代厨房" }, Titles());
         Assert.Empty(Host.Errors);
     }
 
@@ -85,7 +85,7 @@ public class MyProjectsTests : JobTest
         Assert.Equal("1 ... 2 3 4 5 6* 7 ... 14", Pager());
         TapPage("14");
         Assert.Equal("1 ... 7 8 9 10 11 12 13 14*", Pager());
-        var last = Enumerable.Range(92, 8).Select(i => "方案" + i).ToList();
+        var last = Enumerable.Range(94, 6).Select(i => "方案" + i).ToList();
         Assert.Equal(last, Titles());
         Host.Load("Menu");   // back to the menu on page 14
         Assert.Equal(last, Titles());
@@ -98,6 +98,12 @@ public class MyProjectsTests : JobTest
     {
         SignedIn();
         Host.Load("Menu");
+        const string Class = "Menu/_menuMainClassGridObj/btn_project_class(Clone)#";   // 未分类 客厅 卧室
+        Run("tap " + Class + "1", "wait");
+        Assert.Equal(new[] { "欧式客厅" }, Titles());
+        Run("tap " + Class + "0", "wait");   // the default class: the unclassified projects too
+        Assert.Equal(new[] { "现代简约三居", "新中式四居", "北欧两居", "欧式别墅", "现代复式", "中式茶室", "北欧小户型", "新中式书房" }, Titles());
+        Assert.Equal("1* 2", Pager());
         Run("call Menu.BtnOpenStyleListPanelOnClicked", "wait", "tap _styleListGridObj/4", "wait");
         var menu = Host.Component<Menu>();
         Assert.Equal("北欧", menu._btnOpenStylePanelObj.GetComponent<UILabel>().text);
@@ -115,7 +121,9 @@ public class MyProjectsTests : JobTest
         Run("call Menu.BtnOwnerMenuProjectOnClicked Menu/103", "wait");   // own brand (优家墙饰, brand 103)
         Assert.Equal(new[] { "北欧两居" }, Titles());
 
-        Run("call Menu.BtnProjectClassOnClicked Menu/_menuMainClassGridObj/btn_project_class(Clone)", "wait");
+        Run("tap " + Class + "2", "wait");   // 卧室 holds no 北欧 project
+        Assert.Empty(Titles());
+        Run("tap " + Class + "0", "wait");
         Assert.Equal(new[] { "北欧两居" }, Titles());   // reloaded from the server with the filters chosen
         Assert.Empty(Host.Errors);
     }
@@ -156,7 +164,7 @@ public class MyProjectsTests : JobTest
         Search("北欧小");
         Run("type " + SearchGrid + "/107 小户型改", "tap " + SearchGrid + "/107/BtnCopyProject", "wait");
         var cache = Cache();
-        Assert.Equal(13, cache.Count);
+        Assert.Equal(11, cache.Count);
         var renamed = cache.Single(p => (string)p["itemid"] == "107");
         Assert.Equal(("小户型改", "OfflineUpdateProject"), ((string)renamed["title"], (string)renamed["state"]));
         var copy = cache[0];

@@ -23,8 +23,6 @@ public class OutdoorTests : JobTest
         Run($"call {cell}:{grid}.BtnChange{grid[..^4]}OnClicked", "wait");
         Run($"call {cell}:{grid}.BtnChange{grid[..^4]}OnClicked", "wait");
     }
-    string Persistent(string path) => Path.Combine(Application.persistentDataPath, path);
-    JsonArray Table(string name) => JsonNode.Parse(File.ReadAllText(Path.Combine(Dir, "server", "data.json")))[name].AsArray();
     GameObject Obj(string path) => Host.Find(path);
     /// <summary>No exception from the outdoor code (other panels' faults belong to their own tests).</summary>
     void NoErrors() => Assert.DoesNotContain(Host.Errors, e => new[] { "Outdoor", "RPC", "Skybox" }.Any(e.StackTrace.Contains));

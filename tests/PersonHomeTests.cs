@@ -8,7 +8,6 @@ using Xunit;
 
 public class PersonHomeTests : JobTest
 {
-    string Persistent(string path) => Path.Combine(Application.persistentDataPath, path);
     static int Images(string screen, string name) => screen.Split('\n').Count(l => l.Contains(name + "(Clone) [image 4x4]"));
     string Password(string user) => System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(Dir, "server", "data.json")))["accounts"]
         .AsArray().First(a => (string)a["username"] == user)["password"].ToString();

@@ -285,7 +285,7 @@ public static class ServerHost
                 var rows = s.Rows("houses").Where(h => (S(h, "house_type") == "" ? "0" : S(h, "house_type")) == ht);
                 if (ht == "0") rows = r["type"] == "1" ? rows.Where(h => uid != "" && S(h, "userid") == uid) : rows.Where(h => S(h, "userid") == "");
                 foreach (var (p, k) in new[] { ("styleid", "styleid"), ("floorid", "floorid"), ("classid", "classid"), ("brandid", "brandid") })
-                    if (r[p] != "" && r[p] != "0") { var v = r[p]; rows = rows.Where(h => Csv(S(h, k), v)); }
+                    if (r[p] != "" && r[p] != "0") { var v = r[p]; rows = rows.Where(h => Csv(S(h, k), v) || (k == "classid" && S(h, k) == "" && S(s.Row("classes", "id", v), "classname") == "未分类")); }   // unclassified: in the default class
                 long N(JsonObject h, string k) => long.TryParse(S(h, k), out var n) ? n : 0;
                 rows = r["orderid"] switch
                 {
