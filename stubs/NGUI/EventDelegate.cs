@@ -22,8 +22,6 @@ public class EventDelegate
         bool mHasValue;
 
         public Parameter() { }
-        public Parameter(UnityEngine.Object obj) { this.obj = obj; }
-        public Parameter(object value) { this.value = value; }
 
         public object value
         {
@@ -40,12 +38,7 @@ public class EventDelegate
     public bool oneShot;
 
     public EventDelegate() { }
-    public EventDelegate(Callback call) { mCallback = call; }
     public EventDelegate(MonoBehaviour target, string methodName) { mTarget = target; mMethodName = methodName; }
-
-    public MonoBehaviour target => mTarget;
-    public string methodName => mMethodName;
-    public bool isValid => mCallback != null || (mTarget && !string.IsNullOrEmpty(mMethodName));
 
     MethodInfo Method
     {
@@ -114,8 +107,6 @@ public class EventDelegate
             ++i;
         }
     }
-
-    public static bool IsValid(List<EventDelegate> list) => list != null && list.Any(d => d != null && d.isValid);
 
     public override string ToString() => mCallback != null ? "[delegate]" : (mTarget ? mTarget.GetType().Name : "null") + "/" + mMethodName;
 }

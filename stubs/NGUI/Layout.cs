@@ -166,7 +166,6 @@ public abstract class UITweener : MonoBehaviour
             return mAmountPerDelta;
         }
     }
-    public float tweenFactor { get => mFactor; set => mFactor = Mathf.Clamp01(value); }
 
     protected virtual void Start() => Update();
 
@@ -207,12 +206,6 @@ public abstract class UITweener : MonoBehaviour
         if (!forward) mAmountPerDelta = -mAmountPerDelta;
         if (!enabled) { enabled = true; mStarted = false; }
         Update();
-    }
-    public void ResetToBeginning()
-    {
-        mStarted = false;
-        mFactor = mAmountPerDelta < 0f ? 1f : 0f;
-        OnUpdate(mFactor, false);
     }
 
     protected abstract void OnUpdate(float factor, bool isFinished);

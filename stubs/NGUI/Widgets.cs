@@ -10,7 +10,6 @@ public class UIWidget : MonoBehaviour
     [SerializeField] protected int mHeight = 100;
 
     public Color color { get => mColor; set => mColor = value; }
-    public float alpha { get => mColor.a; set => mColor.a = value; }
     public int width { get => mWidth; set => mWidth = Mathf.Max(value, 2); }
     public int height { get => mHeight; set => mHeight = Mathf.Max(value, 2); }
 }
@@ -36,7 +35,6 @@ public class UIPanel : MonoBehaviour
     [SerializeField] Vector4 mClipRange = new Vector4(0f, 0f, 300f, 200f);
 
     public Vector2 clipOffset { get => mClipOffset; set => mClipOffset = value; }
-    public Vector4 baseClipRegion { get => mClipRange; set => mClipRange = value; }
     public Vector4 finalClipRegion => new Vector4(mClipRange.x + mClipOffset.x, mClipRange.y + mClipOffset.y, mClipRange.z, mClipRange.w);
 
     /// <summary>How far the rectangle min..max must move to lie within the clip region (a larger rectangle must cover it).</summary>

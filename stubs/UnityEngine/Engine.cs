@@ -36,7 +36,6 @@ namespace UnityEngine
         // ---------- objects ----------
         internal static void Register(GameObject go) { if (!_roots.Contains(go)) _roots.Add(go); if (go._scene == null && SceneManager._active != null) go._scene = SceneManager._active; }
         internal static void Unroot(GameObject go) => _roots.Remove(go);
-        internal static int RootIndex(GameObject go) => _roots.IndexOf(go);
         public static IEnumerable<GameObject> Roots() => _roots.Where(r => !r._destroyed).ToList();
         public static IEnumerable<GameObject> AllObjects()
         {
@@ -182,7 +181,6 @@ namespace UnityEngine
                 {
                     case null: co._waitFor = NextFrame.Instance; return;
                     case WaitForSeconds w: co._waitFor = new Until(Time.time + w._seconds); return;
-                    case WaitForSecondsRealtime w: co._waitFor = new Until(Time.time + w._seconds); return;
                     case WaitForEndOfFrame: co._waitFor = EndOfFrame.Instance; return;
                     case Coroutine c when !c._done: co._waitFor = c; return;
                     case Coroutine: continue;
@@ -206,17 +204,10 @@ namespace UnityEngine
             AsyncOperation op => op.isDone,
             _ => false,
         };
-        internal static void StopCoroutine(MonoBehaviour mb, Coroutine c) { if (c != null) { c._done = true; _coroutines.Remove(c); } }
-        internal static void StopCoroutine(MonoBehaviour mb, IEnumerator r) => _coroutines.RemoveAll(c => c._owner == mb && c._routine == r);
-        internal static void StopCoroutine(MonoBehaviour mb, string method) => _coroutines.RemoveAll(c => c._owner == mb && c._routine?.GetType().Name.Contains("<" + method + ">") == true);
         internal static void StopAllCoroutines(MonoBehaviour mb) => _coroutines.RemoveAll(c => c._owner == mb);
 
         // ---------- invoke and timers ----------
         internal static void Invoke(MonoBehaviour mb, string m, float t, float repeat) => _invokes.Add((mb, m, Time.time + t, repeat));
-        internal static void CancelInvoke(MonoBehaviour mb, string m) => _invokes.RemoveAll(i => i.mb == mb && (m == null || i.method == m));
-        internal static bool IsInvoking(MonoBehaviour mb, string m) => _invokes.Any(i => i.mb == mb && i.method == m);
-        internal static void After(float t, Action a) => _timers.Add((Time.time + t, a));
-        internal static void WhenDone(AsyncOperation op, Action a) => _whenDone.Add((() => op.isDone, a));
         public static void RunOnMainThread(Action a) { lock (MainThread) MainThread.Add(a); }
 
         // ---------- the frame ----------

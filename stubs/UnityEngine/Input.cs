@@ -12,8 +12,7 @@ namespace UnityEngine
     public struct Touch
     {
         public int fingerId;
-        public Vector2 position, deltaPosition, rawPosition;
-        public float deltaTime;
+        public Vector2 position, deltaPosition;
         public int tapCount;
         public TouchPhase phase;
     }
@@ -27,14 +26,8 @@ namespace UnityEngine
         public static Vector3 mousePosition;
         public static readonly HashSet<int> MouseButtons = new HashSet<int>();
         public static readonly HashSet<KeyCode> KeysDown = new HashSet<KeyCode>();
-        public static bool multiTouchEnabled = true;
-        public static bool touchSupported => true;
         public static bool GetMouseButton(int b) => MouseButtons.Contains(b);
-        public static bool GetMouseButtonDown(int b) => MouseButtons.Contains(b) && touches.Any(t => t.phase == TouchPhase.Began);
-        public static bool GetMouseButtonUp(int b) => touches.Any(t => t.phase == TouchPhase.Ended);
         public static bool GetKeyDown(KeyCode k) => KeysDown.Contains(k);
-        public static bool GetKey(KeyCode k) => KeysDown.Contains(k);
-        public static float GetAxis(string name) => 0;
     }
 
     public struct Ray
@@ -47,20 +40,16 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Collider collider { get; internal set; }
-        public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody rigidbody => null;
         public Vector3 point { get; internal set; }
         public Vector3 normal { get; internal set; }
         public float distance { get; internal set; }
     }
-    public class Rigidbody : Component { public bool isKinematic, useGravity; }
 
     public static class Physics
     {
         /// <summary>The object under the finger (set by the Player's "point").</summary>
         public static GameObject PointedObject;
         public static bool Raycast(Ray ray, out RaycastHit hit) => Raycast(ray, out hit, float.PositiveInfinity, -1);
-        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance) => Raycast(ray, out hit, maxDistance, -1);
         public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance, int layerMask)
         {
             hit = default;
@@ -73,7 +62,6 @@ namespace UnityEngine
             hit = new RaycastHit { collider = col, point = p, normal = -ray.direction, distance = d };
             return true;
         }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance, int layerMask) => Raycast(new Ray(origin, direction), out hit, maxDistance, layerMask);
     }
 
     public static class GUI

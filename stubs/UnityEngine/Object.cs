@@ -15,10 +15,8 @@ namespace UnityEngine
         readonly int _id = ++_nextId;
         string _name;
         internal bool _destroyed;
-        public HideFlags hideFlags;
 
         public virtual string name { get => _name ?? ""; set => _name = value; }
-        public int GetInstanceID() => _id;
         public override string ToString() => name + " (" + GetType().Name + ")";
 
         static bool IsNull(Object o) => ReferenceEquals(o, null) || o._destroyed;
@@ -33,9 +31,7 @@ namespace UnityEngine
         public override int GetHashCode() => _id;
 
         public static void Destroy(Object o) { if (o) Engine.QueueDestroy(o); }
-        public static void Destroy(Object o, float t) { if (o) Engine.After(t, () => Destroy(o)); }
         public static void DestroyImmediate(Object o) { if (o) Engine.DestroyNow(o); }
-        public static void DestroyImmediate(Object o, bool allowAssets) => DestroyImmediate(o);
         public static void DontDestroyOnLoad(Object o)
         {
             var go = o as GameObject ?? (o as Component)?.gameObject;
@@ -44,14 +40,6 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Instantiate((Object)original, position, rotation);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            var o = Instantiate(original);
-            var t = (o as GameObject)?.transform ?? (o as Component)?.transform;
-            if (t != null) { t.position = position; t.rotation = rotation; }
-            return o;
-        }
         public static Object Instantiate(Object original, Transform parent)
         {
             var o = Instantiate(original);
@@ -84,9 +72,7 @@ namespace UnityEngine
         }
     }
 
-    public enum HideFlags { None = 0, HideAndDontSave = 61, DontSave = 52 }
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 
     public sealed class GameObject : Object
     {
@@ -99,14 +85,9 @@ namespace UnityEngine
         internal Scene _scene;
         public int layer;
         public string tag = "Untagged";
-        public bool isStatic;
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, true) { }
-        public GameObject(string name, params Type[] components) : this(name, true)
-        {
-            foreach (var t in components) AddComponent(t);
-        }
         internal GameObject(string name, bool register)
         {
             this.name = name;
@@ -118,7 +99,6 @@ namespace UnityEngine
 
         public Transform transform => (Transform)_components[0];
         public GameObject gameObject => this;
-        public Scene scene => transform.root.gameObject._scene ?? SceneManager.GetActiveScene();
         public bool activeSelf => _activeSelf;
         public bool activeInHierarchy => _activeSelf && !_destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
@@ -141,19 +121,6 @@ namespace UnityEngine
             }
             return Engine.AllObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
-        public static GameObject FindWithTag(string tag) => Engine.AllObjects().FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.AllObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
-        public bool CompareTag(string t) => tag == t;
-
-        public static GameObject CreatePrimitive(PrimitiveType type)
-        {
-            var go = new GameObject(type.ToString());
-            go.AddComponent<MeshFilter>();
-            go.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Standard"));
-            go.AddComponent<BoxCollider>();
-            return go;
-        }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type t)
@@ -174,7 +141,6 @@ namespace UnityEngine
             if (isPlaceholder && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface) return AddComponent(t);
             return null;
         }
-        public Component GetComponent(string type) => _components.FirstOrDefault(c => !c._destroyed && c.GetType().Name == type);
         public T[] GetComponents<T>() => _components.Where(c => !c._destroyed && c is T).Cast<T>().ToArray();
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
@@ -204,11 +170,6 @@ namespace UnityEngine
             foreach (var c in g._components) if (!c._destroyed && c is T x) r.Add(x);
             foreach (var ch in g.transform._children) Collect(ch.gameObject, r, inactive);
         }
-        public T GetComponentInParent<T>()
-        {
-            for (var t = transform; t != null; t = t.parent) { var c = t.gameObject._components.FirstOrDefault(x => !x._destroyed && x is T); if (c != null) return (T)(object)c; }
-            return default;
-        }
 
         public void SendMessage(string method) => SendMessage(method, null, SendMessageOptions.DontRequireReceiver);
         public void SendMessage(string method, object value) => SendMessage(method, value, SendMessageOptions.DontRequireReceiver);
@@ -234,16 +195,9 @@ namespace UnityEngine
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public Component GetComponent(Type t) => gameObject.GetComponent(t);
-        public Component GetComponent(string t) => gameObject.GetComponent(t);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
-        public T GetComponentInChildren<T>(bool includeInactive) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
-        public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObject.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
-        public bool CompareTag(string t) => gameObject.CompareTag(t);
-        public void SendMessage(string m, object v = null) => gameObject.SendMessage(m, v);
-        public void BroadcastMessage(string m, object v = null) => gameObject.BroadcastMessage(m, v);
     }
 
     public class Behaviour : Component
@@ -265,25 +219,11 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal bool _awoken, _started, _enabledCalled;
-        public bool useGUILayout;
 
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
-        public Coroutine StartCoroutine(string method) => StartCoroutine(method, null);
-        public Coroutine StartCoroutine(string method, object value)
-        {
-            var m = Engine.FindMethod(GetType(), method);
-            return StartCoroutine((IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value }));
-        }
-        public void StopCoroutine(Coroutine c) => Engine.StopCoroutine(this, c);
-        public void StopCoroutine(IEnumerator r) => Engine.StopCoroutine(this, r);
-        public void StopCoroutine(string method) => Engine.StopCoroutine(this, method);
         public void StopAllCoroutines() => Engine.StopAllCoroutines(this);
 
         public void Invoke(string method, float time) => Engine.Invoke(this, method, time, -1);
-        public void InvokeRepeating(string method, float time, float repeat) => Engine.Invoke(this, method, time, repeat);
-        public void CancelInvoke() => Engine.CancelInvoke(this, null);
-        public void CancelInvoke(string method) => Engine.CancelInvoke(this, method);
-        public bool IsInvoking(string method) => Engine.IsInvoking(this, method);
 
         public static void print(object message) => Debug.Log(message);
     }
@@ -295,13 +235,10 @@ namespace UnityEngine
         internal bool _done;
         internal Stack<IEnumerator> _stack = new Stack<IEnumerator>();
         internal object _waitFor;
-        internal string _method;
     }
     public class YieldInstruction { }
     public sealed class WaitForSeconds : YieldInstruction { internal float _seconds; public WaitForSeconds(float seconds) { _seconds = seconds; } }
-    public sealed class WaitForSecondsRealtime : YieldInstruction { internal float _seconds; public WaitForSecondsRealtime(float seconds) { _seconds = seconds; } }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -309,29 +246,14 @@ namespace UnityEngine
         public bool MoveNext() => keepWaiting;
         public virtual void Reset() { }
     }
-    public sealed class WaitUntil : CustomYieldInstruction { readonly Func<bool> _p; public WaitUntil(Func<bool> p) { _p = p; } public override bool keepWaiting => !_p(); }
-    public sealed class WaitWhile : CustomYieldInstruction { readonly Func<bool> _p; public WaitWhile(Func<bool> p) { _p = p; } public override bool keepWaiting => _p(); }
 
     public class AsyncOperation : YieldInstruction
     {
         internal Func<bool> _isDone = () => true;
         internal Func<float> _progress;
         public bool isDone => _isDone();
-        public float progress => _progress != null ? _progress() : (isDone ? 1f : 0f);
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-        public event Action<AsyncOperation> completed { add { Engine.WhenDone(this, () => value(this)); } remove { } }
     }
 
     [AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public class HideInInspectorAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public class HeaderAttribute : Attribute { public HeaderAttribute(string h) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string h) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class RangeAttribute : Attribute { public RangeAttribute(float a, float b) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class SpaceAttribute : Attribute { public SpaceAttribute(float h = 8) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int a, int b) { } }
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public class RequireComponent : Attribute { public RequireComponent(Type t) { } }
-    [AttributeUsage(AttributeTargets.Class)] public class ExecuteInEditMode : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public class DisallowMultipleComponent : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public class AddComponentMenu : Attribute { public AddComponentMenu(string m) { } }
 }

@@ -15,7 +15,6 @@ namespace UnityEngine
     public enum FilterMode { Point, Bilinear, Trilinear }
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, Default = 7, DefaultHDR = 9 }
     public enum RenderTextureReadWrite { Default, Linear, sRGB }
-    public enum CubemapFace { Unknown = -1, PositiveX, NegativeX, PositiveY, NegativeY, PositiveZ, NegativeZ }
 
     public class Texture : Object
     {
@@ -23,7 +22,6 @@ namespace UnityEngine
         public virtual int height { get; set; }
         public TextureWrapMode wrapMode;
         public FilterMode filterMode = FilterMode.Bilinear;
-        public int anisoLevel;
     }
 
     public class Texture2D : Texture
@@ -36,8 +34,6 @@ namespace UnityEngine
             this.width = width; this.height = height; this.format = format;
             _pixels = Enumerable.Repeat(new Color32(205, 205, 205, 255), width * height).ToArray();
         }
-        public static Texture2D whiteTexture { get { var t = new Texture2D(4, 4); t.SetPixels32(Enumerable.Repeat(new Color32(255, 255, 255, 255), 16).ToArray()); return t; } }
-        public static Texture2D blackTexture { get { var t = new Texture2D(4, 4); t.SetPixels32(Enumerable.Repeat(new Color32(0, 0, 0, 255), 16).ToArray()); return t; } }
 
         public Color32[] GetPixels32() => (Color32[])_pixels.Clone();
         public Color32[] GetPixels32(int mipLevel) => GetPixels32();
@@ -51,7 +47,6 @@ namespace UnityEngine
         public Color[] GetPixels() => _pixels.Select(c => (Color)c).ToArray();
         public void SetPixels(Color[] p) => _pixels = p.Select(c => (Color32)c).ToArray();
         public Color GetPixel(int x, int y) => _pixels[Math.Clamp(y, 0, height - 1) * width + Math.Clamp(x, 0, width - 1)];
-        public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) _pixels[y * width + x] = c; }
         /// <summary>Bilinear sample at normalized coordinates (clamped), as a shader would.</summary>
         public Color GetPixelBilinear(float u, float v)
         {
@@ -62,11 +57,6 @@ namespace UnityEngine
             return Color.Lerp(Color.Lerp(a, b, fx), Color.Lerp(c, d, fx), fy);
         }
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-        public bool Resize(int w, int h) { width = w; height = h; _pixels = new Color32[w * h]; return true; }
-        public bool Resize(int w, int h, TextureFormat f, bool mip) { format = f; return Resize(w, h); }
-        public void Compress(bool highQuality) { }
 
         /// <summary>Reads a block of the active render target: the plain renderer gives blank (grey) pixels.</summary>
         public void ReadPixels(Rect source, int destX, int destY) => ReadPixels(source, destX, destY, false);
@@ -123,12 +113,6 @@ namespace UnityEngine
         }
     }
 
-    public class Cubemap : Texture
-    {
-        public Cubemap(int size, TextureFormat format, bool mip) { width = height = size; }
-        public Color[] GetPixels(CubemapFace face) => Enumerable.Repeat(new Color(0.8f, 0.8f, 0.8f), width * height).ToArray();
-    }
-
     public class RenderTexture : Texture
     {
         public static RenderTexture active;
@@ -139,11 +123,8 @@ namespace UnityEngine
         public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; this.depth = depth; }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { this.format = format; }
         public static RenderTexture GetTemporary(int w, int h, int depth = 0) => new RenderTexture(w, h, depth);
-        public static RenderTexture GetTemporary(int w, int h, int depth, RenderTextureFormat f) => new RenderTexture(w, h, depth, f);
         public static RenderTexture GetTemporary(int w, int h, int depth, RenderTextureFormat f, RenderTextureReadWrite rw) => new RenderTexture(w, h, depth, f);
         public static void ReleaseTemporary(RenderTexture rt) { }
-        public bool Create() => true;
-        public void Release() { }
         internal Texture2D _blit;
         internal Color32 Sample(int x, int y) => _blit != null ? (Color32)_blit.GetPixel(x * _blit.width / Math.Max(1, width), y * _blit.height / Math.Max(1, height)) : new Color32(205, 205, 205, 255);
     }
@@ -159,10 +140,8 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect => rect;
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100;
-        public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0));
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100);
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
             => new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture != null ? texture.name : "" };
@@ -171,7 +150,6 @@ namespace UnityEngine
     public class Shader : Object
     {
         public static Shader Find(string name) => new Shader { name = name };
-        public static int PropertyToID(string name) => name.GetHashCode();
     }
 
     public class Material : Object
@@ -206,10 +184,7 @@ namespace UnityEngine
         public void SetColor(string p, Color c) => _colors[p] = c;
         public float GetFloat(string p) => _floats.TryGetValue(p, out var f) ? f : 0;
         public void SetFloat(string p, float f) => _floats[p] = f;
-        public void SetInt(string p, int v) => _floats[p] = v;
-        public bool HasProperty(string p) => true;
         public void EnableKeyword(string k) => _keywords.Add(k);
-        public void DisableKeyword(string k) => _keywords.Remove(k);
         public bool IsKeywordEnabled(string k) => _keywords.Contains(k);
     }
 
@@ -220,20 +195,12 @@ namespace UnityEngine
         public Vector3 extents => size * 0.5f;
         public Vector3 min => center - extents;
         public Vector3 max => center + extents;
-        public void Encapsulate(Bounds b) { var mn = Vector3.Min(min, b.min); var mx = Vector3.Max(max, b.max); center = (mn + mx) * 0.5f; size = mx - mn; }
-        public bool Contains(Vector3 p) => p.x >= min.x && p.x <= max.x && p.y >= min.y && p.y <= max.y && p.z >= min.z && p.z <= max.z;
     }
-
-    public class Mesh : Object { public Bounds bounds = new Bounds(Vector3.zero, Vector3.one); }
-    public class MeshFilter : Component { public Mesh mesh = new Mesh(); public Mesh sharedMesh { get => mesh; set => mesh = value; } }
 
     public class Renderer : Component
     {
         Material[] _shared = new Material[0];
         bool _instanced;
-        public bool enabled = true;
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
-        public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
         /// <summary>The renderer's own copies: made from the materials it was given at the first read after, named "… (Instance)".</summary>
         public Material[] materials
         {
@@ -254,44 +221,28 @@ namespace UnityEngine
             get { var m = materials; return m.Length > 0 ? m[0] : null; }
             set { var m = materials; if (m.Length == 0) m = new Material[1]; m[0] = value; materials = m; }
         }
-        public Material sharedMaterial { get => _shared.Length > 0 ? _shared[0] : null; set { if (_shared.Length == 0) _shared = new Material[1]; _shared[0] = value; } }
     }
     public class MeshRenderer : Renderer { }
-    public class SkinnedMeshRenderer : Renderer { }
 
     public class Collider : Component
     {
         public bool enabled = true;
-        public bool isTrigger;
-        public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
     }
     public class BoxCollider : Collider { public Vector3 size = Vector3.one, center; }
-    public class MeshCollider : Collider { public Mesh sharedMesh; public bool convex; }
-    public class SphereCollider : Collider { public float radius = 0.5f; public Vector3 center; }
-
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public class MeshCollider : Collider { }
 
     public class Camera : Behaviour
     {
-        public float fieldOfView = 60, nearClipPlane = 0.3f, farClipPlane = 1000, orthographicSize = 5, depth;
+        public float fieldOfView = 60, orthographicSize = 5;
         public bool orthographic;
-        public int cullingMask = -1;
-        public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
-        public Color backgroundColor = Color.black;
         public RenderTexture targetTexture;
         public Rect rect = new Rect(0, 0, 1, 1);
-        public Rect pixelRect => new Rect(rect.x * Screen.width, rect.y * Screen.height, rect.width * pixelWidth, rect.height * pixelHeight);
         public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
         public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
         public float aspect => (float)pixelWidth / pixelHeight;
         public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.tag == "MainCamera") ?? Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled);
-        public static Camera[] allCameras => Object.FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray();
-        public static Camera current => main;
         /// <summary>The plain renderer draws nothing: the target keeps blank pixels.</summary>
         public void Render() { }
-        public bool RenderToCubemap(Cubemap cube) => true;
-        public bool RenderToCubemap(RenderTexture rt) => true;
-        public bool RenderToCubemap(Cubemap cube, int faceMask) => true;
         public bool RenderToCubemap(RenderTexture rt, int faceMask) => true;
 
         float Tan => MathF.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
@@ -309,24 +260,10 @@ namespace UnityEngine
             var local = orthographic ? new Vector3(nx * orthographicSize * aspect, ny * orthographicSize, p.z) : new Vector3(nx * Tan * aspect * p.z, ny * Tan * p.z, p.z);
             return transform.position + transform.rotation * local;
         }
-        public Vector3 WorldToScreenPoint(Vector3 w)
-        {
-            var l = Quaternion.Inverse(transform.rotation) * (w - transform.position);
-            float nx, ny;
-            if (orthographic) { nx = l.x / (orthographicSize * aspect); ny = l.y / orthographicSize; }
-            else { var z = Math.Abs(l.z) < 1e-6f ? 1e-6f : l.z; nx = l.x / (z * Tan * aspect); ny = l.y / (z * Tan); }
-            return new Vector3((nx + 1) / 2 * pixelWidth, (ny + 1) / 2 * pixelHeight, l.z);
-        }
-        public Vector3 ScreenToViewportPoint(Vector3 p) => new Vector3(p.x / pixelWidth, p.y / pixelHeight, p.z);
-        public Vector3 WorldToViewportPoint(Vector3 w) => ScreenToViewportPoint(WorldToScreenPoint(w));
     }
 
-    public enum LightType { Spot, Directional, Point }
-    public class Light : Behaviour { public float intensity = 1, range = 10; public Color color = Color.white; public LightType type = LightType.Directional; }
+    public class Light : Behaviour { public float intensity = 1; }
     public class Skybox : Behaviour { public Material material; }
-    public static class RenderSettings { public static Material skybox; public static Color ambientLight = Color.gray; }
-    public static class QualitySettings { public static int antiAliasing; public static int vSyncCount; }
-    public class Font : Object { }
     public class LightProbeGroup : Component { }
 }
 

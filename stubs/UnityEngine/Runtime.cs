@@ -15,16 +15,11 @@ namespace UnityEngine
     {
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime => deltaTime;
-        public static float realtimeSinceStartup => time;
-        public static float timeScale = 1f;
         public static int frameCount { get; private set; }
-        public static float fixedDeltaTime => deltaTime;
         internal static void Advance(float dt) { deltaTime = dt; time += dt; frameCount++; }
         internal static void Reset() { time = 0; deltaTime = 0; frameCount = 0; }
     }
 
-    public enum RuntimePlatform { WindowsEditor, IPhonePlayer, Android, LinuxPlayer }
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
     public static class Application
@@ -44,24 +39,10 @@ namespace UnityEngine
             }
             set { _pdp = value; PlayerPrefs.Reload(); }
         }
-        public static string dataPath => persistentDataPath;
-        public static string streamingAssetsPath => Path.Combine(persistentDataPath, "StreamingAssets");
-        public static string temporaryCachePath => Path.Combine(persistentDataPath, "Temp");
         public static string productName = "Showroom";
-        public static string version = "1.0";
-        public static RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
-        public static bool isEditor => false;
-        public static bool isMobilePlatform => false;
-        public static int targetFrameRate;
-        public static bool runInBackground;
         /// <summary>What the device reports (the Player's "offline" switches it).</summary>
         public static NetworkReachability internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static void LoadLevel(string name) => SceneManagement.SceneManager.LoadScene(name);
-        public static void LoadLevel(int index) => SceneManagement.SceneManager.LoadScene(index);
-        public static void OpenURL(string url) => OpenedUrls.Add(url);
-        public static readonly List<string> OpenedUrls = new List<string>();
-        public static bool QuitRequested;
-        public static void Quit() => QuitRequested = true;
     }
 
     public static class PlayerPrefs
@@ -81,13 +62,6 @@ namespace UnityEngine
         public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string def) => Values.TryGetValue(key, out var v) ? v : def;
         public static void SetString(string key, string value) { Values[key] = value ?? ""; Save(); }
-        public static int GetInt(string key, int def = 0) => Values.TryGetValue(key, out var v) && int.TryParse(v, out var i) ? i : def;
-        public static void SetInt(string key, int value) => SetString(key, value.ToString());
-        public static float GetFloat(string key, float def = 0) => Values.TryGetValue(key, out var v) && float.TryParse(v, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var f) ? f : def;
-        public static void SetFloat(string key, float value) => SetString(key, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
         public static void Save() => File.WriteAllText(FilePath, JsonSerializer.Serialize(Values));
     }
 
@@ -95,23 +69,13 @@ namespace UnityEngine
     {
         /// <summary>Where the app's log goes (standard error by default; the Player may silence it).</summary>
         public static TextWriter Out = Console.Error;
-        public static bool isDebugBuild => true;
         public static void Log(object m) => Out.WriteLine(m);
-        public static void Log(object m, Object context) => Log(m);
-        public static void LogWarning(object m) => Out.WriteLine("Warning: " + m);
         public static void LogError(object m) => Out.WriteLine("Error: " + m);
-        public static void LogError(object m, Object context) => LogError(m);
         public static void LogException(Exception e) => Out.WriteLine(e);
-        public static void LogFormat(string f, params object[] a) => Log(string.Format(f, a));
-        public static void DrawLine(Vector3 a, Vector3 b) { }
         public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
-        public static void DrawLine(Vector3 a, Vector3 b, Color c, float d) { }
-        public static void DrawRay(Vector3 a, Vector3 b, Color c) { }
     }
 
     public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = LandscapeLeft }
-
-    public struct Resolution { public int width, height, refreshRate; }
 
     public static class Screen
     {
@@ -119,22 +83,13 @@ namespace UnityEngine
         /// <summary>From the settings UNITY_SCREEN_WIDTH / UNITY_SCREEN_HEIGHT (default 1920x1080).</summary>
         public static int width = Setting("UNITY_SCREEN_WIDTH", 1920);
         public static int height = Setting("UNITY_SCREEN_HEIGHT", 1080);
-        public static float dpi = 160;
         public static ScreenOrientation orientation = ScreenOrientation.LandscapeLeft;
-        public static bool autorotateToPortrait, autorotateToPortraitUpsideDown, autorotateToLandscapeLeft, autorotateToLandscapeRight;
-        public static int sleepTimeout;
-        public static bool fullScreen = true;
-        public static Rect safeArea => new Rect(0, 0, width, height);
-        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
-        public static void SetResolution(int w, int h, bool full) { width = w; height = h; }
     }
 
     public static class SystemInfo
     {
         public static string operatingSystem => "Linux";
         public static string deviceUniqueIdentifier => "standin-device";
-        public static string deviceModel => "Player";
-        public static string deviceName => "Player";
     }
 
     public struct LayerMask
@@ -143,20 +98,15 @@ namespace UnityEngine
         public static readonly List<string> Names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "RPC" };
         public int value;
         public static int NameToLayer(string n) => Names.IndexOf(n);
-        public static string LayerToName(int l) => l >= 0 && l < Names.Count ? Names[l] : "";
-        public static int GetMask(params string[] names) { int m = 0; foreach (var n in names) { var l = NameToLayer(n); if (l >= 0) m |= 1 << l; } return m; }
         public static implicit operator int(LayerMask m) => m.value;
         public static implicit operator LayerMask(int v) => new LayerMask { value = v };
     }
-
-    public class ResourceRequest : AsyncOperation { public Object asset; }
 
     public static class Resources
     {
         static readonly Dictionary<string, Object> _cache = new Dictionary<string, Object>();
         /// <summary>A prefab or an asset of the app's Resources folder: a blank placeholder named after the path.</summary>
         public static Object Load(string path) => Load(path, typeof(GameObject));
-        public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
         public static Object Load(string path, Type type)
         {
             var key = type.Name + ":" + path;
@@ -166,9 +116,7 @@ namespace UnityEngine
             else o = Placeholders.Asset(type, name);
             return _cache[key] = o;
         }
-        public static ResourceRequest LoadAsync(string path) => new ResourceRequest { asset = Load(path) };
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation();
-        public static void UnloadAsset(Object o) { }
     }
 
     /// <summary>Blank placeholders of scene and prefab content: filled references, added components, made children.</summary>
@@ -326,6 +274,5 @@ namespace UnityEngine
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject, new() => new T();
     }
 }

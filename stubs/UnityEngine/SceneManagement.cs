@@ -23,11 +23,8 @@ namespace UnityEngine.SceneManagement
     public class Scene
     {
         public string name { get; internal set; }
-        public string path => "Assets/Scenes/" + name + ".unity";
         public int buildIndex { get; internal set; } = -1;
         public bool isLoaded { get; internal set; }
-        public bool IsValid() => isLoaded;
-        public int rootCount => GetRootGameObjects().Length;
         public GameObject[] GetRootGameObjects() => Engine.Roots().Where(r => r._scene == this).ToArray();
     }
 
@@ -40,16 +37,11 @@ namespace UnityEngine.SceneManagement
         public static readonly List<string> BuildScenes = new List<string>();
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
-        public static int sceneCount => _scenes.Count;
         public static Scene GetActiveScene() => _active;
-        public static bool SetActiveScene(Scene s) { _active = s; return true; }
         public static Scene GetSceneByName(string name) => _scenes.LastOrDefault(s => s.name == name) ?? new Scene { name = name };
-        public static Scene GetSceneAt(int i) => _scenes[i];
 
         public static void LoadScene(string name) => LoadScene(name, LoadSceneMode.Single);
-        public static void LoadScene(int index) => LoadScene(BuildScenes[index]);
         public static void LoadScene(string name, LoadSceneMode mode) => LoadSceneAsync(name, mode);
-        public static AsyncOperation LoadSceneAsync(string name) => LoadSceneAsync(name, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(string name, LoadSceneMode mode)
         {
             bool done = false;
@@ -125,19 +117,14 @@ namespace UnityEngine
         public Object asset;
         public Object[] allAssets;
     }
-    public class AssetBundleCreateRequest : AsyncOperation { public AssetBundle assetBundle; }
 
     public class AssetBundle : Object
     {
         static readonly List<AssetBundle> _loaded = new List<AssetBundle>();
         JsonElement _assets, _scenes;
         readonly Dictionary<string, Object> _made = new Dictionary<string, Object>();
-        public bool isStreamedSceneAssetBundle => _scenes.ValueKind == JsonValueKind.Object && _scenes.EnumerateObject().Any();
 
-        public static AssetBundle LoadFromFile(string path) => File.Exists(path) ? Read(File.ReadAllBytes(path), Path.GetFileName(path)) : null;
         public static AssetBundle LoadFromMemory(byte[] data) => Read(data, "memory");
-        public static AssetBundleCreateRequest LoadFromFileAsync(string path) => new AssetBundleCreateRequest { assetBundle = LoadFromFile(path) };
-        public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] data) => new AssetBundleCreateRequest { assetBundle = LoadFromMemory(data) };
         static AssetBundle Read(byte[] data, string name)
         {
             try
@@ -160,10 +147,7 @@ namespace UnityEngine
 
         public string[] GetAllAssetNames() => _assets.ValueKind == JsonValueKind.Object ? _assets.EnumerateObject().Select(p => p.Name).ToArray() : new string[0];
         public string[] GetAllScenePaths() => _scenes.ValueKind == JsonValueKind.Object ? _scenes.EnumerateObject().Select(p => "Assets/Scenes/" + p.Name + ".unity").ToArray() : new string[0];
-        public bool Contains(string name) => GetAllAssetNames().Contains(name);
 
-        public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
-        public T LoadAsset<T>(string name) where T : Object => LoadAsset(name, typeof(T)) as T;
         public Object LoadAsset(string name, Type type)
         {
             if (_assets.ValueKind != JsonValueKind.Object) return null;
@@ -172,13 +156,9 @@ namespace UnityEngine
             if (!_made.TryGetValue(key, out var o)) _made[key] = o = BundleReader.Asset(_assets.GetProperty(key), key);
             return type.IsInstanceOfType(o) ? o : null;
         }
-        public Object[] LoadAllAssets() => LoadAllAssets(typeof(Object));
-        public T[] LoadAllAssets<T>() where T : Object => LoadAllAssets(typeof(T)).Cast<T>().ToArray();
         public Object[] LoadAllAssets(Type type) => GetAllAssetNames().Select(n => LoadAsset(n, type)).Where(o => o != null).ToArray();
         public AssetBundleRequest LoadAssetAsync(string name) => LoadAssetAsync(name, typeof(Object));
-        public AssetBundleRequest LoadAssetAsync<T>(string name) => LoadAssetAsync(name, typeof(T));
         public AssetBundleRequest LoadAssetAsync(string name, Type type) { var a = LoadAsset(name, type); return new AssetBundleRequest { asset = a, allAssets = a != null ? new[] { a } : new Object[0] }; }
-        public AssetBundleRequest LoadAllAssetsAsync() => LoadAllAssetsAsync(typeof(Object));
         public AssetBundleRequest LoadAllAssetsAsync(Type type) { var all = LoadAllAssets(type); return new AssetBundleRequest { allAssets = all, asset = all.FirstOrDefault() }; }
 
         public void Unload(bool unloadAllLoadedObjects)
@@ -189,7 +169,6 @@ namespace UnityEngine
             _destroyed = true;
         }
         public static void UnloadAllAssetBundles(bool unloadAllObjects) { foreach (var b in _loaded.ToList()) b.Unload(unloadAllObjects); }
-        public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles() => _loaded.ToList();
     }
 
     /// <summary>Builds objects and assets from the bundle stand-in format.</summary>

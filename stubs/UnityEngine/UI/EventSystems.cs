@@ -52,10 +52,9 @@ namespace UnityEngine.EventSystems
     public class PointerEventData : BaseEventData
     {
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public int pointerId;
         public Vector2 position, delta, pressPosition;
-        public Camera enterEventCamera, pressEventCamera;
-        public GameObject pointerEnter, pointerPress, pointerDrag;
+        public Camera enterEventCamera;
+        public GameObject pointerPress, pointerDrag;
     }
 
     public interface IEventSystemHandler { }
@@ -75,8 +74,6 @@ namespace UnityEngine.EventSystems
         public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, d) => h.OnPointerClick((PointerEventData)d);
         public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = (h, d) => h.OnPointerDown((PointerEventData)d);
         public static EventFunction<IPointerUpHandler> pointerUpHandler { get; } = (h, d) => h.OnPointerUp((PointerEventData)d);
-        public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get; } = (h, d) => h.OnPointerEnter((PointerEventData)d);
-        public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } = (h, d) => h.OnPointerExit((PointerEventData)d);
         public static EventFunction<IBeginDragHandler> beginDragHandler { get; } = (h, d) => h.OnBeginDrag((PointerEventData)d);
         public static EventFunction<IDragHandler> dragHandler { get; } = (h, d) => h.OnDrag((PointerEventData)d);
         public static EventFunction<IEndDragHandler> endDragHandler { get; } = (h, d) => h.OnEndDrag((PointerEventData)d);
@@ -94,14 +91,6 @@ namespace UnityEngine.EventSystems
                 catch (Exception e) { Engine.OnError(e); }
             }
             return any;
-        }
-
-        /// <summary>Executes on the first object from root up its parents that handles T; returns that object or null.</summary>
-        public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
-        {
-            for (var t = root ? root.transform : null; t != null; t = t.parent)
-                if (Execute(t.gameObject, eventData, functor)) return t.gameObject;
-            return null;
         }
     }
 }

@@ -17,7 +17,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> _calls = new List<UnityAction>();
         public void AddListener(UnityAction call) => _calls.Add(call);
-        public void RemoveListener(UnityAction call) => _calls.Remove(call);
         public override void RemoveAllListeners() => _calls.Clear();
         public void Invoke() { foreach (var c in _calls.ToArray()) c(); }
     }

@@ -71,7 +71,6 @@ namespace UnityEngine.UI
     public class Selectable : UIBehaviour
     {
         bool m_Interactable = true;
-        public bool interactable { get => m_Interactable; set => m_Interactable = value; }
         public virtual bool IsInteractable() => m_Interactable && IsActive();
     }
 
@@ -149,9 +148,7 @@ namespace UnityEngine.UI
         bool m_WholeNumbers;
         UnityEvent<float> m_OnValueChanged = new UnityEvent<float>();
         public UnityEvent<float> onValueChanged { get => Own(ref m_OnValueChanged); set => m_OnValueChanged = value; }
-        public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value); } }
         public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value); } }
-        public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value); } }
         public float value { get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; set => Set(value); }
 
         void Set(float v)
@@ -205,8 +202,6 @@ namespace UnityEngine.UI
             get { if (!m_Viewport && gameObject.isPlaceholder) m_Viewport = Rect(transform.Find("Viewport")); return m_Viewport; }
             set => m_Viewport = value;
         }
-        public bool horizontal { get => m_Horizontal; set => m_Horizontal = value; }
-        public bool vertical { get => m_Vertical; set => m_Vertical = value; }
         public UnityEvent<Vector2> onValueChanged { get => Own(ref m_OnValueChanged); set => m_OnValueChanged = value; }
 
         RectTransform ViewRect => viewport ? viewport : Rect(transform);
