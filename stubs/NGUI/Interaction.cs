@@ -2,7 +2,6 @@
 // not a copy of NGUI. Input arrives as messages on the tapped object (OnClick), as NGUI's camera sends them.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
 
 /// <summary>

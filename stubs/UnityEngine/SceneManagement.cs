@@ -11,9 +11,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text;
 using System.Text.Json;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine.SceneManagement
 {
