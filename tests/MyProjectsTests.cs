@@ -26,8 +26,7 @@ public class MyProjectsTests : JobTest
     string Pager() => string.Join(" ", Host.Find("MenuMainProjectList/_pagePanelObj").transform.Cast<Transform>()
         .Select(t => t.GetComponentInChildren<UILabel>().text + (t.GetComponents<UIToggle>().Any(g => g.value) ? "*" : "")));
     void TapPage(string label) { Host.Tap(Host.Find("MenuMainProjectList/_pagePanelObj").transform.Cast<Transform>().First(t => t.GetComponentInChildren<UILabel>().text == label).gameObject); Run("wait"); }
-    JsonObject Data => JsonNode.Parse(File.ReadAllText(Path.Combine(Dir, "server", "data.json"))).AsObject();
-    IEnumerable<JsonObject> Rows(string table) => Data[table].AsArray().OfType<JsonObject>();
+    IEnumerable<JsonObject> Rows(string table) => Table(table).OfType<JsonObject>();
     JsonObject House(string id) => Rows("houses").First(h => (string)h["itemid"] == id);
     List<Dictionary<string, object>> Cache() => ((List<object>)MiniJSON.Json.Deserialize(PlayerPrefs.GetString("MyProjectes_1"))).Cast<Dictionary<string, object>>().ToList();
     void ToggleSearch()

@@ -9,8 +9,8 @@ using Xunit;
 public class PersonHomeTests : JobTest
 {
     static int Images(string screen, string name) => screen.Split('\n').Count(l => l.Contains(name + "(Clone) [image 4x4]"));
-    string Password(string user) => System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(Dir, "server", "data.json")))["accounts"]
-        .AsArray().First(a => (string)a["username"] == user)["password"].ToString();
+    string Password(string user) => Table("accounts")
+        .First(a => (string)a["username"] == user)["password"].ToString();
 
     [Fact]
     public void HeaderHelpAboutAndContact()

@@ -12,7 +12,7 @@ public class PosterTests : JobTest
     const string Cell = "_vrListGridObj/Viewport/Content/0", Cell360 = "_vrList360GridObj/Viewport/Content/0";
 
     /// <summary>The viewer opened from the Menu: the first call downloads the house, the second opens Main.</summary>
-    JsonArray Panoramas() => JsonNode.Parse(File.ReadAllText(Path.Combine(Dir, "server", "data.json")))["panoramas"].AsArray();
+    JsonArray Panoramas() => Table("panoramas");
     JsonNode Panorama(string id) => Panoramas().FirstOrDefault(p => (string)p["itemid"] == id);
     string Url(JsonNode row, string key) => ((string)row[key]).Replace("{ROOT}", Root);
 

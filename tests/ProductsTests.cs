@@ -15,7 +15,6 @@ public class ProductsTests : JobTest
     /// <summary>The label texts under an object as the screen shows them; a label on a toggled-on object is put in brackets.</summary>
     string Labels(string path) => string.Join(" ", Run("show " + path).Split('\n').Where(l => l.Contains("[label \""))
         .Select(l => { var t = l.Split('"')[1]; return l.Contains("] [on]") ? "[" + t + "]" : t; }));
-    JsonArray Data(string table) => JsonNode.Parse(File.ReadAllText(Path.Combine(Dir, "server", "data.json")))[table].AsArray();
     bool Shown(string path) => Host.Find(path).activeInHierarchy;
     string Persistent(string path) => Path.Combine(Application.persistentDataPath, path);
 
@@ -52,7 +51,7 @@ public class ProductsTests : JobTest
 
         var tile = Tiles + "/ProductGrid(Clone)";
         Run($"tap {tile}/_btnFavorObj", $"call {tile}:ProductGridInfo.BtnFavorOnClicked", "wait");
-        Assert.Contains(Data("favorites"), f => (string)f["kind"] == "material" && (string)f["infoid"] == "311" && (string)f["userid"] == "1");
+        Assert.Contains(Table("favorites"), f => (string)f["kind"] == "material" && (string)f["infoid"] == "311" && (string)f["userid"] == "1");
 
         Run($"call {tile}:ProductGrid.BtnFurnitureDetailOnClicked", "wait");
         Assert.Contains("ProductDetailImg(Clone) [image 4x4]\n    ProductDetailImg(Clone) [image 4x4]", Run("show UIProductDetail"));
@@ -177,8 +176,8 @@ public class ProductsTests : JobTest
 
         Run("tap SellerOrder/_orderListGridObj/OrderGrid(Clone)#0/_btnDeleteOrder", "wait");
         Assert.DoesNotContain("202405010001", Run("show SellerOrder"));
-        Assert.DoesNotContain(Data("orders"), o => (string)o["order_num"] == "202405010001");
-        Assert.Contains(Data("orders"), o => (string)o["order_num"] == "202405030002");
+        Assert.DoesNotContain(Table("orders"), o => (string)o["order_num"] == "202405010001");
+        Assert.Contains(Table("orders"), o => (string)o["order_num"] == "202405030002");
         Assert.Empty(Host.Errors);
     }
 
@@ -205,7 +204,7 @@ public class ProductsTests : JobTest
         Assert.StartsWith("HouseModelGrid(Clone) [image 4x4]\n  _lblTitle [label \"现代简约三居\"]\n  _stateObj", Run("show " + tile));   // thumbnail, update flag
         Assert.True(File.Exists(Persistent("HouseMainImg/101.png")));
         Run($"tap {tile}/_btnFavorObj", $"call {tile}:HouseModelGrid.BtnFavorOnClicked", "wait");
-        Assert.Contains(Data("favorites"), f => (string)f["kind"] == "exhibit" && (string)f["infoid"] == "101");
+        Assert.Contains(Table("favorites"), f => (string)f["kind"] == "exhibit" && (string)f["infoid"] == "101");
 
         Run($"call {tile}:HouseModelGrid.BtnDownloadModelFromServe {tile}", "wait");
         Assert.Equal("Menu", SceneManager.GetActiveScene().name);
