@@ -487,6 +487,10 @@ public class Menu : MonoBehaviour
             EventDelegate BtnCopyProjectOnClicked = new EventDelegate(this, "BtnCopyProjectOnClicked");
             BtnCopyProjectOnClicked.parameters[0].obj = projectBtn;
             projectBtn.transform.Find("BtnCopyProject").GetComponent<UIButton>().onClick.Add(BtnCopyProjectOnClicked);
+
+            EventDelegate BtnShareProjectOnClicked = new EventDelegate(this, "BtnShareProjectOnClicked");
+            BtnShareProjectOnClicked.parameters[0].obj = projectBtn;
+            projectBtn.transform.Find("BtnShareProject").GetComponent<UIButton>().onClick.Add(BtnShareProjectOnClicked);
         }
         _searchMenuMainProjectGridObj.GetComponent<UIGrid>().repositionNow = true;
         _searchMenuMainProjectGridObj.GetComponent<UIGrid>().Reposition();
@@ -706,7 +710,15 @@ public class Menu : MonoBehaviour
 
                 List<object> mylist = MiniJSON.Json.Deserialize(mydata) as List<object>;
                 _scrollViewControlData = mylist;
-
+                foreach (object project in mylist)
+                {
+                    Dictionary<string, object> projectInfo = project as Dictionary<string, object>;
+                    if (!string.IsNullOrEmpty(projectInfo["fileurl"].ToString().Trim()) && !IsProjectExists(projectInfo["itemid"].ToString().Trim()))
+                    {
+                        StartCoroutine(DownloadProjectFileFromServe(projectInfo["fileurl"].ToString().Trim(), project));
+                        StartCoroutine(DownloadProjectFileFromServe(projectInfo["thumb"].ToString().Trim(), project, ".png"));
+                    }
+                }
 
                 if (!_onwerMainMenuProject)
                 {
@@ -827,6 +839,7 @@ public class Menu : MonoBehaviour
             Destroy(_menuMainProjectGridObj.transform.GetChild(i).gameObject);
         }
         Menu_Class.CurrentSelectedProjectClassId = o.GetComponent<BtnProjectClass>()._projectClassId;
+        _currentPage = 1;
         if (!GameMain.CheckInternet())
         {
             List<object> mylist = MiniJSON.Json.Deserialize(PlayerPrefs.GetString(string.Format("MyProjectes_{0}", PlayerPrefs.GetString("UserId")))) as List<object>;
@@ -855,7 +868,7 @@ public class Menu : MonoBehaviour
         }
         return true;
     }
-    private IEnumerator DownloadProjectFileFromServe(string url, object i)
+    private IEnumerator DownloadProjectFileFromServe(string url, object i, string extension = ".xml")
     {
         Dictionary<string, object> project = i as Dictionary<string, object>;
         print(url);
@@ -870,7 +883,7 @@ public class Menu : MonoBehaviour
                 {
                     byte[] info = www.bytes;
                     int length = info.Length;
-                    CreateModelFile(string.Format("{0}/MyProject/{1}", Application.persistentDataPath, PlayerPrefs.GetString("UserId")), project["itemid"].ToString().Trim() + ".xml", info, length);
+                    CreateModelFile(string.Format("{0}/MyProject/{1}", Application.persistentDataPath, PlayerPrefs.GetString("UserId")), project["itemid"].ToString().Trim() + extension, info, length);
                 }
             }
             else
@@ -1146,6 +1159,11 @@ public class Menu : MonoBehaviour
         {
             Debug.Log("Error during upload: " + uploadPost.error);
         }
+    }
+    public void BtnShareProjectOnClicked(GameObject o)
+    {
+        _shareProjectId = o.name;
+        _shareProjectComfirmTipObj.SetActive(true);
     }
     public void BtnShareProjectComfirmOnClicked()
     {

@@ -414,6 +414,7 @@ public class MenuProduct : MonoBehaviour
             furnitureDetail.GetComponent<ProductGridInfo>()._resServicePath = materialInfo["new_androidmodel"].ToString().Trim();
             furnitureDetail.GetComponent<ProductGridInfo>()._content = materialInfo["content"].ToString().Trim();
             furnitureDetail.GetComponent<ProductGridInfo>()._UIProductDetailObj = _UIProductDetailObj;
+            furnitureDetail.GetComponent<ProductGridInfo>()._btnFavorObj.value = materialInfo.ContainsKey("favorite") && int.Parse(materialInfo["favorite"].ToString().Trim()) == 1;
 
             // Each grid cell needs the camera under this menu and the detail panel so it can open
             // product details on its own.

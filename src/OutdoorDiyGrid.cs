@@ -268,6 +268,7 @@ public class OutdoorDiyGrid : MonoBehaviour
     public void BtnSellectMyOutdoorDiy()
     {
         GameMain.GetInstance().OutdoorDiyId = ID;
+        GameMain.GetInstance().OutdoorSkyboxId = "";
 
         // Objects from the previous scene are destroyed before the new design loads, so the two
         // scenes never mix.

@@ -15,6 +15,7 @@ public class Panoramic360Control : MonoBehaviour
     public string _shareItemId = "";
     public string _shareTitle = "";
     public string _shareMainImgUrl = "";
+    public string _shareWebisteUrl = "";
 
     //材质分类：材质 id -> 使用该材质的部件名称
     public Dictionary<string, List<string>> materialClass = new Dictionary<string, List<string>>();

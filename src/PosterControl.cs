@@ -739,14 +739,15 @@ public class PosterControl : MonoBehaviour
     public void BtnShareUrlOnClicked()
     {
         string shareTitle = _panoramicTipObj._panoramicType == 1 ? this.gameObject.GetComponent<ScreenshotCapture360>()._shareTitle : this.gameObject.GetComponent<Panoramic360Control>()._shareTitle;
+        string shareUrl = _panoramicTipObj._panoramicType == 1 ? this.gameObject.GetComponent<ScreenshotCapture360>()._shareWebisteUrl : this.gameObject.GetComponent<Panoramic360Control>()._shareWebisteUrl;
         ShareContent content = new ShareContent();
         content.SetText("我设计的全景图ce");
         content.SetImageUrl(PlayerPrefs.GetString("CompanyLogo"));
         content.SetTitle(shareTitle);
-        content.SetTitleUrl("https://www.panorama-studio.example");
+        content.SetTitleUrl(shareUrl);
         content.SetSite("示例家居");
         content.SetSiteUrl("https://www.panorama-studio.example");
-        content.SetUrl("https://www.panorama-studio.example");
+        content.SetUrl(shareUrl);
         content.SetComment("test description");
         content.SetShareType(4);
         ssdk.ShareContent(PlatformType.WeChatMoments, content);

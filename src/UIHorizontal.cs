@@ -142,9 +142,7 @@ public class UIHorizontal : MonoBehaviour
         itemParent.transform.localPosition = Vector2.zero;
         // Ceiling of count / rowCount: 19 items in 2 rows need 10 columns.
         columnSum = count / rowCount + (count % rowCount > 0 ? 1 : 0);
-        // InitList uses (columnSum - 1) item widths here while Refresh uses columnSum; with 10
-        // columns and width 100 this gives 900 here and 1000 there.
-        m_rectWidth = Mathf.Max(0, (columnSum - 1) * itemWidth + (columnSum - 1) * offsetX);
+        m_rectWidth = Mathf.Max(0, columnSum * itemWidth + (columnSum - 1) * offsetX);
         itemParent.sizeDelta = new Vector2(m_rectWidth, m_rectHeigh);
         // Only as many objects as fit in the pool are bound here; OnValueChange rebinds them while
         // scrolling.

@@ -98,8 +98,10 @@ public class MyProjectsTests : JobTest
         SignedIn();
         Host.Load("Menu");
         const string Class = "Menu/_menuMainClassGridObj/btn_project_class(Clone)#";   // 未分类 客厅 卧室
-        Run("tap " + Class + "1", "wait");
+        TapPage("2");
+        Run("tap " + Class + "1", "wait");   // chosen on page 2: its one project on page 1
         Assert.Equal(new[] { "欧式客厅" }, Titles());
+        Assert.Equal("1*", Pager());
         Run("tap " + Class + "0", "wait");   // the default class: the unclassified projects too
         Assert.Equal(new[] { "现代简约三居", "新中式四居", "北欧两居", "欧式别墅", "现代复式", "中式茶室", "北欧小户型", "新中式书房" }, Titles());
         Assert.Equal("1* 2", Pager());
@@ -127,11 +129,10 @@ public class MyProjectsTests : JobTest
         Assert.Empty(Host.Errors);
     }
 
-    [Fact]   // M4
+    [Fact]   // M4, with an empty persistent folder: the listed projects' files are fetched
     public void SearchesRenamesAndCopiesOnline()
     {
         SignedIn();
-        SavedHere("103");
         Host.Load("Menu");
         ToggleSearch();
         Search("北欧");
@@ -143,7 +144,8 @@ public class MyProjectsTests : JobTest
         Assert.Equal("北欧两居（改）", (string)House("103")["title"]);
         Run("tap " + SearchGrid + "/103/BtnCopyProject", "wait");
         var copy = Rows("houses").Single(h => (string)h["userid"] == "1" && (string)h["title"] == "方案");
-        Assert.Equal(Xml, File.ReadAllText(Path.Combine(Dir, "server", "files", ((string)copy["fileurl"]).Split('/').Last())));
+        Assert.Equal(new System.Net.Http.HttpClient().GetStringAsync(Root + "/files/plan.xml").Result, File.ReadAllText(Path.Combine(Dir, "server", "files", ((string)copy["fileurl"]).Split('/').Last())));
+        Assert.Equal("", Run("show Menu/_uploadingTipObj"));
 
         Search("不存在");   // no match: no results
         Assert.Equal(0, Results());
@@ -152,12 +154,11 @@ public class MyProjectsTests : JobTest
         Assert.Empty(Host.Errors);
     }
 
-    [Fact]   // the offline branches of rename and copy: the cache stays a valid list, the edits are marked for upload, the copy is listed
+    [Fact]   // the offline branches of rename and copy: the cache stays a valid list, the edits are marked for upload, the copy is listed; the next online start uploads them
     public void RenamesAndCopiesOffline()
     {
         SignedIn();
-        SavedHere("107");
-        Host.Load("Menu");
+        Host.Load("Menu");   // online: the listed projects' files are fetched
         Run("offline on");
         ToggleSearch();
         Search("北欧小");
@@ -168,10 +169,15 @@ public class MyProjectsTests : JobTest
         Assert.Equal(("小户型改", "OfflineUpdateProject"), ((string)renamed["title"], (string)renamed["state"]));
         var copy = cache[0];
         Assert.Equal(("小户型改", "OfflineNewProject"), ((string)copy["title"], (string)copy["state"]));
-        Assert.Equal(Xml, File.ReadAllText(Local(copy["itemid"] + ".xml")));
+        Assert.Equal(File.ReadAllText(Local("107.xml")), File.ReadAllText(Local(copy["itemid"] + ".xml")));
         Assert.True(File.Exists(Local(copy["itemid"] + ".png")));
         ToggleSearch();
         Assert.Equal("小户型改", Titles()[0]);
+        Assert.Equal("", Run("show Menu/_uploadingTipObj"));
+
+        Run("offline off");
+        Host.Load("Menu");
+        Assert.Equal("小户型改", (string)House("107")["title"]);
         Assert.Equal("", Run("show Menu/_uploadingTipObj"));
         Assert.Empty(Host.Errors);
     }
@@ -231,13 +237,20 @@ public class MyProjectsTests : JobTest
     {
         SignedIn();
         Host.Load("Menu");
-        Host.Component<Menu>()._shareProjectId = "101";   // the inspector's value
+        ToggleSearch();
+        Search("三居");
+        int schemes = Rows("schemes").Count();
+        Run("tap " + SearchGrid + "/101/BtnShareProject", "call Menu.BtnShareProjectCancelOnClicked", "wait");
+        Assert.Equal("", Run("show Menu/_shareProjectComfirmTipObj"));
+        Assert.Equal(schemes, Rows("schemes").Count());
+        Run("tap " + SearchGrid + "/101/BtnShareProject");
+        Assert.NotEqual("", Run("show Menu/_shareProjectComfirmTipObj"));
         Run("call Menu.BtnShareProjectComfirmOnClicked", "wait");
         Assert.Contains("[label \"分享方案成功\"]", Run("show Menu/_resultTipObj"));
         Assert.Contains(Rows("schemes"), s => (string)s["fromid"] == "101");
-        Run("call Menu.BtnShareProjectComfirmOnClicked", "wait");
+        Run("tap " + SearchGrid + "/101/BtnShareProject", "call Menu.BtnShareProjectComfirmOnClicked", "wait");
         Assert.Contains("[label \"该方案已经分享过了\"]", Run("show Menu/_resultTipObj"));
-        Run("offline on", "call Menu.BtnShareProjectComfirmOnClicked");
+        Run("offline on", "tap " + SearchGrid + "/101/BtnShareProject", "call Menu.BtnShareProjectComfirmOnClicked");
         Assert.NotEqual("", Run("show Menu/_unInternetObj"));
         Assert.Empty(Host.Errors);
     }

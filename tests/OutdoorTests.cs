@@ -151,11 +151,15 @@ public class OutdoorTests : JobTest
         Assert.Equal(0.5f, SkyColor.r, 3);
         Assert.Throws<ArgumentException>(() => Obj("50"));
 
+        Run($"call {Diy}0:OutdoorDiyGrid.BtnSellectMyOutdoorDiy", "wait");   // 后院, saved without a sky: saved as, it has none
+        Run("call OutdoorControl.BtnSaveOutdoorDiyOnClicked", "type _inputMyOutdoorDiyNameObj 无天空", "call OutdoorControl.BtnSaveAnotherOutdoorDiyComfirmOnClicked", "wait");
+        Assert.DoesNotContain("<Skybox><id>", File.ReadAllText(Persistent($"MyOutdoorDiy/1/{Table("outdoordiy").Last()["itemid"]}.xml")).Replace("\n", "").Replace(" ", ""));
+
         Run($"tap {Diy}0/_btnDeleteObj");
         Assert.Contains("_deleteMyOutdoorDIYTipsObj", Run("show MaterialControl"));
         Run("tap _btnDeleteMyOutdoorDIYComfirmObj", "wait");
-        Assert.Equal(new[] { "庭院布置", "前院" }, Table("outdoordiy").Select(r => (string)r["title"]));
-        Assert.DoesNotContain("后院", Run("show _myOutdoorDIYPanelGridObj"));
+        Assert.Equal(new[] { "庭院布置", "前院", "后院" }, Table("outdoordiy").Select(r => (string)r["title"]));
+        Assert.DoesNotContain("无天空", Run("show _myOutdoorDIYPanelGridObj"));
         NoErrors();
     }
 

@@ -17,6 +17,7 @@ public class PartsTests : JobTest
         Assert.Equal(10, content.childCount);   // a pool of 10 cells for 19 entries
         Assert.Equal("2002", content.Find("1/Text").GetComponent<Text>().text);
         Assert.Equal(new Vector3(200, 0, 0), content.Find("1").localPosition);   // x steps by the cell width (200), not its height (160)
+        Assert.Equal(19 * 200, ((RectTransform)content).sizeDelta.x);   // the content holds all 19 columns
 
         Run("drag UIListTest/Horizontal -600 0");
         Assert.Equal("20011", content.Find("10/Text").GetComponent<Text>().text);   // cells scrolled out are bound to later entries

@@ -53,6 +53,9 @@ public class PosterTests : JobTest
         Assert.Equal("pages/panoramic/panoramic?scene=" + (string)row["itemid"], card.Get("MiniProgramPath"));
         Assert.Equal("客厅&餐厅 #1", card.Get("Title"));
         Assert.Equal(Url(row, "imgurl"), card.Get("ImageUrl"));
+        Run("call PosterControl.BtnShareUrlOnClicked");   // the link: the panorama's own page
+        Assert.Equal(Url(row, "websiteurl"), LastShare().Get("Url"));
+        Assert.Equal(Url(row, "websiteurl"), LastShare().Get("TitleUrl"));
 
         // a poster from the live view lists the materials in use and the new code
         Run("call PosterControl.BtnCreatPosterOnClicked", "wait");

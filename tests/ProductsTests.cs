@@ -50,8 +50,13 @@ public class ProductsTests : JobTest
         Assert.False(string.IsNullOrEmpty(PlayerPrefs.GetString("FurnitureMaterial24")));   // cached for offline
 
         var tile = Tiles + "/ProductGrid(Clone)";
-        Run($"tap {tile}/_btnFavorObj", $"call {tile}:ProductGridInfo.BtnFavorOnClicked", "wait");
+        foreach (var t in new[] { tile, tile + "#1" }) Run($"tap {t}/_btnFavorObj", $"call {t}:ProductGridInfo.BtnFavorOnClicked", "wait");
         Assert.Contains(Table("favorites"), f => (string)f["kind"] == "material" && (string)f["infoid"] == "311" && (string)f["userid"] == "1");
+        Run("tap MenuProduct/_materialCategoryObj/BtnMaterialCategory(Clone)#1", "wait");   // listed again: the stored favourites are on
+        Assert.Equal(2, Run("show " + Tiles).Split('\n').Count(l => l.Contains("_btnFavorObj [on]")));
+        Run($"tap {tile}/_btnFavorObj", $"call {tile}:ProductGridInfo.BtnFavorOnClicked", "wait");   // one tap removes it
+        Assert.DoesNotContain(Table("favorites"), f => (string)f["kind"] == "material" && (string)f["infoid"] == "311");
+        Run($"tap {tile}/_btnFavorObj", $"call {tile}:ProductGridInfo.BtnFavorOnClicked", "wait");
 
         Run($"call {tile}:ProductGrid.BtnFurnitureDetailOnClicked", "wait");
         Assert.Contains("ProductDetailImg(Clone) [image 4x4]\n    ProductDetailImg(Clone) [image 4x4]", Run("show UIProductDetail"));
