@@ -75,8 +75,12 @@ public class MyProjectsTests : JobTest
     {
         var store = Server.Services.GetRequiredService<Store>();
         lock (store)
+        {
+            // all unclassified: the list is the same whether or not the class bar's default class has arrived when it is asked for
+            foreach (var h in store.Rows("houses")) h["classid"] = "";
             for (int i = 0; i < 100; i++)
                 store.T("houses").Add(new JsonObject { ["itemid"] = (5000 + i).ToString(), ["userid"] = "1", ["title"] = "方案" + i, ["new_androidmodel"] = "{ROOT}/files/house.uphom" });
+        }
         SignedIn();
         Host.Load("Menu");
         Assert.Equal("1* 2 3 4 5 6 7 8 ... 14", Pager());
@@ -84,7 +88,7 @@ public class MyProjectsTests : JobTest
         Assert.Equal("1 ... 2 3 4 5 6* 7 ... 14", Pager());
         TapPage("14");
         Assert.Equal("1 ... 7 8 9 10 11 12 13 14*", Pager());
-        var last = Enumerable.Range(94, 6).Select(i => "方案" + i).ToList();
+        var last = Enumerable.Range(92, 8).Select(i => "方案" + i).ToList();
         Assert.Equal(last, Titles());
         Host.Load("Menu");   // back to the menu on page 14
         Assert.Equal(last, Titles());
