@@ -720,6 +720,7 @@ public class Menu : MonoBehaviour
                     }
                 }
 
+
                 if (!_onwerMainMenuProject)
                 {
                     menuMainProjectStyleInit(_mainMenuProjectStyleId, _mainMenuProjectStyleName);
