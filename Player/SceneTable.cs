@@ -91,7 +91,10 @@ namespace ShowroomPlayer
             Root("UserLogo", typeof(UserLogo));
             Root("UnInternetTip", typeof(UnInternetTip));
             Root("UnInternetTipsAuto", typeof(UnInternetTipsAuto));
-            Root("BtnSearchToggle", typeof(ToggleButton));
+            Root("BtnSearchToggle", typeof(ToggleButton), typeof(UIToggle));   // an NGUI toggle: ToggleButton reads its value
+            // the search box and the new-class box are NGUI inputs (SearchMyProjectOnSubmited, BtnAddNewProjectComfirmOnClicked read them)
+            Share(menu, "_searchMyProjectUIObj", true, menu.GetComponent<Menu>()).AddComponent<UIInput>();
+            Share(menu, "_inputNewProjectClassNameObj", true, menu.GetComponent<Menu_Class>()).AddComponent<UIInput>();
             // the page panels that every page handler switches are one set of objects
             var pages = new Component[] { menu.GetComponent<Menu>(), menu.GetComponent<SystemProjectPanel>(), menu.GetComponent<CompanyInfo>(), menu.GetComponent<ModelHouseProjectPanel>(), product, sample, order };
             foreach (var f in new[] { "_mainMenuObj", "_systemProjectPanelObj", "_modelHouseProjectPanelObj", "_companyInfoPanleObj", "_productPanleObj", "_samplePanleObj" })

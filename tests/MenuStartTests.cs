@@ -100,7 +100,6 @@ public class MenuStartTests : JobTest
         Assert.Equal("", Run("show UnInternetTip"));
 
         var toggle = Host.Find("BtnSearchToggle");
-        toggle.GetComponent<UIToggle>();
         Run("tap BtnSearchToggle", "call ToggleButton.BtnToggleOnClicked");
         Assert.Equal("btn-close", toggle.GetComponent<UIButton>().normalSprite);
         Run("tap BtnSearchToggle", "call ToggleButton.BtnToggleOnClicked");

@@ -31,12 +31,10 @@ public class MyProjectsTests : JobTest
     List<Dictionary<string, object>> Cache() => ((List<object>)MiniJSON.Json.Deserialize(PlayerPrefs.GetString("MyProjectes_1"))).Cast<Dictionary<string, object>>().ToList();
     void ToggleSearch()
     {
-        Host.Find("BtnSearchToggle").GetComponent<UIToggle>();
         Run("tap BtnSearchToggle", "call ToggleButton.BtnToggleOnClicked", "call Menu.BtnSearchToggleOnClicked BtnSearchToggle");
     }
     void Search(string text)
     {
-        Host.Find("_searchMyProjectUIObj").GetComponent<UIInput>();   // the search panel's input
         Run("type _searchMyProjectUIObj " + text, "call Menu.SearchMyProjectOnSubmited _searchMyProjectUIObj", "wait");
     }
     int Results() => Host.Find(SearchGrid).transform.Cast<Transform>().Count(t => t.name != "BtnAddNewProject");
@@ -197,7 +195,6 @@ public class MyProjectsTests : JobTest
         Run("call Menu_Class.BtnClassesEditorOnClicked");
         Assert.Equal("未分类 客厅 卧室", Editor());
 
-        Host.Find("_inputNewProjectClassNameObj").GetComponent<UIInput>();   // the add panel's input
         Run("call Menu_Class.BtnAddNewProjectClassOnClicked", "type _inputNewProjectClassNameObj", "call Menu_Class.BtnAddNewProjectComfirmOnClicked", "wait");
         Assert.NotEqual("", Run("show Menu/_addNewProjectPanelObj"));   // an empty name is refused: still adding
         Run("type _inputNewProjectClassNameObj 书房", "call Menu_Class.BtnAddNewProjectComfirmOnClicked", "wait");
