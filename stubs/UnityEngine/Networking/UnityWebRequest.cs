@@ -26,6 +26,10 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler { get; set; }
         /// <summary>Null on success and on an HTTP error status; set when the transfer itself failed.</summary>
         public string error { get; private set; }
+        public bool isNetworkError => error != null;
+        /// <summary>True once an answer with a status of 400 or more came in.</summary>
+        public bool isHttpError => responseCode >= 400;
+        public long responseCode => _transfer?.status ?? 0;
         /// <summary>True once the whole body was handed to the download handler and it was told the content is complete.</summary>
         public bool isDone => _done;
         public float downloadProgress => _done ? 1f : _transfer == null ? 0f : downloadHandler != null ? downloadHandler.Progress() : (_transfer.length > 0 ? (float)_transfer.received / _transfer.length : 0f);
