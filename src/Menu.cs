@@ -176,7 +176,7 @@ public class Menu : MonoBehaviour
     private IEnumerator LoginFromPython(string loginPhoneNum, string loginPwd)
     {
         string getUserInfo = string.Format("{0}/app/member/login.php?username={1}&password={2}&version={3}&os={4}&devicenum={5}&user_type={6}",
-        UserActivation.GetInstance().ServiceRootURL, loginPhoneNum.Trim(), loginPwd.Trim(), CurrentBundleVersion.version, SystemInfo.operatingSystem, SystemInfo.deviceUniqueIdentifier, GameMain._userType);
+        UserActivation.GetInstance().ServiceRootURL, UnityWebRequest.EscapeURL(loginPhoneNum.Trim()), UnityWebRequest.EscapeURL(loginPwd.Trim()), CurrentBundleVersion.version, SystemInfo.operatingSystem, SystemInfo.deviceUniqueIdentifier, GameMain._userType);
 
         UnityWebRequest www = UnityWebRequest.Get(getUserInfo);
         yield return www.Send();
@@ -289,7 +289,7 @@ public class Menu : MonoBehaviour
             print("未链接网络，提示链接网络");
             string mydata = PlayerPrefs.GetString(string.Format("MyProjectes_{0}", PlayerPrefs.GetString("UserId")));
             print(mydata);
-            List<object> mylist = MiniJSON.Json.Deserialize(mydata) as List<object>;
+            List<object> mylist = MiniJSON.Json.Deserialize(mydata) as List<object> ?? new List<object>();
             print(mylist.Count);
             _scrollViewControlData = mylist;
 
@@ -619,7 +619,7 @@ public class Menu : MonoBehaviour
         Encoding encoding = Encoding.UTF8;
         byte[] myByteArray = encoding.GetBytes(XMLRequest);
         string url = string.Format("{0}/app/fangan/edit_fangan.php?userid={1}&itemid={2}&title={3}",
-           UserActivation.GetInstance().ServiceRootURL, PlayerPrefs.GetString("UserId"), itemId, title);
+           UserActivation.GetInstance().ServiceRootURL, PlayerPrefs.GetString("UserId"), itemId, UnityWebRequest.EscapeURL(title));
         print(url);
         byte[] imgByte = File.ReadAllBytes(string.Format("{0}/MyProject/{1}/{2}.png", Application.persistentDataPath, PlayerPrefs.GetString("UserId"), itemId));
         yield return imgByte;

@@ -59,7 +59,7 @@ public class Menu_Class : MonoBehaviour
 				{
 						print("未链接网络，提示链接网络");
 
-						List<object> jsonData = Json.Deserialize(PlayerPrefs.GetString(string.Format("MyProjectesClasses_{0}",PlayerPrefs.GetString("UserId")))) as List<object>;
+						List<object> jsonData = Json.Deserialize(PlayerPrefs.GetString(string.Format("MyProjectesClasses_{0}",PlayerPrefs.GetString("UserId")))) as List<object> ?? new List<object>();
 
 						print(PlayerPrefs.GetString(string.Format("MyProjectesClasses_{0}",PlayerPrefs.GetString("UserId"))));
 
@@ -104,6 +104,8 @@ public class Menu_Class : MonoBehaviour
 				}
 				else
 				{
+						if(_offlineNewPorjectClassUploadCount+_offlineUpdatePorjectClassUploadCount<_offlineNewProjectClassCount+_offlineUpdateProjectClassCount) return;   // offline classes are still being uploaded
+						_offlineNewProjectClassCount=_offlineNewPorjectClassUploadCount=_offlineUpdateProjectClassCount=_offlineUpdatePorjectClassUploadCount=0;
 						print(PlayerPrefs.GetString(string.Format("MyProjectesClasses_{0}",PlayerPrefs.GetString("UserId"))));
 
 						if(!string.IsNullOrEmpty(PlayerPrefs.GetString(string.Format("MyProjectesClasses_{0}",PlayerPrefs.GetString("UserId")))))
@@ -305,7 +307,7 @@ public class Menu_Class : MonoBehaviour
 
 		private IEnumerator AddNewProjectClass(string projectClassName) //新增方案分类
 		{		
-				string urlPath=string.Format("{0}/app/fangan/add_fangan_class.php?userid={1}&classname={2}",UserActivation.GetInstance().ServiceRootURL,PlayerPrefs.GetString("UserId"),projectClassName);
+				string urlPath=string.Format("{0}/app/fangan/add_fangan_class.php?userid={1}&classname={2}",UserActivation.GetInstance().ServiceRootURL,PlayerPrefs.GetString("UserId"),UnityWebRequest.EscapeURL(projectClassName));
 
 				print(urlPath);
 
@@ -355,7 +357,7 @@ public class Menu_Class : MonoBehaviour
 		private IEnumerator UpdateProjectClass(string projectClassId,string projectClassName )
 		{		
 
-				string urlPath=string.Format("{0}/app/fangan/edit_fangan_class.php?userid={1}&id={2}&classname={3}",UserActivation.GetInstance().ServiceRootURL,PlayerPrefs.GetString("UserId"),projectClassId,projectClassName);
+				string urlPath=string.Format("{0}/app/fangan/edit_fangan_class.php?userid={1}&id={2}&classname={3}",UserActivation.GetInstance().ServiceRootURL,PlayerPrefs.GetString("UserId"),projectClassId,UnityWebRequest.EscapeURL(projectClassName));
 
 				print(urlPath);
 
@@ -532,7 +534,7 @@ public class Menu_Class : MonoBehaviour
 		{
 				this._menuClassPanelObj.SetActive(true);
 
-				List<object> jsonData = Json.Deserialize(PlayerPrefs.GetString(string.Format("MyProjectesClasses_{0}",PlayerPrefs.GetString("UserId")))) as List<object>;
+				List<object> jsonData = Json.Deserialize(PlayerPrefs.GetString(string.Format("MyProjectesClasses_{0}",PlayerPrefs.GetString("UserId")))) as List<object> ?? new List<object>();
 
 				print(PlayerPrefs.GetString(string.Format("MyProjectesClasses_{0}",PlayerPrefs.GetString("UserId"))));
 
@@ -633,9 +635,9 @@ public class Menu_Class : MonoBehaviour
 		{
 				if(Input.touchCount==1||Input.GetMouseButton(0))
 				{
-						Touch touch=Input.GetTouch(0);
+						Vector3 point=Input.touchCount==1?(Vector3)Input.GetTouch(0).position:Input.mousePosition;
 
-						Ray ray=_uiCameraObj.ScreenPointToRay(Input.GetTouch(0).position);
+						Ray ray=_uiCameraObj.ScreenPointToRay(point);
 
 						RaycastHit hit; 
 

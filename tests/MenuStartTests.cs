@@ -40,6 +40,20 @@ public class MenuStartTests : JobTest
         Assert.Equal("LoginAndRegister", SceneManager.GetActiveScene().name);
     }
 
+    [Fact]   // a password changed to one with a space, '&' or '+' still signs in again at the next start
+    public void SignsInAgainWithAPasswordOfReservedCharacters()
+    {
+        SignedIn();
+        Host.Load("PersonHome");
+        Run("call PersonHomeSetting.BtnOpenSettingPanelOnClicked", "call PersonHomeSetting.BtnOpenUpdatePwdOnClicked",
+            "type _txbOldPwd 123456", "type _txbNewPwd a&b +12", "type _txbComfirmPwd a&b +12", "call PersonHomeSetting.BtnUpdateOnClicked", "wait");
+        Assert.Equal("a&b +12", PlayerPrefs.GetString("UserPwd"));
+        Host.Load("Menu");
+        Assert.Equal("", Run("show Menu/_loginTipObj"));
+        Assert.Equal("演示用户", PlayerPrefs.GetString("NickName"));
+        Assert.Empty(Host.Errors);
+    }
+
     [Fact]
     public void ExpiryUnderFifteenDaysShowsThePanelOnce()
     {

@@ -144,6 +144,8 @@ public class MyProjectsTests : JobTest
 
         Run("type " + SearchGrid + "/103 北欧两居（改）", "wait");
         Assert.Equal("北欧两居（改）", (string)House("103")["title"]);
+        Run("type " + SearchGrid + "/107 北欧 & 小户型", "wait");   // a title with a space and '&' reaches the server whole
+        Assert.Equal("北欧 & 小户型", (string)House("107")["title"]);
         Run("tap " + SearchGrid + "/103/BtnCopyProject", "wait");
         var copy = Rows("houses").Single(h => (string)h["userid"] == "1" && (string)h["title"] == "方案");
         Assert.Equal(new System.Net.Http.HttpClient().GetStringAsync(Root + "/files/plan.xml").Result, File.ReadAllText(Path.Combine(Dir, "server", "files", ((string)copy["fileurl"]).Split('/').Last())));
@@ -214,6 +216,35 @@ public class MyProjectsTests : JobTest
         Assert.Equal("未分类 卧室 客厅", Editor());
         Assert.Equal("未分类 卧室 客厅", Bar());
         Assert.DoesNotContain(Rows("classes"), c => (string)c["classname"] == "书房");
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]   // M5: classes made offline are uploaded once on the next online start; class names with a space or '&' reach the server whole
+    public void UploadsOfflineClassesOnceAndKeepsNamesWhole()
+    {
+        SignedIn();
+        PlayerPrefs.SetString("MyProjectesClasses_1", "[{\"id\":\"1\",\"classname\":\"未分类\",\"listorder\":\"0\",\"state\":\"Normal\"},"
+            + "{\"id\":\"\",\"classname\":\"书房\",\"listorder\":\"1\",\"state\":\"OfflineNewProjectClass\"}]");
+        Host.Load("Menu");
+        string Bar() => string.Join(" ", Run("show Menu/_menuMainClassGridObj").Split('\n').Where(l => l.Contains("btn_project_class")).Select(l => l.Split('"')[1]));
+        Assert.Equal("未分类 客厅 卧室 书房", Bar());
+        Assert.Single(Rows("classes"), c => (string)c["classname"] == "书房");
+        Assert.DoesNotContain("OfflineNewProjectClass", PlayerPrefs.GetString("MyProjectesClasses_1"));
+
+        Run("call Menu_Class.BtnClassesEditorOnClicked", "call Menu_Class.BtnAddNewProjectClassOnClicked", "type _inputNewProjectClassNameObj 书房 & 茶室", "call Menu_Class.BtnAddNewProjectComfirmOnClicked", "wait");
+        Assert.Contains(Rows("classes"), c => (string)c["classname"] == "书房 & 茶室");
+        Assert.Equal("未分类 客厅 卧室 书房 书房 & 茶室", Bar());
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]   // M2, M5: a start without network before any project or class list was stored shows an empty list
+    public void OfflineStartBeforeAnyListWasStored()
+    {
+        SignedIn();
+        Run("offline on");
+        Host.Load("Menu");
+        Assert.Empty(Titles());
+        Run("call Menu_Class.BtnClassesEditorOnClicked");
         Assert.Empty(Host.Errors);
     }
 
