@@ -394,7 +394,7 @@ public class PersonHomeSetting : MonoBehaviour
             return;
         }
 
-        print(_post_password + "," + _post_password_comfirm);
+        print(_post_password.Equals(_post_password_comfirm));
 
         //密码 与 密码确认 不符
         if (!_post_password.Equals(_post_password_comfirm))

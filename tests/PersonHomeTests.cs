@@ -57,8 +57,11 @@ public class PersonHomeTests : JobTest
         Assert.Contains("密码长度不符", Warn());
         Run("type _txbNewPwd 新密码123456", "call PersonHomeSetting.BtnUpdateOnClicked");
         Assert.Contains("不能含中文", Warn());
-        Run("type _txbNewPwd 654321", "type _txbComfirmPwd 654322", "call PersonHomeSetting.BtnUpdateOnClicked");
+        var log = new StringWriter();
+        UnityEngine.Debug.Out = log;
+        Run("type _txbNewPwd 654321", "type _txbComfirmPwd 654322", "call PersonHomeSetting.TxbNewComfirmPasswordOnSubmit", "call PersonHomeSetting.BtnUpdateOnClicked");
         Assert.Contains("密码与确认密码不符", Warn());
+        Assert.DoesNotContain("65432", log.ToString());               // the passwords are not logged
         Run("type _txbOldPwd 111111", "type _txbComfirmPwd 654321", "call PersonHomeSetting.BtnUpdateOnClicked", "wait");
         Assert.Contains("原密码错误", Warn());                      // the server's answer
         Assert.Equal("123456", Password("demo"));
