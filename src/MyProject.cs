@@ -464,9 +464,7 @@ public class MyProject : MonoBehaviour
     {
         byte[] bytes = System.Text.Encoding.UTF8.GetBytes(XMLRequest);
 
-        // The title is placed into the query string without URL escaping, so spaces, ampersands or
-        // non-ASCII characters in the name reach the server as they stand.
-        string url = string.Format("{0}/app/house/add_house_effect.php?userid={1}&title={2}&houseid={3}", UserActivation.GetInstance().ServiceRootURL, PlayerPrefs.GetString("UserId"), _inputMyEffectNameObj.text, GameMain.GetInstance().Model.GetComponent<FurnitureResourceInfo>().ID);
+        string url = string.Format("{0}/app/house/add_house_effect.php?userid={1}&title={2}&houseid={3}", UserActivation.GetInstance().ServiceRootURL, PlayerPrefs.GetString("UserId"), UnityWebRequest.EscapeURL(_inputMyEffectNameObj.text), GameMain.GetInstance().Model.GetComponent<FurnitureResourceInfo>().ID);
 
         print(url);
 
@@ -543,7 +541,7 @@ public class MyProject : MonoBehaviour
 
         // Edits target the record identified by EffectId. The local cache file is still named
         // after the itemid the server returns.
-        string url = string.Format("{0}/app/house/edit_house_effect.php?userid={1}&title={2}&itemid={3}", UserActivation.GetInstance().ServiceRootURL, PlayerPrefs.GetString("UserId"), _inputMyEffectNameObj.text, GameMain.GetInstance().EffectId);
+        string url = string.Format("{0}/app/house/edit_house_effect.php?userid={1}&title={2}&itemid={3}", UserActivation.GetInstance().ServiceRootURL, PlayerPrefs.GetString("UserId"), UnityWebRequest.EscapeURL(_inputMyEffectNameObj.text), GameMain.GetInstance().EffectId);
 
         print(url);
 

@@ -43,10 +43,10 @@ public class EffectsTests : JobTest
         Run("call MyProject.BtnSaveProjectOnClicked");
         Assert.EndsWith("-米白墙纸-橡木地板", project._inputMyEffectNameObj.text);
         Assert.Equal("修　　改", project._btnSaveOrUpdateObj.GetComponent<Text>().text);
-        Run("type _inputMyEffectNameObj 新效果", "call MyProject.BtnSaveAnotherProjectComfirmOnClicked", "wait");
+        Run("type _inputMyEffectNameObj 新 效果&1", "call MyProject.BtnSaveAnotherProjectComfirmOnClicked", "wait");
         var id = GameMain.GetInstance().EffectId;
         var row = Table("effects").Single(r => (string)r["itemid"] == id);
-        Assert.Equal(("新效果", "101"), ((string)row["title"], (string)row["houseid"]));
+        Assert.Equal(("新 效果&1", "101"), ((string)row["title"], (string)row["houseid"]));
         var xml = System.Xml.Linq.XDocument.Load(Persistent($"MyProject/1/{id}.xml"));
         Assert.Equal(new[] { "301", "", "311" }, xml.Descendants("sellectedMaterialIndex").Select(e => e.Value));
         Assert.Equal(new[] { "41", "50", "61" }, new[] { "outDoorModel", "RPC", "Skybox" }.Select(n => xml.Descendants(n).Single().Element("id").Value));
@@ -55,14 +55,14 @@ public class EffectsTests : JobTest
         var thumb = new Texture2D(2, 2);
         Assert.True(thumb.LoadImage(File.ReadAllBytes(Persistent($"MyProject/1/{id}.png"))));
         Assert.Equal((400, 400), (thumb.width, thumb.height));
-        Assert.Equal(new[] { "新效果", "暖色效果" }, Titles(Effects));
+        Assert.Equal(new[] { "新 效果&1", "暖色效果" }, Titles(Effects));
         Run($"call {Effects}0:EffectGrid.BtnSellectMyEffect", "wait");   // the saved effect applied again: the step is restored
         Assert.Equal(1.1f, Slots(Host.Find("101/" + stepped))[1].mainTextureScale.x, 3);
         Assert.Equal("301", Surface(Host.Find("101/Wall_A")).SellectedMaterialIndex);
 
-        Run("call MyProject.BtnSaveProjectOnClicked", "type _inputMyEffectNameObj 改名效果", "call MyProject.BtnSaveProjectComfirmOnClicked", "wait");
-        Assert.Equal("改名效果", (string)Table("effects").Single(r => (string)r["itemid"] == id)["title"]);   // the open effect edited
-        Assert.Equal(new[] { "改名效果", "暖色效果" }, Titles(Effects));
+        Run("call MyProject.BtnSaveProjectOnClicked", "type _inputMyEffectNameObj 改名 效果&2", "call MyProject.BtnSaveProjectComfirmOnClicked", "wait");
+        Assert.Equal("改名 效果&2", (string)Table("effects").Single(r => (string)r["itemid"] == id)["title"]);   // the open effect edited
+        Assert.Equal(new[] { "改名 效果&2", "暖色效果" }, Titles(Effects));
 
         Run($"tap {Effects}0/_btnDeleteObj");
         Assert.True(Host.Component<MaterialControl>()._deleteMyEffectTipsObj.activeSelf);
