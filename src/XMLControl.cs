@@ -89,7 +89,7 @@ public class XMLControl
         xmlDoc.Load(xmlUrl);
         root = xmlDoc.DocumentElement;
         nodelist = root.ChildNodes;
-        var data = xmlDoc.SelectSingleNode(string.Format("//{0}", id)).SelectSingleNode(node);
+        var data = xmlDoc.SelectSingleNode(string.Format("//{0}", id))?.SelectSingleNode(node);
         if (data != null)
         {
             return true;
@@ -104,6 +104,7 @@ public class XMLControl
         root = xmlDoc.DocumentElement;
         nodelist = root.ChildNodes;
 
-        xmlDoc.SelectSingleNode(string.Format("//role[activateId='{0}']", id)).SelectSingleNode(node).Value = value;
+        xmlDoc.SelectSingleNode(string.Format("//role[activateId='{0}']", id)).SelectSingleNode(node).InnerText = value;
+        xmlDoc.Save(xmlUrl);
     }
 }

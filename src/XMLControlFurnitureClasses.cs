@@ -59,7 +59,7 @@ public class XMLControlFurnitureClasses
     }
     public XmlNodeList GetAllNodes(string str)//获取节点数据
     {
-        xmlDoc.LoadXml(xmlUrl);
+        xmlDoc.Load(xmlUrl);
         root = xmlDoc.DocumentElement;
         nodelist = root.ChildNodes;
         return xmlDoc.SelectNodes(string.Format(str));
@@ -88,9 +88,8 @@ public class XMLControlFurnitureClasses
         xmlDoc.Load(xmlUrl);
         root = xmlDoc.DocumentElement;
         nodelist = root.ChildNodes;
-        // Roles are matched by activateId here, not by id. If no role matches, the call throws
-        // rather than returning false.
-        var data = xmlDoc.SelectSingleNode(string.Format("//role[activateId='{0}']", id)).SelectSingleNode(node);
+        // Roles are matched by activateId here, not by id. If no role matches, it returns false.
+        var data = xmlDoc.SelectSingleNode(string.Format("//role[activateId='{0}']", id))?.SelectSingleNode(node);
         if (data != null)
         {
             return true;
@@ -105,6 +104,7 @@ public class XMLControlFurnitureClasses
         root = xmlDoc.DocumentElement;
         nodelist = root.ChildNodes;
 
-        xmlDoc.SelectSingleNode(string.Format("//role[activateId='{0}']", id)).SelectSingleNode(node).Value = value;
+        xmlDoc.SelectSingleNode(string.Format("//role[activateId='{0}']", id)).SelectSingleNode(node).InnerText = value;
+        xmlDoc.Save(xmlUrl);
     }
 }

@@ -62,6 +62,20 @@ public class PartsTests : JobTest
         XMLControlFurnitureClasses.xmlUrl = classes;
         Assert.Equal("地面", XMLControlFurnitureClasses.GetInstance().GetXMLNodeValue("24", "catname"));
         Assert.Equal(2, XMLControlFurnitureClasses.GetInstance().GetXMLNodeListValue("catname", "墙面").Count);
+        Assert.Equal(3, XMLControlFurnitureClasses.GetInstance().GetAllNodes("//role").Count);
+
+        // an update is written to the file; a node asked for that the file lacks is no error
+        var roles = Path.Combine(Dir, "roles.xml");
+        File.WriteAllText(roles, "<roles><role><activateId>7</activateId><state>0</state></role></roles>");
+        XMLControl.xmlUrl = roles;
+        XMLControl.GetInstance().UpdateXMLNodeValue("7", "state", "1");
+        Assert.Equal("1", XMLControl.GetInstance().GetXMLNodeValue("activateId", "7", "state"));
+        Assert.True(XMLControl.GetInstance().IsIncludeNode("role", "state"));
+        Assert.False(XMLControl.GetInstance().IsIncludeNode("user", "state"));
+        XMLControlFurnitureClasses.xmlUrl = roles;
+        XMLControlFurnitureClasses.GetInstance().UpdateXMLNodeValue("7", "state", "2");
+        Assert.Equal("2", XMLControlFurnitureClasses.GetInstance().GetXMLNodeValue("activateId", "7", "state"));
+        Assert.False(XMLControlFurnitureClasses.GetInstance().IsIncludeNode("8", "state"));
     }
 
     [Fact]
