@@ -70,6 +70,10 @@ public class EffectsTests : JobTest
         Assert.DoesNotContain(Table("effects"), r => (string)r["itemid"] == id);
         Assert.Equal(new[] { "暖色效果" }, Titles(Effects));
         Assert.Equal("", GameMain.GetInstance().EffectId);
+
+        Server.StopAsync().Wait();   // the server unreachable while saving: the saving tip does not stay up
+        Run("call MyProject.BtnSaveProjectOnClicked", "call MyProject.BtnSaveAnotherProjectComfirmOnClicked", "wait");
+        Assert.False(project._savingTipObj.activeSelf);
     }
 
     [Fact]
