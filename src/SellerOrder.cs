@@ -61,9 +61,9 @@ public class SellerOrder : MonoBehaviour {
                 Dictionary<string, object> d = Json.Deserialize(PlayerPrefs.GetString("OrderList")) as Dictionary<string, object>;
                 Dictionary<string, Dictionary<string, List<object>>> orderGroup = new Dictionary<string, Dictionary<string, List<object>>>();
 
-                // Each top-level value must be a list of line-item dictionaries; any other shape
-                // causes a null dereference.
-                foreach (KeyValuePair<string, object> o in d)
+                // Each top-level value must be a list of line-item dictionaries. A copy that isn't
+                // an object (a seller with no orders saves an empty array) draws no rows.
+                foreach (KeyValuePair<string, object> o in d ?? new Dictionary<string, object>())
                 {
                     List<object> l = o.Value as List<object>;
                     Dictionary<string, List<object>> childGroupDic = new Dictionary<string, List<object>>();
@@ -121,11 +121,11 @@ public class SellerOrder : MonoBehaviour {
                             foreach (var pp in p.Value)
                             {
                                 Dictionary<string, object> dd = pp as Dictionary<string, object>;
-                                // int.Parse and float.Parse use the current culture and throw on
-                                // text that isn't a number. Items 2 and 3 with amounts 5.5 and 4
-                                // give a count of 5 and a total of 9.5.
+                                // int.Parse and float.Parse throw on text that isn't a number;
+                                // the dot-decimal amounts read the same in every culture. Items 2
+                                // and 3 with amounts 5.5 and 4 give a count of 5 and a total of 9.5.
                                 orderNumber += int.Parse(dd["number"].ToString());
-                                orderAmount += float.Parse(dd["amount"].ToString());
+                                orderAmount += float.Parse(dd["amount"].ToString(), System.Globalization.CultureInfo.InvariantCulture);
 
                                 GameObject go = Instantiate(Resources.Load("Menu/OrderGridProductImg")) as GameObject;
                                 go.transform.parent = goooo.GetComponent<OrderGrid>()._orderGridProductImgGridObj.transform;
@@ -168,7 +168,7 @@ public class SellerOrder : MonoBehaviour {
                             {
                                 Dictionary<string, object> dd = pp as Dictionary<string, object>;
                                 orderNumber += int.Parse(dd["number"].ToString());
-                                orderAmount += float.Parse(dd["amount"].ToString());
+                                orderAmount += float.Parse(dd["amount"].ToString(), System.Globalization.CultureInfo.InvariantCulture);
 
                                 GameObject go = Instantiate(Resources.Load("Menu/OrderGridProductImg")) as GameObject;
                                 go.transform.parent = goooo.GetComponent<OrderGridChild>()._orderGridProductImgGridObj.transform;
@@ -307,7 +307,7 @@ public class SellerOrder : MonoBehaviour {
                                 {
                                     Dictionary<string, object> dd1 = pp as Dictionary<string, object>;
                                     orderNumber += int.Parse(dd1["number"].ToString());
-                                    orderAmount += float.Parse(dd1["amount"].ToString());
+                                    orderAmount += float.Parse(dd1["amount"].ToString(), System.Globalization.CultureInfo.InvariantCulture);
 
                                     GameObject go = Instantiate(Resources.Load("Menu/OrderGridProductImg")) as GameObject;
                                     go.transform.parent = goooo.GetComponent<OrderGrid>()._orderGridProductImgGridObj.transform;
@@ -345,7 +345,7 @@ public class SellerOrder : MonoBehaviour {
                                 {
                                     Dictionary<string, object> dd1 = pp as Dictionary<string, object>;
                                     orderNumber += int.Parse(dd1["number"].ToString());
-                                    orderAmount += float.Parse(dd1["amount"].ToString());
+                                    orderAmount += float.Parse(dd1["amount"].ToString(), System.Globalization.CultureInfo.InvariantCulture);
 
                                     GameObject go = Instantiate(Resources.Load("Menu/OrderGridProductImg")) as GameObject;
                                     go.transform.parent = goooo.GetComponent<OrderGridChild>()._orderGridProductImgGridObj.transform;

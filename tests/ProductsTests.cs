@@ -201,6 +201,27 @@ public class ProductsTests : JobTest
     }
 
     [Fact]
+    public void SellerOrderSumsOnACommaCultureAndAnEmptyOfflineCopy()
+    {
+        SignedIn();
+        Host.Load("Menu");
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");   // a device that writes 208,5
+        try
+        {
+            Run("call SellerOrder.BtnOrderListOnClicked", "wait");
+            Assert.Matches(" 3 208,5$", Labels("SellerOrder/_orderListGridObj/OrderGrid(Clone)#0"));
+            Run("offline on", "call SellerOrder.BtnOrderListOnClicked", "wait");
+            Assert.Matches(" 3 208,5$", Labels("SellerOrder/_orderListGridObj/OrderGrid(Clone)#0"));
+        }
+        finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+
+        Run("pref OrderList []", "call SellerOrder.BtnOrderListOnClicked", "wait");   // the copy a seller with no orders gets: an empty array
+        Assert.Equal(0, Host.Find("SellerOrder/_orderListGridObj").transform.childCount);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
     public void OpensAHouseFromItsTile()
     {
         SignedIn();
