@@ -615,8 +615,9 @@ public class SystemProjectPanel : MonoBehaviour
             else
             {
                 // Offline, the styles come from the copy cached by GetStyleList; if nothing was
-                // cached yet, Deserialize gets an empty string.
+                // cached yet, the panel stays empty until it is opened online.
                 List<object> styles = Json.Deserialize(PlayerPrefs.GetString(String.Format("HomeStyle", ""))) as List<object>;
+                if (styles == null) return;
                 print(styles.Count);
                 StyleListInit(styles);
             }
@@ -764,6 +765,7 @@ public class SystemProjectPanel : MonoBehaviour
                 // Offline, the floors come from the copy cached by GetFloorList, the same way
                 // styles do.
                 List<object> floores = Json.Deserialize(PlayerPrefs.GetString(String.Format("HouseFloor", ""))) as List<object>;
+                if (floores == null) return;
                 print(floores.Count);
                 FloorListInit(floores);
             }

@@ -157,6 +157,18 @@ public class MenuPanelsTests : JobTest
         Assert.False(panel._floorListPanelObj.activeSelf);
     }
 
+    [Fact]   // M10 style and floor lists opened offline before any was cached stay empty, and fill once opened online
+    public void SystemProjectFilterListsOfflineWithNoCache()
+    {
+        SignedIn();
+        Host.Load("Menu");
+        Run("offline on", "call SystemProjectPanel.BtnOpenStyleListPanelOnClicked", "call SystemProjectPanel.BtnOpenFloorListPanelOnClicked", "wait");
+        Assert.Empty(Host.Errors);
+        Run("offline off", "call SystemProjectPanel.BtnOpenStyleListPanelOnClicked", "wait", "call SystemProjectPanel.BtnOpenFloorListPanelOnClicked", "wait");
+        var panel = Host.Component<SystemProjectPanel>();
+        Assert.True(panel._styleListGridObj.transform.childCount > 0 && panel._floorListGridObj.transform.childCount > 0);
+    }
+
     [Fact]   // M10 reload online takes the server's new rows; offline it only tips, filters use the cache and a search may find nothing
     public void SystemProjectsReloadAndOffline()
     {
