@@ -159,8 +159,8 @@ public class PersonHome : MonoBehaviour
         Resources.UnloadUnusedAssets();
     }
     /// <summary>
-    /// The about content loads only on the first open per page instance; later opens show whatever
-    /// was built then.
+    /// The about content loads only on the first open per page instance (offline with nothing
+    /// cached, on the next open); later opens show whatever was built then.
     /// </summary>
     public void BtnOpenAboutOnClicked()
     {
@@ -223,12 +223,17 @@ public class PersonHome : MonoBehaviour
     }
 
     /// <summary>
-    /// Builds the about image from the cached "BrandInfo" JSON; throws if nothing was cached or the
-    /// "about" key is absent.
+    /// Builds the about image from the cached "BrandInfo" JSON; with nothing cached it builds nothing
+    /// and the next open loads again. Throws if the "about" key is absent.
     /// </summary>
     void BrandAboutInit()
     {
         Dictionary<string, object> resposeInfor = Json.Deserialize(PlayerPrefs.GetString("BrandInfo")) as Dictionary<string, object>;
+        if (resposeInfor == null)
+        {
+            _isLoadAboutImg = false;
+            return;
+        }
         print("eeeeeeeeeeeeeeee");
         print(resposeInfor["about"].ToString().Trim());
         if (!string.IsNullOrEmpty(resposeInfor["about"].ToString().Trim()))

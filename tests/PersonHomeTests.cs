@@ -44,6 +44,18 @@ public class PersonHomeTests : JobTest
     }
 
     [Fact]
+    public void AboutOpenedOfflineBeforeAnyBrandInfoLoadsOnceOnline()
+    {
+        SignedIn();
+        Run("offline on");
+        Host.Load("PersonHome");
+        Run("call PersonHome.BtnOpenAboutOnClicked", "wait", "call PersonHome.BtnCloseAboutOnClicked");
+        Assert.Empty(Host.Errors);
+        Run("offline off", "call PersonHome.BtnOpenAboutOnClicked", "wait");
+        Assert.Equal(1, Images(Run("show PersonHome/_brandAboutContentObj"), "BrandAboutImg"));
+    }
+
+    [Fact]
     public void ChangePasswordWithItsChecksAndTheServersAnswer()
     {
         SignedIn();
