@@ -80,6 +80,13 @@ public class Watermark : MonoBehaviour
                     {
                         StartCoroutine(DownloadImgAssetFromDevice(string.Format("file://{0}/{1}", _localFileUrl, _imgFileName)));
                     }
+                    else
+                    {
+                        _watermarkObj.GetComponent<Image>().sprite = Sprite.Create(_defaultTex, new Rect(0f, 0f, _defaultTex.width, _defaultTex.height), new Vector2(0.5f, 0.5f));
+                        _watermarkObj.GetComponent<RectTransform>().sizeDelta = new Vector2(100, 100);
+                        _posterLogoObj.GetComponent<Image>().sprite = Sprite.Create(_defaultTex, new Rect(0f, 0f, _defaultTex.width, _defaultTex.height), new Vector2(0.5f, 0.5f));
+                        _posterLogoObj.GetComponent<RectTransform>().sizeDelta = new Vector2(100, 100);
+                    }
                 }
                 else
                 {

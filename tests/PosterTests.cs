@@ -148,6 +148,14 @@ public class PosterTests : JobTest
     }
 
     [Fact]
+    public void OfflineWatermarkWithOnlyTheCompanyLogoAndNoCopyShowsTheDefault()   // V17
+    {
+        OpenMain();
+        Run("pref LoadLogo", "offline on", "load Main");   // the company logo was never cached
+        Assert.Equal("_defaultTex", Host.Find("_watermarkObj").GetComponent<Image>().sprite?.texture.name);
+    }
+
+    [Fact]
     public void OfflineTipsCachedListsAndARefusedUpload()
     {
         OpenMain();
