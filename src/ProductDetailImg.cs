@@ -19,7 +19,7 @@ public class ProductDetailImg : MonoBehaviour
         {
             print("未链接网络，提示链接网络");
 
-            if (ISImgAssetExists(_localFileUrl + _imgFileName))
+            if (ISImgAssetExists(Path.Combine(_localFileUrl, _imgFileName)))
             {
                 StartCoroutine(DownloadImgAssetFromDevice(string.Format("file://{0}/{1}", _localFileUrl, _imgFileName)));
             }
