@@ -550,8 +550,8 @@ public class PosterControl : MonoBehaviour
         // Integer slice count. The loop takes texCount+1 slices, and the last one holds only the
         // remainder. For example, total 3000 and panel 1280 give texCount 2 and disHeight
         // 1280*3-3000 = 840. The last slice is then (1280-840)=440 units, times screenScale
-        // pixels.
-        int texCount = (int) totalHeight / (int) minHeight;
+        // pixels. A total of exactly 2560 gives texCount 1, so the last slice is a full 1280.
+        int texCount = ((int) totalHeight - 1) / (int) minHeight;
         List<Texture2D> combineTex = new List<Texture2D>();
         for (int index = 0; index <= texCount; index++)
         {
@@ -587,13 +587,15 @@ public class PosterControl : MonoBehaviour
         // shortest slice must land at y=0 and the first slice at the top.
         combineTex.Reverse();
         Texture2D panoramaCode = MergeImage(combineTex);
+        foreach (Texture2D slice in combineTex) Destroy(slice);
 
         try
         {
-            // A Denied result shows the gallery-permission tip and ends the coroutine. Any other
-            // result shows the success tip. Exceptions are only printed.
+            // A result other than Granted (Denied or ShouldAsk: nothing was saved) shows the
+            // gallery-permission tip and ends the coroutine. Granted shows the success tip.
+            // Exceptions are only printed. The merged texture is destroyed in every case.
             if (NativeGallery.SaveImageToGallery(panoramaCode, Application.productName,
-                    "My img {0}.png", null) == NativeGallery.Permission.Denied)
+                    "My img {0}.png", null) != NativeGallery.Permission.Granted)
             {
                 _permissionTipsObj.GetComponent<PermissionTips>()._tipsObj.text =
                     "请在系统的\"设置-隐私-照片\"选项中，允许" + Application.productName + "访问你的手机相册。";
@@ -609,6 +611,10 @@ public class PosterControl : MonoBehaviour
         catch (Exception e)
         {
             print(e.Data);
+        }
+        finally
+        {
+            Destroy(panoramaCode);
         }
     }
 
@@ -784,7 +790,7 @@ public class PosterControl : MonoBehaviour
         float totalHeight = _posterUIObj.GetComponentInChildren<InfiniteVerticalScroll>().content
             .GetComponent<RectTransform>().rect.size.y;
         float minHeight = _posterUIObj.GetComponent<RectTransform>().sizeDelta.y;
-        int texCount = (int)totalHeight / (int)minHeight;
+        int texCount = ((int)totalHeight - 1) / (int)minHeight;
         List<Texture2D> combineTex = new List<Texture2D>();
         for (int index = 0; index <= texCount; index++)
         {
@@ -812,6 +818,7 @@ public class PosterControl : MonoBehaviour
 
         combineTex.Reverse();
         Texture2D panoramaCode = MergeImage(combineTex);
+        foreach (Texture2D slice in combineTex) Destroy(slice);
 
         // Only the PNG file is needed after this, so the merged texture is destroyed right after
         // encoding. The file is overwritten on every share.
