@@ -111,9 +111,11 @@ public class ScreenShootControl : MonoBehaviour
         //Native 保存图片到相册适配
         NativeGallery.Permission permission = NativeGallery.SaveImageToGallery(_texture, Application.productName, "My img {0}.png", null);
 
-        // On denial the tip tells the user where to allow photo access; any other result is
-        // treated as saved.
-        if (permission == NativeGallery.Permission.Denied)
+        Destroy(_texture);
+
+        // Unless access was granted (Denied or ShouldAsk: nothing was saved) the tip tells the
+        // user where to allow photo access; Granted is treated as saved.
+        if (permission != NativeGallery.Permission.Granted)
         {
             _permissionTipsObj.GetComponent<PermissionTips>()._tipsObj.text = "请在系统的\"设置-隐私-照片\"选项中，允许" + Application.productName + "访问你的手机相册。";
             _permissionTipsObj.SetActive(true);
