@@ -345,7 +345,7 @@ public class SystemProjectPanel : MonoBehaviour
             tempObj.GetComponent<HouseModelGrid>().Name = question["title"].ToString().Trim();
             tempObj.GetComponent<HouseModelGrid>()._fileurl = question["new_androidmodel"].ToString().Trim();
             tempObj.GetComponent<HouseModelGrid>()._fileurlMD5 = question["new_androidmodel_md5"].ToString().Trim();
-            float price = float.Parse(question["gold_coins"].ToString().Trim());
+            float price = float.Parse(question["gold_coins"].ToString().Trim(), System.Globalization.CultureInfo.InvariantCulture);
             tempObj.GetComponent<HouseModelGrid>()._imgUrl = question["thumb"].ToString().Trim();
             tempObj.GetComponent<HouseModelGrid>()._imgMD5 = question["thumb_md5"].ToString().Trim();
             //在gird中保存大图

@@ -169,6 +169,19 @@ public class MenuPanelsTests : JobTest
         Assert.True(panel._styleListGridObj.transform.childCount > 0 && panel._floorListGridObj.transform.childCount > 0);
     }
 
+    [Fact]   // M10 on a device with a decimal comma and no dot separator (fr-FR) the list still reads its dot-decimal prices
+    public void SystemProjectsListOnACommaCulture()
+    {
+        SignedIn();
+        Host.Load("Menu");
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fr-FR");
+        try { Run("call SystemProjectPanel.BtnSystemProjectPanelOnClicked", "wait"); }
+        finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+        Assert.Equal("都市雅居,东方韵味,北欧森林,欧式宫廷,极简公寓,禅意别院,暖阳小屋,古典庄园", Shown("Menu/_systemProjectListGridObj"));
+        Assert.Empty(Host.Errors);
+    }
+
     [Fact]   // M10 reload online takes the server's new rows; offline it only tips, filters use the cache and a search may find nothing
     public void SystemProjectsReloadAndOffline()
     {
