@@ -217,16 +217,16 @@ public class FurnitureSpecilications : MonoBehaviour
                         LoadedAssetbundle[MD5Control.GetInstance().GetFileHash(modelAssetPath)].
                         Unload(false);
 
-                        // The key is kept with a null value. The bundle lookup in
-                        // ChangeFurnitureSpecilication still finds this key and returns null if
-                        // the new file hashes the same.
+                        // The key goes too, so that a new file of the same content loads its
+                        // bundle again in ChangeFurnitureSpecilication.
                         GameMain.GetInstance().
-                            LoadedAssetbundle[MD5Control.GetInstance().GetFileHash(modelAssetPath)] = null;
+                            LoadedAssetbundle.Remove(MD5Control.GetInstance().GetFileHash(modelAssetPath));
                     }
 
                 }
                 // The button switches to the select sprite before the download finishes. A second
-                // click will therefore try to apply the package.
+                // click will therefore try to apply the package. A failed download sets the
+                // download sprite back.
                 _btnToggleObj.GetComponent<Image>().sprite = _btnFurnitureSellectBgTex;
                 //下载
                 DeleteModelRes(_materialIndex.ToString().Trim());
@@ -444,11 +444,12 @@ public class FurnitureSpecilications : MonoBehaviour
         {
             wwwDownloadAsset.downloadHandler = new ToFileDownloadHandler(new byte[1024 * 64], savePath);
             yield return wwwDownloadAsset.Send();
+            var failed = wwwDownloadAsset.isNetworkError || wwwDownloadAsset.isHttpError;
             // Cleared so that Update hides the progress bar.
             wwwDownloadAsset = null;
-            // The rename result decides success. An HTTP error is not checked here, so whatever
-            // file the handler wrote is still moved into place.
-            if (ChangeFileName(savePath, _modelAssetPath + "//" + assetName))
+            // A failed transfer or an HTTP error status leaves the file under its ".downloading"
+            // name; only a finished download is moved into place.
+            if (!failed && ChangeFileName(savePath, _modelAssetPath + "//" + assetName))
             {
                 print("下载并修改名称成功");
                 _btnToggleObj.gameObject.GetComponent<Image>().sprite = _btnFurnitureSellectBgTex;
@@ -456,6 +457,8 @@ public class FurnitureSpecilications : MonoBehaviour
             else
             {
                 print("修改名称失败");
+                // The old package was deleted before the download, so the swatch offers it again.
+                _btnToggleObj.gameObject.GetComponent<Image>().sprite = _btnFurnitureDownloadTex;
             }
         }
 

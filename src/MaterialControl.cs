@@ -1561,8 +1561,8 @@ public class MaterialControl : MonoBehaviour
             Directory.CreateDirectory(_modelAssetPath);
         }
 
-        // The download goes to a ".downloading" file and is renamed only after the request ends.
-        // Existence checks by final name therefore never see a partial file.
+        // The download goes to a ".downloading" file and is renamed only after a request that
+        // succeeded. Existence checks by final name therefore never see a partial file.
         var savePath = _modelAssetPath + "//" + assetName + ".downloading";
         using (wwwDownloadAsset = new UnityWebRequest(
                    url))
@@ -1571,9 +1571,10 @@ public class MaterialControl : MonoBehaviour
                 new byte[65536],
                 savePath);
             yield return wwwDownloadAsset.Send();
+            var failed = wwwDownloadAsset.isNetworkError || wwwDownloadAsset.isHttpError;
             wwwDownloadAsset = null;
 
-            if (ChangeFileName(savePath, _modelAssetPath + "//" + assetName))
+            if (!failed && ChangeFileName(savePath, _modelAssetPath + "//" + assetName))
             {
                 print("下载并修改名称成功");
             }
@@ -1663,6 +1664,11 @@ public class MaterialControl : MonoBehaviour
                     StartCoroutine(wait(modelAssetBundleName));
                 }
             }
+        }
+        // Without the outdoor bundle on disk the house loads on its own.
+        else if (ISModelAssetExists(Application.persistentDataPath + "/Model/", GameMain.GetInstance().OpenProjectId + ".uphom"))
+        {
+            StartCoroutine(wait(GameMain.GetInstance().OpenProjectId + ".uphom"));
         }
     }
 

@@ -2,6 +2,8 @@
 using System.IO;
 using System.Linq;
 using HedgehogTeam.EasyTouch;
+using Microsoft.Extensions.DependencyInjection;
+using StandInServer;
 using UnityEngine;
 using Xunit;
 
@@ -39,6 +41,17 @@ public class ViewerTests : JobTest
         Assert.Equal(LayerMask.NameToLayer("MeshRender"), wall.layer);
         Assert.NotNull(wall.GetComponent<MeshCollider>());
         Assert.Empty(Host.Errors);
+    }
+
+    [Fact]   // V1: the outdoor bundle gone from the cache: the house opens without it
+    public void OpensTheHouseWithoutItsOutdoorBundle()
+    {
+        OpenMain();
+        Run("call MaterialControl.BtnQuitComfirmOnClicked", "wait");
+        File.Delete(Persistent("Model/40.uphom"));
+        Run("load Main", "wait");
+        Assert.NotNull(GameObject.Find("101"));
+        Assert.False(Host.Component<MaterialControl>()._loadingObj.activeSelf);
     }
 
     [Fact]   // V2
@@ -121,6 +134,25 @@ public class ViewerTests : JobTest
         Assert.EndsWith(" ", File.ReadAllText(bundle));          // not deleted, not downloaded
         Run("offline off", $"call {Grid}/1:FurnitureSpecilications.BtnChangeFurnitureSpecilicationOnClicked", "wait");
         Assert.False(File.ReadAllText(bundle).EndsWith(" "));
+    }
+
+    [Fact]   // V3: a package the server does not hold is offered again; a package changed and changed back applies
+    public void AFailedDownloadIsOfferedAgainAndAPackageChangedBackApplies()
+    {
+        var store = Server.Services.GetRequiredService<Store>();
+        void Serve(string file) { lock (store) store.Row("materials", "itemid", "301")["new_androidmodel"] = "{ROOT}/files/" + file; }
+        const string tile = Grid + "/0:FurnitureSpecilications.BtnChangeFurnitureSpecilicationOnClicked";
+        Serve("gone.uphom");                                     // answered with 404
+        OpenMaterials(0);
+        Assert.False(File.Exists(Persistent("ProductMaterial/301.uphom")));
+        Assert.Contains("_btnToggleObj [image btn-furniture-download]", Run($"show {Grid}/0"));
+        var wall = GameMain.GetInstance().SellectedChangeMesh.name;
+        foreach (var (file, red) in new[] { ("mat_a.uphom", 0.95f), ("mat_b.uphom", 0.8f), ("mat_a.uphom", 0.95f) })   // on the server, changed, then back
+        {
+            Serve(file);
+            Run("call MaterialControl.BtnReinitMaterialListOnlicked", "wait", $"call {tile}", "wait", $"call {tile}", "wait");   // downloaded, applied
+            Assert.Equal(red, Slots(wall)[0].color.r, 3);
+        }
     }
 
     [Fact]   // V4
