@@ -32,6 +32,7 @@ public class EffectGrid : MonoBehaviour {
     int _modelCount;
     int _modelProgress;
     List<string> productModelList = new List<string> ();
+    static EffectGrid _sellectedGrid;//正在加载的方案
 
     void Start () {
         InitImg ();
@@ -196,12 +197,14 @@ public class EffectGrid : MonoBehaviour {
     }
 
     /// <summary>
-    /// Clears the current room state and stops this grid's and the material controller's coroutines
-    /// before loading, so downloads for an earlier selection do not complete into this one. When
-    /// offline, only local assets are reloaded.
+    /// Clears the current room state and stops the coroutines of this grid, of the grid selected
+    /// before it and of the material controller before loading, so downloads for an earlier
+    /// selection do not complete into this one. When offline, only local assets are reloaded.
     /// </summary>
     public void BtnSellectMyEffect () {
         _materialControlObj.GetComponent<MaterialControl> ().StopAllCoroutines ();//上然停止自定义房间加载配置方案
+        if (_sellectedGrid) _sellectedGrid.StopAllCoroutines ();//停止上一个方案的加载
+        _sellectedGrid = this;
         StopAllCoroutines ();//停止检测侧边按钮状态为自己的方案时的协程
         GameMain.stackMaterials.Clear ();
         print (GameMain.GetInstance ().LoadedAssetbundle.Count);
@@ -288,8 +291,8 @@ public class EffectGrid : MonoBehaviour {
                     _materialCount += materiales.Count;
                 }
             }
-            // When the request fails or the body is "0", the list stays empty and nothing
-            // continues the chain, so the model check and the reload are never started from here.
+            // When the request fails or the body is "0", the list stays empty and the model check
+            // starts at once, so the room is reloaded from the local files.
             if (materiales.Count != 0) {
                 foreach (object rd in materiales) {
                     Dictionary<string, object> resultItem = rd as Dictionary<string, object>;
@@ -318,6 +321,8 @@ public class EffectGrid : MonoBehaviour {
                         }
                     }
                 }
+            } else {
+                StartCoroutine (CheckModelUpdate ());
             }
         } else {
             StartCoroutine (CheckModelUpdate ());
@@ -341,8 +346,10 @@ public class EffectGrid : MonoBehaviour {
         using (UnityWebRequest item = new UnityWebRequest (url)) {
             item.downloadHandler = new ToFileDownloadHandler (new byte[1024 * 64], savePath);
             yield return item.Send ();
+            // A failed download is not renamed into place. It still counts as done, so the room
+            // is reloaded without it.
             //修改文件名
-            if (ChangeFileName (savePath, _modelAssetPath + "//" + assetName)) {
+            if (item.isNetworkError || item.isHttpError || ChangeFileName (savePath, _modelAssetPath + "//" + assetName)) {
                 print ("下载并修改名称成功");
                 _materialProgress++;
                 _alphaObj.SetActive (true);
@@ -460,8 +467,8 @@ public class EffectGrid : MonoBehaviour {
                     _modelCount += modeles.Count;
                 }
             }
-            // As with materials, a failed request or a "0" body leaves this list empty, so the
-            // room is not reloaded on that path.
+            // As with materials, a failed request or a "0" body leaves this list empty, and the
+            // room is reloaded from the local files at once.
             if (modeles.Count != 0) {
                 foreach (object rd in modeles) {
                     Dictionary<string, object> resultItem = rd as Dictionary<string, object>;
@@ -487,6 +494,8 @@ public class EffectGrid : MonoBehaviour {
                         }
                     }
                 }
+            } else {
+                StartCoroutine (_materialControlObj.GetComponent<MaterialControl> ().ReloadModel (gameObject));
             }
         } else {
             print ("33333333333");
@@ -507,8 +516,10 @@ public class EffectGrid : MonoBehaviour {
         using (UnityWebRequest www = new UnityWebRequest (url)) {
             www.downloadHandler = new ToFileDownloadHandler (new byte[1024 * 64], savePath);
             yield return www.Send ();
+            // A failed download is not renamed into place. It still counts as done, so the room
+            // is reloaded without it.
             //修改文件名
-            if (ChangeFileName (savePath, _modelAssetPath + "//" + assetName)) {
+            if (www.isNetworkError || www.isHttpError || ChangeFileName (savePath, _modelAssetPath + "//" + assetName)) {
                 print ("下载并修改名称成功");
                 _modelProgress++;
                 _alphaObj.SetActive (true);

@@ -223,15 +223,16 @@ public class PingFaMaterial : MonoBehaviour
                     if (GameMain.GetInstance().LoadedAssetbundle[MD5Control.GetInstance().GetFileHash(UrlLocalPath)])
                     {
                         GameMain.GetInstance().LoadedAssetbundle[MD5Control.GetInstance().GetFileHash(UrlLocalPath)].Unload(false);
-                        // The key is kept but set to null, so later ContainsKey checks still
-                        // succeed and return a null bundle for this hash.
-                        GameMain.GetInstance().LoadedAssetbundle[MD5Control.GetInstance().GetFileHash(UrlLocalPath)] = null;
+                        // The key goes too, so a new file of the same content loads its bundle
+                        // again.
+                        GameMain.GetInstance().LoadedAssetbundle.Remove(MD5Control.GetInstance().GetFileHash(UrlLocalPath));
                     }
                 }
 
 
                 // The select sprite is set before the download starts, so a second click during
-                // the download applies instead of starting another download.
+                // the download applies instead of starting another download. A failed download
+                // sets the download sprite back.
                 _btnToggleObj.GetComponent<Image>().sprite = _btnFurnitureSellectBgTex;
                 DeleteModelRes(_materialIndex.ToString().Trim());//删除原来的偏乏资源包
                 _downloading.SetActive(true);
@@ -465,8 +466,9 @@ public class PingFaMaterial : MonoBehaviour
             Directory.CreateDirectory(_modelAssetPath);
 
 
-        // The download is written to a ".downloading" file and renamed only at the end, so a
-        // partial file is never taken for a finished bundle.
+        // The download is written to a ".downloading" file and renamed only at the end of a
+        // request that succeeded, so a partial file or an error body is never taken for a
+        // finished bundle.
         string savePath = _modelAssetPath + "//" + assetName + ".downloading";
 
         using (wwwDownloadAsset = new UnityWebRequest(url))
@@ -474,10 +476,10 @@ public class PingFaMaterial : MonoBehaviour
             wwwDownloadAsset.downloadHandler = new ToFileDownloadHandler(new byte[65536], savePath);
             yield return wwwDownloadAsset.Send();
 
-           
+            bool failed = wwwDownloadAsset.isNetworkError || wwwDownloadAsset.isHttpError;
                 // Clearing this lets Update hide the progress bar.
                 wwwDownloadAsset = null;
-            if (ChangeFileName(savePath, _modelAssetPath + "//" + assetName))
+            if (!failed && ChangeFileName(savePath, _modelAssetPath + "//" + assetName))
             {
                 print("下载并修改名称成功");
                 //下载成功
@@ -486,6 +488,8 @@ public class PingFaMaterial : MonoBehaviour
             else
             {
                 print("修改名称失败");
+                // The old bundle was deleted before the download, so the entry offers it again.
+                _btnToggleObj.GetComponent<Image>().sprite = _btnFurnitureDownloadTex;
             }
         }
     }

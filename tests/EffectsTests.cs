@@ -3,6 +3,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using Microsoft.Extensions.DependencyInjection;
+using StandInServer;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -74,6 +76,48 @@ public class EffectsTests : JobTest
         Server.StopAsync().Wait();   // the server unreachable while saving: the saving tip does not stay up
         Run("call MyProject.BtnSaveProjectOnClicked", "call MyProject.BtnSaveAnotherProjectComfirmOnClicked", "wait");
         Assert.False(project._savingTipObj.activeSelf);
+    }
+
+    [Fact]
+    public void MyEffects_MissingFilesAndRowsOnTheServerStillReload()   // V5
+    {
+        var store = Server.Services.GetRequiredService<Store>();
+        void Serve(string table, string id, string file) { lock (store) store.Row(table, "itemid", id)["new_androidmodel"] = "{ROOT}/files/" + file; }
+        void Drop(string table, params string[] ids) { lock (store) foreach (var id in ids) store.T(table).Remove(store.Row(table, "itemid", id)); }
+        OpenMain();
+        Run("call MaterialControl.BtnMyEffectOnClicked", "wait");
+        var loading = Host.Component<MaterialControl>()._reloadModelLoadingObj;
+        Serve("materials", "311", "gone.uphom");                  // answered with 404
+        Serve("houses", "50", "gone.uphom");
+        Run($"call {Effects}0:EffectGrid.BtnSellectMyEffect", "wait");
+        Assert.False(File.Exists(Persistent("ProductMaterial/311.uphom")) || File.Exists(Persistent("Model/50.uphom")));
+        Assert.Equal("301", Surface(Host.Find("101/Wall_A")).SellectedMaterialIndex);   // reloaded without them
+        Assert.False(loading.activeSelf);
+        Drop("materials", "301", "401", "311");                   // no rows for the effect's materials
+        Run($"call {Effects}0:EffectGrid.BtnSellectMyEffect", "wait");
+        Assert.False(loading.activeSelf);
+        Drop("houses", "41", "50", "61");                         // nor for its models
+        Run($"call {Effects}0:EffectGrid.BtnSellectMyEffect", "wait");
+        Assert.False(loading.activeSelf);
+        Assert.Equal("301", Surface(Host.Find("101/Wall_A")).SellectedMaterialIndex);
+    }
+
+    [Fact]
+    public void MyEffects_ASecondChoiceWhileTheFirstLoadsWins()   // V5
+    {
+        var store = Server.Services.GetRequiredService<Store>();
+        lock (store)
+        {
+            store.D["files"]["empty.xml"] = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><Data><House></House></Data>";
+            store.T("effects").Add(new JsonObject { ["itemid"] = "603", ["userid"] = "1", ["houseid"] = "101", ["title"] = "空白效果", ["imgurl"] = "{ROOT}/files/e603.png", ["fileurl"] = "{ROOT}/files/empty.xml" });
+        }
+        OpenMain();
+        Run("call MaterialControl.BtnMyEffectOnClicked", "wait");
+        Assert.Equal(new[] { "空白效果", "暖色效果" }, Titles(Effects));
+        Run($"call {Effects}1:EffectGrid.BtnSellectMyEffect", $"call {Effects}0:EffectGrid.BtnSellectMyEffect", "wait");   // the first still downloading
+        Assert.Equal("603", GameMain.GetInstance().EffectId);
+        Assert.Equal("", Surface(Host.Find("101/Wall_A")).SellectedMaterialIndex);
+        Assert.Empty(GameMain.GetInstance().RPCList);
     }
 
     [Fact]
@@ -160,6 +204,26 @@ public class EffectsTests : JobTest
         new GameObject("Red").AddComponent<Image>().color = Color.red;
         Run("call PingFaControl.BtnChangePingFaColorOnClicked Red");
         Assert.Equal(Color.red, Slots(wall)[3].color);
+    }
+
+    [Fact]
+    public void Overlays_AFailedDownloadIsOfferedAgainAndAnOverlayChangedBackApplies()   // V7
+    {
+        var store = Server.Services.GetRequiredService<Store>();
+        void Serve(string file) { lock (store) store.Row("materials", "itemid", "401")["new_androidmodel"] = "{ROOT}/files/" + file; }
+        const string tile = Overlays + "1:PingFaMaterial.BtnChangePingFaMaterialOnClicked";
+        Serve("gone.uphom");                                      // answered with 404
+        OpenMain();
+        Run("call MaterialControl.BtnSellectPingFaCategoryOnClicked", "wait", $"call {tile}", "wait");
+        Assert.False(File.Exists(Persistent("ProductMaterial/401.uphom")));
+        Assert.Equal("btn-furniture-download", Host.Find($"{Overlays}1/_btnToggleObj").GetComponent<Image>().sprite.name);
+        var wall = GameMain.GetInstance().SellectedChangeMesh;
+        foreach (var (file, scale) in new[] { ("overlay_a.uphom", 4f), ("overlay_b.uphom", 6f), ("overlay_a.uphom", 4f) })   // on the server, changed, then back
+        {
+            Serve(file);
+            Run("swipe 0 0", "call MaterialControl.BtnSellectPingFaCategoryOnClicked", "wait", $"call {tile}", "wait", $"call {tile}", "wait");   // listed again, downloaded, applied
+            Assert.Equal(scale, Slots(wall)[1].mainTextureScale.x, 3);
+        }
     }
 
     [Fact]
