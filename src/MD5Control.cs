@@ -27,7 +27,7 @@ public class MD5Control
 	{
 		try
 		{
-			FileStream file = new FileStream(filePath, FileMode.Open);
+			FileStream file = new FileStream(filePath, FileMode.Open, FileAccess.Read);
 			MD5 md5 = new MD5CryptoServiceProvider();
 			byte[] retVal = md5.ComputeHash(file);
 			file.Close();
@@ -54,7 +54,7 @@ public class MD5Control
     {
         try
         {
-            FileStream file = new FileStream(fileName, System.IO.FileMode.Open);
+            FileStream file = new FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
             MD5 md5 = new MD5CryptoServiceProvider();
             byte[] retVal = md5.ComputeHash(file);
             file.Close();

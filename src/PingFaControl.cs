@@ -16,7 +16,7 @@ public class PingFaControl : MonoBehaviour
     public GameObject _pingFaPanelGridObj;
     public GameObject _materialSeriesObj;//素材系列
     public float _distance;
-    private List<object> _scrollViewControlData;
+    private List<object> _scrollViewControlData = new List<object>();
     private Vector3 _pingFaGridParentStartLocalPos;
     private Vector2 _pingFaGridParentClippingOffset;
 

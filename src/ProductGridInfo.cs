@@ -233,13 +233,14 @@ public class ProductGridInfo : MonoBehaviour
                         GameMain.GetInstance().LoadedAssetbundle[
                                 MD5Control.GetInstance().GetFileHash(assetBundlePath)]
                             .Unload(false);
-                        GameMain.GetInstance().LoadedAssetbundle[
-                            MD5Control.GetInstance().GetFileHash(assetBundlePath)] = null;
+                        // The key goes too, so a new file of the same content loads its bundle again.
+                        GameMain.GetInstance().LoadedAssetbundle.Remove(
+                            MD5Control.GetInstance().GetFileHash(assetBundlePath));
                     }
                 }
 
-                // The sprite is switched to the present state before the download, and is set
-                // again after a successful rename.
+                // The sprite is switched to the present state before the download, is set again
+                // after a successful rename and goes back to download when the download fails.
                 _btnToggleObj.GetComponent<UIButton>().normalSprite = "btn-furniture-sellect-bg";
                 //如果可能更新，清理一下缓存
                 DeleteModelRes(_materialIndex.ToString().Trim());
@@ -286,6 +287,13 @@ public class ProductGridInfo : MonoBehaviour
             else
             {
                 assetBundle = asset.assetBundle;
+                // A file that reads but holds no bundle (e.g. a saved error page) is deleted too.
+                if (!assetBundle)
+                {
+                    asset.Dispose();
+                    new FileInfo(fileUrl).Delete();
+                    yield break;
+                }
                 GameMain.GetInstance().LoadedAssetbundle.Add(MD5Control.GetInstance().GetFileHash(fileUrl),
                     assetBundle); //添加引用
             }
@@ -393,17 +401,18 @@ public class ProductGridInfo : MonoBehaviour
             Directory.CreateDirectory(_modelAssetPath);
         }
 
-        // The file is written under a ".downloading" name and renamed only after the request ends,
-        // so a partial file never carries the name the bundle loader reads. The rename is tried
-        // even when the request failed.
+        // The file is written under a ".downloading" name and renamed only after a request that
+        // succeeded, so a partial file or an error body never carries the name the bundle loader
+        // reads.
         string savePath = _modelAssetPath + "//" + assetName + ".downloading";
         using (wwwDownloadAsset = new UnityWebRequest(url))
         {
             wwwDownloadAsset.downloadHandler = new ToFileDownloadHandler(new byte[65536], savePath);
             yield return wwwDownloadAsset.Send();
+            var failed = wwwDownloadAsset.isNetworkError || wwwDownloadAsset.isHttpError;
             // Setting this to null stops Update from showing progress.
             wwwDownloadAsset = null;
-            if (ChangeFileName(savePath, _modelAssetPath + "//" + assetName))
+            if (!failed && ChangeFileName(savePath, _modelAssetPath + "//" + assetName))
             {
                 print("下载并修改名称成功");
                 _btnToggleObj.GetComponent<UIButton>().normalSprite = "btn-furniture-sellect-bg";
@@ -411,6 +420,8 @@ public class ProductGridInfo : MonoBehaviour
             else
             {
                 print("修改名称失败");
+                // The old file was deleted before the download, so the tile offers it again.
+                _btnToggleObj.GetComponent<UIButton>().normalSprite = "btn-furniture-download";
             }
         }
     }
@@ -449,7 +460,7 @@ public class ProductGridInfo : MonoBehaviour
         }
 
         // The no-internet notice hides itself after more than 3 seconds.
-        if (_unInternetObj.activeSelf)
+        if (_unInternetObj && _unInternetObj.activeSelf)
         {
             _timer += Time.deltaTime;
             if (_timer > 3f)
