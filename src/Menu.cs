@@ -1309,6 +1309,7 @@ public class Menu : MonoBehaviour
             {
                 string content = PlayerPrefs.GetString(string.Format("HomeStyle"));
                 List<object> Styles = MiniJSON.Json.Deserialize(content) as List<object>;
+                if (Styles == null) return;   // nothing cached yet: the list fills when opened online
                 print(Styles.Count);
                 StyleListInit(Styles);
             }
@@ -1420,6 +1421,7 @@ public class Menu : MonoBehaviour
             {
                 string content = PlayerPrefs.GetString(string.Format("HouseFloor"));
                 List<object> floors = MiniJSON.Json.Deserialize(content) as List<object>;
+                if (floors == null) return;   // nothing cached yet: the list fills when opened online
                 print(floors.Count);
                 FloorListInit(floors);
             }

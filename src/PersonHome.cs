@@ -263,8 +263,8 @@ public class PersonHome : MonoBehaviour
     }
 
     /// <summary>
-    /// Offline, fills the contact labels from cached "BrandInfo"; empty fields leave the label's
-    /// previous text unchanged.
+    /// Offline, fills the contact labels from cached "BrandInfo"; empty fields, or nothing cached,
+    /// leave the label's previous text unchanged.
     /// </summary>
     public void BtnOpenContactOnClicked()
     {
@@ -275,6 +275,7 @@ public class PersonHome : MonoBehaviour
         if (!GameMain.CheckInternet())
         {
             Dictionary<string, object> resposeInfor = Json.Deserialize(PlayerPrefs.GetString("BrandInfo")) as Dictionary<string, object>;
+            if (resposeInfor == null) return;   // nothing cached yet: the labels keep their text
             if (!string.IsNullOrEmpty(resposeInfor["email"].ToString().Trim()))
             {
                 _lblEmailObj.text = resposeInfor["email"].ToString().Trim();

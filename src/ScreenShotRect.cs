@@ -58,11 +58,12 @@ public class ScreenShotRect : MonoBehaviour {
         //输出一张贴图的高度
         float minHeight = gameObject.GetComponent<RectTransform>().sizeDelta.y;
         //经过计算，拍摄张数
-        int texCount = (int)totalHeight / (int)minHeight;
+        int texCount = ((int)totalHeight - 1) / (int)minHeight;
 
         List<Texture2D> combineTex = new List<Texture2D>();
         // Runs texCount + 1 times. The last pass grabs only the leftover strip. For example, a
-        // total of 2500 and a page of 1000 give texCount 2 and three captures.
+        // total of 2500 and a page of 1000 give texCount 2 and three captures; a total of exactly
+        // 2000 gives texCount 1, so the last capture is a full page.
         for (int i = 0; i <= texCount; i++)
         {
             int h = Screen.height;
@@ -94,9 +95,9 @@ public class ScreenShotRect : MonoBehaviour {
         // row of a Texture2D. Reversing puts the first page at the top.
         combineTex.Reverse();
         Texture2D texR = MergeImage(combineTex);
+        foreach (Texture2D page in combineTex) Destroy(page);
         byte[] pngTexR;
         pngTexR = texR.EncodeToPNG();
-        // Only the merged texture is destroyed; the page textures in combineTex stay allocated.
         Destroy(texR);
         File.WriteAllBytes(Application.persistentDataPath + "/ScreenShotRect.png", pngTexR);
     }

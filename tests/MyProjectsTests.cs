@@ -237,14 +237,14 @@ public class MyProjectsTests : JobTest
         Assert.Empty(Host.Errors);
     }
 
-    [Fact]   // M2, M5: a start without network before any project or class list was stored shows an empty list
+    [Fact]   // M2, M5: a start without network before any project, class, style or floor list was stored shows empty lists
     public void OfflineStartBeforeAnyListWasStored()
     {
         SignedIn();
         Run("offline on");
         Host.Load("Menu");
         Assert.Empty(Titles());
-        Run("call Menu_Class.BtnClassesEditorOnClicked");
+        Run("call Menu_Class.BtnClassesEditorOnClicked", "call Menu.BtnOpenStyleListPanelOnClicked", "call Menu.BtnOpenFloorListPanelOnClicked");
         Assert.Empty(Host.Errors);
     }
 

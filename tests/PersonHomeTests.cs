@@ -49,7 +49,7 @@ public class PersonHomeTests : JobTest
         SignedIn();
         Run("offline on");
         Host.Load("PersonHome");
-        Run("call PersonHome.BtnOpenAboutOnClicked", "wait", "call PersonHome.BtnCloseAboutOnClicked");
+        Run("call PersonHome.BtnOpenAboutOnClicked", "wait", "call PersonHome.BtnCloseAboutOnClicked", "call PersonHome.BtnOpenContactOnClicked", "call PersonHome.BtnCloseContactOnClicked");
         Assert.Empty(Host.Errors);
         Run("offline off", "call PersonHome.BtnOpenAboutOnClicked", "wait");
         Assert.Equal(1, Images(Run("show PersonHome/_brandAboutContentObj"), "BrandAboutImg"));
