@@ -62,6 +62,8 @@ public class ModelHouseThumb : MonoBehaviour {
         _preThumb.mainTexture = null;
         _nextThumb.mainTexture = null;
         _currentThumbIndex = 0;
+        // A next-picture download stopped by an earlier close must not keep the next button shut.
+        _loadImg = false;
 
 
         if (!(GameMain.CheckInternet())) {
@@ -223,6 +225,10 @@ public class ModelHouseThumb : MonoBehaviour {
         _loadImg = false;
     }
     public void BtnPreThumbOnClicked() {
+        // Nothing to show while the first picture is still loading.
+        if (_thumbTex.Count == 0) {
+            return;
+        }
         // Index 1 falls to the else branch and goes to 0, which has no previous picture.
         if (_currentThumbIndex > 1) {
             print(_currentThumbIndex);
@@ -241,7 +247,8 @@ public class ModelHouseThumb : MonoBehaviour {
         }
     }
     public void BtnNextThumbOnClicked() {
-        if (_loadImg) {
+        // Waits while the picture that next would show is still loading.
+        if (_loadImg || _currentThumbIndex + 1 >= _thumbTex.Count) {
             return;
         }
         // Moves forward only while a next picture still exists beyond the new current one.
@@ -267,7 +274,6 @@ public class ModelHouseThumb : MonoBehaviour {
                 _nextThumb.mainTexture = _thumbTex[_currentThumbIndex + 1];
             }
         } else {
-            // When the list is empty this index is -1, and reading _thumbTex[-1] throws.
             _currentThumbIndex = _thumbes.Count - 1;
             if (_currentThumbIndex - 1 >= 0) {
                 _preThumb.mainTexture = _thumbTex[_currentThumbIndex - 1];

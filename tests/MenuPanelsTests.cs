@@ -63,6 +63,25 @@ public class MenuPanelsTests : JobTest
     }
     string Slots() => string.Join(",", Regex.Matches(Run("show ModelHouseThumb"), "(_\\w+Thumb) \\[image").Select(m => m.Groups[1].Value));
 
+    [Fact]   // M8: next and previous right after opening wait for the pictures; a close during a download leaves next working
+    public void ThumbnailViewerButtonsWaitForThePictures()
+    {
+        SignedIn();
+        Host.Load("Menu");
+        var tile = Host.Find("_menuMainProjectGridObj").transform.Cast<Transform>().First(t => t.Cast<Transform>().Any(c => c.name == "_lblTitle" && c.GetComponent<UILabel>().text == "现代简约三居"));
+        Host.Tap(tile.Find("_btnOpenThumbObj").gameObject);   // opened, its first picture still downloading
+        Run("call ModelHouseThumb.BtnNextThumbOnClicked", "call ModelHouseThumb.BtnPreThumbOnClicked", "wait");
+        Assert.Empty(Host.Errors);
+        Assert.Equal("_midThumb,_nextThumb", Slots());
+
+        Host.Component<ModelHouseThumb>().BtnNextThumbOnClicked();   // a tap on next: the third picture starts downloading
+        Run("call ModelHouseThumb.BtnCloseOnClicked", "offline on");   // closed before it arrives
+        TapThumbs("_menuMainProjectGridObj", "现代简约三居");          // the two cached pictures
+        Run("call ModelHouseThumb.BtnNextThumbOnClicked", "wait");
+        Assert.Equal("_preThumb,_midThumb", Slots());
+        Assert.Empty(Host.Errors);
+    }
+
     [Fact]   // M8 offline: only cached pictures are offered; a house with none cached keeps the viewer closed
     public void ThumbnailViewerOfflineUsesTheCache()
     {
