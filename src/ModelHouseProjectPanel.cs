@@ -230,8 +230,8 @@ public class ModelHouseProjectPanel : MonoBehaviour {
         }
     }
     /// <summary>
-    /// Saves the downloaded scheme as itemid.xml and then adds its row. Rows added this way land in
-    /// completion order, not list order.
+    /// Saves the downloaded scheme as itemid.xml and then adds its row, unless another page or list
+    /// is shown by then. Rows added this way land in completion order, not list order.
     /// </summary>
     private IEnumerator DownloadProjectFileFromServe(string url, Dictionary<string, object> project) {
         print(url);
@@ -245,6 +245,11 @@ public class ModelHouseProjectPanel : MonoBehaviour {
                     int _length = _bytes.Length;
                     CreateModelFile(string.Format("{0}/ModelHouseProject", Application.persistentDataPath), project["itemid"].ToString().Trim() + ".xml", _bytes, _length);
 
+                    // The row is added only while its page of the current list is the one shown.
+                    int _index = _modelHouseProjectListObj._productData.IndexOf(project);
+                    if (_index < 0 || _index / _modelHouseProjectListObj._perNumber + 1 != _currentPage) {
+                        yield break;
+                    }
                     //实例化方案Grid加入到方案列表
                     GameObject _modelHouseProjectGrid = Instantiate(Resources.Load("Menu/ModelHouseProject")) as GameObject;
                     _modelHouseProjectGrid.name = project["itemid"].ToString().Trim();

@@ -248,6 +248,13 @@ public class MenuPanelsTests : JobTest
         Assert.Equal(plan, File.ReadAllText(Persistent("ModelHouseProject/901.xml")));
         Assert.Equal(thumb, File.ReadAllBytes(Persistent("ModelHouseProject/901.png")));
         Assert.Contains("[image 2x2]", Run("show Menu/_modelHouseProjectListGridObj/901"));
+
+        // page 2 tapped while page 1's schemes are still downloading: their rows stay off page 2
+        foreach (var f in Directory.GetFiles(Persistent("ModelHouseProject"), "90?.xml")) File.Delete(f);
+        Host.Tap(Host.Find("ModelHouseProjectList/_pagePanelObj").transform.Cast<Transform>().First(t => t.GetComponentInChildren<UILabel>().text == "1").gameObject);
+        TapPage("ModelHouseProjectList", "2");
+        Assert.Equal(new[] { "909", "910", "911", "912" }, Regex.Matches(Run("show Menu/_modelHouseProjectListGridObj"), "^  (\\d+) \\[input \"样板间", RegexOptions.Multiline).Select(m => m.Groups[1].Value).OrderBy(x => x));
+        Assert.True(File.Exists(Persistent("ModelHouseProject/901.xml")));   // still cached
     }
 
     [Fact]   // M11 offline: the schemes come from the cached rows and files
