@@ -80,12 +80,13 @@ public class FurnitureResourceInfoMeshRender : MonoBehaviour
 	}
 
     /// <summary>
-    /// Adds the step to X and keeps the Y/X ratio, e.g. (2,4) plus 1 gives (3,6); the step is
-    /// skipped if either axis would fall to zero or below.
+    /// Adds the step to the stored base X and keeps the Y/X ratio, e.g. (2,4) plus 1 gives (3,6);
+    /// the step is skipped if either axis would fall to zero or below. FixedUpdate applies the
+    /// model scale to the base.
     /// </summary>
     public void PingFaMainTextureTilingChange(float _mainTextureTilingSpeed)
     {
-        Vector2 _mainTextureTilingTemp = this.gameObject.GetComponent<MeshRenderer>().materials[1].GetTextureScale("_MainTex");
+        Vector2 _mainTextureTilingTemp = _pingFaMainTextureTiling;
         if ((_mainTextureTilingTemp.x + _mainTextureTilingSpeed) > 0 && (_mainTextureTilingTemp.y + _mainTextureTilingSpeed) > 0)
         {
             var _scale= _mainTextureTilingTemp.y/_mainTextureTilingTemp.x;
@@ -100,7 +101,7 @@ public class FurnitureResourceInfoMeshRender : MonoBehaviour
     /// </summary>
     public void PingFaMainTextureOffsetChangeLeft(float _mainTexureOffsetSpeed)
     {
-        Vector2 _mainTexureOffsetTemp = this.gameObject.GetComponent<MeshRenderer>().materials[1].GetTextureOffset("_MainTex");
+        Vector2 _mainTexureOffsetTemp = _pingFaMainTextureOffset;
         _pingFaMainTextureOffset = new Vector2(_mainTexureOffsetTemp.x + _mainTexureOffsetSpeed, _mainTexureOffsetTemp.y);
         this.gameObject.GetComponent<MeshRenderer>().materials[1].SetTextureOffset("_MainTex", _pingFaMainTextureOffset);
     }
@@ -110,7 +111,7 @@ public class FurnitureResourceInfoMeshRender : MonoBehaviour
     /// </summary>
     public void PingFaMainTextureOffsetChangeUp(float _mainTexureOffsetSpeed)
     {
-        Vector2 _mainTexureOffsetTemp = this.gameObject.GetComponent<MeshRenderer>().materials[1].GetTextureOffset("_MainTex");
+        Vector2 _mainTexureOffsetTemp = _pingFaMainTextureOffset;
         _pingFaMainTextureOffset = new Vector2(_mainTexureOffsetTemp.x, _mainTexureOffsetTemp.y - _mainTexureOffsetSpeed);
         this.gameObject.GetComponent<MeshRenderer>().materials[1].SetTextureOffset("_MainTex", _pingFaMainTextureOffset);
     }

@@ -227,6 +227,24 @@ public class EffectsTests : JobTest
     }
 
     [Fact]
+    public void Overlays_StepsOnAHouseOfModelScaleTwo()   // V7: each step moves the overlay's base, the model scale applied once
+    {
+        var house = System.Text.Encoding.UTF8.GetString(StandInServer.Store.Resource("bundles/house.json")).Replace("\"_scale\": 1,", "\"_scale\": 2,");
+        File.WriteAllText(Path.Combine(Dir, "server", "files", "house.uphom"), house);
+        OpenMain();
+        Run("call MaterialControl.BtnSellectPingFaCategoryOnClicked", "wait");
+        var wall = GameMain.GetInstance().SellectedChangeMesh;
+        Run($"call {Overlays}1:PingFaMaterial.BtnChangePingFaMaterialOnClicked", "wait", $"call {Overlays}1:PingFaMaterial.BtnChangePingFaMaterialOnClicked", "wait");
+        Assert.Equal(8f, Slots(wall)[1].mainTextureScale.x, 3);   // the overlay's 4, twice
+        Run("call PingFaControl.BtnChangeMainTextureTilingMin", "call PingFaControl.BtnChangeMainTextureTilingMin");
+        Run("call PingFaControl.BtnChangeMainTextureOffsetLeft", "call PingFaControl.BtnChangeMainTextureOffsetLeft");
+        Run("call PingFaControl.BtnChangeMainTextureOffsetUp", "call PingFaControl.BtnChangeMainTextureOffsetUp", "wait 0.2");
+        Assert.Equal(new Vector2(4.2f, 4.2f), Surface(wall)._pingFaMainTextureTiling);
+        Assert.Equal(8.4f, Slots(wall)[1].mainTextureScale.x, 3);
+        Assert.Equal((0.4f, -0.4f), (Slots(wall)[1].mainTextureOffset.x, Slots(wall)[1].mainTextureOffset.y));
+    }
+
+    [Fact]
     public void Offline_SaveAndDeleteAreRefusedAndListsComeFromTheCache()
     {
         OpenMain();
