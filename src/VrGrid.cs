@@ -143,12 +143,14 @@ public class VrGrid : MonoBehaviour
     }
 
     /// <summary>
-    /// Writes the downloaded bytes to the cache before building the sprite, so the next InitImg for
-    /// this user reads from disk.
+    /// Writes the downloaded bytes to the cache, under the name taken from the url, before building
+    /// the sprite, so the next InitImg for this user reads from disk. A cell bound to another entry
+    /// meanwhile keeps that entry's sprite.
     /// </summary>
     private IEnumerator DownloadImgAssetFromServe(string url)
     {
         print(url);
+        var fileUrls = url.Split('/');
 
         using (var www = new WWW(url))
         {
@@ -165,8 +167,9 @@ public class VrGrid : MonoBehaviour
                         var length = data.Length;
 
                         CreateModelFile(Application.persistentDataPath + "/VR/" +
-                                        PlayerPrefs.GetString("UserId") + "/", _imgUrlName, data, length);
+                                        PlayerPrefs.GetString("UserId") + "/", fileUrls[fileUrls.Length - 1], data, length);
 
+                        if (url == _imgUrl)
                         _mainTexObj.sprite = Sprite.Create(www.texture,
                             new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(.5f, .5f));
 
@@ -225,6 +228,7 @@ public class VrGrid : MonoBehaviour
     /// </summary>
     private IEnumerator DownloadImgAssetFromDevice(string url)
     {
+        var imgUrl = _imgUrl;
         using (var www = new WWW(url))
         {
             yield return www;
@@ -236,6 +240,7 @@ public class VrGrid : MonoBehaviour
                 {
                     if (www.isDone)
                     {
+                        if (imgUrl == _imgUrl)
                         _mainTexObj.sprite = Sprite.Create(www.texture,
                             new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(.5f, .5f));
 

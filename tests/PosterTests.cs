@@ -2,6 +2,7 @@
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using Microsoft.Extensions.DependencyInjection;
 using cn.sharesdk.unity3d;
 using UnityEngine;
 using UnityEngine.UI;
@@ -92,6 +93,37 @@ public class PosterTests : JobTest
         Assert.DoesNotContain("书房360", Run("show _vrList360GridObj"));
         Assert.Contains("主卧全景", Run("show _vrListGridObj"));
         Assert.DoesNotContain("_deleteMyVr360TipsObj", Run("show MaterialControl"));
+    }
+
+    [Fact]
+    public void MyPanoramasScrolledWhileAPictureDownloads()   // V15: a rebound cell keeps its entry's picture and cache
+    {
+        var st = Server.Services.GetRequiredService<StandInServer.Store>();
+        lock (st)
+        {
+            for (var i = 0; i < 12; i++)
+            {
+                File.WriteAllBytes(Path.Combine(st.FilesDir, $"vr{i}.png"), new Texture2D(10 + i, 10 + i).EncodeToPNG());
+                st.T("panoramas").Add(new JsonObject { ["itemid"] = (900 + i).ToString(), ["userid"] = "1", ["kind"] = "pano", ["title"] = "全景" + i, ["houseid"] = "",
+                    ["imgurl"] = i == 0 ? "{ROOT}/files/vr0.tex" : $"{{ROOT}}/files/vr{i}.png",   // the first one's picture is missing on the server
+                    ["panoramicCode"] = "{ROOT}/files/code871.png", ["material_class"] = "", ["my_material_class"] = "", ["websiteurl"] = "" });
+            }
+            st.Save();
+        }
+        OpenMain();
+        Run("call VrGridControl.BtnVrGridOnClicked", "wait");   // 13 entries in a pool of 10 cells
+        Assert.DoesNotContain("[image", Run($"show _vrListGridObj/Viewport/Content/1/_mainTexObj"));
+
+        // scrolled on and back before the later entries' pictures arrive
+        var scroll = Host.Find("_vrListGridObj").GetComponent<ScrollRect>();
+        scroll.content.localPosition = new Vector3(-600, 0, 0);
+        scroll.onValueChanged.Invoke(scroll.normalizedPosition);
+        scroll.content.localPosition = Vector3.zero;
+        scroll.onValueChanged.Invoke(scroll.normalizedPosition);
+        Run("wait");
+        Assert.DoesNotContain("[image", Run($"show _vrListGridObj/Viewport/Content/1/_mainTexObj"));
+        Assert.False(File.Exists(Path.Combine(Application.persistentDataPath, "VR", "1", "vr0.tex")));
+        Assert.Equal(20, Image(Path.Combine(Application.persistentDataPath, "VR", "1", "vr10.png")).width);
     }
 
     [Fact]
