@@ -319,6 +319,7 @@ public class FileBrowser : MonoBehaviour
 
 		Material[] newMaterials = gameObject.GetComponent<MaterialControl>()._sellectMeshRenderObj.GetComponent<MeshRenderer>().materials;
         newMaterials[0].CopyPropertiesFromMaterial(copymat);
+		newMaterials[2] = gameObject.GetComponent<MaterialControl>()._normalMaterial;
 		gameObject.GetComponent<MaterialControl>()._sellectMeshRenderObj.GetComponent<MeshRenderer>().materials = newMaterials;
 		gameObject.GetComponent<MaterialControl>()._sellectMeshRenderObj.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMaterialIndex = "";
 		gameObject.GetComponent<MaterialControl>()._sellectMeshRenderObj.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMyMaterialIndex = itemId;

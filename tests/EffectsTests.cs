@@ -145,9 +145,12 @@ public class EffectsTests : JobTest
             Run($"tap {Mats}0", "call FileBrowser.OpenSingleFile", "call FileBrowser.BtnChooseMyMaterialOnClicked");   // gallery, used without saving
             Assert.Equal(64, Slots(wall)[0].mainTexture.width);
 
+            Run("tap _meshesCategoryMyMaterialObj/Viewport/Content/1", "tap _meshesCategoryMyMaterialObj/Viewport/Content/0");   // the wall picked again: outlined
+            Assert.Equal("outline (Instance)", Slots(wall)[2].name);
             Run($"tap {Mats}0", "call FileBrowser.BtnNativeCameraOnClicked", "type _inputMyMaterialNameObj 新素材", "call FileBrowser.BtnSaveAndChooseMyMaterialOnClicked", "wait");
             var id = (string)Table("mymaterials").Single(r => (string)r["title"] == "新素材")["itemid"];
             Assert.Equal(48, Slots(wall)[0].mainTexture.width);
+            Assert.Equal(Host.Component<MaterialControl>()._normalMaterial.name + " (Instance)", Slots(wall)[2].name);   // the outline dropped, as on the other paths
             Assert.Equal(id, Surface(wall).SellectedMyMaterialIndex);     // recorded on the surface for saved effects
             Assert.True(File.Exists(Persistent($"MyMaterialFile/1/{id}.png")) && File.Exists(Persistent($"MyMaterialImg/1/{id}.png")));
             Assert.Equal(new[] { "", "新素材", "我的布艺", "我的石材", "我的木纹" }, Titles(Mats));
