@@ -38,6 +38,11 @@ public class aaaa : MonoBehaviour
         if (GUI.Button(new Rect(100, 0, 100, 100), "Day"))
         {
             SceneManager.UnloadSceneAsync(scene, UnloadSceneOptions.UnloadAllEmbeddedSceneObjects);
+            // The bundle goes with its scene, so the reloaded scaffold can load it again.
+            if (bundle)
+            {
+                bundle.Unload(true);
+            }
             Destroy(gameObject);
             SceneManager.LoadScene("demo");
         }
@@ -68,8 +73,8 @@ public class aaaa : MonoBehaviour
             }
             print("dddddddddddd");
 
-            // Loads by the bare scene name, which resolves only because the bundle loaded above
-            // stays referenced in the static field; the scene is added beside the current one.
+            // Loads by the bare scene name, which resolves only while the bundle loaded above stays
+            // loaded (until the Day button); the scene is added beside the current one.
             SceneManager.LoadSceneAsync(scene, LoadSceneMode.Additive);
 
         }
