@@ -12,6 +12,8 @@ public class NguiSafeAreaBg : MonoBehaviour
     }
 
     public NguiSafeAreaBgAnchor _currentNguiSafeAreaBgAnchor;
+    // The height with the padding Awake added; a switch takes the offset off this, not off the live height.
+    private int _paddedHeight;
  
 
     private void OnEnable()
@@ -27,12 +29,12 @@ public class NguiSafeAreaBg : MonoBehaviour
         //底部
         if (NguiSafeAreaBgAnchor.bottom == _currentNguiSafeAreaBgAnchor)
         {
-            GetComponent<UITexture>().height = GetComponent<UITexture>().height - _bottomHeight;
+            GetComponent<UITexture>().height = _paddedHeight - _bottomHeight;
         }
         //顶部
         else if (NguiSafeAreaBgAnchor.top == _currentNguiSafeAreaBgAnchor)
         {
-            GetComponent<UITexture>().height = GetComponent<UITexture>().height - _topHeight;
+            GetComponent<UITexture>().height = _paddedHeight - _topHeight;
         }
     }
 
@@ -74,6 +76,7 @@ public class NguiSafeAreaBg : MonoBehaviour
                 Debug.Log("顶部"+_topHeight);
                 GetComponent<UITexture>().height = GetComponent<UITexture>().height + _topHeight;
             }
+            _paddedHeight = GetComponent<UITexture>().height;
 
 
         }
