@@ -131,6 +131,22 @@ public class MyProjectsTests : JobTest
         Assert.Empty(Host.Errors);
     }
 
+    [Fact]   // M4: the search's page bar past 18 pages marks its last page when that page is shown
+    public void SearchPageBarMarksTheLastPage()
+    {
+        var store = Server.Services.GetRequiredService<Store>();
+        lock (store)
+            for (int i = 0; i < 150; i++)
+                store.T("houses").Add(new JsonObject { ["itemid"] = (5000 + i).ToString(), ["userid"] = "1", ["title"] = "方案" + i, ["new_androidmodel"] = "{ROOT}/files/house.uphom" });
+        SignedIn();
+        Host.Load("Menu");
+        ToggleSearch();
+        Search("方案");   // 150 found: 19 pages
+        Host.Tap(Host.Find("SearchMenuMainProjectList/_pagePanelObj").transform.Cast<Transform>().First(t => t.GetComponentInChildren<UILabel>().text == "19").gameObject);
+        Run("wait");
+        Assert.Contains("BtnPage(Clone) [label \"19\"] [on]", Run("show SearchMenuMainProjectList"));
+    }
+
     [Fact]   // M4, with an empty persistent folder: the listed projects' files are fetched
     public void SearchesRenamesAndCopiesOnline()
     {
