@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using UnityEngine;
@@ -1064,13 +1065,13 @@ public class OutdoorControl : MonoBehaviour
                 // The position and rotation written here are world values, but scale is
                 // localScale. Anything that reads this XML back must apply each value in the same
                 // space.
-                RPCRootPosXNode.InnerText = GameMain.GetInstance().RPCList[i].transform.position.x.ToString().Trim();
+                RPCRootPosXNode.InnerText = GameMain.GetInstance().RPCList[i].transform.position.x.ToString(CultureInfo.InvariantCulture).Trim();
                 XmlElement RPCRootPosYNode = xmlDoc.CreateElement("y");
                 RPCRootPosNode.AppendChild(RPCRootPosYNode);
-                RPCRootPosYNode.InnerText = GameMain.GetInstance().RPCList[i].transform.position.y.ToString().Trim();
+                RPCRootPosYNode.InnerText = GameMain.GetInstance().RPCList[i].transform.position.y.ToString(CultureInfo.InvariantCulture).Trim();
                 XmlElement RPCRootPosZNode = xmlDoc.CreateElement("z");
                 RPCRootPosNode.AppendChild(RPCRootPosZNode);
-                RPCRootPosZNode.InnerText = GameMain.GetInstance().RPCList[i].transform.position.z.ToString().Trim();
+                RPCRootPosZNode.InnerText = GameMain.GetInstance().RPCList[i].transform.position.z.ToString(CultureInfo.InvariantCulture).Trim();
 
                 XmlElement RPCRootRotNode = xmlDoc.CreateElement("rotation");
                 RPCRootNode.AppendChild(RPCRootRotNode);
@@ -1078,25 +1079,25 @@ public class OutdoorControl : MonoBehaviour
                 RPCRootRotNode.AppendChild(RPCRootRotXNode);
                 // The rotation is stored as Euler angles in degrees, as returned by Unity, usually
                 // in the range 0 to 360.
-                RPCRootRotXNode.InnerText = GameMain.GetInstance().RPCList[i].transform.rotation.eulerAngles.x.ToString().Trim();
+                RPCRootRotXNode.InnerText = GameMain.GetInstance().RPCList[i].transform.rotation.eulerAngles.x.ToString(CultureInfo.InvariantCulture).Trim();
                 XmlElement RPCRootRotYNode = xmlDoc.CreateElement("y");
                 RPCRootRotNode.AppendChild(RPCRootRotYNode);
-                RPCRootRotYNode.InnerText = GameMain.GetInstance().RPCList[i].transform.rotation.eulerAngles.y.ToString().Trim();
+                RPCRootRotYNode.InnerText = GameMain.GetInstance().RPCList[i].transform.rotation.eulerAngles.y.ToString(CultureInfo.InvariantCulture).Trim();
                 XmlElement RPCRootRotZNode = xmlDoc.CreateElement("z");
                 RPCRootRotNode.AppendChild(RPCRootRotZNode);
-                RPCRootRotZNode.InnerText = GameMain.GetInstance().RPCList[i].transform.rotation.eulerAngles.z.ToString().Trim();
+                RPCRootRotZNode.InnerText = GameMain.GetInstance().RPCList[i].transform.rotation.eulerAngles.z.ToString(CultureInfo.InvariantCulture).Trim();
 
                 XmlElement RPCRootScaleNode = xmlDoc.CreateElement("scale");
                 RPCRootNode.AppendChild(RPCRootScaleNode);
                 XmlElement RPCRootScaleXNode = xmlDoc.CreateElement("x");
                 RPCRootScaleNode.AppendChild(RPCRootScaleXNode);
-                RPCRootScaleXNode.InnerText = GameMain.GetInstance().RPCList[i].transform.localScale.x.ToString().Trim();
+                RPCRootScaleXNode.InnerText = GameMain.GetInstance().RPCList[i].transform.localScale.x.ToString(CultureInfo.InvariantCulture).Trim();
                 XmlElement RPCRootScaleYNode = xmlDoc.CreateElement("y");
                 RPCRootScaleNode.AppendChild(RPCRootScaleYNode);
-                RPCRootScaleYNode.InnerText = GameMain.GetInstance().RPCList[i].transform.localScale.y.ToString().Trim();
+                RPCRootScaleYNode.InnerText = GameMain.GetInstance().RPCList[i].transform.localScale.y.ToString(CultureInfo.InvariantCulture).Trim();
                 XmlElement RPCRootScaleZNode = xmlDoc.CreateElement("z");
                 RPCRootScaleNode.AppendChild(RPCRootScaleZNode);
-                RPCRootScaleZNode.InnerText = GameMain.GetInstance().RPCList[i].transform.localScale.z.ToString().Trim();
+                RPCRootScaleZNode.InnerText = GameMain.GetInstance().RPCList[i].transform.localScale.z.ToString(CultureInfo.InvariantCulture).Trim();
 
             }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using MiniJSON;
@@ -320,9 +321,9 @@ public class OutdoorDiyGrid : MonoBehaviour
             string modelId = modelNode["id"].InnerText.ToString().Trim();
             // Position, rotation and scale parsing throws if any axis node is absent or not a
             // number, which stops the remaining objects from loading.
-            Vector3 modelPos = new Vector3(float.Parse(modelNode["pos"]["x"].InnerText.ToString()), float.Parse(modelNode["pos"]["y"].InnerText.ToString()), float.Parse(modelNode["pos"]["z"].InnerText.ToString()));
-            Vector3 modelRotation = new Vector3(float.Parse(modelNode["rotation"]["x"].InnerText.ToString()), float.Parse(modelNode["rotation"]["y"].InnerText.ToString()), float.Parse(modelNode["rotation"]["z"].InnerText.ToString()));
-            Vector3 modelScale = new Vector3(float.Parse(modelNode["scale"]["x"].InnerText.ToString()), float.Parse(modelNode["scale"]["y"].InnerText.ToString()), float.Parse(modelNode["scale"]["z"].InnerText.ToString()));
+            Vector3 modelPos = new Vector3(float.Parse(modelNode["pos"]["x"].InnerText.ToString(), CultureInfo.InvariantCulture), float.Parse(modelNode["pos"]["y"].InnerText.ToString(), CultureInfo.InvariantCulture), float.Parse(modelNode["pos"]["z"].InnerText.ToString(), CultureInfo.InvariantCulture));
+            Vector3 modelRotation = new Vector3(float.Parse(modelNode["rotation"]["x"].InnerText.ToString(), CultureInfo.InvariantCulture), float.Parse(modelNode["rotation"]["y"].InnerText.ToString(), CultureInfo.InvariantCulture), float.Parse(modelNode["rotation"]["z"].InnerText.ToString(), CultureInfo.InvariantCulture));
+            Vector3 modelScale = new Vector3(float.Parse(modelNode["scale"]["x"].InnerText.ToString(), CultureInfo.InvariantCulture), float.Parse(modelNode["scale"]["y"].InnerText.ToString(), CultureInfo.InvariantCulture), float.Parse(modelNode["scale"]["z"].InnerText.ToString(), CultureInfo.InvariantCulture));
             if (ISModelAssetExists(Application.persistentDataPath + "/Model/",string.Format("{0}.uphom", modelId)))
             {
                 StartCoroutine(RPCInit(modelId, modelPos, modelRotation, modelScale));
@@ -384,6 +385,10 @@ public class OutdoorDiyGrid : MonoBehaviour
             else
             {
                 assetbundle = asset.assetBundle;
+                if (assetbundle == null)
+                {
+                    yield break;
+                }
                 GameMain.GetInstance().LoadedAssetbundle.Add(MD5Control.GetInstance().GetFileHash(fileUrl), assetbundle);
 
             }
@@ -434,6 +439,10 @@ public class OutdoorDiyGrid : MonoBehaviour
             else
             {
                 assetbundle = asset.assetBundle;
+                if (assetbundle == null)
+                {
+                    yield break;
+                }
                 GameMain.GetInstance().LoadedAssetbundle.Add(MD5Control.GetInstance().GetFileHash(fileUrl), assetbundle);
 
             }
@@ -638,7 +647,7 @@ public class OutdoorDiyGrid : MonoBehaviour
             Directory.CreateDirectory(_modelAssetPath);
         }
         // Downloads land under a ".downloading" name and only take the final ".uphom" name once
-        // the request has finished, so ISModelAssetExists never sees a half-written bundle as
+        // the request has succeeded, so ISModelAssetExists never sees a half-written bundle as
         // present. A failed rename leaves the partial file behind and does not advance the
         // progress count.
         string savePath = _modelAssetPath + "//" + assetName + ".downloading";
@@ -654,12 +663,13 @@ public class OutdoorDiyGrid : MonoBehaviour
         {
             request.downloadHandler = new ToFileDownloadHandler(new byte[65536], savePath);
             yield return request.Send();
+            bool downloaded = !request.isNetworkError && !request.isHttpError;
 
             request = null;
-            // Progress advances only when the rename succeeds. If any download fails,
-            // _modelProgress never reaches _modelCount and the scene is not rebuilt from this
-            // path.
-            if (ChangeFileName(savePath, _modelAssetPath + "//" + assetName))
+            // Progress advances only when the request succeeded and the rename succeeds. If any
+            // download fails, _modelProgress never reaches _modelCount and the scene is not
+            // rebuilt from this path.
+            if (downloaded && ChangeFileName(savePath, _modelAssetPath + "//" + assetName))
             {
                 print("下载并修改名称成功");
                 _modelProgress++;

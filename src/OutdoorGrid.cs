@@ -199,7 +199,7 @@ public class OutdoorGrid : MonoBehaviour
                 if (GameMain.GetInstance().LoadedAssetbundle[MD5Control.GetInstance().GetFileHash(modelassetpath)])
                 {
                     GameMain.GetInstance().LoadedAssetbundle[MD5Control.GetInstance().GetFileHash(modelassetpath)].Unload(false);
-                    GameMain.GetInstance().LoadedAssetbundle[MD5Control.GetInstance().GetFileHash(modelassetpath)] = null;
+                    GameMain.GetInstance().LoadedAssetbundle.Remove(MD5Control.GetInstance().GetFileHash(modelassetpath));
                 }
             }
             _btnToggleObj.GetComponent<Image>().sprite = _btnFurnitureSellectBgTex;
@@ -240,6 +240,11 @@ public class OutdoorGrid : MonoBehaviour
         else
         {
             bundle = asset.assetBundle;
+            if (bundle == null)
+            {
+                asset.Dispose();
+                yield break;
+            }
             GameMain.GetInstance().LoadedAssetbundle.Add(MD5Control.GetInstance().GetFileHash(fileUrl), bundle);
         }
         AssetBundleRequest request = bundle.LoadAssetAsync("Model", typeof(GameObject));
@@ -306,9 +311,10 @@ public class OutdoorGrid : MonoBehaviour
         {
             wwwDownloadAsset.downloadHandler = new ToFileDownloadHandler(new byte[65536], savePath);
             yield return wwwDownloadAsset.Send();
+            bool downloaded = !wwwDownloadAsset.isNetworkError && !wwwDownloadAsset.isHttpError;
             wwwDownloadAsset = null;
 
-            if (ChangeFileName(savePath, _modelAssetPath + "//" + assetName))
+            if (downloaded && ChangeFileName(savePath, _modelAssetPath + "//" + assetName))
             {
                 print(assetName);
                 print("下载并修改名称成功");
@@ -317,6 +323,7 @@ public class OutdoorGrid : MonoBehaviour
             else
             {
                 print("修改名称失败");
+                _btnToggleObj.GetComponent<Image>().sprite = _btnFurnitureDownloadTex;
             }
 
 

@@ -211,9 +211,9 @@ public class RPCGrid : MonoBehaviour
                 print("清理旧assetbunddle");
                 if (GameMain.GetInstance().LoadedAssetbundle[MD5Control.GetInstance().GetFileHash(bufPath)]) {
                     GameMain.GetInstance().LoadedAssetbundle[MD5Control.GetInstance().GetFileHash(bufPath)].Unload(false);
-                    // The key is kept with a null value, and ChangeRPC will return that null for
-                    // the same hash.
-                    GameMain.GetInstance().LoadedAssetbundle[MD5Control.GetInstance().GetFileHash(bufPath)] = null;
+                    // The key goes with it, so ChangeRPC loads the new file even when its hash is
+                    // the same.
+                    GameMain.GetInstance().LoadedAssetbundle.Remove(MD5Control.GetInstance().GetFileHash(bufPath));
                 }
             }
 
@@ -252,6 +252,10 @@ public class RPCGrid : MonoBehaviour
             }
             else {
                 assetBundle = asset.assetBundle;
+                // A file that is not a bundle gives null, which is neither kept nor used.
+                if (assetBundle == null) {
+                    yield break;
+                }
                 GameMain.GetInstance().LoadedAssetbundle.Add(MD5Control.GetInstance().GetFileHash(_fileUrl), assetBundle);
             }
 
@@ -328,17 +332,19 @@ public class RPCGrid : MonoBehaviour
 		using (wwwDownloadAsset = new UnityWebRequest(url)) {
 			wwwDownloadAsset.downloadHandler = new ToFileDownloadHandler(new byte[65536], savePath);
 			yield return wwwDownloadAsset.Send();
+			bool downloaded = !wwwDownloadAsset.isNetworkError && !wwwDownloadAsset.isHttpError;
 			// Clearing this stops Update from showing progress; the request is still disposed by
 			// using.
 			wwwDownloadAsset = null;
 
 			// File.Move fails if the target exists, which is why DeleteModelRes runs first.
-			if(ChangeFileName(savePath, _modelAssetPath + "//" + assetName)){
+			if(downloaded && ChangeFileName(savePath, _modelAssetPath + "//" + assetName)){
 				print(assetName);
 				print("下载并修改名称成功");
 				_btnToggleObj.GetComponent<Image>().sprite = _btnFurnitureSellectBgTex;
 			}else{
 				print("修改名称失败");
+				_btnToggleObj.GetComponent<Image>().sprite = _btnFurnitureDownloadTex;
 			}
 		}
 	}

@@ -191,9 +191,9 @@ public class SkyboxGrid : MonoBehaviour
                 if (GameMain.GetInstance().LoadedAssetbundle[MD5Control.GetInstance().GetFileHash(filePath)])
                 {
                     GameMain.GetInstance().LoadedAssetbundle[MD5Control.GetInstance().GetFileHash(filePath)].Unload(false);
-                    // The key stays with a null value. ChangeSkybox finds the key and takes the
-                    // bundle from the dictionary, so this entry is reused as null.
-                    GameMain.GetInstance().LoadedAssetbundle[MD5Control.GetInstance().GetFileHash(filePath)] = null;
+                    // The key goes with it, so ChangeSkybox loads the new file even when its hash
+                    // is the same.
+                    GameMain.GetInstance().LoadedAssetbundle.Remove(MD5Control.GetInstance().GetFileHash(filePath));
                 }
             }
 
@@ -242,6 +242,11 @@ public class SkyboxGrid : MonoBehaviour
             else
             {
                 assetBundle = asset.assetBundle;
+                // A file that is not a bundle gives null, which is neither kept nor used.
+                if (assetBundle == null)
+                {
+                    yield break;
+                }
                 GameMain.GetInstance().LoadedAssetbundle.Add(MD5Control.GetInstance().GetFileHash(fileUrl), assetBundle);
             }
 
@@ -287,18 +292,19 @@ public class SkyboxGrid : MonoBehaviour
             System.IO.Directory.CreateDirectory(_modelAssetPath);
         }
 
-        // The download goes to a .downloading file first and is renamed only when it exists
-        // afterwards.
+        // The download goes to a .downloading file first and is renamed only when the request
+        // succeeded and the file exists afterwards.
         string savePath = _modelAssetPath + "//" + assetName + ".downloading";
 
         using (wwwDownloadAsset = new UnityWebRequest(url))
         {
             wwwDownloadAsset.downloadHandler = new ToFileDownloadHandler(new byte[65536], savePath);
-            // The request result is not checked; only whether the file exists decides success.
+            // A transfer failure or an error status leaves the file under its .downloading name.
             yield return wwwDownloadAsset.Send();
+            bool downloaded = !wwwDownloadAsset.isNetworkError && !wwwDownloadAsset.isHttpError;
             // Nulling the field is what makes Update hide the progress bar.
             wwwDownloadAsset = null;
-            if (ChangeFileName(savePath, _modelAssetPath + "//" + assetName))
+            if (downloaded && ChangeFileName(savePath, _modelAssetPath + "//" + assetName))
             {
                 print(assetName);
                 print("下载并修改名称成功");
@@ -308,6 +314,7 @@ public class SkyboxGrid : MonoBehaviour
             else
             {
                 print("修改名称失败");
+                _btnToggleObj.GetComponent<Image>().sprite = _btnFurnitureDownloadTex;
             }
         }
     }

@@ -1,8 +1,11 @@
 // V11-V13: the outdoor panel of the Main scene (outdoor models, skyboxes, placed objects, my outdoor scenes).
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using Microsoft.Extensions.DependencyInjection;
+using StandInServer;
 using UnityEngine;
 using Xunit;
 
@@ -27,6 +30,15 @@ public class OutdoorTests : JobTest
     /// <summary>No exception from the outdoor code (other panels' faults belong to their own tests).</summary>
     void NoErrors() => Assert.DoesNotContain(Host.Errors, e => new[] { "Outdoor", "RPC", "Skybox" }.Any(e.StackTrace.Contains));
     static Color SkyColor => Camera.main.GetComponent<Skybox>().material.color;
+    /// <summary>Changes the server's rows of the given item ids.</summary>
+    void SetRows(string table, string key, Action<JsonObject> change, params string[] ids)
+    {
+        var st = Server.Services.GetRequiredService<Store>();
+        lock (st) foreach (var r in st.Rows(table).Where(r => ids.Contains(Store.S(r, key)))) change(r);
+    }
+    /// <summary>Puts a stand-in bundle on the server under another name (one that answered 404 so far).</summary>
+    void ServerFile(string name, string bundle) =>
+        File.WriteAllBytes(Path.Combine(Server.Services.GetRequiredService<Store>().FilesDir, name), Store.Resource("bundles/" + bundle + ".json"));
 
     [Fact]
     public void OutdoorModelsAndSkyboxesAreListedDownloadedAppliedAndFavoured()   // V11
@@ -209,6 +221,103 @@ public class OutdoorTests : JobTest
         Run($"call {Diy}0:OutdoorDiyGrid.BtnSellectMyOutdoorDiy", "wait");   // garden (on the device), bench and lamp (not)
         Assert.Equal("40", MaterialControl._aroundModelObj.name);
         Assert.DoesNotContain(GameMain.GetInstance().RPCList, o => o);
+        NoErrors();
+    }
+
+    [Fact]
+    public void DownloadsThatFailOrAreNoBundleAreNotTakenAsModelsAndCanBeTriedAgain()   // V11, V12
+    {
+        SetRows("houses", "itemid", r => r["new_androidmodel"] = "{ROOT}/files/later" + Store.S(r, "itemid") + ".uphom", "41", "50", "61");
+        SetRows("houses", "itemid", r => r["new_androidmodel"] = "{ROOT}/files/o" + Store.S(r, "itemid") + ".png", "42", "52", "60");   // pictures, not bundles
+        OpenOutdoorPanel();
+        var cells = new[] { (Outdoor + "1", "OutdoorGrid", "41", "outdoor_lake", "BtnOutdoor"), (Rpc + "0", "RPCGrid", "50", "rpc_tree", "BtnRPC"), (Sky + "1", "SkyboxGrid", "61", "sky_dusk", "BtnSkybox") };
+        foreach (var (cell, grid, id, bundle, tab) in cells)
+        {
+            Run($"tap _outdoorPanelObj/{tab}", "wait");
+            Run($"call {cell}:{grid}.BtnChange{grid[..^4]}OnClicked", "wait");   // the server answers 404
+            Assert.False(File.Exists(Persistent($"Model/{id}.uphom")));
+            Assert.Contains("_btnToggleObj [image btn-furniture-download]", Run("show " + cell));
+            ServerFile($"later{id}.uphom", bundle);
+            DownloadAndUse(cell, grid);   // downloaded this time, then used
+            Assert.True(File.Exists(Persistent($"Model/{id}.uphom")));
+        }
+        Assert.Equal("41", MaterialControl._aroundModelObj.name);
+        Assert.Equal(new[] { "50" }, GameMain.GetInstance().RPCList.Select(o => o.name));
+        Assert.Equal("61", GameMain.GetInstance().OutdoorSkyboxId);
+
+        DownloadAndUse(Sky + "0", "SkyboxGrid");   // the pictures are downloaded, but apply or place nothing, now or later
+        Run($"call {Sky}0:SkyboxGrid.BtnChangeSkyboxOnClicked", "wait");
+        Assert.Equal("61", GameMain.GetInstance().OutdoorSkyboxId);
+        Run("tap _outdoorPanelObj/BtnRPC", "wait");
+        DownloadAndUse(Rpc + "2", "RPCGrid");
+        Assert.Equal(new[] { "50" }, GameMain.GetInstance().RPCList.Select(o => o.name));
+        Run("tap _outdoorPanelObj/BtnOutdoor", "wait");
+        DownloadAndUse(Outdoor + "2", "OutdoorGrid");
+        Assert.Equal("41", MaterialControl._aroundModelObj.name);
+        NoErrors();
+    }
+
+    [Fact]
+    public void ModelsDownloadedAgainWithTheSameContentAreApplied()   // V11, V12: the server's MD5 differs from the file's, so each shows "update"
+    {
+        SetRows("houses", "itemid", r => r["new_androidmodel_md5"] = "0", "40", "50", "60");
+        OpenOutdoorPanel();
+        DownloadAndUse(Outdoor + "1", "OutdoorGrid");
+        Assert.Contains("_btnToggleObj [image btn-furniture-update]", Run("show " + Outdoor + "0"));
+        DownloadAndUse(Outdoor + "0", "OutdoorGrid");   // the garden that the viewer loaded at start
+        Assert.Equal("40", MaterialControl._aroundModelObj.name);
+        Run("tap _outdoorPanelObj/BtnRPC", "wait");
+        DownloadAndUse(Rpc + "0", "RPCGrid");
+        Run("tap _outdoorPanelObj/BtnSkybox", "wait");
+        DownloadAndUse(Sky + "1", "SkyboxGrid");
+        DownloadAndUse(Sky + "0", "SkyboxGrid");
+
+        Host.Load("Main");   // the tree and the clear sky are loaded; both now show "update"
+        Run("call MaterialControl.BtnSellectOutdoorCategoryOnClicked", "wait", "tap _outdoorPanelObj/BtnRPC", "wait");
+        Assert.Contains("_btnToggleObj [image btn-furniture-update]", Run("show " + Rpc + "0"));
+        DownloadAndUse(Rpc + "0", "RPCGrid");
+        Assert.Equal(new[] { "50" }, GameMain.GetInstance().RPCList.Where(o => o).Select(o => o.name));
+        Run("tap _outdoorPanelObj/BtnSkybox", "wait");
+        DownloadAndUse(Sky + "1", "SkyboxGrid");
+        DownloadAndUse(Sky + "0", "SkyboxGrid");
+        Assert.Equal("60", GameMain.GetInstance().OutdoorSkyboxId);
+        Assert.Equal(0.5f, SkyColor.r, 3);
+        NoErrors();
+    }
+
+    [Fact]
+    public void AMyOutdoorSceneWhoseModelFailsToDownloadIsBuiltOnceItArrives()   // V13; a model that is no bundle is left out
+    {
+        SetRows("houses", "itemid", r => r["new_androidmodel"] = "{ROOT}/files/later52.uphom", "52");
+        SetRows("houses", "itemid", r => r["new_androidmodel"] = "{ROOT}/files/o" + Store.S(r, "itemid") + ".png", "51", "60");   // pictures, not bundles
+        OpenOutdoorPanel();
+        Run("tap _outdoorPanelObj/_btnOpenMyOutdoorDIYPanelObj", "wait");
+        Run($"call {Diy}0:OutdoorDiyGrid.BtnSellectMyOutdoorDiy", "wait");   // the lamp: 404
+        Assert.False(File.Exists(Persistent("Model/52.uphom")));
+        ServerFile("later52.uphom", "rpc_lamp");
+        Run($"call {Diy}0:OutdoorDiyGrid.BtnSellectMyOutdoorDiy", "wait");
+        Assert.Equal(new[] { "52" }, GameMain.GetInstance().RPCList.Where(o => o).Select(o => o.name));   // the bench's picture places nothing
+        NoErrors();
+    }
+
+    [Fact]
+    public void MyOutdoorScenesReadAndWriteDotDecimalsOnACommaDecimalDevice()   // V13
+    {
+        var st = Server.Services.GetRequiredService<Store>();
+        lock (st) st.D["files"]["outdoor.xml"] = ((string)st.D["files"]["outdoor.xml"]).Replace("<x>-2</x>", "<x>-2.5</x>");
+        OpenOutdoorPanel();
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Run("tap _outdoorPanelObj/_btnOpenMyOutdoorDIYPanelObj", "wait", $"call {Diy}0:OutdoorDiyGrid.BtnSellectMyOutdoorDiy", "wait");
+            var bench = GameMain.GetInstance().RPCList.Where(o => o).First();
+            Assert.Equal(new Vector3(-2.5f, 0, 4), bench.transform.position);
+            Run("call OutdoorControl.BtnSaveOutdoorDiyOnClicked", "type _inputMyOutdoorDiyNameObj 副本", "call OutdoorControl.BtnSaveAnotherOutdoorDiyComfirmOnClicked", "wait");
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
+        var xml = File.ReadAllText(Persistent($"MyOutdoorDiy/1/{Table("outdoordiy").Last()["itemid"]}.xml")).Replace("\n", "").Replace(" ", "");
+        Assert.Contains("<pos><x>-2.5</x>", xml);
         NoErrors();
     }
 }
