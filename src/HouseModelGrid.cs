@@ -133,6 +133,14 @@ public class HouseModelGrid : MonoBehaviour {
             }
         }
     }
+    private void OnDestroy()
+    {
+        // A tile destroyed while it downloads the scenery lets other tiles download it again.
+        if (wwwDownloadOutdoorAsset != null)
+        {
+            GameMain.GetInstance()._outdoorDownloading = false;
+        }
+    }
     IEnumerator DownloadImgAssetFromServe(string url)
     {
         print(url);
@@ -227,7 +235,7 @@ public class HouseModelGrid : MonoBehaviour {
                     if(GameMain.GetInstance().LoadedAssetbundle[MD5Control.GetInstance().GetFileHash(modelPath)])
                     {
                         GameMain.GetInstance().LoadedAssetbundle[MD5Control.GetInstance().GetFileHash(modelPath)].Unload(false);
-                        GameMain.GetInstance().LoadedAssetbundle[MD5Control.GetInstance().GetFileHash(modelPath)] = null;
+                        GameMain.GetInstance().LoadedAssetbundle.Remove(MD5Control.GetInstance().GetFileHash(modelPath));
                     }
                 }
                 // Any mismatch, including a missing file with its empty hash, deletes the old file
@@ -255,7 +263,7 @@ public class HouseModelGrid : MonoBehaviour {
                     if (GameMain.GetInstance().LoadedAssetbundle[MD5Control.GetInstance().GetFileHash(outDoorModelPath)])
                     {
                         GameMain.GetInstance().LoadedAssetbundle[MD5Control.GetInstance().GetFileHash(outDoorModelPath)].Unload(false);
-                        GameMain.GetInstance().LoadedAssetbundle[MD5Control.GetInstance().GetFileHash(outDoorModelPath)] = null;
+                        GameMain.GetInstance().LoadedAssetbundle.Remove(MD5Control.GetInstance().GetFileHash(outDoorModelPath));
                     }
                 }
                 // The OutdoorModel entry in PlayerPrefs must hold a JSON array. Only its first
@@ -279,7 +287,7 @@ public class HouseModelGrid : MonoBehaviour {
                     print(newModelMd5);
 
                     // The GameMain flag stops two tiles downloading the shared scenery together.
-                    // When another tile is downloading it, this tile counts it as done.
+                    // While another tile is downloading it, this tile does not count it as done.
                     if (newModelMd5 != MD5Control.GetInstance().GetFileHash(outDoorModelPath) && !GameMain.GetInstance()._outdoorDownloading)
                     {
                         DeleteModelRes(GameMain.GetInstance().OutDoorModelId);
@@ -294,7 +302,7 @@ public class HouseModelGrid : MonoBehaviour {
                         GameMain.GetInstance()._outdoorDownloading = true;
                         StartCoroutine(LoadOutdoorAsset(downloadPath, string.Format("{0}.uphom", GameMain.GetInstance().OutDoorModelId)));
                     }
-                    else
+                    else if (!GameMain.GetInstance()._outdoorDownloading)
                     {
 
                         _downloading.GetComponent<UITexture>().fillAmount += 0.5f;
@@ -359,7 +367,7 @@ public class HouseModelGrid : MonoBehaviour {
             Directory.CreateDirectory(_modelAssetPath);
         }
         // The file is written under a ".downloading" name and renamed only after the request
-        // returns. An interrupted download never has the final name that the MD5 checks read.
+        // succeeds. An interrupted download never has the final name that the MD5 checks read.
         string savePath = _modelAssetPath + "//" + assetName + ".downloading";
         print(savePath);
         print(url);
@@ -367,11 +375,12 @@ public class HouseModelGrid : MonoBehaviour {
         using (wwwDownloadAsset = new UnityWebRequest(url))
         {
             wwwDownloadAsset.downloadHandler = new ToFileDownloadHandler(new byte[65536], savePath);
-            // Request errors are not checked. Whatever file was written is still renamed.
+            // A transfer failure or an error status leaves the file under its .downloading name.
             yield return wwwDownloadAsset.Send();
+            bool downloaded = !wwwDownloadAsset.isNetworkError && !wwwDownloadAsset.isHttpError;
             //读取完毕  等关闭流
             wwwDownloadAsset = null;
-            if (ChangeFileName(savePath, _modelAssetPath + "//" + assetName))
+            if (downloaded && ChangeFileName(savePath, _modelAssetPath + "//" + assetName))
             {
                 print("下载并修改名称成功");
                 wwwDownloadAssetFinished = true;
@@ -379,6 +388,7 @@ public class HouseModelGrid : MonoBehaviour {
             else
             {
                 print("修改名称失败");
+                _downloading.SetActive(false);
             }
 
         }
@@ -395,11 +405,13 @@ public class HouseModelGrid : MonoBehaviour {
         {
             wwwDownloadOutdoorAsset.downloadHandler = new ToFileDownloadHandler(new byte[65536], savePath);
             yield return wwwDownloadOutdoorAsset.Send();
+            bool downloaded = !wwwDownloadOutdoorAsset.isNetworkError && !wwwDownloadOutdoorAsset.isHttpError;
             //读取完毕  等关闭流
             wwwDownloadOutdoorAsset = null;
+            GameMain.GetInstance()._outdoorDownloading = false;
             // File.Move fails when the target exists. DeleteModelRes runs before the download for
-            // that reason. If the move fails, the finished flag stays false.
-            if (ChangeFileName(savePath, _modelAssetPath + "//" + assetName))
+            // that reason. If the request or the move fails, the finished flag stays false.
+            if (downloaded && ChangeFileName(savePath, _modelAssetPath + "//" + assetName))
             {
                 print("下载并修改名称成功");
                 wwwDownloadOutdoorAssetFinished = true;
@@ -407,6 +419,7 @@ public class HouseModelGrid : MonoBehaviour {
             else
             {
                 print("修改名称失败");
+                _downloading.SetActive(false);
             }
 
         }

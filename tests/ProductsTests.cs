@@ -3,7 +3,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text.Json.Nodes;
+using Microsoft.Extensions.DependencyInjection;
+using StandInServer;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -268,5 +272,37 @@ public class ProductsTests : JobTest
         Assert.Contains("_midThumb [image 4x4]", Run("show ModelHouseThumb"));
         Assert.True(File.Exists(Persistent("HouseThumes/s203.jpg")));
         Assert.Empty(Host.Errors);
+    }
+
+    [Fact]   // M16: the shared outdoor scenery, which one tile downloads for all
+    public void ASceneryDownloadThatFailedOrIsUnderwayIsNotTakenAsDone()
+    {
+        var st = Server.Services.GetRequiredService<Store>();
+        var garden = Store.Resource("bundles/outdoor_garden.json");
+        void Scenery(string url, string md5) { lock (st) { var r = st.Row("houses", "itemid", "40"); r["new_androidmodel"] = url; r["new_androidmodel_md5"] = md5; } }
+        Scenery("{ROOT}/files/later.uphom", Store.Hex(garden));   // not on the server yet: 404
+        SignedIn();
+        Host.Load("Menu");
+        var a = "Menu/_menuMainProjectGridObj/HouseModelGrid(Clone)";
+        Run($"call {a}:HouseModelGrid.BtnDownloadModelFromServe {a}", "wait");
+        Assert.True(File.Exists(Persistent("Model/101.uphom")));
+        Assert.False(File.Exists(Persistent("Model/40.uphom")));
+        Assert.False(Shown(a + "/_downloading"));   // the tile can be tapped again
+        File.WriteAllBytes(Path.Combine(st.FilesDir, "later.uphom"), garden);
+        Run($"call {a}:HouseModelGrid.BtnDownloadModelFromServe {a}", "wait");
+        Assert.True(File.Exists(Persistent("Model/40.uphom")));
+        Assert.Equal("Menu", SceneManager.GetActiveScene().name);
+
+        // a newer scenery, whose server has not answered yet, is being downloaded by another tile: this house is current, but does not open
+        var stall = new TcpListener(IPAddress.Loopback, 0);
+        stall.Start();
+        Scenery($"http://127.0.0.1:{((IPEndPoint)stall.LocalEndpoint).Port}/garden.uphom", "0");
+        Host.Load("Menu");
+        var b = a + "#1";
+        Run($"call {b}:HouseModelGrid.BtnDownloadModelFromServe {b}", $"call {a}:HouseModelGrid.BtnDownloadModelFromServe {a}");
+        Assert.Equal("Menu", SceneManager.GetActiveScene().name);
+        stall.Stop();
+        Run("wait");
+        Assert.Equal("Menu", SceneManager.GetActiveScene().name);
     }
 }
