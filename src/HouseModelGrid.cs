@@ -235,7 +235,7 @@ public class HouseModelGrid : MonoBehaviour {
                     if(GameMain.GetInstance().LoadedAssetbundle[MD5Control.GetInstance().GetFileHash(modelPath)])
                     {
                         GameMain.GetInstance().LoadedAssetbundle[MD5Control.GetInstance().GetFileHash(modelPath)].Unload(false);
-                        GameMain.GetInstance().LoadedAssetbundle.Remove(MD5Control.GetInstance().GetFileHash(modelPath));
+                        GameMain.GetInstance().LoadedAssetbundle[MD5Control.GetInstance().GetFileHash(modelPath)] = null;
                     }
                 }
                 // Any mismatch, including a missing file with its empty hash, deletes the old file
@@ -263,7 +263,7 @@ public class HouseModelGrid : MonoBehaviour {
                     if (GameMain.GetInstance().LoadedAssetbundle[MD5Control.GetInstance().GetFileHash(outDoorModelPath)])
                     {
                         GameMain.GetInstance().LoadedAssetbundle[MD5Control.GetInstance().GetFileHash(outDoorModelPath)].Unload(false);
-                        GameMain.GetInstance().LoadedAssetbundle.Remove(MD5Control.GetInstance().GetFileHash(outDoorModelPath));
+                        GameMain.GetInstance().LoadedAssetbundle[MD5Control.GetInstance().GetFileHash(outDoorModelPath)] = null;
                     }
                 }
                 // The OutdoorModel entry in PlayerPrefs must hold a JSON array. Only its first

@@ -281,6 +281,7 @@ public class ProductsTests : JobTest
         var garden = Store.Resource("bundles/outdoor_garden.json");
         void Scenery(string url, string md5) { lock (st) { var r = st.Row("houses", "itemid", "40"); r["new_androidmodel"] = url; r["new_androidmodel_md5"] = md5; } }
         Scenery("{ROOT}/files/later.uphom", Store.Hex(garden));   // not on the server yet: 404
+        lock (st) foreach (var h in st.Rows("houses").Where(h => Store.S(h, "house_type") is "" or "0" && Store.S(h, "itemid") != "101")) { h["new_androidmodel"] = "{ROOT}/files/nohouse.uphom"; h["new_androidmodel_md5"] = "0"; }   // 404 too
         SignedIn();
         Host.Load("Menu");
         var a = "Menu/_menuMainProjectGridObj/HouseModelGrid(Clone)";
@@ -304,5 +305,6 @@ public class ProductsTests : JobTest
         stall.Stop();
         Run("wait");
         Assert.Equal("Menu", SceneManager.GetActiveScene().name);
+        Assert.Equal(new[] { "101.uphom" }, Directory.EnumerateFiles(Persistent("Model"), "*.uphom").Select(Path.GetFileName));   // the other house failed too
     }
 }
