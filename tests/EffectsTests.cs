@@ -82,7 +82,6 @@ public class EffectsTests : JobTest
     public void MyEffects_MissingFilesAndRowsOnTheServerStillReload()   // V5
     {
         var store = Server.Services.GetRequiredService<Store>();
-        void Serve(string table, string id, string file) { lock (store) store.Row(table, "itemid", id)["new_androidmodel"] = "{ROOT}/files/" + file; }
         void Drop(string table, params string[] ids) { lock (store) foreach (var id in ids) store.T(table).Remove(store.Row(table, "itemid", id)); }
         OpenMain();
         Run("call MaterialControl.BtnMyEffectOnClicked", "wait");
@@ -212,10 +211,8 @@ public class EffectsTests : JobTest
     [Fact]
     public void Overlays_AFailedDownloadIsOfferedAgainAndAnOverlayChangedBackApplies()   // V7
     {
-        var store = Server.Services.GetRequiredService<Store>();
-        void Serve(string file) { lock (store) store.Row("materials", "itemid", "401")["new_androidmodel"] = "{ROOT}/files/" + file; }
         const string tile = Overlays + "1:PingFaMaterial.BtnChangePingFaMaterialOnClicked";
-        Serve("gone.uphom");                                      // answered with 404
+        Serve("materials", "401", "gone.uphom");   // answered with 404
         OpenMain();
         Run("call MaterialControl.BtnSellectPingFaCategoryOnClicked", "wait", $"call {tile}", "wait");
         Assert.False(File.Exists(Persistent("ProductMaterial/401.uphom")));
@@ -223,7 +220,7 @@ public class EffectsTests : JobTest
         var wall = GameMain.GetInstance().SellectedChangeMesh;
         foreach (var (file, scale) in new[] { ("overlay_a.uphom", 4f), ("overlay_b.uphom", 6f), ("overlay_a.uphom", 4f) })   // on the server, changed, then back
         {
-            Serve(file);
+            Serve("materials", "401", file);
             Run("swipe 0 0", "call MaterialControl.BtnSellectPingFaCategoryOnClicked", "wait", $"call {tile}", "wait", $"call {tile}", "wait");   // listed again, downloaded, applied
             Assert.Equal(scale, Slots(wall)[1].mainTextureScale.x, 3);
         }

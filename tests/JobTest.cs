@@ -9,6 +9,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 using ShowroomPlayer;
 using StandInServer;
 using UnityEngine;
@@ -51,6 +52,13 @@ public abstract class JobTest : IDisposable
         Host.Load("Menu");
         const string tile = "Menu/_menuMainProjectGridObj/HouseModelGrid(Clone)";
         for (int i = 0; i < 2; i++) Run($"call {tile}:HouseModelGrid.BtnDownloadModelFromServe {tile}", "wait");
+    }
+
+    /// <summary>Points a server row's download at one of the server's files (one it does not hold answers 404).</summary>
+    protected void Serve(string table, string id, string file)
+    {
+        var store = Server.Services.GetRequiredService<Store>();
+        lock (store) store.Row(table, "itemid", id)["new_androidmodel"] = "{ROOT}/files/" + file;
     }
 
     protected string Persistent(string path) => Path.Combine(Application.persistentDataPath, path);

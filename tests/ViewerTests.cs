@@ -2,8 +2,6 @@
 using System.IO;
 using System.Linq;
 using HedgehogTeam.EasyTouch;
-using Microsoft.Extensions.DependencyInjection;
-using StandInServer;
 using UnityEngine;
 using Xunit;
 
@@ -139,17 +137,15 @@ public class ViewerTests : JobTest
     [Fact]   // V3: a package the server does not hold is offered again; a package changed and changed back applies
     public void AFailedDownloadIsOfferedAgainAndAPackageChangedBackApplies()
     {
-        var store = Server.Services.GetRequiredService<Store>();
-        void Serve(string file) { lock (store) store.Row("materials", "itemid", "301")["new_androidmodel"] = "{ROOT}/files/" + file; }
         const string tile = Grid + "/0:FurnitureSpecilications.BtnChangeFurnitureSpecilicationOnClicked";
-        Serve("gone.uphom");                                     // answered with 404
+        Serve("materials", "301", "gone.uphom");   // answered with 404
         OpenMaterials(0);
         Assert.False(File.Exists(Persistent("ProductMaterial/301.uphom")));
         Assert.Contains("_btnToggleObj [image btn-furniture-download]", Run($"show {Grid}/0"));
         var wall = GameMain.GetInstance().SellectedChangeMesh.name;
         foreach (var (file, red) in new[] { ("mat_a.uphom", 0.95f), ("mat_b.uphom", 0.8f), ("mat_a.uphom", 0.95f) })   // on the server, changed, then back
         {
-            Serve(file);
+            Serve("materials", "301", file);
             Run("call MaterialControl.BtnReinitMaterialListOnlicked", "wait", $"call {tile}", "wait", $"call {tile}", "wait");   // downloaded, applied
             Assert.Equal(red, Slots(wall)[0].color.r, 3);
         }
