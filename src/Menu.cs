@@ -175,10 +175,13 @@ public class Menu : MonoBehaviour
     }
     private IEnumerator LoginFromPython(string loginPhoneNum, string loginPwd)
     {
-        string getUserInfo = string.Format("{0}/app/member/login.php?username={1}&password={2}&version={3}&os={4}&devicenum={5}&user_type={6}",
-        UserActivation.GetInstance().ServiceRootURL, UnityWebRequest.EscapeURL(loginPhoneNum.Trim()), UnityWebRequest.EscapeURL(loginPwd.Trim()), CurrentBundleVersion.version, SystemInfo.operatingSystem, SystemInfo.deviceUniqueIdentifier, GameMain._userType);
+        string getUserInfo = string.Format("{0}/app/member/login.php?username={1}&version={2}&os={3}&devicenum={4}&user_type={5}",
+        UserActivation.GetInstance().ServiceRootURL, UnityWebRequest.EscapeURL(loginPhoneNum.Trim()), CurrentBundleVersion.version, SystemInfo.operatingSystem, SystemInfo.deviceUniqueIdentifier, GameMain._userType);
 
-        UnityWebRequest www = UnityWebRequest.Get(getUserInfo);
+        // The password goes in the body of a POST, not in the query, which servers and proxies log.
+        WWWForm form = new WWWForm();
+        form.AddField("password", loginPwd.Trim());
+        UnityWebRequest www = UnityWebRequest.Post(getUserInfo, form);
         yield return www.Send();
 
         if (www.error != null)

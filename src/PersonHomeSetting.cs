@@ -172,10 +172,14 @@ public class PersonHomeSetting : MonoBehaviour
     //更新密码（请求服务器）
     IEnumerator UpdatePwd(string oldPwd, string newPwd)
     {
-        string url = string.Format("{0}/app/member/changePassword.php?userid={1}&oldpassword={2}&password={3}", UserActivation.GetInstance().ServiceRootURL, PlayerPrefs.GetString("UserId"), UnityWebRequest.EscapeURL(oldPwd), UnityWebRequest.EscapeURL(newPwd));
+        string url = string.Format("{0}/app/member/changePassword.php?userid={1}", UserActivation.GetInstance().ServiceRootURL, PlayerPrefs.GetString("UserId"));
         print(string.Format("{0}/app/member/changePassword.php?userid={1}", UserActivation.GetInstance().ServiceRootURL, PlayerPrefs.GetString("UserId")));
 
-        UnityWebRequest www_instance = UnityWebRequest.Get(url);
+        // Both passwords go in the body of a POST, not in the query, which servers and proxies log.
+        WWWForm form = new WWWForm();
+        form.AddField("oldpassword", oldPwd);
+        form.AddField("password", newPwd);
+        UnityWebRequest www_instance = UnityWebRequest.Post(url, form);
         yield return www_instance.Send();
 
         if (www_instance.error != null)

@@ -4,11 +4,13 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using ShowroomPlayer;
 using StandInServer;
@@ -61,6 +63,30 @@ public abstract class JobTest : IDisposable
         lock (store) store.Row(table, "itemid", id)["new_androidmodel"] = "{ROOT}/files/" + file;
     }
 
+    /// <summary>"METHOD /path?query" of each request that reaches this test's server from now on.</summary>
+    protected List<string> Requests()
+    {
+        var seen = new List<string>();
+        _watch = DiagnosticListener.AllListeners.Subscribe(new Watch<DiagnosticListener>(l =>
+        {
+            if (l.Name == "Microsoft.AspNetCore") l.Subscribe(new Watch<KeyValuePair<string, object>>(e =>
+            {
+                if (e.Key.EndsWith("HttpRequestIn.Start") && e.Value is HttpContext c && "http://" + c.Request.Host == Root)
+                    lock (seen) seen.Add(c.Request.Method + " " + c.Request.Path + c.Request.QueryString);
+            }));
+        }));
+        return seen;
+    }
+    IDisposable _watch;
+    sealed class Watch<T> : IObserver<T>
+    {
+        readonly Action<T> _on;
+        public Watch(Action<T> on) { _on = on; }
+        public void OnNext(T value) => _on(value);
+        public void OnError(Exception error) { }
+        public void OnCompleted() { }
+    }
+
     protected string Persistent(string path) => Path.Combine(Application.persistentDataPath, path);
 
     /// <summary>A table of the server stand-in's working data.</summary>
@@ -90,6 +116,7 @@ public abstract class JobTest : IDisposable
     public void Dispose()
     {
         Engine.Reset();
+        _watch?.Dispose();
         Server.StopAsync().Wait();
         ((IDisposable)Server).Dispose();
         try { Directory.Delete(Dir, true); } catch (IOException) { }

@@ -43,6 +43,7 @@ public class MenuStartTests : JobTest
     [Fact]   // a password changed to one with a space, '&' or '+' still signs in again at the next start
     public void SignsInAgainWithAPasswordOfReservedCharacters()
     {
+        var requests = Requests();
         SignedIn();
         Host.Load("PersonHome");
         Run("call PersonHomeSetting.BtnOpenSettingPanelOnClicked", "call PersonHomeSetting.BtnOpenUpdatePwdOnClicked",
@@ -52,6 +53,12 @@ public class MenuStartTests : JobTest
         Assert.Equal("", Run("show Menu/_loginTipObj"));
         Assert.Equal("演示用户", PlayerPrefs.GetString("NickName"));
         Assert.Empty(Host.Errors);
+        lock (requests)
+        {
+            Assert.Contains(requests, r => r.StartsWith("POST /app/member/changePassword.php"));
+            Assert.Contains(requests, r => r.StartsWith("POST /app/member/login.php"));
+            Assert.DoesNotContain(requests, r => r.Contains("password"));   // the passwords travel in the body
+        }
     }
 
     [Fact]
