@@ -265,7 +265,12 @@ public class DragDropItem : MonoBehaviour,IPointerDownHandler, IDragHandler, IPo
     {
         offset = Vector3.zero;
         print("aaaaaaaa");
-        gameObject.SetActive(false);
+        // Released over a highlighted part, Update applies the swatch and the apply hides it at
+        // its end; hiding it here would stop that.
+        if (!_sellectedMeshRenderObj || string.IsNullOrEmpty(_materialid))
+        {
+            gameObject.SetActive(false);
+        }
     }
 
     public void OnEndDrag(PointerEventData eventData)

@@ -165,6 +165,10 @@ public class ViewerTests : JobTest
         Run("point 101/Floor", $"hold {Grid}/1/Swatch 1.5", "wait");
         Assert.Equal(undo + 1, GameMain.stackMaterials.Count);   // the floor takes no wallpaper, and the wall is not done again
         Assert.Equal("", Info("Floor").SellectedMaterialIndex);
+        Assert.True(Host.Find("DragDropItem").activeSelf);       // released over no part that takes it, the swatch stays
+        Run("point 101/Wall_A", "drag DragDropItem 5 5", "wait");   // pressed again and dropped on the other wall
+        Assert.Equal("302", Info("Wall_A").SellectedMaterialIndex);
+        Assert.False(Host.Find("DragDropItem").activeSelf);
     }
 
     [Fact]   // V8
