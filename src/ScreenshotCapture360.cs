@@ -111,8 +111,9 @@ public class ScreenshotCapture360 : MonoBehaviour {
         foreach (FieldInfo field in GetAllFields(type))
         {
             // Static fields are shared across instances, so copying them would have no
-            // per-component effect.
-            if (field.IsStatic) continue;
+            // per-component effect. The engine's base classes hold the object's own identity
+            // (its native object, its GameObject), which the copy must keep.
+            if (field.IsStatic || field.DeclaringType.IsAssignableFrom(typeof(MonoBehaviour))) continue;
             field.SetValue(copy, field.GetValue(original));
         }
         foreach (PropertyInfo prop in type.GetProperties())
