@@ -266,7 +266,9 @@ public class SkyboxGrid : MonoBehaviour
             System.IO.Directory.CreateDirectory(_modelAssetPath);
         }
         print(modelServiceAssetPath);
-        StartCoroutine(loadasset(modelServiceAssetPath, assetName));
+        // The download runs on the outdoor panel's controller, which stays active, so opening another
+        // list hides this one without stopping the download midway over a missing model.
+        _uiRootObj.GetComponent<OutdoorControl>().StartCoroutine(loadasset(modelServiceAssetPath, assetName));
     }
 
     private void DeleteModelRes(string id)

@@ -258,6 +258,23 @@ public class OutdoorTests : JobTest
     }
 
     [Fact]
+    public void DownloadsGoOnWhileAnotherListOfThePanelIsOpen()   // V11, V12
+    {
+        OpenOutdoorPanel();
+        var store = Server.Services.GetRequiredService<Store>();
+        foreach (var (cell, grid, tab, other) in new[] { (Outdoor + "1", "OutdoorGrid", "BtnOutdoor", "BtnRPC"), (Rpc + "0", "RPCGrid", "BtnRPC", "BtnSkybox"), (Sky + "1", "SkyboxGrid", "BtnSkybox", "BtnOutdoor") })
+        {
+            Run($"tap _outdoorPanelObj/{tab}", "wait");
+            lock (store) Run($"call {cell}:{grid}.BtnChange{grid[..^4]}OnClicked", $"tap _outdoorPanelObj/{other}");   // the server holds the file until the list is hidden
+            Run("wait", $"tap _outdoorPanelObj/{tab}", "wait", $"call {cell}:{grid}.BtnChange{grid[..^4]}OnClicked", "wait");
+        }
+        Assert.Equal("41", MaterialControl._aroundModelObj.name);
+        Assert.Equal(new[] { "50" }, GameMain.GetInstance().RPCList.Select(o => o.name));
+        Assert.Equal("61", GameMain.GetInstance().OutdoorSkyboxId);
+        NoErrors();
+    }
+
+    [Fact]
     public void ModelsDownloadedAgainWithTheSameContentAreApplied()   // V11, V12: the server's MD5 differs from the file's, so each shows "update"
     {
         SetRows("houses", "itemid", r => r["new_androidmodel_md5"] = "0", "40", "50", "60");
