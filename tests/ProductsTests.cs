@@ -293,6 +293,10 @@ public class ProductsTests : JobTest
         Run($"call {a}:HouseModelGrid.BtnDownloadModelFromServe {a}", "wait");
         Assert.True(File.Exists(Persistent("Model/40.uphom")));
         Assert.Equal("Menu", SceneManager.GetActiveScene().name);
+        var c = a + "#1";   // a house that the server does not hold: its error answer is not taken as the model
+        Run($"call {c}:HouseModelGrid.BtnDownloadModelFromServe {c}", "wait");
+        Assert.False(File.Exists(Persistent($"Model/{Host.Find(c).GetComponent<HouseModelGrid>().ID}.uphom")));
+        Assert.False(Shown(c + "/_downloading"));
 
         // a newer scenery, whose server has not answered yet, is being downloaded by another tile: this house is current, but does not open
         var stall = new TcpListener(IPAddress.Loopback, 0);
