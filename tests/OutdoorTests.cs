@@ -277,8 +277,9 @@ public class OutdoorTests : JobTest
     [Fact]
     public void ModelsDownloadedAgainWithTheSameContentAreApplied()   // V11, V12: the server's MD5 differs from the file's, so each shows "update"
     {
+        OpenMain();   // the server's MD5s change only once the viewer is open: the Menu's tile would download the garden again at each tap
         SetRows("houses", "itemid", r => r["new_androidmodel_md5"] = "0", "40", "50", "60");
-        OpenOutdoorPanel();
+        Run("call MaterialControl.BtnSellectOutdoorCategoryOnClicked", "wait");
         DownloadAndUse(Outdoor + "1", "OutdoorGrid");
         Assert.Contains("_btnToggleObj [image btn-furniture-update]", Run("show " + Outdoor + "0"));
         DownloadAndUse(Outdoor + "0", "OutdoorGrid");   // the garden that the viewer loaded at start
