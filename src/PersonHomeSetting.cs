@@ -173,7 +173,7 @@ public class PersonHomeSetting : MonoBehaviour
     IEnumerator UpdatePwd(string oldPwd, string newPwd)
     {
         string url = string.Format("{0}/app/member/changePassword.php?userid={1}", UserActivation.GetInstance().ServiceRootURL, PlayerPrefs.GetString("UserId"));
-        print(string.Format("{0}/app/member/changePassword.php?userid={1}", UserActivation.GetInstance().ServiceRootURL, PlayerPrefs.GetString("UserId")));
+        print(url);
 
         // Both passwords go in the body of a POST, not in the query, which servers and proxies log.
         WWWForm form = new WWWForm();

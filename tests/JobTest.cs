@@ -26,6 +26,7 @@ public abstract class JobTest : IDisposable
     protected readonly WebApplication Server;
     protected readonly string Root;
     protected readonly Host Host;
+    IDisposable _watch;
 
     protected JobTest()
     {
@@ -77,7 +78,6 @@ public abstract class JobTest : IDisposable
         }));
         return seen;
     }
-    IDisposable _watch;
     sealed class Watch<T> : IObserver<T>
     {
         readonly Action<T> _on;
