@@ -113,11 +113,11 @@ public class PartsTests : JobTest
         Host.Load("demo");
         var bundleRoots = UnityEngine.SceneManagement.SceneManager.GetSceneByName("000").GetRootGameObjects();
         Assert.NotEmpty(bundleRoots);
-        var bundle = aaaa.bundle;
+        var bundle = BundleSceneLoader.bundle;
         Run("gui Day", "wait");
         Assert.False(bundle);   // the old scaffold's bundle was unloaded with its scene
-        Assert.True(aaaa.bundle);
+        Assert.True(BundleSceneLoader.bundle);
         Assert.DoesNotContain(bundleRoots[0], Engine.Roots());   // the bundle's scene was unloaded with the old scaffold
-        Assert.Single(Object.FindObjectsOfType<aaaa>());   // "demo" loaded again, with its own scaffold
+        Assert.Single(Object.FindObjectsOfType<BundleSceneLoader>());   // "demo" loaded again, with its own scaffold
     }
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
-public class aaaa : MonoBehaviour
+public class BundleSceneLoader : MonoBehaviour
 {
     public static AssetBundle bundle;
     public static string scene = "000";
@@ -29,7 +29,7 @@ public class aaaa : MonoBehaviour
         DontDestroyOnLoad(gameObject);
 
 
-        yield return StartCoroutine(wait(scene));
+        yield return StartCoroutine(LoadBundleScene(scene));
 
     }
 
@@ -49,7 +49,7 @@ public class aaaa : MonoBehaviour
     }
 
 
-    IEnumerator wait(string scene)
+    IEnumerator LoadBundleScene(string scene)
     {
 
         // With the default scene, this points to "000.uphom" in the persistent data folder.
