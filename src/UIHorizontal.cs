@@ -274,10 +274,10 @@ public class UIHorizontal : MonoBehaviour
             return 0;
         }
 
-        float a = gameObject.GetComponent<RectTransform>().sizeDelta.x;
+        float viewWidth = gameObject.GetComponent<RectTransform>().sizeDelta.x;
         // Near the right end, return the last full window so the pool still covers the end of the
         // list.
-        if (x >= itemParent.sizeDelta.x - a - lastMore)
+        if (x >= itemParent.sizeDelta.x - viewWidth - lastMore)
         {
             if (m_listCount <= m_createCount)
             {

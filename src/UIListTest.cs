@@ -10,15 +10,15 @@ public class UIListTest : MonoBehaviour
             20010, 20011, 20012, 20013, 20014, 20015, 20016, 20017, 20018, 20019};
    
     //水平列表 垂直列表
-    private UIHorizontal mList2;
+    private UIHorizontal horizontalList;
 
     void Start()
     {
         //水平部分
-        mList2 = transform.Find("Horizontal").GetComponent<UIHorizontal>();
+        horizontalList = transform.Find("Horizontal").GetComponent<UIHorizontal>();
         // InitData is called directly, so this uses the grid size set in the Inspector.
-        mList2.InitData();
-        mList2.InitList(this.intlist.Length, (item, index) =>
+        horizontalList.InitData();
+        horizontalList.InitList(this.intlist.Length, (item, index) =>
         {
             item.name = index + "";
             item.Find("Text").GetComponent<Text>().text = "" + intlist[index];
