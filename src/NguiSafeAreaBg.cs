@@ -40,15 +40,15 @@ public class NguiSafeAreaBg : MonoBehaviour
 
     void OnDisable()
     {
-        RemoveTouchEvent();
+        RemoveOrientationEvent();
     }
 
     void OnDestroy()
     {
-        RemoveTouchEvent();
+        RemoveOrientationEvent();
     }
 
-    private void RemoveTouchEvent()
+    private void RemoveOrientationEvent()
     {
         MaterialControl.SwitchOrientationEvent -= MaterialControl_SwitchOrientationEvent;
     }

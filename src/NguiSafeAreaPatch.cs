@@ -11,22 +11,22 @@ public class NguiSafeAreaPatch : MonoBehaviour
 
     private void MaterialControl_SwitchOrientationEvent()
     {
-        UIAnchor m_Anchor = gameObject.GetComponent<UIAnchor>();
-        Vector2 m_Vector2 = m_Anchor.pixelOffset;
+        UIAnchor anchor = gameObject.GetComponent<UIAnchor>();
+        Vector2 pixelOffset = anchor.pixelOffset;
         int topOffsetY = SafeAreaScreen.GetTopOffsetY();
         int bottomOffsetY = SafeAreaScreen.GetBottomOffsetY();
 
-        switch (m_Anchor.side)
+        switch (anchor.side)
         {
             case UIAnchor.Side.TopLeft:
             case UIAnchor.Side.Top:
             case UIAnchor.Side.TopRight:
-                m_Anchor.pixelOffset.Set(m_Vector2.x, m_Vector2.y);
+                anchor.pixelOffset.Set(pixelOffset.x, pixelOffset.y);
                 break;
             case UIAnchor.Side.BottomLeft:
             case UIAnchor.Side.BottomRight:
             case UIAnchor.Side.Bottom:
-                m_Anchor.pixelOffset.Set(m_Vector2.x, m_Vector2.y);
+                anchor.pixelOffset.Set(pixelOffset.x, pixelOffset.y);
                 break;
             case UIAnchor.Side.Left:
             case UIAnchor.Side.Right:
@@ -38,33 +38,33 @@ public class NguiSafeAreaPatch : MonoBehaviour
 
     void OnDisable()
     {
-        RemoveTouchEvent();
+        RemoveOrientationEvent();
     }
 
     void OnDestroy()
     {
-        RemoveTouchEvent();
+        RemoveOrientationEvent();
     }
 
-    private void RemoveTouchEvent()
+    private void RemoveOrientationEvent()
     {
         MaterialControl.SwitchOrientationEvent -= MaterialControl_SwitchOrientationEvent;
     }
 
     void Awake()
     {
-        UIAnchor m_Anchor = gameObject.GetComponent<UIAnchor>();
+        UIAnchor anchor = gameObject.GetComponent<UIAnchor>();
 
-        if (m_Anchor != null)
+        if (anchor != null)
         {
-            SetUIAnchorOffset(m_Anchor);
+            SetUIAnchorOffset(anchor);
         }
     }
 
     //Refresh swith di and le (设置安全区中出现的UIAnchor（Ngui）)
     private void SetUIAnchorOffset(UIAnchor anchor)
     {
-        Vector2 m_Vector2 = anchor.pixelOffset;
+        Vector2 pixelOffset = anchor.pixelOffset;
         int topOffsetY = SafeAreaScreen.GetTopOffsetY();
         int bottomOffsetY = SafeAreaScreen.GetBottomOffsetY();
 
@@ -74,12 +74,12 @@ public class NguiSafeAreaPatch : MonoBehaviour
             case UIAnchor.Side.TopLeft:
             case UIAnchor.Side.Top:
             case UIAnchor.Side.TopRight:
-                anchor.pixelOffset.Set(m_Vector2.x, m_Vector2.y - topOffsetY);
+                anchor.pixelOffset.Set(pixelOffset.x, pixelOffset.y - topOffsetY);
                 break;
             case UIAnchor.Side.BottomLeft:
             case UIAnchor.Side.BottomRight:
             case UIAnchor.Side.Bottom:
-                anchor.pixelOffset.Set(m_Vector2.x, m_Vector2.y + bottomOffsetY);
+                anchor.pixelOffset.Set(pixelOffset.x, pixelOffset.y + bottomOffsetY);
                 break;
             case UIAnchor.Side.Left:
             case UIAnchor.Side.Right:

@@ -4,16 +4,16 @@ public class SafeArea : MonoBehaviour
 {
     void Awake()
     {
-        Rect tmpRect = SafeAreaScreen.GetSafeArea();
-        print(tmpRect);
+        Rect safeArea = SafeAreaScreen.GetSafeArea();
+        print(safeArea);
         int topOffsetY = SafeAreaScreen.GetTopOffsetY();
         int bottomOffsetY = SafeAreaScreen.GetBottomOffsetY();
 
         //底部刘海
-        float _bottomStartY = (tmpRect.height / Screen.height);
-        float _bottomStartX = ((float)bottomOffsetY / (float)Screen.height);
-        Rect _rect = gameObject.GetComponent<Camera>().rect;
-        gameObject.GetComponent<Camera>().rect = new Rect(_rect.x, _bottomStartX, _rect.width, _bottomStartY);
+        float viewportHeight = (safeArea.height / Screen.height);
+        float viewportY = ((float)bottomOffsetY / Screen.height);
+        Rect cameraRect = gameObject.GetComponent<Camera>().rect;
+        gameObject.GetComponent<Camera>().rect = new Rect(cameraRect.x, viewportY, cameraRect.width, viewportHeight);
 
         print("aaaaaaaaaaaaaaaaa");
         print(topOffsetY);
