@@ -57,12 +57,12 @@ public class XMLControlFurnitureClasses
         // role, even one lacking the node child.
         return xmlDoc.SelectNodes(string.Format("//role[contains({0},'{1}')]", node, searchText));
     }
-    public XmlNodeList GetAllNodes(string str)//获取节点数据
+    public XmlNodeList GetAllNodes(string xpath)//获取节点数据
     {
         xmlDoc.Load(xmlUrl);
         root = xmlDoc.DocumentElement;
         nodelist = root.ChildNodes;
-        return xmlDoc.SelectNodes(string.Format(str));
+        return xmlDoc.SelectNodes(string.Format(xpath));
     }
 
     /// <summary>
