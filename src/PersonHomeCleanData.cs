@@ -27,16 +27,16 @@ public class PersonHomeCleanData : MonoBehaviour
     public int _scrollViewControlCurrentItem;
     private FileInfo[] _scrollViewControlData;
 
-    private Vector3 _menuMainProjectGridParentStartLocalPos;
-    private Vector2 _menuMainProjectGridParentClippingOffset;
+    private Vector3 _cleanDataGridParentStartLocalPos;
+    private Vector2 _cleanDataGridParentClippingOffset;
 
     void Start()
     {
         _modelAssetPath = Application.persistentDataPath + "/Model/";
         // The scroll view's start position and clip offset are saved so every reopen can scroll
         // back to the top.
-        _menuMainProjectGridParentStartLocalPos = _cleanDataGridObj.transform.parent.localPosition;
-        _menuMainProjectGridParentClippingOffset = _cleanDataGridObj.transform.parent.GetComponent<UIPanel>().clipOffset;
+        _cleanDataGridParentStartLocalPos = _cleanDataGridObj.transform.parent.localPosition;
+        _cleanDataGridParentClippingOffset = _cleanDataGridObj.transform.parent.GetComponent<UIPanel>().clipOffset;
     }
 
 
@@ -74,28 +74,28 @@ public class PersonHomeCleanData : MonoBehaviour
             if (i < _scrollViewControlData.Length)
             {
                 var item = _scrollViewControlData[i];
-                string str = item.Name.Split('.')[0];
-                print(str);
+                string fileStem = item.Name.Split('.')[0];
+                print(fileStem);
                 // Only names with exactly one dot and a non-empty stem get a row. Because of this,
                 // ".downloading" companion files are never listed.
-                if (!string.IsNullOrEmpty(str) && item.Name.Split('.').Length == 2)
+                if (!string.IsNullOrEmpty(fileStem) && item.Name.Split('.').Length == 2)
                 {
-                    GameObject idea = Instantiate(Resources.Load("CleanDataChild")) as GameObject;
+                    GameObject cleanDataRow = Instantiate(Resources.Load("CleanDataChild")) as GameObject;
                     // The row's name holds the file's full path, which the delete button uses as
                     // the file to remove.
-                    idea.name = item.FullName;
-                    idea.transform.parent = _cleanDataGridObj.transform;
-                    idea.transform.localPosition = Vector3.zero;
-                    idea.transform.localScale = Vector3.one;
+                    cleanDataRow.name = item.FullName;
+                    cleanDataRow.transform.parent = _cleanDataGridObj.transform;
+                    cleanDataRow.transform.localPosition = Vector3.zero;
+                    cleanDataRow.transform.localScale = Vector3.one;
 
-                    EventDelegate obj1 = new EventDelegate(this, "BtnCleanDataChildToggleChange");
-                    obj1.parameters[0].obj = idea;
-                    idea.GetComponent<UIButton>().onClick.Add(obj1);
+                    EventDelegate onRowClick = new EventDelegate(this, "BtnCleanDataChildToggleChange");
+                    onRowClick.parameters[0].obj = cleanDataRow;
+                    cleanDataRow.GetComponent<UIButton>().onClick.Add(onRowClick);
 
-                    idea.GetComponentInChildren<UILabel>().text = GetFileSize(item);
+                    cleanDataRow.GetComponentInChildren<UILabel>().text = GetFileSize(item);
                     // The preview is looked up by the file stem under HouseMainImg, so "abc.x"
                     // maps to HouseMainImg/abc.png.
-                    StartCoroutine(DownloadImgAssetFromDevice(idea, string.Format("file://{0}/HouseMainImg/{1}.png", Application.persistentDataPath, str)));
+                    StartCoroutine(DownloadImgAssetFromDevice(cleanDataRow, string.Format("file://{0}/HouseMainImg/{1}.png", Application.persistentDataPath, fileStem)));
                 }
                 _cleanDataGridObj.GetComponent<UIGrid>().repositionNow = true;
                 _cleanDataGridObj.GetComponent<UIGrid>().Reposition();
@@ -195,8 +195,8 @@ public class PersonHomeCleanData : MonoBehaviour
         // Paging restarts at item 0 and the view scrolls back to the top before the first page
         // loads.
         _scrollViewControlCurrentItem = 0;
-        this._cleanDataGridObj.transform.parent.localPosition = _menuMainProjectGridParentStartLocalPos;
-        this._cleanDataGridObj.transform.parent.GetComponent<UIPanel>().clipOffset = _menuMainProjectGridParentClippingOffset;
+        this._cleanDataGridObj.transform.parent.localPosition = _cleanDataGridParentStartLocalPos;
+        this._cleanDataGridObj.transform.parent.GetComponent<UIPanel>().clipOffset = _cleanDataGridParentClippingOffset;
         getInfo();
 
         _deleteModelAssetCount = 0;
