@@ -52,9 +52,9 @@ public class SearchCity : MonoBehaviour
         }
         else
         {
-            string str = Encoding.UTF8.GetString(www.downloadHandler.data, 0, www.downloadHandler.data.Length);
-            print(str);
-            Dictionary<string, object> dic = Json.Deserialize(str) as Dictionary<string, object>;
+            string infoText = Encoding.UTF8.GetString(www.downloadHandler.data, 0, www.downloadHandler.data.Length);
+            print(infoText);
+            Dictionary<string, object> dic = Json.Deserialize(infoText) as Dictionary<string, object>;
             // The server reports success in "body" as "1" and failure as "0". Any other value
             // falls through silently with no UI change.
             string bodyType = dic["body"].ToString().Trim();
@@ -75,19 +75,19 @@ public class SearchCity : MonoBehaviour
 
                 foreach (var obj in objList)
                 {
-                    Dictionary<string, object> q = obj as Dictionary<string, object>;
-                    GameObject idea = Instantiate(Resources.Load("PersonHome/CityGrid")) as GameObject;
-                    idea.transform.parent = _sellectPrinceGridObj.transform;
-                    idea.transform.localScale = Vector3.one;
+                    Dictionary<string, object> areaInfo = obj as Dictionary<string, object>;
+                    GameObject areaRow = Instantiate(Resources.Load("PersonHome/CityGrid")) as GameObject;
+                    areaRow.transform.parent = _sellectPrinceGridObj.transform;
+                    areaRow.transform.localScale = Vector3.one;
                     // The button's name carries the area id, which the click handler reads back as
                     // the selected id.
-                    idea.name = q["areaid"].ToString().Trim();
-                    idea.GetComponentInChildren<UILabel>().text = q["areaname"].ToString().Trim();
-                    EventDelegate obj1 = new EventDelegate(this, "BtnSelletPrinceOnClicked");
+                    areaRow.name = areaInfo["areaid"].ToString().Trim();
+                    areaRow.GetComponentInChildren<UILabel>().text = areaInfo["areaname"].ToString().Trim();
+                    EventDelegate onRowClick = new EventDelegate(this, "BtnSelletPrinceOnClicked");
                     // NGUI passes this prefab instance as the handler's GameObject argument, so
                     // each button knows its own row.
-                    obj1.parameters[0].obj = idea;
-                    idea.GetComponent<UIButton>().onClick.Add(obj1);
+                    onRowClick.parameters[0].obj = areaRow;
+                    areaRow.GetComponent<UIButton>().onClick.Add(onRowClick);
                 }
                 _sellectPrinceGridObj.repositionNow = true;
                 _sellectPrinceGridObj.Reposition();
@@ -95,10 +95,10 @@ public class SearchCity : MonoBehaviour
 
                 // Defaults the selection to the first province and loads its cities. An empty
                 // "rows" list throws here, after the grid is already built.
-                Dictionary<string, object> p = objList[0] as Dictionary<string, object>;
-                _sellectedPrinceId = p["areaid"].ToString().Trim();
-                _sellectedPrinceObj.GetComponentInChildren<UILabel>().text = p["areaname"].ToString().Trim();
-                StartCoroutine(GetCityList(p["areaid"].ToString().Trim()));
+                Dictionary<string, object> firstArea = objList[0] as Dictionary<string, object>;
+                _sellectedPrinceId = firstArea["areaid"].ToString().Trim();
+                _sellectedPrinceObj.GetComponentInChildren<UILabel>().text = firstArea["areaname"].ToString().Trim();
+                StartCoroutine(GetCityList(firstArea["areaid"].ToString().Trim()));
 
             }
         }
@@ -119,9 +119,9 @@ public class SearchCity : MonoBehaviour
         }
         else
         {
-            string str = Encoding.UTF8.GetString(www.downloadHandler.data, 0, www.downloadHandler.data.Length);
-            print(str);
-            Dictionary<string, object> dic = Json.Deserialize(str) as Dictionary<string, object>;
+            string infoText = Encoding.UTF8.GetString(www.downloadHandler.data, 0, www.downloadHandler.data.Length);
+            print(infoText);
+            Dictionary<string, object> dic = Json.Deserialize(infoText) as Dictionary<string, object>;
             string bodyType = dic["body"].ToString().Trim();
             if (bodyType == "0")
             {
@@ -137,15 +137,15 @@ public class SearchCity : MonoBehaviour
                 List<object> objList = Json.Deserialize(items) as List<object>;
                 foreach (var obj in objList)
                 {
-                    Dictionary<string, object> q = obj as Dictionary<string, object>;
-                    GameObject idea = Instantiate(Resources.Load("PersonHome/CityGrid")) as GameObject;
-                    idea.transform.parent = _sellectCityGridObj.transform;
-                    idea.transform.localScale = Vector3.one;
-                    idea.name = q["areaid"].ToString().Trim();
-                    idea.GetComponentInChildren<UILabel>().text = q["areaname"].ToString().Trim();
-                    EventDelegate obj1 = new EventDelegate(this, "BtnSelletCityOnClicked");
-                    obj1.parameters[0].obj = idea;
-                    idea.GetComponent<UIButton>().onClick.Add(obj1);
+                    Dictionary<string, object> areaInfo = obj as Dictionary<string, object>;
+                    GameObject areaRow = Instantiate(Resources.Load("PersonHome/CityGrid")) as GameObject;
+                    areaRow.transform.parent = _sellectCityGridObj.transform;
+                    areaRow.transform.localScale = Vector3.one;
+                    areaRow.name = areaInfo["areaid"].ToString().Trim();
+                    areaRow.GetComponentInChildren<UILabel>().text = areaInfo["areaname"].ToString().Trim();
+                    EventDelegate onRowClick = new EventDelegate(this, "BtnSelletCityOnClicked");
+                    onRowClick.parameters[0].obj = areaRow;
+                    areaRow.GetComponent<UIButton>().onClick.Add(onRowClick);
 
                 }
                 _sellectCityGridObj.repositionNow = true;
@@ -153,9 +153,9 @@ public class SearchCity : MonoBehaviour
 
                 // Defaults the city to the first row. An empty list throws here, leaving the
                 // previous city id in place.
-                Dictionary<string, object> p = objList[0] as Dictionary<string, object>;
-                _sellectedCityId = p["areaid"].ToString().Trim();
-                _sellectedCityObj.GetComponentInChildren<UILabel>().text = p["areaname"].ToString().Trim();
+                Dictionary<string, object> firstArea = objList[0] as Dictionary<string, object>;
+                _sellectedCityId = firstArea["areaid"].ToString().Trim();
+                _sellectedCityObj.GetComponentInChildren<UILabel>().text = firstArea["areaname"].ToString().Trim();
             }
         }
     }
