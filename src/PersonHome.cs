@@ -63,20 +63,20 @@ public class PersonHome : MonoBehaviour
             print("未链接网络，提示链接网络");
             // Uses the help HTML saved by the last successful fetch; with none saved the regex
             // finds no images and the panel stays empty.
-            string[] helpStrs = GetHtmlImageUrlList(PlayerPrefs.GetString("BrandHelp"));
-            foreach (var item in helpStrs)
+            string[] imageUrls = GetHtmlImageUrlList(PlayerPrefs.GetString("BrandHelp"));
+            foreach (var item in imageUrls)
             {
                 // The cache file name is the last path segment of the image URL, matching the name
                 // used when the image was saved.
-                var temp = item.Split('/');
-                print(temp[temp.Length - 1]);
+                var urlParts = item.Split('/');
+                print(urlParts[urlParts.Length - 1]);
                 // The path joins a folder already ending in "/" with another "/", giving a doubled
                 // separator before the file name.
-                if (ISImgAssetExists(string.Format("{0}/{1}", _localFileUrl, temp[temp.Length - 1])))
+                if (ISImgAssetExists(string.Format("{0}/{1}", _localFileUrl, urlParts[urlParts.Length - 1])))
                 {
                     GameObject brandImageObj = Instantiate(Resources.Load("PersonHome/BrandHelpImg")) as GameObject;
                     brandImageObj.transform.parent = _brandHelpContentObj.transform;
-                    StartCoroutine(DownloadImgAssetFromDevice(string.Format("{0}/{1}", _localFileUrl, temp[temp.Length - 1]), brandImageObj));
+                    StartCoroutine(DownloadImgAssetFromDevice(string.Format("{0}/{1}", _localFileUrl, urlParts[urlParts.Length - 1]), brandImageObj));
                 }
             }
         }
@@ -115,20 +115,20 @@ public class PersonHome : MonoBehaviour
             else if (resposeInfor["body"].ToString().Trim() == "1")//成功
             {
                 Debug.Log("获取品牌帮助成功");
-                string str = resposeInfor["help"].ToString().Trim();
-                print(str);
+                string helpHtml = resposeInfor["help"].ToString().Trim();
+                print(helpHtml);
                 // Saved before parsing so the offline branch of BtnOpenHelpOnClicked can reuse the
                 // same HTML.
-                PlayerPrefs.SetString("BrandHelp", str);
-                string[] htmlStr = GetHtmlImageUrlList(PlayerPrefs.GetString("BrandHelp"));
-                foreach (var item in htmlStr)
+                PlayerPrefs.SetString("BrandHelp", helpHtml);
+                string[] imageUrls = GetHtmlImageUrlList(PlayerPrefs.GetString("BrandHelp"));
+                foreach (var item in imageUrls)
                 {
                     // One image object is created per image tag in document order, so the panel
                     // keeps the order of the help HTML.
                     GameObject brandImageObj = Instantiate(Resources.Load("PersonHome/BrandHelpImg")) as GameObject;
                     brandImageObj.transform.parent = _brandHelpContentObj.transform;
-                    var temp= item.Split('/');
-                    StartCoroutine(DownloadBrandHelpImgFromServe(item,temp[temp.Length - 1], brandImageObj));
+                    var urlParts= item.Split('/');
+                    StartCoroutine(DownloadBrandHelpImgFromServe(item,urlParts[urlParts.Length - 1], brandImageObj));
                 }
             }
         }
@@ -244,7 +244,7 @@ public class PersonHome : MonoBehaviour
                 Destroy(_brandAboutContentObj.transform.GetChild(i).gameObject);
             }
             _brandAboutContentObj.SetActive(true);
-            var temp = resposeInfor["about"].ToString().Trim().Split('/');
+            var urlParts = resposeInfor["about"].ToString().Trim().Split('/');
             GameObject brandImageObj = Instantiate(Resources.Load("PersonHome/BrandAboutImg")) as GameObject;
             brandImageObj.transform.parent = _brandAboutContentObj.transform;
             // Reset after reparenting so the prefab keeps its own size regardless of the parent's
@@ -253,7 +253,7 @@ public class PersonHome : MonoBehaviour
             brandImageObj.GetComponent<BrandAboutImg>()._imgUrl = resposeInfor["about"].ToString().Trim();
             // The about image is cached per user id, so different accounts keep separate files.
             brandImageObj.GetComponent<BrandAboutImg>()._localFileUrl =string.Format("{0}/BrandAboutImg/{1}/", Application.persistentDataPath, PlayerPrefs.GetString("UserId"));
-            brandImageObj.GetComponent<BrandAboutImg>()._imgFileName=temp[temp.Length - 1];
+            brandImageObj.GetComponent<BrandAboutImg>()._imgFileName=urlParts[urlParts.Length - 1];
            
         }
         else
@@ -492,8 +492,8 @@ public class PersonHome : MonoBehaviour
         }
         else
         {
-            string m = System.Text.Encoding.UTF8.GetString(www_instance.downloadHandler.data, 0, www_instance.downloadHandler.data.Length);
-            Dictionary<string, object> resposeInfor = Json.Deserialize(m) as Dictionary<string, object>;
+            string infoText = System.Text.Encoding.UTF8.GetString(www_instance.downloadHandler.data, 0, www_instance.downloadHandler.data.Length);
+            Dictionary<string, object> resposeInfor = Json.Deserialize(infoText) as Dictionary<string, object>;
             if (resposeInfor["body"].ToString().Trim() == "0")//失败
             {
                 Debug.Log("退出请求服务器失败");
