@@ -62,8 +62,7 @@ public class BrandAboutImg : MonoBehaviour
                 if (www.isDone == true)
                 {
                     byte[] b = www.bytes;
-                    var length = b.Length;
-                    CreateModelFile(_localFileUrl,fileName, b, length);
+                    CreateModelFile(_localFileUrl,fileName, b, b.Length);
 
                     this.gameObject.GetComponent<RawImage>().texture = www.texture;
                     // Width is fixed at 1898 and height keeps the aspect ratio; e.g. a 949x400

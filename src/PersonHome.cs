@@ -397,8 +397,7 @@ public class PersonHome : MonoBehaviour
                 if (www.isDone == true)
                 {
                     byte[] b = www.bytes;
-                    var length = b.Length;
-                    CreateModelFile(_localFileUrl, fileName, b, length);
+                    CreateModelFile(_localFileUrl, fileName, b, b.Length);
 
                     o.GetComponent<RawImage>().texture = www.texture;
                     // Width is fixed at 2048 and height keeps the aspect ratio; e.g. a 1024x512
@@ -440,9 +439,9 @@ public class PersonHome : MonoBehaviour
             texture.LoadImage(binaryImageData);
             texture.Apply(); 
             o.GetComponent<RawImage>().texture = texture;
-            // The division is integer before the cast, so a fractional height is truncated, not
+            // The division is integer, so a fractional height is truncated, not
             // rounded.
-            o.GetComponent<RectTransform>().sizeDelta = new Vector2(2048, (float)(texture.height * 2048 / texture.width));
+            o.GetComponent<RectTransform>().sizeDelta = new Vector2(2048, texture.height * 2048 / texture.width);
             Resources.UnloadUnusedAssets();
         }
         catch (Exception e)

@@ -395,8 +395,7 @@ public class PersonHomeCleanData : MonoBehaviour
                 if (www.isDone)
                 {
                     var info = www.bytes;
-                    var length = info.Length;
-                    CreateModelFile(Application.persistentDataPath + "/FurnitureMainImg/", ID + ".png", info, length);
+                    CreateModelFile(Application.persistentDataPath + "/FurnitureMainImg/", ID + ".png", info, info.Length);
                     o.GetComponentInChildren<UITexture>().mainTexture = www.texture;
                     DestroyImmediate(www.texture);
                     www.Dispose();
