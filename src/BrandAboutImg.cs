@@ -28,7 +28,7 @@ public class BrandAboutImg : MonoBehaviour
         }
         else
         {
-            StartCoroutine(DownloadProductDetailImgFromServe(_imgUrl, _imgFileName));
+            StartCoroutine(DownloadBrandAboutImgFromServe(_imgUrl, _imgFileName));
         }
 
     }
@@ -39,17 +39,17 @@ public class BrandAboutImg : MonoBehaviour
 
     }
 
-    bool ISImgAssetExists(string item)
+    bool ISImgAssetExists(string imageFilePath)
     {
-        FileInfo fileInfo = new FileInfo(item);
+        FileInfo fileInfo = new FileInfo(imageFilePath);
         if (!fileInfo.Exists)
         {
-            Debug.Log(item + "图片未下载");
+            Debug.Log(imageFilePath + "图片未下载");
             return false;
         }
         return true;
     }
-    IEnumerator DownloadProductDetailImgFromServe(string url, string fileName)
+    IEnumerator DownloadBrandAboutImgFromServe(string url, string fileName)
     {
         print(url);
         WWW www = new WWW(url);
