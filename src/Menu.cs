@@ -548,8 +548,7 @@ public class Menu : MonoBehaviour
     }
     private IEnumerator AddNewProject(string XMLRequest, XmlDocument xmlDoc, string oldItemid)
     {
-        Encoding encoding = Encoding.UTF8;
-        byte[] myByteArray = encoding.GetBytes(XMLRequest);
+        byte[] xmlBytes = Encoding.UTF8.GetBytes(XMLRequest);
         string url = string.Format("{0}/app/fangan/add_fangan.php?userid={1}&title={2}",
            UserActivation.GetInstance().ServiceRootURL, PlayerPrefs.GetString("UserId"), "方案");
         print(url);
@@ -560,7 +559,7 @@ public class Menu : MonoBehaviour
 
         WWWForm form = new WWWForm();
         form.AddField("action", "Upload Data");
-        form.AddBinaryData("uploaded", myByteArray, "0001.xml", "text/xml");
+        form.AddBinaryData("uploaded", xmlBytes, "0001.xml", "text/xml");
         form.AddBinaryData("uploadedImg", imgByte, "0001.png", "image/png");
         Resources.UnloadUnusedAssets();
         print(imgByte.ToString ());
@@ -569,10 +568,10 @@ public class Menu : MonoBehaviour
 
         if (upload.error == null)
         {
-            string OspAdvertResult = Encoding.UTF8.GetString(upload.downloadHandler.data, 0, upload.downloadHandler.data.Length);
+            string uploadResult = Encoding.UTF8.GetString(upload.downloadHandler.data, 0, upload.downloadHandler.data.Length);
             
-            print(OspAdvertResult);
-            Dictionary<string, object> response = MiniJSON.Json.Deserialize(OspAdvertResult) as Dictionary<string, object>;
+            print(uploadResult);
+            Dictionary<string, object> response = MiniJSON.Json.Deserialize(uploadResult) as Dictionary<string, object>;
             string body = response["body"].ToString().Trim();
             if (body == "0")
             {
@@ -619,8 +618,7 @@ public class Menu : MonoBehaviour
     }
     private IEnumerator UpdateProject(string XMLRequest, XmlDocument xmlDoc, string itemId, string title)
     {
-        Encoding encoding = Encoding.UTF8;
-        byte[] myByteArray = encoding.GetBytes(XMLRequest);
+        byte[] xmlBytes = Encoding.UTF8.GetBytes(XMLRequest);
         string url = string.Format("{0}/app/fangan/edit_fangan.php?userid={1}&itemid={2}&title={3}",
            UserActivation.GetInstance().ServiceRootURL, PlayerPrefs.GetString("UserId"), itemId, UnityWebRequest.EscapeURL(title));
         print(url);
@@ -630,7 +628,7 @@ public class Menu : MonoBehaviour
 
         WWWForm form = new WWWForm();
         form.AddField("action", "Upload Data");
-        form.AddBinaryData("uploaded", myByteArray, "0001.xml", "text/xml");
+        form.AddBinaryData("uploaded", xmlBytes, "0001.xml", "text/xml");
         form.AddBinaryData("uploadedImg", imgByte, "0001.png", "image/png");
         Resources.UnloadUnusedAssets();
         UnityWebRequest upload = UnityWebRequest.Post(url, form);
@@ -638,10 +636,10 @@ public class Menu : MonoBehaviour
 
         if (upload.error == null)
         {
-            string OspAdvertResult = Encoding.UTF8.GetString(upload.downloadHandler.data, 0, upload.downloadHandler.data.Length);
+            string uploadResult = Encoding.UTF8.GetString(upload.downloadHandler.data, 0, upload.downloadHandler.data.Length);
 
-            print(OspAdvertResult);
-            Dictionary<string, object> response = MiniJSON.Json.Deserialize(OspAdvertResult) as Dictionary<string, object>;
+            print(uploadResult);
+            Dictionary<string, object> response = MiniJSON.Json.Deserialize(uploadResult) as Dictionary<string, object>;
             string body = response["body"].ToString().Trim();
             if (body == "0")
             {
@@ -757,7 +755,6 @@ public class Menu : MonoBehaviour
 
         _menuMainProjectGridObj.transform.parent.localPosition = _menuMainProjectGridParentStartLocalPos;
         _menuMainProjectGridObj.transform.parent.GetComponent<UIPanel>().clipOffset = _menuMainProjectGridParentClippingOffset;
-        _currentPage = _currentPage;
 
         _menuMainProjectListObj._productData = _productData;
         _menuMainProjectListObj.Init(_currentPage);
@@ -872,9 +869,9 @@ public class Menu : MonoBehaviour
         }
         return true;
     }
-    private IEnumerator DownloadProjectFileFromServe(string url, object i, string extension = ".xml")
+    private IEnumerator DownloadProjectFileFromServe(string url, object projectItem, string extension = ".xml")
     {
-        Dictionary<string, object> project = i as Dictionary<string, object>;
+        Dictionary<string, object> project = projectItem as Dictionary<string, object>;
         print(url);
         WWW www = new WWW(url);
         yield return www;
@@ -1064,8 +1061,7 @@ public class Menu : MonoBehaviour
 
                 Regex rege = new Regex(o.GetComponent<UIInput>().value.ToString().Trim());
                 Match mc = rege.Match(projectInfo["title"].ToString().Trim());
-                Boolean btrue = mc.Success;
-                if (btrue)
+                if (mc.Success)
                 {
                     _searchScrollViewControlData.Add(project);
                 }
@@ -1119,8 +1115,7 @@ public class Menu : MonoBehaviour
     }
     private IEnumerator CopyProject(string XMLRequest, XmlDocument xmlDoc, string projectid)
     {
-        Encoding encoding = Encoding.UTF8;
-        byte[] myByteArray = encoding.GetBytes(XMLRequest);
+        byte[] xmlBytes = Encoding.UTF8.GetBytes(XMLRequest);
         string url = string.Format("{0}/app/fangan/add_fangan.php?userid={1}&title={2}",
            UserActivation.GetInstance().ServiceRootURL, PlayerPrefs.GetString("UserId"), "方案");
         print(url);
@@ -1131,7 +1126,7 @@ public class Menu : MonoBehaviour
 
             WWWForm form = new WWWForm();
             form.AddField("action", "Upload Data");
-            form.AddBinaryData("uploaded", myByteArray, "0001.xml", "text/xml");
+            form.AddBinaryData("uploaded", xmlBytes, "0001.xml", "text/xml");
             form.AddBinaryData("uploadedImg", www.texture.EncodeToPNG(), "0001.png", "image/png");
             DestroyImmediate(www.texture);
             www.Dispose();
@@ -1142,10 +1137,10 @@ public class Menu : MonoBehaviour
 
         if (uploadPost.error == null)
         {
-            string OspAdvertResult = Encoding.UTF8.GetString(uploadPost.downloadHandler.data, 0, uploadPost.downloadHandler.data.Length);
+            string uploadResult = Encoding.UTF8.GetString(uploadPost.downloadHandler.data, 0, uploadPost.downloadHandler.data.Length);
 
-            print(OspAdvertResult);
-            Dictionary<string, object> response = MiniJSON.Json.Deserialize(OspAdvertResult) as Dictionary<string, object>;
+            print(uploadResult);
+            Dictionary<string, object> response = MiniJSON.Json.Deserialize(uploadResult) as Dictionary<string, object>;
             string body = response["body"].ToString().Trim();
             if (body == "0")
             {
@@ -1190,10 +1185,10 @@ public class Menu : MonoBehaviour
     private IEnumerator ShareProject()
     {
         print(_shareProjectId);
-        string auditionUserUrl = string.Format("{0}/app/fangan/share_fangan_sample.php?userid={1}&itemid={2}",
+        string shareProjectUrl = string.Format("{0}/app/fangan/share_fangan_sample.php?userid={1}&itemid={2}",
         UserActivation.GetInstance().ServiceRootURL, PlayerPrefs.GetString("UserId"), _shareProjectId);
-        print(auditionUserUrl);
-        UnityWebRequest www = UnityWebRequest.Get(auditionUserUrl);
+        print(shareProjectUrl);
+        UnityWebRequest www = UnityWebRequest.Get(shareProjectUrl);
 
         yield return www.Send();
 
@@ -1203,9 +1198,9 @@ public class Menu : MonoBehaviour
         }
         else
         {
-            string rtUserResult = Encoding.UTF8.GetString(www.downloadHandler.data, 0, www.downloadHandler.data.Length);
-            print(rtUserResult);
-            Dictionary<string, object> response = MiniJSON.Json.Deserialize(rtUserResult) as Dictionary<string, object>;
+            string shareResult = Encoding.UTF8.GetString(www.downloadHandler.data, 0, www.downloadHandler.data.Length);
+            print(shareResult);
+            Dictionary<string, object> response = MiniJSON.Json.Deserialize(shareResult) as Dictionary<string, object>;
             string body = response["body"].ToString().Trim();
             if (body == "0")
             {
@@ -1333,9 +1328,9 @@ public class Menu : MonoBehaviour
 
         if (www.error == null)
         {
-            string TrialUserResult = Encoding.UTF8.GetString(www.downloadHandler.data, 0, www.downloadHandler.data.Length);
-            print(TrialUserResult);
-            Dictionary<string, object> response = MiniJSON.Json.Deserialize(TrialUserResult) as Dictionary<string, object>;
+            string styleListResult = Encoding.UTF8.GetString(www.downloadHandler.data, 0, www.downloadHandler.data.Length);
+            print(styleListResult);
+            Dictionary<string, object> response = MiniJSON.Json.Deserialize(styleListResult) as Dictionary<string, object>;
             string body = response["body"].ToString().Trim();
             if (body == "0")
             {
@@ -1364,16 +1359,16 @@ public class Menu : MonoBehaviour
     {
         foreach (object item in styles)
         {
-            Dictionary<string, object> quotebyprd = item as Dictionary<string, object>;
-            GameObject proBtn = (GameObject)GameObject.Instantiate(Resources.Load("BtnMenuStyle"));
-            proBtn.name = quotebyprd["id"].ToString().Trim();
-            proBtn.transform.parent = _styleListGridObj.transform;
-            proBtn.transform.localScale = Vector3.one;
-            proBtn.GetComponentInChildren<UILabel>().text = quotebyprd["catname"].ToString().Trim();
+            Dictionary<string, object> styleInfo = item as Dictionary<string, object>;
+            GameObject styleBtn = (GameObject)GameObject.Instantiate(Resources.Load("BtnMenuStyle"));
+            styleBtn.name = styleInfo["id"].ToString().Trim();
+            styleBtn.transform.parent = _styleListGridObj.transform;
+            styleBtn.transform.localScale = Vector3.one;
+            styleBtn.GetComponentInChildren<UILabel>().text = styleInfo["catname"].ToString().Trim();
             //绑定事件
             EventDelegate BtnSellectStyleIdOnClicked = new EventDelegate(this, "BtnSellectStyleIdOnClicked");
-            BtnSellectStyleIdOnClicked.parameters[0].obj = proBtn;
-            proBtn.GetComponent<UIButton>().onClick.Add(BtnSellectStyleIdOnClicked);
+            BtnSellectStyleIdOnClicked.parameters[0].obj = styleBtn;
+            styleBtn.GetComponent<UIButton>().onClick.Add(BtnSellectStyleIdOnClicked);
         }
         _styleListGridObj.GetComponent<UIGrid>().repositionNow = true;
         _styleListGridObj.GetComponent<UIGrid>().Reposition();
@@ -1445,9 +1440,9 @@ public class Menu : MonoBehaviour
 
         if (www.error == null)
         {
-            string TrialUserResult = Encoding.UTF8.GetString(www.downloadHandler.data, 0, www.downloadHandler.data.Length);
-            print(TrialUserResult);
-            Dictionary<string, object> response = MiniJSON.Json.Deserialize(TrialUserResult) as Dictionary<string, object>;
+            string floorListResult = Encoding.UTF8.GetString(www.downloadHandler.data, 0, www.downloadHandler.data.Length);
+            print(floorListResult);
+            Dictionary<string, object> response = MiniJSON.Json.Deserialize(floorListResult) as Dictionary<string, object>;
             string body = response["body"].ToString().Trim();
             if (body == "0")
             {
@@ -1476,16 +1471,16 @@ public class Menu : MonoBehaviour
     {
         foreach (object item in floores)
         {
-            Dictionary<string, object> infor = item as Dictionary<string, object>;
-            GameObject proBtn = (GameObject)GameObject.Instantiate(Resources.Load("BtnMenuFloor"));
-            proBtn.name = infor["id"].ToString().Trim();
-            proBtn.transform.parent = _floorListGridObj.transform;
-            proBtn.transform.localScale = Vector3.one;
-            proBtn.GetComponentInChildren<UILabel>().text = infor["name"].ToString().Trim();
+            Dictionary<string, object> floorInfo = item as Dictionary<string, object>;
+            GameObject floorBtn = (GameObject)GameObject.Instantiate(Resources.Load("BtnMenuFloor"));
+            floorBtn.name = floorInfo["id"].ToString().Trim();
+            floorBtn.transform.parent = _floorListGridObj.transform;
+            floorBtn.transform.localScale = Vector3.one;
+            floorBtn.GetComponentInChildren<UILabel>().text = floorInfo["name"].ToString().Trim();
             //绑定事件
             EventDelegate BtnSellectFloorIdOnClicked = new EventDelegate(this, "BtnSellectFloorIdOnClicked");
-            BtnSellectFloorIdOnClicked.parameters[0].obj = proBtn;
-            proBtn.GetComponent<UIButton>().onClick.Add(BtnSellectFloorIdOnClicked);
+            BtnSellectFloorIdOnClicked.parameters[0].obj = floorBtn;
+            floorBtn.GetComponent<UIButton>().onClick.Add(BtnSellectFloorIdOnClicked);
         }
         _floorListGridObj.GetComponent<UIGrid>().repositionNow = true;
         _floorListGridObj.GetComponent<UIGrid>().Reposition();
