@@ -94,7 +94,7 @@ public class SystemProjectPanel : MonoBehaviour
             // server load; online, the server is queried and the cache refreshed.
             if (!GameMain.CheckInternet())
             {
-                ProductDeviceInit(kw);
+                SystemProjectDeviceInit(kw);
             }
             else
             {
@@ -113,7 +113,7 @@ public class SystemProjectPanel : MonoBehaviour
         _currentPage = 1;
         string kw = _inputSearchSystemProjectObj.value.ToString().Trim();
         _kw = kw;
-        ProductDeviceInit(kw);
+        SystemProjectDeviceInit(kw);
     }
 
     /// <summary>
@@ -142,14 +142,14 @@ public class SystemProjectPanel : MonoBehaviour
         _classUIObj.SetActive(true);
         // The input was just cleared, so kw is empty here and the full cached list is reloaded.
         string kw = _inputSearchSystemProjectObj.value.ToString().Trim();
-        ProductDeviceInit(kw);
+        SystemProjectDeviceInit(kw);
     }
 
     /// <summary>
     /// Rebuilds the list from the cached JSON without any network call, then applies the keyword
     /// and the current style or owner filter.
     /// </summary>
-    void ProductDeviceInit(string kw = "")
+    void SystemProjectDeviceInit(string kw = "")
     {
         List<object> systemProjectList=new List<object> ();
         //从定制存储中读取数据
@@ -161,7 +161,7 @@ public class SystemProjectPanel : MonoBehaviour
         }
 
         //搜索
-        List<object> newProductMateriales = new List<object>();
+        List<object> keywordMatches = new List<object>();
         if (!string.IsNullOrEmpty(kw))
         {
             foreach (Dictionary<string, object> m in systemProjectList)
@@ -170,16 +170,16 @@ public class SystemProjectPanel : MonoBehaviour
                 // a "title" key or the indexer throws.
                 if (m["title"].ToString().Trim().ToLower().Contains(kw.ToLower()))
                 {
-                    newProductMateriales.Add(m);
+                    keywordMatches.Add(m);
                 }
             }
             
         }
         else
         {
-            newProductMateriales = systemProjectList;
+            keywordMatches = systemProjectList;
         }
-        _scrollViewControlData = newProductMateriales;
+        _scrollViewControlData = keywordMatches;
         // The owner flag chooses which field filters the list: "styleid" for a style, "brandid"
         // for owned schemes.
         if (!Menu._onwerSystemProjectProject)
@@ -210,15 +210,15 @@ public class SystemProjectPanel : MonoBehaviour
             string result = Encoding.UTF8.GetString(www.downloadHandler.data, 0, www.downloadHandler.data.Length);
             print(result);
             Dictionary<string, object> ht = Json.Deserialize(result) as Dictionary<string, object>;
-            string isOpt = ht["body"].ToString().Trim();
+            string body = ht["body"].ToString().Trim();
             // The server reports its status as the string "0" or "1" in "body"; any other value is
             // ignored without touching the cache.
-            if (isOpt== "0")
+            if (body== "0")
             {
                 Debug.Log("获取系统方案列表失败");
                 Debug.Log(ht["msg"].ToString().Trim());
             }
-            else if (isOpt== "1")
+            else if (body== "1")
             {
                 Debug.Log("获取系统方案列表成功");
                 // The rows are re-serialised so only the list, not the whole response, is cached
@@ -231,23 +231,23 @@ public class SystemProjectPanel : MonoBehaviour
                 List<object> systemProjectList = Json.Deserialize(info) as List<object>;
                 print(systemProjectList.Count);
                 //搜索
-                List<object> newProductMateriales = new List<object>();
+                List<object> keywordMatches = new List<object>();
                 if (!string.IsNullOrEmpty(kw))
                 {
                     foreach(Dictionary<string,object> m in systemProjectList)
                     {
                         if (m["title"].ToString().Trim().ToLower().Contains(kw.ToLower()))
                         {
-                            newProductMateriales.Add(m);
+                            keywordMatches.Add(m);
                         }
                     }
                     
                 }
                 else
                 {
-                    newProductMateriales = systemProjectList;
+                    keywordMatches = systemProjectList;
                 }
-                _scrollViewControlData = newProductMateriales;
+                _scrollViewControlData = keywordMatches;
                 print(Menu._onwerSystemProjectProject);
                 if (!Menu._onwerSystemProjectProject)
                 {
@@ -270,8 +270,8 @@ public class SystemProjectPanel : MonoBehaviour
     /// <summary>
     /// 产品列表数据绑定
     /// </summary>
-    /// <param name="newProductMateriales"></param>
-    void ProductesLoad(List<object> newProductMateriales)
+    /// <param name="projects"></param>
+    void SystemProjectsLoad(List<object> projects)
     {
         //1:清除UI对象
         for (int i = 0; i < _systemProjectListGridObj.transform.childCount; i++)
@@ -280,21 +280,21 @@ public class SystemProjectPanel : MonoBehaviour
         }
         _systemProjectListGridObj.SetActive(true);
 
-        List<object> newProductMateriales1 = new List<object>();
+        List<object> androidModelProjects = new List<object>();
 
 
         // Rows with no Android model file are dropped, so only downloadable schemes reach the
         // pager.
-        foreach (Dictionary<string, object> m in newProductMateriales)
+        foreach (Dictionary<string, object> m in projects)
         {
             if (!string.IsNullOrEmpty(m["new_androidmodel"].ToString().Trim()))
             {
-                newProductMateriales1.Add(m);
+                androidModelProjects.Add(m);
             }
         }
 
 
-        this._productData = newProductMateriales1; //方案数据源
+        this._productData = androidModelProjects; //方案数据源
 
 
         //设置位置列表
@@ -302,7 +302,6 @@ public class SystemProjectPanel : MonoBehaviour
         // The pager's own _perNumber, not this value, sets how many items InitSystemProject shows
         // per page.
         _scrollViewControlPerNum = 11;//条/页
-        _currentPage = _currentPage;
 
         _systemProjectListObj._productData = _productData;
         _systemProjectListObj.Init(_currentPage);
@@ -337,45 +336,45 @@ public class SystemProjectPanel : MonoBehaviour
         //生成产品UI列表
         for (int n = _currentPageNumber; n < (_currentPageNumber + _systemProjectListObj._perNumber < _systemProjectListObj._productData.Count ? _currentPageNumber + _systemProjectListObj._perNumber : _systemProjectListObj._productData.Count); n++)
         {
-            Dictionary<string, object> question = _systemProjectListObj._productData[n] as Dictionary<string, object>;
+            Dictionary<string, object> projectRow = _systemProjectListObj._productData[n] as Dictionary<string, object>;
             GameObject tempObj = Instantiate(Resources.Load("SystemProjectGrid")) as GameObject;
             tempObj.transform.parent = _systemProjectListGridObj.transform;
             tempObj.transform.localScale = Vector3.one;
-            tempObj.GetComponent<HouseModelGrid>().ID = question["itemid"].ToString().Trim();
-            tempObj.GetComponent<HouseModelGrid>().Name = question["title"].ToString().Trim();
-            tempObj.GetComponent<HouseModelGrid>()._fileurl = question["new_androidmodel"].ToString().Trim();
-            tempObj.GetComponent<HouseModelGrid>()._fileurlMD5 = question["new_androidmodel_md5"].ToString().Trim();
-            float price = float.Parse(question["gold_coins"].ToString().Trim(), System.Globalization.CultureInfo.InvariantCulture);
-            tempObj.GetComponent<HouseModelGrid>()._imgUrl = question["thumb"].ToString().Trim();
-            tempObj.GetComponent<HouseModelGrid>()._imgMD5 = question["thumb_md5"].ToString().Trim();
+            tempObj.GetComponent<HouseModelGrid>().ID = projectRow["itemid"].ToString().Trim();
+            tempObj.GetComponent<HouseModelGrid>().Name = projectRow["title"].ToString().Trim();
+            tempObj.GetComponent<HouseModelGrid>()._fileurl = projectRow["new_androidmodel"].ToString().Trim();
+            tempObj.GetComponent<HouseModelGrid>()._fileurlMD5 = projectRow["new_androidmodel_md5"].ToString().Trim();
+            float price = float.Parse(projectRow["gold_coins"].ToString().Trim(), System.Globalization.CultureInfo.InvariantCulture);
+            tempObj.GetComponent<HouseModelGrid>()._imgUrl = projectRow["thumb"].ToString().Trim();
+            tempObj.GetComponent<HouseModelGrid>()._imgMD5 = projectRow["thumb_md5"].ToString().Trim();
             //在gird中保存大图
-            if (!string.IsNullOrEmpty(question["thumb"].ToString().Trim()) && question["thumb"].ToString().Trim() != "False")
+            if (!string.IsNullOrEmpty(projectRow["thumb"].ToString().Trim()) && projectRow["thumb"].ToString().Trim() != "False")
             {
-                tempObj.GetComponent<HouseModelGrid>()._thumbes.Add(question["thumb"].ToString().Trim());
+                tempObj.GetComponent<HouseModelGrid>()._thumbes.Add(projectRow["thumb"].ToString().Trim());
             }
-            if (!string.IsNullOrEmpty(question["thumb1"].ToString().Trim()) && question["thumb1"].ToString().Trim() != "False")
+            if (!string.IsNullOrEmpty(projectRow["thumb1"].ToString().Trim()) && projectRow["thumb1"].ToString().Trim() != "False")
             {
-                tempObj.GetComponent<HouseModelGrid>()._thumbes.Add(question["thumb1"].ToString().Trim());
+                tempObj.GetComponent<HouseModelGrid>()._thumbes.Add(projectRow["thumb1"].ToString().Trim());
             }
-            if (!string.IsNullOrEmpty(question["thumb2"].ToString().Trim()) && question["thumb2"].ToString().Trim() != "False")
+            if (!string.IsNullOrEmpty(projectRow["thumb2"].ToString().Trim()) && projectRow["thumb2"].ToString().Trim() != "False")
             {
-                tempObj.GetComponent<HouseModelGrid>()._thumbes.Add(question["thumb2"].ToString().Trim());
+                tempObj.GetComponent<HouseModelGrid>()._thumbes.Add(projectRow["thumb2"].ToString().Trim());
             }
-            if (!string.IsNullOrEmpty(question["thumb3"].ToString().Trim()) && question["thumb3"].ToString().Trim() != "False")
+            if (!string.IsNullOrEmpty(projectRow["thumb3"].ToString().Trim()) && projectRow["thumb3"].ToString().Trim() != "False")
             {
-                tempObj.GetComponent<HouseModelGrid>()._thumbes.Add(question["thumb3"].ToString().Trim());
+                tempObj.GetComponent<HouseModelGrid>()._thumbes.Add(projectRow["thumb3"].ToString().Trim());
             }
-            if (!string.IsNullOrEmpty(question["thumb4"].ToString().Trim()) && question["thumb4"].ToString().Trim() != "False")
+            if (!string.IsNullOrEmpty(projectRow["thumb4"].ToString().Trim()) && projectRow["thumb4"].ToString().Trim() != "False")
             {
-                tempObj.GetComponent<HouseModelGrid>()._thumbes.Add(question["thumb4"].ToString().Trim());
+                tempObj.GetComponent<HouseModelGrid>()._thumbes.Add(projectRow["thumb4"].ToString().Trim());
             }
             
 
             //设置标题
-            tempObj.GetComponent<HouseModelGrid>()._lblTitle.text = question["title"].ToString().Trim();
+            tempObj.GetComponent<HouseModelGrid>()._lblTitle.text = projectRow["title"].ToString().Trim();
 
             // A non-empty favoriteid marks the scheme as already favourited.
-            if (!string.IsNullOrEmpty(question["favoriteid"].ToString().Trim()))//收藏按钮
+            if (!string.IsNullOrEmpty(projectRow["favoriteid"].ToString().Trim()))//收藏按钮
             {
                 tempObj.GetComponent<HouseModelGrid>()._btnFavorObj.value = true;
             }
@@ -385,10 +384,10 @@ public class SystemProjectPanel : MonoBehaviour
             }
 
             //绑定查看户型图片按钮
-            EventDelegate ed3 = new EventDelegate(this, "BtnOpenThumbListOnClicked");
+            EventDelegate openThumbOnClicked = new EventDelegate(this, "BtnOpenThumbListOnClicked");
             // Each button is bound to its own grid item so the viewer opens that item's images.
-            ed3.parameters[0].obj = tempObj;
-            tempObj.GetComponent<HouseModelGrid>()._btnOpenThumbObj.GetComponent<UIButton>().onClick.Add(ed3);
+            openThumbOnClicked.parameters[0].obj = tempObj;
+            tempObj.GetComponent<HouseModelGrid>()._btnOpenThumbObj.GetComponent<UIButton>().onClick.Add(openThumbOnClicked);
         }
 
         // NGUI lays out new children only when asked to, so the grid is repositioned after all
@@ -464,9 +463,9 @@ public class SystemProjectPanel : MonoBehaviour
                     //打开方案分类面板
                     tempObj.GetComponent<SystemProject>()._lblAreaNameObj.text = project["areaname"].ToString().Trim();
                     //绑定按钮
-                    EventDelegate ed1 = new EventDelegate(this.GetComponent<ProjectClassManage>(), "BtnProjectClassManageOnClicked");
-                    ed1.parameters[0].obj = tempObj;
-                    tempObj.GetComponent<SystemProject>()._btnProjectClassManageObj.GetComponent<UIButton>().onClick.Add(ed1);
+                    EventDelegate projectClassManageOnClicked = new EventDelegate(this.GetComponent<ProjectClassManage>(), "BtnProjectClassManageOnClicked");
+                    projectClassManageOnClicked.parameters[0].obj = tempObj;
+                    tempObj.GetComponent<SystemProject>()._btnProjectClassManageObj.GetComponent<UIButton>().onClick.Add(projectClassManageOnClicked);
 
                     _systemProjectListGridObj.GetComponent<UIGrid>().repositionNow = true;
                     _systemProjectListGridObj.GetComponent<UIGrid>().Reposition();
@@ -556,7 +555,7 @@ public class SystemProjectPanel : MonoBehaviour
         }
 
         _productData = newResultPageList;
-        ProductesLoad(_productData);
+        SystemProjectsLoad(_productData);
     }
 
     /// <summary>
@@ -593,7 +592,7 @@ public class SystemProjectPanel : MonoBehaviour
             }
         }
         _productData = newResultPageList;
-        ProductesLoad(_productData);
+        SystemProjectsLoad(_productData);
     }
 
 
@@ -643,13 +642,13 @@ public class SystemProjectPanel : MonoBehaviour
             string result = Encoding.UTF8.GetString(www.downloadHandler.data, 0, www.downloadHandler.data.Length);
             print(result);
             Dictionary<string, object> ht = Json.Deserialize(result) as Dictionary<string, object>;
-            string isOpt = ht["body"].ToString().Trim();
-            if (isOpt== "0")
+            string body = ht["body"].ToString().Trim();
+            if (body== "0")
             {
                 Debug.Log("获取风格列表失败");
                 Debug.Log(ht["msg"].ToString().Trim());
             }
-            else if (isOpt== "1")
+            else if (body== "1")
             {
                 Debug.Log("获取风格列表成功");
                 string info = Json.Serialize(ht["rows"]);
@@ -678,9 +677,9 @@ public class SystemProjectPanel : MonoBehaviour
             tempObj.transform.parent = _styleListGridObj.transform;
             tempObj.transform.localScale = Vector3.one;
             tempObj.GetComponentInChildren<UILabel>().text = style["catname"].ToString().Trim();
-            EventDelegate ed1 = new EventDelegate(this, "BtnSellectStyleIdOnClicked");
-            ed1.parameters[0].obj = tempObj;
-            tempObj.GetComponent<UIButton>().onClick.Add(ed1);
+            EventDelegate styleOnClicked = new EventDelegate(this, "BtnSellectStyleIdOnClicked");
+            styleOnClicked.parameters[0].obj = tempObj;
+            tempObj.GetComponent<UIButton>().onClick.Add(styleOnClicked);
         }
         _styleListGridObj.GetComponent<UIGrid>().repositionNow = true;
         _styleListGridObj.GetComponent<UIGrid>().Reposition();
@@ -791,13 +790,13 @@ public class SystemProjectPanel : MonoBehaviour
             string result = Encoding.UTF8.GetString(www.downloadHandler.data, 0, www.downloadHandler.data.Length);
             print(result);
             Dictionary<string, object> ht = Json.Deserialize(result) as Dictionary<string, object>;
-            string isOpt = ht["body"].ToString().Trim();
-            if (isOpt== "0")
+            string body = ht["body"].ToString().Trim();
+            if (body== "0")
             {
                 Debug.Log("获取空间列表失败");
                 Debug.Log(ht["msg"].ToString().Trim());
             }
-            else if (isOpt== "1")
+            else if (body== "1")
             {
                 Debug.Log("获取空间列表成功");
                 string info = Json.Serialize(ht["rows"]);
@@ -825,9 +824,9 @@ public class SystemProjectPanel : MonoBehaviour
             tempObj.transform.parent = _floorListGridObj.transform;
             tempObj.transform.localScale = Vector3.one;
             tempObj.GetComponentInChildren<UILabel>().text = floor["name"].ToString().Trim();
-            EventDelegate ed1 = new EventDelegate(this, "BtnSellectFloorIdOnClicked");
-            ed1.parameters[0].obj = tempObj;
-            tempObj.GetComponent<UIButton>().onClick.Add(ed1);
+            EventDelegate floorOnClicked = new EventDelegate(this, "BtnSellectFloorIdOnClicked");
+            floorOnClicked.parameters[0].obj = tempObj;
+            tempObj.GetComponent<UIButton>().onClick.Add(floorOnClicked);
 
         }
         _floorListGridObj.GetComponent<UIGrid>().repositionNow = true;
