@@ -42,9 +42,9 @@ public class MenuControl: MonoBehaviour {
 						print(callback_str);
 						var callback = Json.Deserialize(callback_str) as Dictionary<string, object>;
 
-						string msg=callback["body"].ToString().Trim();
+						string body=callback["body"].ToString().Trim();
 
-						if(msg=="0")
+						if(body=="0")
 						{
 
 								Debug.Log("获取产品详情失败");
@@ -52,7 +52,7 @@ public class MenuControl: MonoBehaviour {
 								Debug.Log(callback["msg"].ToString().Trim());
 
 						}
-						else if(msg=="1")
+						else if(body=="1")
 						{
 								Debug.Log("获取产品详情成功");
 								string jsonStr=Json.Serialize(callback["rows"]);
@@ -62,49 +62,49 @@ public class MenuControl: MonoBehaviour {
 
 								foreach(var item in jsonData)
 						{
-								var n = (Json.Deserialize(Json.Serialize(item)) as Dictionary<string, object>);
+								var houseInfo = (Json.Deserialize(Json.Serialize(item)) as Dictionary<string, object>);
 								GameObject grid = Instantiate(Resources.Load("HouseModelGrid")) as GameObject;
 								grid.transform.parent=_houseModelGridObj.transform;
 								grid.transform.localScale=Vector3.one;
-								grid.GetComponent<HouseModelGrid>().ID=n["itemid"].ToString().Trim();
-								grid.GetComponent<HouseModelGrid>().Name=n["title"].ToString().Trim();
+								grid.GetComponent<HouseModelGrid>().ID=houseInfo["itemid"].ToString().Trim();
+								grid.GetComponent<HouseModelGrid>().Name=houseInfo["title"].ToString().Trim();
 
-								grid.GetComponent<HouseModelGrid>()._fileurl=n["new_androidmodel"].ToString().Trim();
+								grid.GetComponent<HouseModelGrid>()._fileurl=houseInfo["new_androidmodel"].ToString().Trim();
 
-								grid.GetComponent<HouseModelGrid>()._fileurlMD5=n["new_androidmodel_md5"].ToString().Trim();
+								grid.GetComponent<HouseModelGrid>()._fileurlMD5=houseInfo["new_androidmodel_md5"].ToString().Trim();
 
-							    grid.GetComponent<HouseModelGrid>()._imgUrl=n["thumb"].ToString().Trim();
+							    grid.GetComponent<HouseModelGrid>()._imgUrl=houseInfo["thumb"].ToString().Trim();
 
-								grid.GetComponent<HouseModelGrid>()._imgMD5=n["thumb_md5"].ToString().Trim();
+								grid.GetComponent<HouseModelGrid>()._imgMD5=houseInfo["thumb_md5"].ToString().Trim();
 
-								if(!string.IsNullOrEmpty(n["thumb"].ToString().Trim())&&n["thumb"].ToString().Trim()!="False")
+								if(!string.IsNullOrEmpty(houseInfo["thumb"].ToString().Trim())&&houseInfo["thumb"].ToString().Trim()!="False")
 								{
-										grid.GetComponent<HouseModelGrid>()._thumbes.Add(n["thumb"].ToString().Trim());
+										grid.GetComponent<HouseModelGrid>()._thumbes.Add(houseInfo["thumb"].ToString().Trim());
 								}
 
-								if(!string.IsNullOrEmpty(n["thumb1"].ToString().Trim())&&n["thumb1"].ToString().Trim()!="False")
+								if(!string.IsNullOrEmpty(houseInfo["thumb1"].ToString().Trim())&&houseInfo["thumb1"].ToString().Trim()!="False")
 								{
-										grid.GetComponent<HouseModelGrid>()._thumbes.Add(n["thumb1"].ToString().Trim());
+										grid.GetComponent<HouseModelGrid>()._thumbes.Add(houseInfo["thumb1"].ToString().Trim());
 								}
 
-								if(!string.IsNullOrEmpty(n["thumb2"].ToString().Trim())&&n["thumb2"].ToString().Trim()!="False")
+								if(!string.IsNullOrEmpty(houseInfo["thumb2"].ToString().Trim())&&houseInfo["thumb2"].ToString().Trim()!="False")
 								{
-										grid.GetComponent<HouseModelGrid>()._thumbes.Add(n["thumb2"].ToString().Trim());
+										grid.GetComponent<HouseModelGrid>()._thumbes.Add(houseInfo["thumb2"].ToString().Trim());
 								}
 
-								if(!string.IsNullOrEmpty(n["thumb3"].ToString().Trim())&&n["thumb3"].ToString().Trim()!="False")
+								if(!string.IsNullOrEmpty(houseInfo["thumb3"].ToString().Trim())&&houseInfo["thumb3"].ToString().Trim()!="False")
 								{
-										grid.GetComponent<HouseModelGrid>()._thumbes.Add(n["thumb3"].ToString().Trim());
+										grid.GetComponent<HouseModelGrid>()._thumbes.Add(houseInfo["thumb3"].ToString().Trim());
 								}
 
-								if(!string.IsNullOrEmpty(n["thumb4"].ToString().Trim())&&n["thumb4"].ToString().Trim()!="False")
+								if(!string.IsNullOrEmpty(houseInfo["thumb4"].ToString().Trim())&&houseInfo["thumb4"].ToString().Trim()!="False")
 								{
-										grid.GetComponent<HouseModelGrid>()._thumbes.Add(n["thumb4"].ToString().Trim());
+										grid.GetComponent<HouseModelGrid>()._thumbes.Add(houseInfo["thumb4"].ToString().Trim());
 								}
 
-								grid.GetComponent<HouseModelGrid>()._lblTitle.text=n["title"].ToString().Trim();
+								grid.GetComponent<HouseModelGrid>()._lblTitle.text=houseInfo["title"].ToString().Trim();
 
-								if(!string.IsNullOrEmpty(n["favoriteid"].ToString().Trim()))
+								if(!string.IsNullOrEmpty(houseInfo["favoriteid"].ToString().Trim()))
 								{
 										grid.GetComponent<HouseModelGrid>()._btnFavorObj.value=true;
 								}

@@ -67,20 +67,20 @@ public class Menu_Class : MonoBehaviour
 
 						foreach(var item in jsonData)
 						{
-								var n = (item as Dictionary<string, object>);
+								var classInfo = (item as Dictionary<string, object>);
 
-								print(n["id"].ToString().Trim());
+								print(classInfo["id"].ToString().Trim());
 
 								GameObject btnClass = Instantiate(Resources.Load("btn_project_class")) as GameObject;
 
-								btnClass.GetComponentInChildren<UILabel>().text=n["classname"].ToString().Trim();
+								btnClass.GetComponentInChildren<UILabel>().text=classInfo["classname"].ToString().Trim();
 
-								btnClass.GetComponent<BtnProjectClass>()._projectClassId=n["id"].ToString().Trim();
+								btnClass.GetComponent<BtnProjectClass>()._projectClassId=classInfo["id"].ToString().Trim();
 
 								if(i==0)
 								{
 
-									CurrentSelectedProjectClassId=n["id"].ToString().Trim();
+									CurrentSelectedProjectClassId=classInfo["id"].ToString().Trim();
 									btnClass.GetComponent<UIToggle>().startsActive=true;
 
 								}
@@ -115,15 +115,15 @@ public class Menu_Class : MonoBehaviour
 
 								foreach(var item in jsonData)
 								{
-										var n = (item as Dictionary<string, object>);
-										print(n["id"].ToString().Trim());
-										if(n.ContainsKey("state"))
+										var classInfo = (item as Dictionary<string, object>);
+										print(classInfo["id"].ToString().Trim());
+										if(classInfo.ContainsKey("state"))
 										{
-											if(n["state"].ToString().Trim()=="OfflineNewProjectClass")
+											if(classInfo["state"].ToString().Trim()=="OfflineNewProjectClass")
 											{
 												_offlineNewProjectClassCount++;
 											}
-											else if(n["state"].ToString().Trim()=="OfflineUpdateProjectClass")
+											else if(classInfo["state"].ToString().Trim()=="OfflineUpdateProjectClass")
 											{
 												_offlineUpdateProjectClassCount++;
 											}
@@ -135,16 +135,16 @@ public class Menu_Class : MonoBehaviour
 								{
 										foreach(var item in jsonData)
 										{
-												var n = (item as Dictionary<string, object>);
-												print(n["id"].ToString().Trim());
+												var classInfo = (item as Dictionary<string, object>);
+												print(classInfo["id"].ToString().Trim());
 
-												if(n["state"].ToString().Trim()=="OfflineNewProjectClass")
+												if(classInfo["state"].ToString().Trim()=="OfflineNewProjectClass")
 												{
-														StartCoroutine(AddNewProjectClass(n["classname"].ToString().Trim()));
+														StartCoroutine(AddNewProjectClass(classInfo["classname"].ToString().Trim()));
 												}
-												else if(n["state"].ToString().Trim()=="OfflineUpdateProjectClass")
+												else if(classInfo["state"].ToString().Trim()=="OfflineUpdateProjectClass")
 												{
-														StartCoroutine(UpdateProjectClass(n["id"].ToString().Trim(), n["classname"].ToString().Trim()));
+														StartCoroutine(UpdateProjectClass(classInfo["id"].ToString().Trim(), classInfo["classname"].ToString().Trim()));
 												}
 										}
 								}
@@ -203,15 +203,15 @@ public class Menu_Class : MonoBehaviour
 						print(callback_str);
 						var callback = Json.Deserialize(callback_str) as Dictionary<string, object>;
 
-						string msg=callback["body"].ToString().Trim();
+						string body=callback["body"].ToString().Trim();
 
-						if(msg=="0")
+						if(body=="0")
 						{
 								Debug.Log("获取方案分类列表失败");
 								Debug.Log(callback["msg"].ToString().Trim());
 
 						}
-						else if(msg=="1")
+						else if(body=="1")
 						{
 								Debug.Log("获取方案分类列表成功");
 
@@ -320,15 +320,15 @@ public class Menu_Class : MonoBehaviour
 								print(callback_str);
 						var callback = Json.Deserialize(callback_str) as Dictionary<string, object>;
 
-						string msg=callback["body"].ToString().Trim();
+						string body=callback["body"].ToString().Trim();
 
-						if(msg=="0")
+						if(body=="0")
 						{
 								Debug.Log("新增方案分类失败");
 								Debug.Log(callback["msg"].ToString().Trim());
 
 						}
-						else if(msg=="1")
+						else if(body=="1")
 						{
 								Debug.Log("新增方案分类成功");
 
@@ -370,9 +370,9 @@ public class Menu_Class : MonoBehaviour
 						print(callback_str);
 						var callback = Json.Deserialize(callback_str) as Dictionary<string, object>;
 
-						string msg=callback["body"].ToString().Trim();
+						string body=callback["body"].ToString().Trim();
 
-						if(msg=="0")
+						if(body=="0")
 						{
 
 								Debug.Log("提交修改方案分类失败");
@@ -380,7 +380,7 @@ public class Menu_Class : MonoBehaviour
 								Debug.Log(callback["msg"].ToString().Trim());
 
 						}
-						else if(msg=="1")
+						else if(body=="1")
 						{
 								Debug.Log("提交修改方案分类成功");
 
@@ -456,16 +456,16 @@ public class Menu_Class : MonoBehaviour
 								print(callback_str);
 						var callback = Json.Deserialize(callback_str) as Dictionary<string, object>;
 
-						string msg=callback["body"].ToString().Trim();
+						string body=callback["body"].ToString().Trim();
 
-						if(msg=="0")
+						if(body=="0")
 						{
 								Debug.Log("提交修改方案分类排序失败");
 
 								Debug.Log(callback["msg"].ToString().Trim());
 
 						}
-						else if(msg=="1")
+						else if(body=="1")
 						{
 								Debug.Log("提交修改方案分类排序成功");
 
@@ -500,16 +500,16 @@ public class Menu_Class : MonoBehaviour
 								print(callback_str);
 						var callback = Json.Deserialize(callback_str) as Dictionary<string, object>;
 
-						string msg=callback["body"].ToString().Trim();
+						string body=callback["body"].ToString().Trim();
 
-						if(msg=="0")
+						if(body=="0")
 						{
 								Debug.Log("删除方案分类失败");
 
 								Debug.Log(callback["msg"].ToString().Trim());
 
 						}
-						else if(msg=="1")
+						else if(body=="1")
 						{
 								Debug.Log("删除方案分类成功");
 
@@ -542,17 +542,17 @@ public class Menu_Class : MonoBehaviour
 
 				foreach(var item in jsonData)
 				{
-						var n = (item as Dictionary<string, object>);
+						var classInfo = (item as Dictionary<string, object>);
 
-						print(n["id"].ToString().Trim());
+						print(classInfo["id"].ToString().Trim());
 
-						print(n["classname"].ToString().Trim());
+						print(classInfo["classname"].ToString().Trim());
 
 						GameObject grid = Instantiate(Resources.Load("ClassesGrid")) as GameObject;
 
-						grid.GetComponent<ClassesGrid>()._calssId=n["id"].ToString().Trim();
+						grid.GetComponent<ClassesGrid>()._calssId=classInfo["id"].ToString().Trim();
 
-			grid.GetComponent<ClassesGrid>()._order=n["listorder"].ToString().Trim();
+			grid.GetComponent<ClassesGrid>()._order=classInfo["listorder"].ToString().Trim();
 
 						grid.transform.parent=_menuClassGridObj.transform;
 
@@ -560,9 +560,9 @@ public class Menu_Class : MonoBehaviour
 
 						grid.transform.name=i.ToString();
 
-						grid.transform.GetComponentInChildren<UILabel>().text=n["classname"].ToString().Trim();
+						grid.transform.GetComponentInChildren<UILabel>().text=classInfo["classname"].ToString().Trim();
 
-						if(n["classname"].ToString().Trim()=="未分类")
+						if(classInfo["classname"].ToString().Trim()=="未分类")
 						{
 								grid.GetComponent<BoxCollider>().enabled=false;
 
@@ -643,7 +643,7 @@ public class Menu_Class : MonoBehaviour
 
 						LayerMask mask = (1 << LayerMask.NameToLayer("UI"));
 
-						if (Physics.Raycast(ray, out hit, 1000f,(int)mask)&&hit.collider.GetComponent<ExampleDragDropItem>() )
+						if (Physics.Raycast(ray, out hit, 1000f,mask)&&hit.collider.GetComponent<ExampleDragDropItem>() )
 						{
 								print(hit.collider.gameObject.name);
 
