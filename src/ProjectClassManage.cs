@@ -27,29 +27,29 @@ public class ProjectClassManage : MonoBehaviour
     public void BtnProjectClassManageOnClicked(GameObject o)
     {
         _projectClassChooseObj.SetActive(true);
-        // The category list is read from the per-user PlayerPrefs key; if that key is missing, obj
+        // The category list is read from the per-user PlayerPrefs key; if that key is missing, classes
         // is null and the loop below throws.
-        var obj = Json.Deserialize(PlayerPrefs.GetString(string.Format("MyProjectesClasses_{0}", PlayerPrefs.GetString("UserId")))) as List<object>;
+        var classes = Json.Deserialize(PlayerPrefs.GetString(string.Format("MyProjectesClasses_{0}", PlayerPrefs.GetString("UserId")))) as List<object>;
         print(PlayerPrefs.GetString(string.Format("MyProjectesClasses_{0}", PlayerPrefs.GetString("UserId"))));
         int index = 0;
-        foreach (object item in obj)
+        foreach (object item in classes)
         {
             // 取出单个的包
-            Dictionary<string, object> subObj = item as Dictionary<string, object>;
-            print(subObj["id"].ToString().Trim());
-            GameObject prefab = Instantiate(Resources.Load("ProjectClassChoose")) as GameObject;
-            prefab.transform.parent = _projectClassChooseGridObj.transform;
-            prefab.transform.localScale = Vector3.one;
+            Dictionary<string, object> classInfo = item as Dictionary<string, object>;
+            print(classInfo["id"].ToString().Trim());
+            GameObject chooseBtn = Instantiate(Resources.Load("ProjectClassChoose")) as GameObject;
+            chooseBtn.transform.parent = _projectClassChooseGridObj.transform;
+            chooseBtn.transform.localScale = Vector3.one;
             // Buttons are named by their position in the stored list, starting at 0.
-            prefab.name = index.ToString();
-            prefab.transform.GetComponentInChildren<UILabel>().text = subObj["classname"].ToString().Trim();
-            prefab.GetComponent<ProjectClassChoose>()._projectClassId = subObj["id"].ToString().Trim();
-            prefab.GetComponent<ProjectClassChoose>()._projectId = o.name;
-            // The handler takes one GameObject parameter, so each button passes its own prefab to
+            chooseBtn.name = index.ToString();
+            chooseBtn.transform.GetComponentInChildren<UILabel>().text = classInfo["classname"].ToString().Trim();
+            chooseBtn.GetComponent<ProjectClassChoose>()._projectClassId = classInfo["id"].ToString().Trim();
+            chooseBtn.GetComponent<ProjectClassChoose>()._projectId = o.name;
+            // The handler takes one GameObject parameter, so each button passes its own chooseBtn to
             // say which category was chosen.
-            EventDelegate para = new EventDelegate(GetComponent<ProjectClassManage>(), "BtnProjectClassChooseOnClicked");
-            para.parameters[0].obj = prefab;
-            prefab.GetComponent<UIButton>().onClick.Add(para);
+            EventDelegate chooseOnClicked = new EventDelegate(GetComponent<ProjectClassManage>(), "BtnProjectClassChooseOnClicked");
+            chooseOnClicked.parameters[0].obj = chooseBtn;
+            chooseBtn.GetComponent<UIButton>().onClick.Add(chooseOnClicked);
 
             index++;
         }
@@ -78,8 +78,6 @@ public class ProjectClassManage : MonoBehaviour
     }
     IEnumerator UpdateProjectClass(string projectId, string projectClassId)
     {
-        Encoding encoding = Encoding.UTF8;
-
         // The user, plan and category ids go into the query string unescaped.
         string url = string.Format("{0}/app/fangan/edit_fangan.php?userid={1}&itemid={2}&classid={3}", UserActivation.GetInstance().ServiceRootURL, PlayerPrefs.GetString("UserId"), projectId, projectClassId);
         print(url);        
@@ -93,9 +91,9 @@ public class ProjectClassManage : MonoBehaviour
         else
         {
             print("aaaaaaaaaaaaaaaaa");
-            string str1 = System.Text.Encoding.UTF8.GetString(upload.downloadHandler.data, 0, upload.downloadHandler.data.Length);
-            print(str1);
-            var result = Json.Deserialize(str1) as Dictionary<string, object>;
+            string updateResult = System.Text.Encoding.UTF8.GetString(upload.downloadHandler.data, 0, upload.downloadHandler.data.Length);
+            print(updateResult);
+            var result = Json.Deserialize(updateResult) as Dictionary<string, object>;
             // The server answers with "body" set to "0" on failure (with "msg" giving the reason)
             // or "1" on success; any other value changes nothing.
             string body = result["body"].ToString().Trim();
