@@ -14,18 +14,18 @@ public class HouseLogo : MonoBehaviour
 	void Start ()
 	{
 		// ShowStage holds the logo URL; its last path segment is used as the cached file name.
-		string _showStage= PlayerPrefs.GetString("ShowStage");
+		string showStage= PlayerPrefs.GetString("ShowStage");
 
-		print (_showStage);
-		if(!string.IsNullOrEmpty(_showStage))
+		print (showStage);
+		if(!string.IsNullOrEmpty(showStage))
 		{
-			var arrlogo = _showStage.Split (new char[]{ '/' });
+			var arrlogo = showStage.Split (new char[]{ '/' });
 
 			_imgFileName = arrlogo [arrlogo.Length - 1];
 
 			_localFileUrl = string.Format ("{0}/Logo/", Application.persistentDataPath);
 
-			_imgUrl = _showStage;
+			_imgUrl = showStage;
 
 
 
@@ -47,7 +47,7 @@ public class HouseLogo : MonoBehaviour
 				if (ISImgAssetExists (_localFileUrl + _imgFileName))
 					StartCoroutine (DownloadImgAssetFromDevice (string.Format ("file://{0}/{1}", _localFileUrl, _imgFileName)));
 				else
-					StartCoroutine (DownloadProductDetailImgFromServe (_imgUrl, _imgFileName));
+					StartCoroutine (DownloadLogoImgFromServe (_imgUrl, _imgFileName));
 			}
 		}else
 		{
@@ -79,7 +79,7 @@ public class HouseLogo : MonoBehaviour
 		return true;
 	}
 	//下载图片
-	IEnumerator DownloadProductDetailImgFromServe (string url, string fileName)
+	IEnumerator DownloadLogoImgFromServe (string url, string fileName)
 	{
 
 		print (url);
@@ -98,7 +98,7 @@ public class HouseLogo : MonoBehaviour
 				// start can load them from disk.
 				CreateModelFile (_localFileUrl, fileName, bt, bytesLength);
 
-				float _aspectRatio = (float)(www.texture.width) / (float)(www.texture.height);
+				float _aspectRatio = (float)www.texture.width / www.texture.height;
 
 
 

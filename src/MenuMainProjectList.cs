@@ -34,11 +34,11 @@ public class MenuMainProjectList : MonoBehaviour
         // is 3. If _perNumber is zero this throws.
         if (_productData.Count % _perNumber == 0)
         {
-            btnNum = (int)_productData.Count / _perNumber;
+            btnNum = _productData.Count / _perNumber;
         }
         else
         {
-            btnNum = (int)_productData.Count / _perNumber + 1;
+            btnNum = _productData.Count / _perNumber + 1;
         }
         // Up to 10 pages, every page gets its own button. Beyond that, exactly 10 slots are laid
         // out, using "..." to stand for the skipped pages.
