@@ -1271,16 +1271,16 @@ public class Menu : MonoBehaviour
         menuMainProjectStyleInit(o.name);
         BtnCloseStyleListPanelOnClicked();
     }
-    public void menuMainProjectStyleInit(string styleId)
+    public void menuMainProjectStyleInit(string brandId)
     {
         List<object> styledatabase = _scrollViewControlData;
         List<object> mylist = new List<object>();
         foreach (object project in _scrollViewControlData)
         {
             Dictionary<string, object> projectInfo = project as Dictionary<string, object>;
-            string pstyleid = projectInfo["brandid"].ToString().Trim();
-            List<string> styleList = new List<string>(pstyleid.Split(','));
-            if (styleList.Contains(styleId))
+            string projectBrandIds = projectInfo["brandid"].ToString().Trim();
+            List<string> brandList = new List<string>(projectBrandIds.Split(','));
+            if (brandList.Contains(brandId))
             {
                 mylist.Add(project);
             }

@@ -199,9 +199,9 @@ public class ModelHouseProjectPanel : MonoBehaviour {
                     // Each row's class button calls
                     // ProjectClassManage.BtnProjectClassManageOnClicked with the row itself as the
                     // argument.
-                    EventDelegate _projectClass = new EventDelegate(this.gameObject.GetComponent<ProjectClassManage>(), "BtnProjectClassManageOnClicked");
-                    _projectClass.parameters[0].obj = _modelHouseProjectGrid;
-                    _modelHouseProjectGrid.GetComponent<ModelHouseProject>()._btnProjectClassManageObj.GetComponent<UIButton>().onClick.Add(_projectClass);
+                    EventDelegate projectClassManageOnClicked = new EventDelegate(this.gameObject.GetComponent<ProjectClassManage>(), "BtnProjectClassManageOnClicked");
+                    projectClassManageOnClicked.parameters[0].obj = _modelHouseProjectGrid;
+                    _modelHouseProjectGrid.GetComponent<ModelHouseProject>()._btnProjectClassManageObj.GetComponent<UIButton>().onClick.Add(projectClassManageOnClicked);
                 }
             }
             _modelHouseProjectListGridObj.GetComponent<UIGrid>().repositionNow = true;
@@ -261,9 +261,9 @@ public class ModelHouseProjectPanel : MonoBehaviour {
                     _modelHouseProjectGrid.GetComponent<ModelHouseProject>()._projectClass = project["catid"].ToString().Trim();
                     _modelHouseProjectGrid.GetComponentInChildren<UIInput>().value = project["title"].ToString().Trim();
                     _modelHouseProjectGrid.GetComponent<ModelHouseProject>()._lblAreaNameObj.text = project["areaname"].ToString().Trim();
-                    EventDelegate _projectClass = new EventDelegate(this.gameObject.GetComponent<ProjectClassManage>(), "BtnProjectClassManageOnClicked");
-                    _projectClass.parameters[0].obj = _modelHouseProjectGrid;
-                    _modelHouseProjectGrid.GetComponent<ModelHouseProject>()._btnProjectClassManageObj.GetComponent<UIButton>().onClick.Add(_projectClass);
+                    EventDelegate projectClassManageOnClicked = new EventDelegate(this.gameObject.GetComponent<ProjectClassManage>(), "BtnProjectClassManageOnClicked");
+                    projectClassManageOnClicked.parameters[0].obj = _modelHouseProjectGrid;
+                    _modelHouseProjectGrid.GetComponent<ModelHouseProject>()._btnProjectClassManageObj.GetComponent<UIButton>().onClick.Add(projectClassManageOnClicked);
                     _modelHouseProjectListGridObj.GetComponent<UIGrid>().repositionNow = true;
                     _modelHouseProjectListGridObj.GetComponent<UIGrid>().Reposition();
                     yield break;

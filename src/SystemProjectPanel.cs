@@ -578,7 +578,7 @@ public class SystemProjectPanel : MonoBehaviour
     /// Always filters by the comma-separated "brandid" field, using the same exact-token match as
     /// the style filter.
     /// </summary>
-    public void OwnerProjectStyleInit(string styleId)
+    public void OwnerProjectStyleInit(string brandId)
     {
         List<object> systemProjectList = _scrollViewControlData;
         List<object> newResultPageList = new List<object>();
@@ -586,7 +586,7 @@ public class SystemProjectPanel : MonoBehaviour
         {
             string[] strs = m["brandid"].ToString().Trim().Split(new char[] { ',' });
             List<string> strList = new List<string>(strs);
-            if (strList.Contains(styleId))
+            if (strList.Contains(brandId))
             {
                 newResultPageList.Add(m);
             }
