@@ -70,17 +70,17 @@ public class SellerOrder : MonoBehaviour {
 
                     foreach (var item in l)
                     {
-                        Dictionary<string, object> dd = item as Dictionary<string, object>;
+                        Dictionary<string, object> lineItem = item as Dictionary<string, object>;
 
                         // Keys are trimmed, so order numbers differing only in whitespace fall
                         // into one group.
-                        if (childGroupDic.ContainsKey(dd["order_num"].ToString().Trim()))
+                        if (childGroupDic.ContainsKey(lineItem["order_num"].ToString().Trim()))
                         {
-                            childGroupDic[dd["order_num"].ToString().Trim()].Add(item);
+                            childGroupDic[lineItem["order_num"].ToString().Trim()].Add(item);
                         }
                         else
                         {
-                            childGroupDic.Add(dd["order_num"].ToString().Trim(), new List<object>() { item });
+                            childGroupDic.Add(lineItem["order_num"].ToString().Trim(), new List<object>() { item });
                         }
                     }
 
@@ -101,64 +101,64 @@ public class SellerOrder : MonoBehaviour {
                         if (index == 0)
                         {
                             // Date, buyer and item id come from the group's first line item only.
-                            Dictionary<string, object> dddddd = p.Value[0] as Dictionary<string, object>;
+                            Dictionary<string, object> firstItem = p.Value[0] as Dictionary<string, object>;
 
-                            GameObject goooo = Instantiate(Resources.Load("Menu/OrderGrid")) as GameObject;
-                            goooo.transform.parent = _orderListGridObj.transform;
-                            goooo.transform.localPosition = Vector3.zero;
-                            goooo.transform.localScale = Vector3.one;
+                            GameObject orderRow = Instantiate(Resources.Load("Menu/OrderGrid")) as GameObject;
+                            orderRow.transform.parent = _orderListGridObj.transform;
+                            orderRow.transform.localPosition = Vector3.zero;
+                            orderRow.transform.localScale = Vector3.one;
                             // _orderId holds that first item's itemid, which DeleteOrder sends to
                             // the server.
-                            goooo.GetComponent<OrderGrid>()._orderId = dddddd["itemid"].ToString().Trim();
-                            goooo.GetComponent<OrderGrid>()._lblOrderId.GetComponent<UILabel>().text = dddddd["order_num"].ToString().Trim();
-                            goooo.GetComponent<OrderGrid>()._lblOrderTimeObj.GetComponent<UILabel>().text = ConvertStringToDateTime(dddddd["addtime"].ToString().Trim()).ToShortDateString().ToString();
-                            goooo.GetComponent<OrderGrid>()._lblOrderBuyerNameObj.GetComponent<UILabel>().text = dddddd["buyer_name"].ToString().Trim();
-                            goooo.GetComponent<OrderGrid>()._lblOrderBuyerMobileObj.GetComponent<UILabel>().text = dddddd["buyer_mobile"].ToString().Trim();
+                            orderRow.GetComponent<OrderGrid>()._orderId = firstItem["itemid"].ToString().Trim();
+                            orderRow.GetComponent<OrderGrid>()._lblOrderId.GetComponent<UILabel>().text = firstItem["order_num"].ToString().Trim();
+                            orderRow.GetComponent<OrderGrid>()._lblOrderTimeObj.GetComponent<UILabel>().text = ConvertStringToDateTime(firstItem["addtime"].ToString().Trim()).ToShortDateString().ToString();
+                            orderRow.GetComponent<OrderGrid>()._lblOrderBuyerNameObj.GetComponent<UILabel>().text = firstItem["buyer_name"].ToString().Trim();
+                            orderRow.GetComponent<OrderGrid>()._lblOrderBuyerMobileObj.GetComponent<UILabel>().text = firstItem["buyer_mobile"].ToString().Trim();
 
                             int orderNumber = 0;
                             float orderAmount = 0f;
 
                             foreach (var pp in p.Value)
                             {
-                                Dictionary<string, object> dd = pp as Dictionary<string, object>;
+                                Dictionary<string, object> lineItem = pp as Dictionary<string, object>;
                                 // int.Parse and float.Parse throw on text that isn't a number;
                                 // the dot-decimal amounts read the same in every culture. Items 2
                                 // and 3 with amounts 5.5 and 4 give a count of 5 and a total of 9.5.
-                                orderNumber += int.Parse(dd["number"].ToString());
-                                orderAmount += float.Parse(dd["amount"].ToString(), System.Globalization.CultureInfo.InvariantCulture);
+                                orderNumber += int.Parse(lineItem["number"].ToString());
+                                orderAmount += float.Parse(lineItem["amount"].ToString(), System.Globalization.CultureInfo.InvariantCulture);
 
                                 GameObject go = Instantiate(Resources.Load("Menu/OrderGridProductImg")) as GameObject;
-                                go.transform.parent = goooo.GetComponent<OrderGrid>()._orderGridProductImgGridObj.transform;
+                                go.transform.parent = orderRow.GetComponent<OrderGrid>()._orderGridProductImgGridObj.transform;
                                 go.transform.localPosition = Vector3.zero;
                                 go.transform.localScale = Vector3.one;
-                                go.GetComponent<OrderGridProductImg>()._productId = dd["mallid"].ToString();
+                                go.GetComponent<OrderGridProductImg>()._productId = lineItem["mallid"].ToString();
                             }
 
                             // The image grid is repositioned right after its children are added,
                             // so the thumbnails are laid out before the row is shown.
-                            goooo.GetComponent<OrderGrid>()._orderGridProductImgGridObj.GetComponent<UIGrid>().repositionNow = true;
-                            goooo.GetComponent<OrderGrid>()._orderGridProductImgGridObj.GetComponent<UIGrid>().Reposition();
+                            orderRow.GetComponent<OrderGrid>()._orderGridProductImgGridObj.GetComponent<UIGrid>().repositionNow = true;
+                            orderRow.GetComponent<OrderGrid>()._orderGridProductImgGridObj.GetComponent<UIGrid>().Reposition();
 
-                            goooo.GetComponent<OrderGrid>()._lblOrderAllCountObj.GetComponent<UILabel>().text = orderNumber.ToString().Trim();
-                            goooo.GetComponent<OrderGrid>()._lblOrderAllPriceObj.GetComponent<UILabel>().text = orderAmount.ToString().Trim();
+                            orderRow.GetComponent<OrderGrid>()._lblOrderAllCountObj.GetComponent<UILabel>().text = orderNumber.ToString().Trim();
+                            orderRow.GetComponent<OrderGrid>()._lblOrderAllPriceObj.GetComponent<UILabel>().text = orderAmount.ToString().Trim();
 
                             // The row's own GameObject is bound as the argument, so a delete
                             // removes exactly this row.
                             EventDelegate em = new EventDelegate(this, "BtnDeleteOrderOnClicked");
-                            em.parameters[0].obj = goooo;
-                            goooo.GetComponent<OrderGrid>()._btnDeleteOrder.GetComponent<UIButton>().onClick.Add(em);
+                            em.parameters[0].obj = orderRow;
+                            orderRow.GetComponent<OrderGrid>()._btnDeleteOrder.GetComponent<UIButton>().onClick.Add(em);
                         }
                         else
                         {
-                            Dictionary<string, object> dddddd = p.Value[0] as Dictionary<string, object>;
+                            Dictionary<string, object> firstItem = p.Value[0] as Dictionary<string, object>;
 
                             // Child rows get no buyer fields, no _orderId and no delete button.
-                            GameObject goooo = Instantiate(Resources.Load("Menu/OrderGridChild")) as GameObject;
-                            goooo.transform.parent = _orderListGridObj.transform;
-                            goooo.transform.localPosition = Vector3.zero;
-                            goooo.transform.localScale = Vector3.one;
-                            goooo.GetComponent<OrderGridChild>()._lblOrderId.GetComponent<UILabel>().text = dddddd["order_num"].ToString().Trim();
-                            goooo.GetComponent<OrderGridChild>()._lblOrderTimeObj.GetComponent<UILabel>().text = ConvertStringToDateTime(dddddd["addtime"].ToString().Trim()).ToShortDateString().ToString();
+                            GameObject orderRow = Instantiate(Resources.Load("Menu/OrderGridChild")) as GameObject;
+                            orderRow.transform.parent = _orderListGridObj.transform;
+                            orderRow.transform.localPosition = Vector3.zero;
+                            orderRow.transform.localScale = Vector3.one;
+                            orderRow.GetComponent<OrderGridChild>()._lblOrderId.GetComponent<UILabel>().text = firstItem["order_num"].ToString().Trim();
+                            orderRow.GetComponent<OrderGridChild>()._lblOrderTimeObj.GetComponent<UILabel>().text = ConvertStringToDateTime(firstItem["addtime"].ToString().Trim()).ToShortDateString().ToString();
 
 
                             int orderNumber = 0;
@@ -166,22 +166,22 @@ public class SellerOrder : MonoBehaviour {
 
                             foreach (var pp in p.Value)
                             {
-                                Dictionary<string, object> dd = pp as Dictionary<string, object>;
-                                orderNumber += int.Parse(dd["number"].ToString());
-                                orderAmount += float.Parse(dd["amount"].ToString(), System.Globalization.CultureInfo.InvariantCulture);
+                                Dictionary<string, object> lineItem = pp as Dictionary<string, object>;
+                                orderNumber += int.Parse(lineItem["number"].ToString());
+                                orderAmount += float.Parse(lineItem["amount"].ToString(), System.Globalization.CultureInfo.InvariantCulture);
 
                                 GameObject go = Instantiate(Resources.Load("Menu/OrderGridProductImg")) as GameObject;
-                                go.transform.parent = goooo.GetComponent<OrderGridChild>()._orderGridProductImgGridObj.transform;
+                                go.transform.parent = orderRow.GetComponent<OrderGridChild>()._orderGridProductImgGridObj.transform;
                                 go.transform.localPosition = Vector3.zero;
                                 go.transform.localScale = Vector3.one;
-                                go.GetComponent<OrderGridProductImg>()._productId = dd["mallid"].ToString();
+                                go.GetComponent<OrderGridProductImg>()._productId = lineItem["mallid"].ToString();
                             }
 
-                            goooo.GetComponent<OrderGridChild>()._orderGridProductImgGridObj.GetComponent<UIGrid>().repositionNow = true;
-                            goooo.GetComponent<OrderGridChild>()._orderGridProductImgGridObj.GetComponent<UIGrid>().Reposition();
+                            orderRow.GetComponent<OrderGridChild>()._orderGridProductImgGridObj.GetComponent<UIGrid>().repositionNow = true;
+                            orderRow.GetComponent<OrderGridChild>()._orderGridProductImgGridObj.GetComponent<UIGrid>().Reposition();
 
-                            goooo.GetComponent<OrderGridChild>()._lblOrderAllCountObj.GetComponent<UILabel>().text = orderNumber.ToString().Trim();
-                            goooo.GetComponent<OrderGridChild>()._lblOrderAllPriceObj.GetComponent<UILabel>().text = orderAmount.ToString().Trim();
+                            orderRow.GetComponent<OrderGridChild>()._lblOrderAllCountObj.GetComponent<UILabel>().text = orderNumber.ToString().Trim();
+                            orderRow.GetComponent<OrderGridChild>()._lblOrderAllPriceObj.GetComponent<UILabel>().text = orderAmount.ToString().Trim();
                         }
 
                         index++;
@@ -261,15 +261,15 @@ public class SellerOrder : MonoBehaviour {
 
                         foreach (var item in l)
                         {
-                            Dictionary<string, object> dd1 = item as Dictionary<string, object>;
+                            Dictionary<string, object> lineItem = item as Dictionary<string, object>;
 
-                            if (childGroupDic.ContainsKey(dd1["order_num"].ToString().Trim()))
+                            if (childGroupDic.ContainsKey(lineItem["order_num"].ToString().Trim()))
                             {
-                                childGroupDic[dd1["order_num"].ToString().Trim()].Add(item);
+                                childGroupDic[lineItem["order_num"].ToString().Trim()].Add(item);
                             }
                             else
                             {
-                                childGroupDic.Add(dd1["order_num"].ToString().Trim(), new List<object>() { item });
+                                childGroupDic.Add(lineItem["order_num"].ToString().Trim(), new List<object>() { item });
                             }
                         }
 
@@ -288,54 +288,54 @@ public class SellerOrder : MonoBehaviour {
                         {
                             if (index == 0)
                             {
-                                Dictionary<string, object> dddddd = p.Value[0] as Dictionary<string, object>;
+                                Dictionary<string, object> firstItem = p.Value[0] as Dictionary<string, object>;
 
-                                GameObject goooo = Instantiate(Resources.Load("Menu/OrderGrid")) as GameObject;
-                                goooo.transform.parent = _orderListGridObj.transform;
-                                goooo.transform.localPosition = Vector3.zero;
-                                goooo.transform.localScale = Vector3.one;
-                                goooo.GetComponent<OrderGrid>()._orderId = dddddd["itemid"].ToString().Trim();
-                                goooo.GetComponent<OrderGrid>()._lblOrderId.GetComponent<UILabel>().text = dddddd["order_num"].ToString().Trim();
-                                goooo.GetComponent<OrderGrid>()._lblOrderTimeObj.GetComponent<UILabel>().text = ConvertStringToDateTime(dddddd["addtime"].ToString().Trim()).ToShortDateString().ToString();
-                                goooo.GetComponent<OrderGrid>()._lblOrderBuyerNameObj.GetComponent<UILabel>().text = dddddd["buyer_name"].ToString().Trim();
-                                goooo.GetComponent<OrderGrid>()._lblOrderBuyerMobileObj.GetComponent<UILabel>().text = dddddd["buyer_mobile"].ToString().Trim();
+                                GameObject orderRow = Instantiate(Resources.Load("Menu/OrderGrid")) as GameObject;
+                                orderRow.transform.parent = _orderListGridObj.transform;
+                                orderRow.transform.localPosition = Vector3.zero;
+                                orderRow.transform.localScale = Vector3.one;
+                                orderRow.GetComponent<OrderGrid>()._orderId = firstItem["itemid"].ToString().Trim();
+                                orderRow.GetComponent<OrderGrid>()._lblOrderId.GetComponent<UILabel>().text = firstItem["order_num"].ToString().Trim();
+                                orderRow.GetComponent<OrderGrid>()._lblOrderTimeObj.GetComponent<UILabel>().text = ConvertStringToDateTime(firstItem["addtime"].ToString().Trim()).ToShortDateString().ToString();
+                                orderRow.GetComponent<OrderGrid>()._lblOrderBuyerNameObj.GetComponent<UILabel>().text = firstItem["buyer_name"].ToString().Trim();
+                                orderRow.GetComponent<OrderGrid>()._lblOrderBuyerMobileObj.GetComponent<UILabel>().text = firstItem["buyer_mobile"].ToString().Trim();
 
                                 int orderNumber = 0;
                                 float orderAmount = 0f;
 
                                 foreach (var pp in p.Value)
                                 {
-                                    Dictionary<string, object> dd1 = pp as Dictionary<string, object>;
-                                    orderNumber += int.Parse(dd1["number"].ToString());
-                                    orderAmount += float.Parse(dd1["amount"].ToString(), System.Globalization.CultureInfo.InvariantCulture);
+                                    Dictionary<string, object> lineItem = pp as Dictionary<string, object>;
+                                    orderNumber += int.Parse(lineItem["number"].ToString());
+                                    orderAmount += float.Parse(lineItem["amount"].ToString(), System.Globalization.CultureInfo.InvariantCulture);
 
                                     GameObject go = Instantiate(Resources.Load("Menu/OrderGridProductImg")) as GameObject;
-                                    go.transform.parent = goooo.GetComponent<OrderGrid>()._orderGridProductImgGridObj.transform;
+                                    go.transform.parent = orderRow.GetComponent<OrderGrid>()._orderGridProductImgGridObj.transform;
                                     go.transform.localPosition = Vector3.zero;
                                     go.transform.localScale = Vector3.one;
-                                    go.GetComponent<OrderGridProductImg>()._productId = dd1["mallid"].ToString();
+                                    go.GetComponent<OrderGridProductImg>()._productId = lineItem["mallid"].ToString();
                                 }
 
-                                goooo.GetComponent<OrderGrid>()._orderGridProductImgGridObj.GetComponent<UIGrid>().repositionNow = true;
-                                goooo.GetComponent<OrderGrid>()._orderGridProductImgGridObj.GetComponent<UIGrid>().Reposition();
+                                orderRow.GetComponent<OrderGrid>()._orderGridProductImgGridObj.GetComponent<UIGrid>().repositionNow = true;
+                                orderRow.GetComponent<OrderGrid>()._orderGridProductImgGridObj.GetComponent<UIGrid>().Reposition();
 
-                                goooo.GetComponent<OrderGrid>()._lblOrderAllCountObj.GetComponent<UILabel>().text = orderNumber.ToString().Trim();
-                                goooo.GetComponent<OrderGrid>()._lblOrderAllPriceObj.GetComponent<UILabel>().text = orderAmount.ToString().Trim();
+                                orderRow.GetComponent<OrderGrid>()._lblOrderAllCountObj.GetComponent<UILabel>().text = orderNumber.ToString().Trim();
+                                orderRow.GetComponent<OrderGrid>()._lblOrderAllPriceObj.GetComponent<UILabel>().text = orderAmount.ToString().Trim();
 
                                 EventDelegate em = new EventDelegate(this, "BtnDeleteOrderOnClicked");
-                                em.parameters[0].obj = goooo;
-                                goooo.GetComponent<OrderGrid>()._btnDeleteOrder.GetComponent<UIButton>().onClick.Add(em);
+                                em.parameters[0].obj = orderRow;
+                                orderRow.GetComponent<OrderGrid>()._btnDeleteOrder.GetComponent<UIButton>().onClick.Add(em);
                             }
                             else
                             {
-                                Dictionary<string, object> dddddd = p.Value[0] as Dictionary<string, object>;
+                                Dictionary<string, object> firstItem = p.Value[0] as Dictionary<string, object>;
 
-                                GameObject goooo = Instantiate(Resources.Load("Menu/OrderGridChild")) as GameObject;
-                                goooo.transform.parent = _orderListGridObj.transform;
-                                goooo.transform.localPosition = Vector3.zero;
-                                goooo.transform.localScale = Vector3.one;
-                                goooo.GetComponent<OrderGridChild>()._lblOrderId.GetComponent<UILabel>().text = dddddd["order_num"].ToString().Trim();
-                                goooo.GetComponent<OrderGridChild>()._lblOrderTimeObj.GetComponent<UILabel>().text = ConvertStringToDateTime(dddddd["addtime"].ToString().Trim()).ToShortDateString().ToString();
+                                GameObject orderRow = Instantiate(Resources.Load("Menu/OrderGridChild")) as GameObject;
+                                orderRow.transform.parent = _orderListGridObj.transform;
+                                orderRow.transform.localPosition = Vector3.zero;
+                                orderRow.transform.localScale = Vector3.one;
+                                orderRow.GetComponent<OrderGridChild>()._lblOrderId.GetComponent<UILabel>().text = firstItem["order_num"].ToString().Trim();
+                                orderRow.GetComponent<OrderGridChild>()._lblOrderTimeObj.GetComponent<UILabel>().text = ConvertStringToDateTime(firstItem["addtime"].ToString().Trim()).ToShortDateString().ToString();
 
 
                                 int orderNumber = 0;
@@ -343,22 +343,22 @@ public class SellerOrder : MonoBehaviour {
 
                                 foreach (var pp in p.Value)
                                 {
-                                    Dictionary<string, object> dd1 = pp as Dictionary<string, object>;
-                                    orderNumber += int.Parse(dd1["number"].ToString());
-                                    orderAmount += float.Parse(dd1["amount"].ToString(), System.Globalization.CultureInfo.InvariantCulture);
+                                    Dictionary<string, object> lineItem = pp as Dictionary<string, object>;
+                                    orderNumber += int.Parse(lineItem["number"].ToString());
+                                    orderAmount += float.Parse(lineItem["amount"].ToString(), System.Globalization.CultureInfo.InvariantCulture);
 
                                     GameObject go = Instantiate(Resources.Load("Menu/OrderGridProductImg")) as GameObject;
-                                    go.transform.parent = goooo.GetComponent<OrderGridChild>()._orderGridProductImgGridObj.transform;
+                                    go.transform.parent = orderRow.GetComponent<OrderGridChild>()._orderGridProductImgGridObj.transform;
                                     go.transform.localPosition = Vector3.zero;
                                     go.transform.localScale = Vector3.one;
-                                    go.GetComponent<OrderGridProductImg>()._productId = dd1["mallid"].ToString();
+                                    go.GetComponent<OrderGridProductImg>()._productId = lineItem["mallid"].ToString();
                                 }
 
-                                goooo.GetComponent<OrderGridChild>()._orderGridProductImgGridObj.GetComponent<UIGrid>().repositionNow = true;
-                                goooo.GetComponent<OrderGridChild>()._orderGridProductImgGridObj.GetComponent<UIGrid>().Reposition();
+                                orderRow.GetComponent<OrderGridChild>()._orderGridProductImgGridObj.GetComponent<UIGrid>().repositionNow = true;
+                                orderRow.GetComponent<OrderGridChild>()._orderGridProductImgGridObj.GetComponent<UIGrid>().Reposition();
 
-                                goooo.GetComponent<OrderGridChild>()._lblOrderAllCountObj.GetComponent<UILabel>().text = orderNumber.ToString().Trim();
-                                goooo.GetComponent<OrderGridChild>()._lblOrderAllPriceObj.GetComponent<UILabel>().text = orderAmount.ToString().Trim();
+                                orderRow.GetComponent<OrderGridChild>()._lblOrderAllCountObj.GetComponent<UILabel>().text = orderNumber.ToString().Trim();
+                                orderRow.GetComponent<OrderGridChild>()._lblOrderAllPriceObj.GetComponent<UILabel>().text = orderAmount.ToString().Trim();
                             }
 
                             index++;
