@@ -81,19 +81,19 @@ public class MenuSample : MonoBehaviour
         _sampleDetailPanelObj.SetActive(true);
 
         int index = 0;
-        foreach (string imgTemp in o.GetComponent<SampleGrid>()._thumb)
+        foreach (string thumbUrl in o.GetComponent<SampleGrid>()._thumb)
         {
-            if (!string.IsNullOrEmpty(imgTemp))
+            if (!string.IsNullOrEmpty(thumbUrl))
             {
                 GameObject img = Instantiate(Resources.Load("SampleImg")) as GameObject;
                 img.transform.parent = _sampleImgContentObj.transform;
                 img.GetComponent<RectTransform>().localScale = Vector3.one;
                 img.GetComponent<SampleImg>()._index = index;
-                img.GetComponent<SampleImg>()._imgUrl = imgTemp;
+                img.GetComponent<SampleImg>()._imgUrl = thumbUrl;
                 // Images are cached under persistentDataPath/Sample/. The file name is the last
                 // URL segment, e.g. ".../img/a1.jpg" gives "a1.jpg".
                 img.GetComponent<SampleImg>()._localFileUrl = string.Format("{0}/Sample/", Application.persistentDataPath);
-                string[] arr = imgTemp.Split('/');
+                string[] arr = thumbUrl.Split('/');
                 img.GetComponent<SampleImg>()._imgFileName = arr[arr.Length - 1];
                 img.GetComponent<SampleImg>()._UISampleDetailScaleObj = _UISampleDetailScaleObj;
                 index++;
@@ -205,20 +205,20 @@ public class MenuSample : MonoBehaviour
 		int start = (int.Parse(btnPage.GetComponentInChildren<UILabel>().text) - 1) * _sampleListObj._perNumber;
 		for (int i = start; i < ((start + _sampleListObj._perNumber) < _sampleListObj._productData.Count ? start + _sampleListObj._perNumber : _sampleListObj._productData.Count); i++)
 		{
-			Dictionary<string, object> dazlModel = _sampleListObj._productData[i] as Dictionary<string, object>;
+			Dictionary<string, object> sampleRow = _sampleListObj._productData[i] as Dictionary<string, object>;
 
             GameObject newItem = Instantiate(Resources.Load("SampleGrid")) as GameObject;
             newItem.transform.parent = _furnitureListGridObj.transform;
             newItem.transform.localScale = Vector3.one;
             newItem.transform.localPosition = Vector3.zero;
-            newItem.GetComponent<SampleGrid>().ID = dazlModel["itemid"].ToString().Trim();
-            newItem.GetComponent<SampleGrid>()._lblTitleObj.text = dazlModel["title"].ToString().Trim();
+            newItem.GetComponent<SampleGrid>().ID = sampleRow["itemid"].ToString().Trim();
+            newItem.GetComponent<SampleGrid>()._lblTitleObj.text = sampleRow["title"].ToString().Trim();
             //预览图
-            newItem.GetComponent<SampleGrid>()._thumb.Add(dazlModel["thumb"].ToString().Trim());
-            newItem.GetComponent<SampleGrid>()._thumb.Add(dazlModel["thumb1"].ToString().Trim());
-            newItem.GetComponent<SampleGrid>()._thumb.Add(dazlModel["thumb2"].ToString().Trim());
-            newItem.GetComponent<SampleGrid>()._thumb.Add(dazlModel["thumb3"].ToString().Trim());
-            newItem.GetComponent<SampleGrid>()._thumb.Add(dazlModel["thumb4"].ToString().Trim());
+            newItem.GetComponent<SampleGrid>()._thumb.Add(sampleRow["thumb"].ToString().Trim());
+            newItem.GetComponent<SampleGrid>()._thumb.Add(sampleRow["thumb1"].ToString().Trim());
+            newItem.GetComponent<SampleGrid>()._thumb.Add(sampleRow["thumb2"].ToString().Trim());
+            newItem.GetComponent<SampleGrid>()._thumb.Add(sampleRow["thumb3"].ToString().Trim());
+            newItem.GetComponent<SampleGrid>()._thumb.Add(sampleRow["thumb4"].ToString().Trim());
 
 
             // The handler receives the grid item itself, so the detail view can read that item's
@@ -270,14 +270,14 @@ public class MenuSample : MonoBehaviour
                 Debug.Log("获取案例成功");
                 string sampleStr = Json.Serialize(dataDict["rows"]);
                 print(sampleStr);
-                List<object> productMatersJson = Json.Deserialize(sampleStr) as List<object>;
+                List<object> sampleRows = Json.Deserialize(sampleStr) as List<object>;
 
                 // Cache the rows under the same per-user key the offline path reads, so the last
                 // successful list is shown when offline.
                 PlayerPrefs.SetString(string.Format("Sample_{0}", PlayerPrefs.GetString("UserId")), sampleStr);
 
-                print(productMatersJson.Count);
-                _scrollViewControlData = productMatersJson;
+                print(sampleRows.Count);
+                _scrollViewControlData = sampleRows;
                 ProductMaterialesLoad(_scrollViewControlData);
             }
             else

@@ -39,8 +39,8 @@ public class SampleDetailScaleControl : MonoBehaviour
 
         if (gameObject.activeSelf && Input.touchCount == 1)
         {
-            int isDirection = judueFinger();
-            switch (isDirection)
+            int swipeDirection = JudgeSwipeDirection();
+            switch (swipeDirection)
             {
                 case -1:
                     print("右右右右右右右右右右右右右右右右");
@@ -126,9 +126,9 @@ public class SampleDetailScaleControl : MonoBehaviour
     /// Returns -1 for a rightward swipe, 1 for a leftward swipe and 0 otherwise, judged only when
     /// the finger lifts.
     /// </summary>
-    private int judueFinger()
+    private int JudgeSwipeDirection()
     {
-        int isDirection = 0;
+        int swipeDirection = 0;
         if (Input.GetTouch(0).phase == TouchPhase.Began && startPosFlag)
         {
             startFingerPos = Input.GetTouch(0).position;
@@ -143,14 +143,14 @@ public class SampleDetailScaleControl : MonoBehaviour
             // count as taps.
             if (nowFingerPos.x - startFingerPos.x > 200)
             {
-                isDirection = -1;
+                swipeDirection = -1;
             }
             else if (nowFingerPos.x - startFingerPos.x < -200)
             {
-                isDirection = 1;
+                swipeDirection = 1;
 
             }
         }
-        return isDirection;
+        return swipeDirection;
     }
 }

@@ -192,19 +192,19 @@ public class SampleImg : MonoBehaviour
         _UISampleDetailScaleObj.SetActive(true);
         // Loads the prefab named SampleDetailScaleImg from a Resources folder; it must exist there
         // or Instantiate gets null.
-        GameObject _tempImg = Instantiate(Resources.Load("SampleDetailScaleImg")) as GameObject;
+        GameObject scaleImg = Instantiate(Resources.Load("SampleDetailScaleImg")) as GameObject;
         // Setting parent directly keeps world position, so localScale and localPosition are reset
         // below.
-        _tempImg.transform.parent = _UISampleDetailScaleObj.GetComponent<SampleDetailScale>()._contentObj.transform;
-        _tempImg.GetComponent<RawImage>().texture = gameObject.GetComponent<RawImage>().texture;
+        scaleImg.transform.parent = _UISampleDetailScaleObj.GetComponent<SampleDetailScale>()._contentObj.transform;
+        scaleImg.GetComponent<RawImage>().texture = gameObject.GetComponent<RawImage>().texture;
         // Uses the same 1080-wide sizing as the thumbnail; a texture with zero width would divide
         // by zero.
-        _tempImg.GetComponent<RectTransform>().sizeDelta = new Vector2(1080, gameObject.GetComponent<RawImage>().texture.height * 1080  / gameObject.GetComponent<RawImage>().texture.width);
+        scaleImg.GetComponent<RectTransform>().sizeDelta = new Vector2(1080, gameObject.GetComponent<RawImage>().texture.height * 1080  / gameObject.GetComponent<RawImage>().texture.width);
 
-        _tempImg.GetComponent<RectTransform>().localScale = Vector3.one;
+        scaleImg.GetComponent<RectTransform>().localScale = Vector3.one;
         // Offsets by half the height so the image's top sits at the content origin, assuming a
         // centred pivot.
-        _tempImg.GetComponent<RectTransform>().localPosition = new Vector3(0, _tempImg.GetComponent<RectTransform>().sizeDelta.y / 2f , 0);
+        scaleImg.GetComponent<RectTransform>().localPosition = new Vector3(0, scaleImg.GetComponent<RectTransform>().sizeDelta.y / 2f , 0);
 
         // Tells the enlarged view which sample is shown.
         _UISampleDetailScaleObj.GetComponent<SampleDetailScaleControl>()._currentIndex = _index;
