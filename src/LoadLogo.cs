@@ -12,12 +12,12 @@ public class LoadLogo : MonoBehaviour {
     public Texture _defaultTex;//默认图
     // Use this for initialization
     void Start () {
-        string strlogUrl = PlayerPrefs.GetString ("CompanyLogo");
-        string strlogUrl1 = PlayerPrefs.GetString ("LoadLogo");
+        string companyLogoUrl = PlayerPrefs.GetString ("CompanyLogo");
+        string loadLogoUrl = PlayerPrefs.GetString ("LoadLogo");
         // The "LoadLogo" setting takes precedence over "CompanyLogo"; a missing key reads as an
         // empty string and falls through.
-        if (!string.IsNullOrEmpty (strlogUrl1)) {
-            string[] strs = strlogUrl1.Split ('/');
+        if (!string.IsNullOrEmpty (loadLogoUrl)) {
+            string[] strs = loadLogoUrl.Split ('/');
 
             // The cache file is named after the last '/' segment of the address, e.g.
             // "a/b/logo.png" gives "logo.png".
@@ -25,7 +25,7 @@ public class LoadLogo : MonoBehaviour {
 
             _localFileUrl = string.Format ("{0}/Logo/", Application.persistentDataPath);
 
-            _imgUrl = strlogUrl1;
+            _imgUrl = loadLogoUrl;
 
             if(!GameMain.CheckInternet())
             {
@@ -53,14 +53,14 @@ public class LoadLogo : MonoBehaviour {
                 StartCoroutine (DownloadProductDetailImgFromServe (_imgUrl, _imgFileName));
             }
         }
-        else if (!string.IsNullOrEmpty (strlogUrl)) {
-            string[] strs = strlogUrl.Split ('/');
+        else if (!string.IsNullOrEmpty (companyLogoUrl)) {
+            string[] strs = companyLogoUrl.Split ('/');
 
             _imgFileName = strs[strs.Length - 1];
 
             _localFileUrl = string.Format ("{0}/Logo/", Application.persistentDataPath);
 
-            _imgUrl = strlogUrl;
+            _imgUrl = companyLogoUrl;
 
             if(!GameMain.CheckInternet())
             {
@@ -137,8 +137,8 @@ public class LoadLogo : MonoBehaviour {
                 CreateModelFile(_localFileUrl, fileName, b, bLength);
 
                 //成功下载完毕后加载图片
-                float textWidth = (float)www.texture.width / www.texture.height;
-                gameObject.GetComponent<UITexture>().width = Convert.ToInt32(gameObject.GetComponent<UITexture>().height * textWidth);
+                float aspectRatio = (float)www.texture.width / www.texture.height;
+                gameObject.GetComponent<UITexture>().width = Convert.ToInt32(gameObject.GetComponent<UITexture>().height * aspectRatio);
                 gameObject.GetComponent<UITexture>().mainTexture = www.texture;
 
                 DestroyImmediate(www.texture);
@@ -190,8 +190,8 @@ public class LoadLogo : MonoBehaviour {
                 if (www.isDone)
                 {
                     print("aaaaaaa");
-                    float textWidth = (float)www.texture.width / www.texture.height;
-                    gameObject.GetComponent<UITexture>().width = Convert.ToInt32(gameObject.GetComponent<UITexture>().height * textWidth);
+                    float aspectRatio = (float)www.texture.width / www.texture.height;
+                    gameObject.GetComponent<UITexture>().width = Convert.ToInt32(gameObject.GetComponent<UITexture>().height * aspectRatio);
                     gameObject.GetComponent<UITexture>().mainTexture = www.texture;
                     DestroyImmediate(www.texture);
                     www.Dispose();

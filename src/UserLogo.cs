@@ -20,13 +20,13 @@ public class UserLogo : MonoBehaviour
 
         // The stored logo value is a URL; its last path segment names the cached file under
         // persistentDataPath/Logo.
-        string fetchLogo = PlayerPrefs.GetString("CompanyLogo");
-        if (!string.IsNullOrEmpty(fetchLogo))
+        string companyLogoUrl = PlayerPrefs.GetString("CompanyLogo");
+        if (!string.IsNullOrEmpty(companyLogoUrl))
         {
-            string[] imgInfoList = fetchLogo.Split('/');
+            string[] imgInfoList = companyLogoUrl.Split('/');
             _imgFileName = imgInfoList[imgInfoList.Length - 1];
             _localFileUrl = string.Format("{0}/Logo/", Application.persistentDataPath);
-            _imgUrl = fetchLogo;
+            _imgUrl = companyLogoUrl;
 
             // A cached file is used whether or not there is a connection; only online with no
             // cached file does it download, and offline with no file the default texture is shown.
