@@ -131,7 +131,7 @@ public class CompanyInfo : MonoBehaviour {
                     _companyInfoImgObj.GetComponent<RawImage>().texture = www.texture;
                     // Width is fixed at 1080 and height keeps the aspect ratio. Integer math gives
                     // 2000 * 1080 / 1500 = 1440.
-                    _companyInfoImgObj.GetComponent<RectTransform>().sizeDelta = new Vector2(1080, (int)(www.texture.height * 1080 / www.texture.width));
+                    _companyInfoImgObj.GetComponent<RectTransform>().sizeDelta = new Vector2(1080, www.texture.height * 1080 / www.texture.width);
                     // The texture just assigned to the RawImage is destroyed right after
                     // assignment.
                     DestroyImmediate(www.texture);
@@ -178,7 +178,7 @@ public class CompanyInfo : MonoBehaviour {
                 {
                     print("aaaaaaa");
                     _companyInfoImgObj.GetComponent<RawImage>().texture = www.texture;
-                    _companyInfoImgObj.GetComponent<RectTransform>().sizeDelta = new Vector2(1080, (int)(www.texture.height * 1080 / www.texture.width));
+                    _companyInfoImgObj.GetComponent<RectTransform>().sizeDelta = new Vector2(1080, www.texture.height * 1080 / www.texture.width);
                     DestroyImmediate(www.texture);
                     www.Dispose();
                     Resources.UnloadUnusedAssets();

@@ -40,11 +40,11 @@ public class MenuMaterialGridUIControl : MonoBehaviour
         // Ceiling division of the item count by _perNumber. A _perNumber of zero throws.
         if (_productData.Count % _perNumber == 0)
         {
-            btnNum =(int) (_productData.Count / _perNumber);
+            btnNum = _productData.Count / _perNumber;
         }
         else
         {
-            btnNum = (int)_productData.Count / _perNumber + 1;
+            btnNum = _productData.Count / _perNumber + 1;
         }
         // Up to 18 pages, each page gets its own button. Beyond that, 18 slots are shown with
         // "..." in place of the skipped pages.

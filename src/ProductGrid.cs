@@ -29,7 +29,7 @@ public class ProductGrid : MonoBehaviour
 
         print(_content);
         // A null _content yields an empty list, but the panel is still opened.
-        string[] picUrlArray = GetHtmlImageUrlList(_content != null ? _content.ToString().Trim() : "");
+        string[] picUrlArray = GetHtmlImageUrlList(_content != null ? _content.Trim() : "");
         _UIProductDetailObj.SetActive(true);
 
         foreach (string item in picUrlArray)

@@ -243,7 +243,7 @@ public class ProductGridInfo : MonoBehaviour
                 // after a successful rename and goes back to download when the download fails.
                 _btnToggleObj.GetComponent<UIButton>().normalSprite = "btn-furniture-sellect-bg";
                 //如果可能更新，清理一下缓存
-                DeleteModelRes(_materialIndex.ToString().Trim());
+                DeleteModelRes(_materialIndex.Trim());
 
                 _downloading.SetActive(true);
 
@@ -252,7 +252,7 @@ public class ProductGridInfo : MonoBehaviour
             }
             else //加载物品
             {
-                StartCoroutine(ChangeFurnitureSpecilication(_materialIndex.ToString().Trim(),
+                StartCoroutine(ChangeFurnitureSpecilication(_materialIndex.Trim(),
                     GameMain.GetInstance().SellectedChangeMesh));
             }
         }
@@ -574,7 +574,7 @@ public class ProductGridInfo : MonoBehaviour
         print("打开家具详情");
 
         print(_content);
-        string[] picUrlArray = GetHtmlImageUrlList(_content != null ? _content.ToString().Trim() : "");
+        string[] picUrlArray = GetHtmlImageUrlList(_content != null ? _content.Trim() : "");
         if (picUrlArray.Length != 0) _UIProductDetailObj.SetActive(true);
 
         foreach (string item in picUrlArray)

@@ -111,7 +111,7 @@ public class SellerOrder : MonoBehaviour {
                             // the server.
                             orderRow.GetComponent<OrderGrid>()._orderId = firstItem["itemid"].ToString().Trim();
                             orderRow.GetComponent<OrderGrid>()._lblOrderId.GetComponent<UILabel>().text = firstItem["order_num"].ToString().Trim();
-                            orderRow.GetComponent<OrderGrid>()._lblOrderTimeObj.GetComponent<UILabel>().text = ConvertStringToDateTime(firstItem["addtime"].ToString().Trim()).ToShortDateString().ToString();
+                            orderRow.GetComponent<OrderGrid>()._lblOrderTimeObj.GetComponent<UILabel>().text = ConvertStringToDateTime(firstItem["addtime"].ToString().Trim()).ToShortDateString();
                             orderRow.GetComponent<OrderGrid>()._lblOrderBuyerNameObj.GetComponent<UILabel>().text = firstItem["buyer_name"].ToString().Trim();
                             orderRow.GetComponent<OrderGrid>()._lblOrderBuyerMobileObj.GetComponent<UILabel>().text = firstItem["buyer_mobile"].ToString().Trim();
 
@@ -158,7 +158,7 @@ public class SellerOrder : MonoBehaviour {
                             orderRow.transform.localPosition = Vector3.zero;
                             orderRow.transform.localScale = Vector3.one;
                             orderRow.GetComponent<OrderGridChild>()._lblOrderId.GetComponent<UILabel>().text = firstItem["order_num"].ToString().Trim();
-                            orderRow.GetComponent<OrderGridChild>()._lblOrderTimeObj.GetComponent<UILabel>().text = ConvertStringToDateTime(firstItem["addtime"].ToString().Trim()).ToShortDateString().ToString();
+                            orderRow.GetComponent<OrderGridChild>()._lblOrderTimeObj.GetComponent<UILabel>().text = ConvertStringToDateTime(firstItem["addtime"].ToString().Trim()).ToShortDateString();
 
 
                             int orderNumber = 0;
@@ -296,7 +296,7 @@ public class SellerOrder : MonoBehaviour {
                                 orderRow.transform.localScale = Vector3.one;
                                 orderRow.GetComponent<OrderGrid>()._orderId = firstItem["itemid"].ToString().Trim();
                                 orderRow.GetComponent<OrderGrid>()._lblOrderId.GetComponent<UILabel>().text = firstItem["order_num"].ToString().Trim();
-                                orderRow.GetComponent<OrderGrid>()._lblOrderTimeObj.GetComponent<UILabel>().text = ConvertStringToDateTime(firstItem["addtime"].ToString().Trim()).ToShortDateString().ToString();
+                                orderRow.GetComponent<OrderGrid>()._lblOrderTimeObj.GetComponent<UILabel>().text = ConvertStringToDateTime(firstItem["addtime"].ToString().Trim()).ToShortDateString();
                                 orderRow.GetComponent<OrderGrid>()._lblOrderBuyerNameObj.GetComponent<UILabel>().text = firstItem["buyer_name"].ToString().Trim();
                                 orderRow.GetComponent<OrderGrid>()._lblOrderBuyerMobileObj.GetComponent<UILabel>().text = firstItem["buyer_mobile"].ToString().Trim();
 
@@ -335,7 +335,7 @@ public class SellerOrder : MonoBehaviour {
                                 orderRow.transform.localPosition = Vector3.zero;
                                 orderRow.transform.localScale = Vector3.one;
                                 orderRow.GetComponent<OrderGridChild>()._lblOrderId.GetComponent<UILabel>().text = firstItem["order_num"].ToString().Trim();
-                                orderRow.GetComponent<OrderGridChild>()._lblOrderTimeObj.GetComponent<UILabel>().text = ConvertStringToDateTime(firstItem["addtime"].ToString().Trim()).ToShortDateString().ToString();
+                                orderRow.GetComponent<OrderGridChild>()._lblOrderTimeObj.GetComponent<UILabel>().text = ConvertStringToDateTime(firstItem["addtime"].ToString().Trim()).ToShortDateString();
 
 
                                 int orderNumber = 0;

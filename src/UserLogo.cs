@@ -110,8 +110,8 @@ public class UserLogo : MonoBehaviour
                     //保存到设备
                     CreateModelFile(_localFileUrl, fileName, bytes, length);
 
-                    float width = (float)www.texture.width;
-                    float height = (float)www.texture.height;
+                    float width = www.texture.width;
+                    float height = www.texture.height;
                     float aspectRatio = width / height;
                     // Keeps the widget height and sets width from the image aspect: a 400×200
                     // image at height 50 gives width 100.
