@@ -131,10 +131,10 @@ public class LoadLogo : MonoBehaviour {
         {
             if (www.isDone)
             {
-                byte[] b = www.bytes;
-                int bLength = b.Length;
+                byte[] bytes = www.bytes;
+                int length = bytes.Length;
                 // The bytes are written before display so the next start finds the stored copy.
-                CreateModelFile(_localFileUrl, fileName, b, bLength);
+                CreateModelFile(_localFileUrl, fileName, bytes, length);
 
                 //成功下载完毕后加载图片
                 float aspectRatio = (float)www.texture.width / www.texture.height;

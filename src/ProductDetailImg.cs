@@ -70,8 +70,8 @@ public class ProductDetailImg : MonoBehaviour
                 if (www.isDone)
                 {
                     byte[] pngBytes = www.bytes;
-                    int num = pngBytes.Length;
-                    CreateModelFile(_localFileUrl, fileName, pngBytes, num);
+                    int length = pngBytes.Length;
+                    CreateModelFile(_localFileUrl, fileName, pngBytes, length);
 
                     gameObject.GetComponent<RawImage>().texture = www.texture;
                     gameObject.GetComponent<RectTransform>().sizeDelta = new Vector2(1080, www.texture.height * 1080 / www.texture.width);

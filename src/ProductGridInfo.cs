@@ -100,9 +100,9 @@ public class ProductGridInfo : MonoBehaviour
         }
 
         print(path + "//" + item);
-        FileInfo fileInfo1 = new FileInfo(path + "//" + item);
+        FileInfo fileInfo = new FileInfo(path + "//" + item);
 
-        if (!fileInfo1.Exists)
+        if (!fileInfo.Exists)
         {
             Debug.Log(item + "图片未下载");
             return false;
@@ -160,10 +160,10 @@ public class ProductGridInfo : MonoBehaviour
                     if (www.isDone)
                     {
                         var bytes = www.bytes;
-                        var lenth = bytes.Length;
+                        var length = bytes.Length;
                         // The downloaded bytes overwrite the cached png, so the next MD5 check
                         // compares against this copy.
-                        CreateModelFile(Application.persistentDataPath + "/ProductMaterial/", _materialIndex + ".png", bytes, lenth); //保存一份
+                        CreateModelFile(Application.persistentDataPath + "/ProductMaterial/", _materialIndex + ".png", bytes, length); //保存一份
                         _imgObj.mainTexture = www.texture;
                         DestroyImmediate(www.texture);
                         www.Dispose();
