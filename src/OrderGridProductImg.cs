@@ -50,7 +50,7 @@ public class OrderGridProductImg : MonoBehaviour
             //判断是否有网络
             if (GameMain.CheckInternet())
             {
-                StartCoroutine(GetProductListFromServe(_productId));
+                StartCoroutine(GetProductContentFromServe(_productId));
                 return;
             }
             else
@@ -64,7 +64,7 @@ public class OrderGridProductImg : MonoBehaviour
         //判断是否有网络
         if (GameMain.CheckInternet())
         {
-            StartCoroutine(GetProductListFromServe(_productId));
+            StartCoroutine(GetProductContentFromServe(_productId));
         }
         else
         {
@@ -94,7 +94,7 @@ public class OrderGridProductImg : MonoBehaviour
     /// Fetches product detail and, when body is "1", stores the whole response text under its
     /// itemid in the PlayerPrefs cache. A failed request only logs and leaves the cache unchanged.
     /// </summary>
-    IEnumerator GetProductListFromServe(string productId)
+    IEnumerator GetProductContentFromServe(string productId)
     {
         String url = String.Format("{0}/app/product/product_content.php?itemid={1}&username={2}",
             UserActivation.GetInstance().ServiceRootURL, productId,

@@ -102,12 +102,12 @@ public class SampleDetailScaleControl : MonoBehaviour
 
                 // 计算当前两个指头的距离 
                 twoTouchDistance = Vector2.Distance(firstTouch, secondTouch);
-                Vector3 old = new Vector3(_scalePanelObj.GetComponent<RectTransform>().localScale.x, _scalePanelObj.GetComponent<RectTransform>().localScale.y, 1);
+                Vector3 oldScale = new Vector3(_scalePanelObj.GetComponent<RectTransform>().localScale.x, _scalePanelObj.GetComponent<RectTransform>().localScale.y, 1);
                 // Each 100 pixels the fingers move apart adds 1 to the scale; a change of 50 px
                 // adds 0.5.
-                float value = (twoTouchDistance - lastDistance) / 100;
-                Vector3 final = new Vector3(value, value, 0);
-                _scalePanelObj.GetComponent<RectTransform>().localScale = old + final;
+                float zoomScale = (twoTouchDistance - lastDistance) / 100;
+                Vector3 newZoomScale = new Vector3(zoomScale, zoomScale, 0);
+                _scalePanelObj.GetComponent<RectTransform>().localScale = oldScale + newZoomScale;
                 // Scale is kept between 1x and 5x; z is also clamped, so it stays at 1.
                 _scalePanelObj.GetComponent<RectTransform>().localScale = new Vector3(Mathf.Clamp(_scalePanelObj.GetComponent<RectTransform>().localScale.x, 1, 5), Mathf.Clamp(_scalePanelObj.GetComponent<RectTransform>().localScale.y, 1, 5), Mathf.Clamp(_scalePanelObj.GetComponent<RectTransform>().localScale.z, 1, 5));
 
