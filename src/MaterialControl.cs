@@ -986,8 +986,8 @@ public class MaterialControl : MonoBehaviour
                     // name would make Add throw.
                     var names = str.Substring(str.LastIndexOf('/') + 1).Split('.');
                     print(names[0]);
-                    var request1 = assetBundle.LoadAssetAsync(names[0]);
-                    material.Add(names[0], request1.asset as Material);
+                    var materialRequest = assetBundle.LoadAssetAsync(names[0]);
+                    material.Add(names[0], materialRequest.asset as Material);
                     yield return null;
                 }
 
@@ -1138,12 +1138,12 @@ public class MaterialControl : MonoBehaviour
                 typeof(Material));
             yield return request;
 
-            var ddd = request.asset as Material;
+            var pingFaMaterial = request.asset as Material;
             var materials = meshRender.gameObject.GetComponent<MeshRenderer>()
                 .materials;
             // The overlay's properties are copied into slot 1 and the array is assigned back.
             // Editing the returned copy alone would not change the renderer.
-            materials[1].CopyPropertiesFromMaterial(ddd);
+            materials[1].CopyPropertiesFromMaterial(pingFaMaterial);
             meshRender.gameObject.GetComponent<MeshRenderer>().materials = materials;
             meshRender.GetComponent<FurnitureResourceInfoMeshRender>()
                 .SellectedPingFaIndex = ID;
@@ -1268,9 +1268,9 @@ public class MaterialControl : MonoBehaviour
 		""fileurl_md5"": """"
 	,
 		""seriesid"": 0}"));
-        var furnitureGrid = _myMaterialPanelGridObj.GetComponent<UIHorizontal>();
-        furnitureGrid.InitData();
-        furnitureGrid.InitList(newMaterialList.Count,
+        var myMaterialGrid = _myMaterialPanelGridObj.GetComponent<UIHorizontal>();
+        myMaterialGrid.InitData();
+        myMaterialGrid.InitList(newMaterialList.Count,
             (item, index) =>
             {
                 item.GetComponent<Button>().onClick.RemoveAllListeners();
@@ -1661,20 +1661,20 @@ public class MaterialControl : MonoBehaviour
                 var modelAssetBundleName = string.Format(@"{0}.uphom", GameMain.GetInstance().OpenProjectId);
                 if (ISModelAssetExists(Application.persistentDataPath + "/Model/", modelAssetBundleName))
                 {
-                    StartCoroutine(wait(modelAssetBundleName));
+                    StartCoroutine(LoadModelScene(modelAssetBundleName));
                 }
             }
         }
         // Without the outdoor bundle on disk the house loads on its own.
         else if (ISModelAssetExists(Application.persistentDataPath + "/Model/", GameMain.GetInstance().OpenProjectId + ".uphom"))
         {
-            StartCoroutine(wait(GameMain.GetInstance().OpenProjectId + ".uphom"));
+            StartCoroutine(LoadModelScene(GameMain.GetInstance().OpenProjectId + ".uphom"));
         }
     }
 
-    private IEnumerator wait(string scene)
+    private IEnumerator LoadModelScene(string modelFileName)
     {
-        var fileUrl = Application.persistentDataPath + "/Model/" + scene;
+        var fileUrl = Application.persistentDataPath + "/Model/" + modelFileName;
         print(fileUrl);
         var asset = new WWW("file://" + fileUrl);
         yield return asset;
@@ -2416,7 +2416,7 @@ public class MaterialControl : MonoBehaviour
     private void ProductMaterialesLoad(List<object> newProductMateriales)
     {
         //过滤没有模型素材的素材
-        var oldProductMateriales = new List<object>();
+        var downloadableMateriales = new List<object>();
         // Only entries with a non-empty new_androidmodel have a downloadable bundle, so all others
         // are left out of the grid.
         foreach (var productMaterial in newProductMateriales)
@@ -2424,11 +2424,11 @@ public class MaterialControl : MonoBehaviour
             if (!string.IsNullOrEmpty((productMaterial as Dictionary<string, object>)["new_androidmodel"]
                     .ToString().Trim()))
             {
-                oldProductMateriales.Add(productMaterial);
+                downloadableMateriales.Add(productMaterial);
             }
         }
 
-        _productData = oldProductMateriales;
+        _productData = downloadableMateriales;
 
         var furnitureGrid = _systemMaterialPanelGridObj.GetComponent<UIHorizontal>();
         // With no entries the grid is hidden instead of initialised with zero items.
@@ -2812,7 +2812,7 @@ public class MaterialControl : MonoBehaviour
             // The house model scene loads only after the outdoor model is in place.
             if (ISModelAssetExists(Application.persistentDataPath + "/Model/", modelAssetBundleName))
             {
-                StartCoroutine(wait(modelAssetBundleName));
+                StartCoroutine(LoadModelScene(modelAssetBundleName));
             }
 
             asset.Dispose();
