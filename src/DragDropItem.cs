@@ -60,21 +60,21 @@ public class DragDropItem : MonoBehaviour,IPointerDownHandler, IDragHandler, IPo
                 print(hit.collider.gameObject.name);
                 // MaterialId on the hit part is a comma-separated list of categories; only parts
                 // listing this swatch's _catid can be highlighted.
-                List<string> materials = new List<string>(hit.collider.gameObject.GetComponent<FurnitureResourceInfoMeshRender>().MaterialId.Split(','));
+                List<string> categoryIds = new List<string>(hit.collider.gameObject.GetComponent<FurnitureResourceInfoMeshRender>().MaterialId.Split(','));
                 // Work is done only when the ray lands on a different renderer, so hovering over
                 // the same part does not rebuild its materials every frame.
                 if (!_sellectedMeshRenderObj || _sellectedMeshRenderObj!= hit.collider.gameObject.GetComponent<MeshRenderer>())
                 {
-                    if (materials.Contains(_catid))
+                    if (categoryIds.Contains(_catid))
                     {
                         if (_sellectedMeshRenderObj)
                         {
                                 // Slot 2 holds the outline; the previous part gets the normal
                                 // material back before the new part is outlined, so only one part
                                 // is highlighted at a time.
-                                Material[] mesh = _sellectedMeshRenderObj.materials;
-                                mesh[2] = _materialControl._normalMaterial;
-                                _sellectedMeshRenderObj.materials = mesh;
+                                Material[] previousMaterials = _sellectedMeshRenderObj.materials;
+                                previousMaterials[2] = _materialControl._normalMaterial;
+                                _sellectedMeshRenderObj.materials = previousMaterials;
                         }
                         _sellectedMeshRenderObj = hit.collider.gameObject.GetComponent<MeshRenderer>();
                         Material[] materials1 = _sellectedMeshRenderObj.materials;
@@ -99,26 +99,26 @@ public class DragDropItem : MonoBehaviour,IPointerDownHandler, IDragHandler, IPo
     public IEnumerator ChangeFurnitureSpecilication(string ID, GameObject meshRender)
     {
         // Looks among the sibling swatch buttons for the one matching the part's current material.
-        FurnitureSpecilications[] spes = _furnitureSpecilicationsObj._btnToggleObj.transform.parent.parent.GetComponentsInChildren <FurnitureSpecilications>();
-        foreach (FurnitureSpecilications spe in spes)
+        FurnitureSpecilications[] swatches = _furnitureSpecilicationsObj._btnToggleObj.transform.parent.parent.GetComponentsInChildren <FurnitureSpecilications>();
+        foreach (FurnitureSpecilications swatch in swatches)
         {
-            if (!string.IsNullOrEmpty(GameMain.GetInstance().SellectedChangeMesh.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMaterialIndex.ToString().Trim()) && spe._materialIndex.ToString().Trim() == GameMain.GetInstance().SellectedChangeMesh.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMaterialIndex.ToString().Trim())
+            if (!string.IsNullOrEmpty(GameMain.GetInstance().SellectedChangeMesh.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMaterialIndex.ToString().Trim()) && swatch._materialIndex.ToString().Trim() == GameMain.GetInstance().SellectedChangeMesh.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMaterialIndex.ToString().Trim())
             {
-                int mm = 0;
+                int index = 0;
                 List<MeshRenderer> meshRenders = GameMain.GetInstance().Model.GetComponent<FurnitureResourceInfo>()._furnitureMeshRenderer;
-                // If no other part still uses that material, mm ends equal to Count and that
+                // If no other part still uses that material, index ends equal to Count and that
                 // button's green mark is cleared.
-                for (mm = 0; mm < meshRenders.Count; mm++)
+                for (index = 0; index < meshRenders.Count; index++)
                 {
-                    if (meshRenders[mm].gameObject != GameMain.GetInstance().SellectedChangeMesh && meshRenders[mm].GetComponent<FurnitureResourceInfoMeshRender>() && meshRenders[mm].GetComponent<FurnitureResourceInfoMeshRender>().SellectedMaterialIndex.ToString().Trim() == GameMain.GetInstance().SellectedChangeMesh.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMaterialIndex.ToString().Trim())
+                    if (meshRenders[index].gameObject != GameMain.GetInstance().SellectedChangeMesh && meshRenders[index].GetComponent<FurnitureResourceInfoMeshRender>() && meshRenders[index].GetComponent<FurnitureResourceInfoMeshRender>().SellectedMaterialIndex.ToString().Trim() == GameMain.GetInstance().SellectedChangeMesh.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMaterialIndex.ToString().Trim())
                     {
                         break;
                     }
                 }
-                print(mm);
-                if (mm == meshRenders.Count)
+                print(index);
+                if (index == meshRenders.Count)
                 {
-                    spe._btnToggleObj.GetComponent<Image>().color = Color.white;
+                    swatch._btnToggleObj.GetComponent<Image>().color = Color.white;
                 }
                 break;
             }
@@ -178,33 +178,33 @@ public class DragDropItem : MonoBehaviour,IPointerDownHandler, IDragHandler, IPo
         // material slots rebuilt.
         if (meshRender.gameObject.GetComponent<MeshRenderer>().materials[0].shader.name != "ShaderDemo/MaskLayer")
         {
-            Material[] mate = meshRender.gameObject.GetComponent<MeshRenderer>().materials;
-            Material[] m;
+            Material[] materialList = meshRender.gameObject.GetComponent<MeshRenderer>().materials;
+            Material[] newMaterials;
             // An optional "material_1" in the bundle is added as a fourth slot; otherwise the part
             // keeps three slots. Either way the renderer must already have at least three
             // materials.
             if (material.ContainsKey("material_1"))
             {
-                m = new Material[4];
+                newMaterials = new Material[4];
                 for (int i=0;i<3;i++)
                 {
-                    m[i] = mate[i];
+                    newMaterials[i] = materialList[i];
                 }
-                m[3] = material["material_1"];
+                newMaterials[3] = material["material_1"];
             }
             else
             { 
-                m = new Material[3];
+                newMaterials = new Material[3];
             for (int i = 0; i < 3; i++)
             {
-                m[i] = mate[i];
+                newMaterials[i] = materialList[i];
             }
             }
-            m[0].CopyPropertiesFromMaterial(material["material"]);
+            newMaterials[0].CopyPropertiesFromMaterial(material["material"]);
             // Slot 2 is reset to the normal material, which drops the drag outline.
-            m[2] = _materialControl._normalMaterial;
-            m[1].CopyPropertiesFromMaterial(_materialControl._normalMaterial);
-            meshRender.gameObject.GetComponent<MeshRenderer>().materials = m;
+            newMaterials[2] = _materialControl._normalMaterial;
+            newMaterials[1].CopyPropertiesFromMaterial(_materialControl._normalMaterial);
+            meshRender.gameObject.GetComponent<MeshRenderer>().materials = newMaterials;
         }
         else
         {

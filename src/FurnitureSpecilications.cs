@@ -326,8 +326,8 @@ public class FurnitureSpecilications : MonoBehaviour
             string name = assetName.Substring(
                 assetName.LastIndexOf('/') + 1).Split('.')[0];
             print(name);
-            AssetBundleRequest bundle = assetBundle.LoadAssetAsync(name);
-            material.Add(name, bundle.asset as Material);
+            AssetBundleRequest assetRequest = assetBundle.LoadAssetAsync(name);
+            material.Add(name, assetRequest.asset as Material);
             yield return null;
         }
 
@@ -337,38 +337,38 @@ public class FurnitureSpecilications : MonoBehaviour
         meshRender.gameObject.GetComponent<FurnitureResourceInfoMeshRender>()._mainTextureTiling = material["material"].GetTextureScale("_MainTex");
         print("22222222222222");
         //记录栈信息
-        Material tempMateria = new Material(meshRender.gameObject.GetComponent<MeshRenderer>().materials[0].shader);
-        tempMateria.CopyPropertiesFromMaterial(meshRender.gameObject.GetComponent<MeshRenderer>().materials[0]);
+        Material previousMaterial = new Material(meshRender.gameObject.GetComponent<MeshRenderer>().materials[0].shader);
+        previousMaterial.CopyPropertiesFromMaterial(meshRender.gameObject.GetComponent<MeshRenderer>().materials[0]);
         // Non-mask meshes are assumed to have at least three material slots. materialList[0..2]
         // are indexed directly.
         if (meshRender.gameObject.GetComponent<MeshRenderer>().materials[0].shader.name != "ShaderDemo/MaskLayer")
         {
             Material[] materialList = meshRender.gameObject.GetComponent<MeshRenderer>().materials;
 
-            Material[] temp;
+            Material[] newMaterials;
             if (material.ContainsKey("material_1"))
             {
                 // A fourth slot is added only when the package contains "material_1".
-                temp = new Material[4];
+                newMaterials = new Material[4];
                 for (int i = 0; i < 3; i++)
                 {
-                    temp[i] = materialList[i];
+                    newMaterials[i] = materialList[i];
                 }
-                temp[3] = material["material_1"];
+                newMaterials[3] = material["material_1"];
             }
             else
             {
-                temp = new Material[3];
+                newMaterials = new Material[3];
                 for (int i = 0; i < 3; i++)
                 {
-                    temp[i] = materialList[i];
+                    newMaterials[i] = materialList[i];
                 }
             }
-            temp[0].CopyPropertiesFromMaterial(material["material"]);
+            newMaterials[0].CopyPropertiesFromMaterial(material["material"]);
             //最后一个材质应当都为 for user
-            temp[2] = _materialControlObj._normalMaterial;
-            temp[1].CopyPropertiesFromMaterial(_materialControlObj._normalMaterial);
-            meshRender.gameObject.GetComponent<MeshRenderer>().materials = temp;
+            newMaterials[2] = _materialControlObj._normalMaterial;
+            newMaterials[1].CopyPropertiesFromMaterial(_materialControlObj._normalMaterial);
+            meshRender.gameObject.GetComponent<MeshRenderer>().materials = newMaterials;
 
         }
         // 只含有设置其中一个材质的时候
@@ -387,7 +387,7 @@ public class FurnitureSpecilications : MonoBehaviour
                     //保存上一个主贴图材料ID
                     id = meshRender.gameObject.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMaterialIndex,
                     title = meshRender.gameObject.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMaterialTitle,
-                    material = tempMateria
+                    material = previousMaterial
                 }
             );
         //设置当前选中的贴图材料信息
@@ -617,23 +617,23 @@ public class FurnitureSpecilications : MonoBehaviour
     {
         print("打开家具详情");
         print(_content);
-        var root = GetHtmlImageUrlList(_content != null ? _content.ToString().Trim() : "");
-        if (root.Length > 0)
+        var imageUrls = GetHtmlImageUrlList(_content != null ? _content.ToString().Trim() : "");
+        if (imageUrls.Length > 0)
         {
             _UIProductDetailObj.SetActive(true);
         }
 
         // One ProductDetailImg is created per img src. The last path segment becomes the cached
         // file name, for example ".../a/b.jpg" gives "b.jpg".
-        foreach (var item in root)
+        foreach (var item in imageUrls)
         {
-            var strs = item.Split('/');
-            var obj = Instantiate(Resources.Load("ProductDetailImg")) as GameObject;
-            obj.transform.parent = _UIProductDetailObj.GetComponent<UIProductDetail>()._contentObj.transform;
-            obj.GetComponent<ProductDetailImg>()._imgUrl = item;
-            obj.GetComponent<ProductDetailImg>()._localFileUrl = string.Format("{0}/ProductDetail/", Application.persistentDataPath);
-            obj.GetComponent<ProductDetailImg>()._imgFileName = strs[strs.Length - 1];
-            obj.transform.localPosition = new Vector3(0, 540, 0);
+            var urlParts = item.Split('/');
+            var detailImg = Instantiate(Resources.Load("ProductDetailImg")) as GameObject;
+            detailImg.transform.parent = _UIProductDetailObj.GetComponent<UIProductDetail>()._contentObj.transform;
+            detailImg.GetComponent<ProductDetailImg>()._imgUrl = item;
+            detailImg.GetComponent<ProductDetailImg>()._localFileUrl = string.Format("{0}/ProductDetail/", Application.persistentDataPath);
+            detailImg.GetComponent<ProductDetailImg>()._imgFileName = urlParts[urlParts.Length - 1];
+            detailImg.transform.localPosition = new Vector3(0, 540, 0);
         }
     }
 
