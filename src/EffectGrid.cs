@@ -278,11 +278,11 @@ public class EffectGrid : MonoBehaviour {
                 string resultData = Encoding.UTF8.GetString (www_material.downloadHandler.data, 0, www_material.downloadHandler.data.Length);
                 print (resultData);
                 Dictionary<string, object> _resultDic = Json.Deserialize (resultData) as Dictionary<string, object>; //取返回状态
-                string isupdate = _resultDic["body"].ToString ().Trim ();
-                if (isupdate == "0") {
+                string status = _resultDic["body"].ToString ().Trim ();
+                if (status == "0") {
                     Debug.Log ("获取方案模型更新失败");
                     Debug.Log (_resultDic["msg"].ToString ().Trim ());
-                } else if (isupdate == "1") {
+                } else if (status == "1") {
                     Debug.Log ("获取方案模型更新成功");
                     materiales = _resultDic["rows"] as List<object>;
                     // The count is the number of rows the server returned, not the number of ids
@@ -343,13 +343,13 @@ public class EffectGrid : MonoBehaviour {
             print ("资源名称无效: " + assetName);
             yield break;
         }
-        using (UnityWebRequest item = new UnityWebRequest (url)) {
-            item.downloadHandler = new ToFileDownloadHandler (new byte[1024 * 64], savePath);
-            yield return item.Send ();
+        using (UnityWebRequest www = new UnityWebRequest (url)) {
+            www.downloadHandler = new ToFileDownloadHandler (new byte[1024 * 64], savePath);
+            yield return www.Send ();
             // A failed download is not renamed into place. It still counts as done, so the room
             // is reloaded without it.
             //修改文件名
-            if (item.isNetworkError || item.isHttpError || ChangeFileName (savePath, _modelAssetPath + "//" + assetName)) {
+            if (www.isNetworkError || www.isHttpError || ChangeFileName (savePath, _modelAssetPath + "//" + assetName)) {
                 print ("下载并修改名称成功");
                 _materialProgress++;
                 _alphaObj.SetActive (true);
@@ -457,11 +457,11 @@ public class EffectGrid : MonoBehaviour {
                 string resultData = Encoding.UTF8.GetString (www_model.downloadHandler.data, 0, www_model.downloadHandler.data.Length);
                 print (resultData);
                 Dictionary<string, object> _resultDic = Json.Deserialize (resultData) as Dictionary<string, object>; //取返回状态
-                string isupdate = _resultDic["body"].ToString ().Trim ();
-                if (isupdate == "0") {
+                string status = _resultDic["body"].ToString ().Trim ();
+                if (status == "0") {
                     Debug.Log ("获取场景DIY模型更新失败");
                     Debug.Log (_resultDic["msg"].ToString ().Trim ());
-                } else if (isupdate == "1") {
+                } else if (status == "1") {
                     Debug.Log ("获取场景DIY模型更新成功");
                     modeles = _resultDic["rows"] as List<object>;
                     _modelCount += modeles.Count;

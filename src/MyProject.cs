@@ -106,12 +106,12 @@ public class MyProject : MonoBehaviour
     public void BtnSaveAnotherProjectComfirmOnClicked()
     {
         // Unlike the normal save, this path does not check connectivity before capturing;
-        // SaveProjectFile1 checks it later, after the screenshot has been taken.
+        // SaveProjectFileAsNew checks it later, after the screenshot has been taken.
         _saveProjectPanelObj.SetActive(false);
         /////保存配置文件
         if (!string.IsNullOrEmpty(PlayerPrefs.GetString("UserId")))
         {
-            StartCoroutine(SaveProject1());
+            StartCoroutine(SaveProjectAsNew());
         }
 
     }
@@ -142,7 +142,7 @@ public class MyProject : MonoBehaviour
         // The upload always works with a 400x400 copy, whatever the screen size.
         SaveProjectFile(GameMain.GetInstance().CompressTexture(m_tex, 400, 400));
     }
-    IEnumerator SaveProject1()
+    IEnumerator SaveProjectAsNew()
     {
         // Same capture as SaveProject; the only difference is that the result is always posted as
         // a new scheme.
@@ -154,9 +154,9 @@ public class MyProject : MonoBehaviour
         m_tex.Apply();
         yield return m_tex;
         _savingTipObj.SetActive(true);
-        // Routes to SaveProjectFile1, which never looks at EffectId, so the current layout is
+        // Routes to SaveProjectFileAsNew, which never looks at EffectId, so the current layout is
         // saved as a separate scheme even when one is already open.
-        SaveProjectFile1(GameMain.GetInstance().CompressTexture(m_tex, 400, 400));
+        SaveProjectFileAsNew(GameMain.GetInstance().CompressTexture(m_tex, 400, 400));
     }
     void SaveProjectFile(Texture2D m_tex)
     {
@@ -186,7 +186,7 @@ public class MyProject : MonoBehaviour
             StartCoroutine(UpdateProject(xmlDoc.OuterXml, xmlDoc, m_tex));
         }
     }
-    void SaveProjectFile1(Texture2D m_tex)
+    void SaveProjectFileAsNew(Texture2D m_tex)
     {
         XmlDocument xmlDoc = GetXML();
 
@@ -333,12 +333,12 @@ public class MyProject : MonoBehaviour
 
         //external model
         {
-            XmlElement nodeRPCS = xmlDoc.CreateElement("outDoorModel");
-            nodeHouse.AppendChild(nodeRPCS);
+            XmlElement nodeOutDoorModel = xmlDoc.CreateElement("outDoorModel");
+            nodeHouse.AppendChild(nodeOutDoorModel);
 
-            XmlElement nodeRPCSID = xmlDoc.CreateElement("id");
-            nodeRPCS.AppendChild(nodeRPCSID);
-            nodeRPCSID.InnerText = GameMain.GetInstance().OutDoorModelId.ToString().Trim();
+            XmlElement nodeOutDoorModelID = xmlDoc.CreateElement("id");
+            nodeOutDoorModel.AppendChild(nodeOutDoorModelID);
+            nodeOutDoorModelID.InnerText = GameMain.GetInstance().OutDoorModelId.ToString().Trim();
 
         }
 
