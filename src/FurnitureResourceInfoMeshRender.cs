@@ -89,8 +89,8 @@ public class FurnitureResourceInfoMeshRender : MonoBehaviour
         Vector2 _mainTextureTilingTemp = _pingFaMainTextureTiling;
         if ((_mainTextureTilingTemp.x + _mainTextureTilingSpeed) > 0 && (_mainTextureTilingTemp.y + _mainTextureTilingSpeed) > 0)
         {
-            var _scale= _mainTextureTilingTemp.y/_mainTextureTilingTemp.x;
-            _pingFaMainTextureTiling = new Vector2(_mainTextureTilingTemp.x + _mainTextureTilingSpeed, (_mainTextureTilingTemp.x + _mainTextureTilingSpeed)* _scale);
+            var ratio= _mainTextureTilingTemp.y/_mainTextureTilingTemp.x;
+            _pingFaMainTextureTiling = new Vector2(_mainTextureTilingTemp.x + _mainTextureTilingSpeed, (_mainTextureTilingTemp.x + _mainTextureTilingSpeed)* ratio);
             this.gameObject.GetComponent<MeshRenderer>().materials[1].SetTextureScale("_MainTex", _pingFaMainTextureTiling);
         }
     }
@@ -143,8 +143,8 @@ public class FurnitureResourceInfoMeshRender : MonoBehaviour
         Vector2 _mainTextureTilingTemp = _mainTextureTiling;
 		if ((_mainTextureTilingTemp.x + _mainTextureTilingSpeed) > 0 && (_mainTextureTilingTemp.y + _mainTextureTilingSpeed) > 0)
 		{
-			var _scale= _mainTextureTilingTemp.y/_mainTextureTilingTemp.x;
-			_mainTextureTiling = new Vector2(_mainTextureTilingTemp.x + _mainTextureTilingSpeed, (_mainTextureTilingTemp.x + _mainTextureTilingSpeed)* _scale);
+			var ratio= _mainTextureTilingTemp.y/_mainTextureTilingTemp.x;
+			_mainTextureTiling = new Vector2(_mainTextureTilingTemp.x + _mainTextureTilingSpeed, (_mainTextureTilingTemp.x + _mainTextureTilingSpeed)* ratio);
         this.gameObject.GetComponent<MeshRenderer>().materials[0].SetTextureScale("_MainTex", _mainTextureTiling);
     }
 		

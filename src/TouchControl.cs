@@ -77,7 +77,7 @@ public class TouchControl : MonoBehaviour
         EasyTouch.On_LongTap -= EasyTouch_On_LongTap;
     }
     Vector2 _swipe2FingersStartPos;
-    Vector3 _mainCameraStartPos;
+    Vector3 _swipe2FingersStartMoveVec;
     private void EasyTouch_On_SwipeStart2Fingers(Gesture gesture)
     {
         if (_rpcControlObj._pickedRPCObj)
@@ -87,7 +87,7 @@ public class TouchControl : MonoBehaviour
         _swipe2FingersStartPos = gesture.position;
         // Store the pan offset at the start of the swipe so each Swipe2Fingers event sets the
         // offset from the total drag, not by adding per-frame steps.
-        _mainCameraStartPos = _moveVec;
+        _swipe2FingersStartMoveVec = _moveVec;
     }
 
     public Vector3 _moveVec;
@@ -98,10 +98,10 @@ public class TouchControl : MonoBehaviour
         {
             return;
         }
-        Vector2 tolalVec = _swipe2FingersStartPos - gesture.position;
+        Vector2 totalVec = _swipe2FingersStartPos - gesture.position;
         // Dragging moves the pan opposite to the finger, at 1/100 world unit per pixel: a 200 px
         // drag to the right moves the target 2 units toward the camera's left.
-        _moveVec = _mainCameraStartPos + transform.up * tolalVec.y / 100 + transform.right * tolalVec.x / 100;
+        _moveVec = _swipe2FingersStartMoveVec + transform.up * totalVec.y / 100 + transform.right * totalVec.x / 100;
     }
     bool startTouch = false;
     Vector3 screenPos;
@@ -177,7 +177,7 @@ public class TouchControl : MonoBehaviour
         {
             gameObject.GetComponent<Camera>().ScreenToWorldPoint(new Vector3(gesture.position.x, gesture.position.y, 10));
             Input.GetTouch(0);
-            gameObject.GetComponent<Camera>().ScreenPointToRay((Vector3)Input.GetTouch(0).position);
+            gameObject.GetComponent<Camera>().ScreenPointToRay(Input.GetTouch(0).position);
             if (!startTouch && gesture.pickedObject)
             {
             }
