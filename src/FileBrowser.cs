@@ -242,7 +242,7 @@ public class FileBrowser : MonoBehaviour
 		Texture2D readableTexture = DuplicateTexture(m_tex);
         // The 400x400 compressed PNG is the thumbnail; the full-size readable copy is uploaded as
         // JPG and saved locally as PNG.
-        byte[] mianImg = GameMain.GetInstance().CompressTexture(readableTexture, 400, 400).EncodeToPNG();
+        byte[] thumbnailImg = GameMain.GetInstance().CompressTexture(readableTexture, 400, 400).EncodeToPNG();
 		print("bbbbbbbbbbbbbb");
 		// The title is URL-escaped because it comes straight from the user's input field and is
 		// placed in the query string.
@@ -252,7 +252,7 @@ public class FileBrowser : MonoBehaviour
 		WWWForm form = new WWWForm ();
 		form.AddField ("action", "Upload Data");
 		form.AddBinaryData ("uploadedFile", readableTexture.EncodeToJPG (), "0001.jpg", "image/jpg");
-		form.AddBinaryData ("uploadedImg", mianImg, "0001.jpg", "image/jpg");
+		form.AddBinaryData ("uploadedImg", thumbnailImg, "0001.jpg", "image/jpg");
 		using (UnityWebRequest upload = UnityWebRequest.Post (url, form)) {
 			yield return upload.Send ();
 			if (upload.error != null) {
@@ -273,7 +273,7 @@ public class FileBrowser : MonoBehaviour
 
 					// Both local files are named by the itemid the service returns, matching the
 					// ID later used by BtnSellectMyMaterial to find them.
-					SaveMyMaterialImg(jsonDic["itemid"].ToString().Trim(), mianImg);
+					SaveMyMaterialImg(jsonDic["itemid"].ToString().Trim(), thumbnailImg);
 					SaveMyMaterialFile(jsonDic["itemid"].ToString().Trim(), readableTexture.EncodeToPNG());
 					// Clearing _myMaterialInit makes the list rebuild so the new item appears.
 					gameObject.GetComponent<MaterialControl>()._myMaterialInit = false;
@@ -333,9 +333,7 @@ public class FileBrowser : MonoBehaviour
 	{
 		print("ffffffffffffff");
 
-		Texture2D newTemp = fileTexture;
-
-		myMaterialTex = newTemp;
+		myMaterialTex = fileTexture;
 		// The sprite's rect spans the whole texture with a centred pivot, e.g. 2048x1536 gives
 		// Rect(0,0,2048,1536).
 		_chooseMyMaterialMainTexObj.sprite = Sprite.Create(myMaterialTex,new Rect(0, 0, myMaterialTex.width, myMaterialTex.height), new Vector2(0.5f, 0.5f));

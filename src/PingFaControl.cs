@@ -306,11 +306,11 @@ public class PingFaControl : MonoBehaviour
         UserActivation.GetInstance().ServiceRootURL, mallid,
         PlayerPrefs.GetString("UserId"))
         );
-        string prefabloginurl =
+        string url =
             string.Format("{0}/app/mall/list_materials.php?catid={1}&companyid={2}",
             UserActivation.GetInstance().ServiceRootURL, mallid,
             PlayerPrefs.GetString("UserId"));
-        UnityWebRequest www = UnityWebRequest.Get(prefabloginurl);
+        UnityWebRequest www = UnityWebRequest.Get(url);
         yield return www.Send();
         if (www.error != null) Debug.Log(www.error);
         else

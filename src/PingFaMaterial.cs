@@ -330,7 +330,7 @@ public class PingFaMaterial : MonoBehaviour
         Material[] materials = GameMain.GetInstance().SellectedChangeMesh.gameObject.GetComponent<MeshRenderer>().materials;
         // Slot 0 holds the base material, slot 1 the finish, slot 2 the color tint, and slot 3 an
         // optional second part filled from the "_1" variant. The mesh needs at least three slots.
-        materials[0].CopyPropertiesFromMaterial(material[strMaterial] as Material);
+        materials[0].CopyPropertiesFromMaterial(material[strMaterial]);
 
         // Slot 2 is replaced by the shared normal material itself, not a copy, so a color set
         // there later affects every renderer that uses it.
@@ -338,7 +338,7 @@ public class PingFaMaterial : MonoBehaviour
         if (material.ContainsKey(strMaterial + "_1") && materials.Length > 3)
         {
             materials[1].CopyPropertiesFromMaterial(_materialControlObj._normalMaterial);
-            materials[3].CopyPropertiesFromMaterial(material[strMaterial + "_1"] as Material);
+            materials[3].CopyPropertiesFromMaterial(material[strMaterial + "_1"]);
         }
         
         
