@@ -145,12 +145,12 @@ public class FurnitureSpecilications : MonoBehaviour
             {
                 if (www.isDone)
                 {
-                    byte[] b = www.bytes;
-                    int length = b.Length;
+                    byte[] data = www.bytes;
+                    int length = data.Length;
                     // The raw bytes are cached under the material index before the sprite is
                     // built. The next InitImg then takes the local branch and compares this file's
                     // hash.
-                    CreateModelFile(Application.persistentDataPath + "/ProductMaterial/", _materialIndex + ".png", b, length);
+                    CreateModelFile(Application.persistentDataPath + "/ProductMaterial/", _materialIndex + ".png", data, length);
                     _imgObj.GetComponent<Image>().sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(.5f, .5f));
                     DestroyImmediate(www.texture);
                     www.Dispose();

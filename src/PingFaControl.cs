@@ -185,15 +185,15 @@ public class PingFaControl : MonoBehaviour
     //从本地拿取模型
     private void ProductMaterialDeviceInit(string mallid)
     {
-        List<object> deviceFurniture = new List<object>();
+        List<object> deviceMaterials = new List<object>();
         if (!string.IsNullOrEmpty(PlayerPrefs.GetString(string.Format("PingFaMaterial{0}", mallid))))
         {
             MonoBehaviour.print(PlayerPrefs.GetString(string.Format("PingFaMaterial{0}", mallid)));
-            deviceFurniture = MiniJSON.Json.Deserialize(PlayerPrefs.GetString(string.Format("PingFaMaterial{0}", mallid)))
+            deviceMaterials = MiniJSON.Json.Deserialize(PlayerPrefs.GetString(string.Format("PingFaMaterial{0}", mallid)))
              as List<object>;
         }
-        _scrollViewControlData = deviceFurniture;
-        deviceFurniture.Insert(0, MiniJSON.Json.Deserialize(
+        _scrollViewControlData = deviceMaterials;
+        deviceMaterials.Insert(0, MiniJSON.Json.Deserialize(
           @"{
 	""itemid"": """",
 	""catid"": """",
@@ -219,7 +219,7 @@ public class PingFaControl : MonoBehaviour
 	""favorite"": 0,
 	""content"": """" 
 }"));
-        ProductMaterialesLoad(deviceFurniture);
+        ProductMaterialesLoad(deviceMaterials);
     }
 
     //模型素材

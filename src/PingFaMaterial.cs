@@ -312,13 +312,13 @@ public class PingFaMaterial : MonoBehaviour
         {
             // Asset names are full lower-case paths; the part after the last '/' up to the first
             // '.' is the key, so "assets/x/gong.mat" becomes "gong".
-            string str = assetName.Substring(assetName.LastIndexOf('/') + 1).Split('.')[0];
+            string key = assetName.Substring(assetName.LastIndexOf('/') + 1).Split('.')[0];
 
-            print(str);
+            print(key);
 
-            AssetBundleRequest op = assetBundle.LoadAssetAsync(str);
+            AssetBundleRequest assetRequest = assetBundle.LoadAssetAsync(key);
 
-            material.Add(str, op.asset as Material);
+            material.Add(key, assetRequest.asset as Material);
 
             yield return null;
         }

@@ -282,15 +282,15 @@ public class TouchControl : MonoBehaviour
             // Horizontal swipe always changes yaw; a vertical swipe changes pitch only within
             // camera heights 0.1..100, though a swipe that moves back toward that range is still
             // allowed.
-            float X = gesture.swipeVector.x * speed * Time.deltaTime * 0.3f;
-            float Y = -gesture.swipeVector.y * speed * Time.deltaTime * 0.3f;
-            x += X;
-            // Y > 0 lets a downward swipe raise the camera even when it is below 0.1.
-            if (transform.position.y > 0.1f || Y > 0)
+            float deltaX = gesture.swipeVector.x * speed * Time.deltaTime * 0.3f;
+            float deltaY = -gesture.swipeVector.y * speed * Time.deltaTime * 0.3f;
+            x += deltaX;
+            // deltaY > 0 lets a downward swipe raise the camera even when it is below 0.1.
+            if (transform.position.y > 0.1f || deltaY > 0)
             {
-                if (transform.position.y < 100f || Y < 0)
+                if (transform.position.y < 100f || deltaY < 0)
                 {
-                    y += Y;
+                    y += deltaY;
                 }
             }
         }
