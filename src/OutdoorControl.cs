@@ -169,7 +169,7 @@ public class OutdoorControl : MonoBehaviour
     /// </summary>
     public void BtnSellectMaterialSeriesOnClicked(Toggle toggle)
     {
-        List<object> originerdPM = _scrollViewControlData;
+        List<object> unfilteredList = _scrollViewControlData;
         List<object> sellectPM = new List<object>();
 
         // The "全部" label bypasses filtering and reuses the unfiltered list itself rather than a
@@ -192,7 +192,7 @@ public class OutdoorControl : MonoBehaviour
         {
             // _scrollViewControlData must already hold the full list. Before GetOutdoorList or
             // ProductMaterialDeviceInit has set it, the loop above has nothing to iterate.
-            sellectPM = originerdPM;
+            sellectPM = unfilteredList;
         }
 
         _productData = sellectPM;
@@ -716,12 +716,12 @@ public class OutdoorControl : MonoBehaviour
             if (!string.IsNullOrEmpty(OutdoorJson))
             {
                 print(OutdoorJson);
-                List<object> _effectList = MiniJSON.Json.Deserialize(OutdoorJson) as List<object>;
+                List<object> outdoorDiyList = MiniJSON.Json.Deserialize(OutdoorJson) as List<object>;
                 // The list is reversed so the newest layouts come first. The online path reverses
                 // in the same way.
-                _effectList.Reverse();
+                outdoorDiyList.Reverse();
 
-                MyOutdoorDIYLoad(_effectList);
+                MyOutdoorDIYLoad(outdoorDiyList);
             }
         }
 
@@ -757,11 +757,11 @@ public class OutdoorControl : MonoBehaviour
                 // The cache key includes UserId, so each account keeps its own offline list.
                 PlayerPrefs.SetString(string.Format("MyOutdoor_{0}", PlayerPrefs.GetString("UserId")), MiniJSON.Json.Serialize(dic["rows"]));
 
-                List<object> _effectList = MiniJSON.Json.Deserialize(MiniJSON.Json.Serialize(dic["rows"])) as List<object>;
+                List<object> outdoorDiyList = MiniJSON.Json.Deserialize(MiniJSON.Json.Serialize(dic["rows"])) as List<object>;
                 print(dic["rows"]);
-                _effectList.Reverse();
+                outdoorDiyList.Reverse();
 
-                _scrollViewControlDataMyOutdoorDiy = _effectList;
+                _scrollViewControlDataMyOutdoorDiy = outdoorDiyList;
 
                 MyOutdoorDIYLoad(_scrollViewControlDataMyOutdoorDiy);
             }
@@ -773,16 +773,16 @@ public class OutdoorControl : MonoBehaviour
     /// Sets the loaded flag and binds each cell's delete button to that cell's GameObject. The row
     /// index also becomes the cell's name.
     /// </summary>
-    private void MyOutdoorDIYLoad(List<object> effectList)
+    private void MyOutdoorDIYLoad(List<object> outdoorDiyList)
     {
         _scrollViewControlDataMyOutdoorDiyInit = true;
 
         UIHorizontal uiHorizontal = _myOutdoorDIYPanelGridObj.GetComponent<UIHorizontal>();
         uiHorizontal.InitData();
-        uiHorizontal.InitList(effectList.Count, (item, index) =>
+        uiHorizontal.InitList(outdoorDiyList.Count, (item, index) =>
         {
             item.GetComponent<OutdoorDiyGrid>()._btnDeleteObj.GetComponent<Button>().onClick.RemoveAllListeners();
-            Dictionary<string, object> dic = effectList[index] as Dictionary<string, object>;
+            Dictionary<string, object> dic = outdoorDiyList[index] as Dictionary<string, object>;
 
             item.name = index.ToString();
             item.GetComponent<OutdoorDiyGrid>().ID = dic["itemid"].ToString().Trim();
@@ -926,7 +926,7 @@ public class OutdoorControl : MonoBehaviour
         _saveOutdoorDiyPanelObj.SetActive(false);
         if (!string.IsNullOrEmpty(PlayerPrefs.GetString("UserId")))
         {
-            StartCoroutine(SaveOutdoorDiy1());
+            StartCoroutine(SaveAnotherOutdoorDiy());
         }
     }
     public void BtnCancelSaveOnClicked()
@@ -948,9 +948,9 @@ public class OutdoorControl : MonoBehaviour
 
         // This is a centred square 80% of the screen width. For example, on a 1080x1920 screen the
         // square is 864 px wide, starting at x=108 and y=(1920-864)/2=528.
-        int TexWH1 = (int)(Screen.width * 0.8f);
-        Texture2D m_tex = new Texture2D(TexWH1, TexWH1, TextureFormat.RGB24, false);
-        m_tex.ReadPixels(new Rect((int)(Screen.width * 0.1f), (int)((Screen.height - TexWH1) / 2f), TexWH1, TexWH1), 0, 0);
+        int snapshotSize = (int)(Screen.width * 0.8f);
+        Texture2D m_tex = new Texture2D(snapshotSize, snapshotSize, TextureFormat.RGB24, false);
+        m_tex.ReadPixels(new Rect((int)(Screen.width * 0.1f), (int)((Screen.height - snapshotSize) / 2f), snapshotSize, snapshotSize), 0, 0);
         m_tex.Apply();
         yield return m_tex;
 
@@ -965,18 +965,18 @@ public class OutdoorControl : MonoBehaviour
     /// Same capture as SaveOutdoorDiy, but the UI and model stay visible. The result is always
     /// posted as a new entry, whatever OutdoorDiyId holds.
     /// </summary>
-    IEnumerator SaveOutdoorDiy1()
+    IEnumerator SaveAnotherOutdoorDiy()
     {
         yield return new WaitForEndOfFrame();
 
-        int TexWH1 = (int)(Screen.width * 0.8f);
-        Texture2D m_tex = new Texture2D(TexWH1, TexWH1, TextureFormat.RGB24, false);
-        m_tex.ReadPixels(new Rect((int)(Screen.width * 0.1f), (int)((Screen.height - TexWH1) / 2f), TexWH1, TexWH1), 0, 0);
+        int snapshotSize = (int)(Screen.width * 0.8f);
+        Texture2D m_tex = new Texture2D(snapshotSize, snapshotSize, TextureFormat.RGB24, false);
+        m_tex.ReadPixels(new Rect((int)(Screen.width * 0.1f), (int)((Screen.height - snapshotSize) / 2f), snapshotSize, snapshotSize), 0, 0);
         m_tex.Apply();
         yield return m_tex;
 
         _savingTipObj.SetActive(true);
-        SaveOutdoorDiyFile1(GameMain.GetInstance().CompressTexture(m_tex, 400, 400));
+        SaveAnotherOutdoorDiyFile(GameMain.GetInstance().CompressTexture(m_tex, 400, 400));
     }
 
     private void SaveOutdoorDiyFile(Texture2D m_tex)
@@ -1004,7 +1004,7 @@ public class OutdoorControl : MonoBehaviour
     /// Ignores OutdoorDiyId and always adds a new entry, so "save as another" never overwrites the
     /// current layout.
     /// </summary>
-    private void SaveOutdoorDiyFile1(Texture2D m_tex)
+    private void SaveAnotherOutdoorDiyFile(Texture2D m_tex)
     {
         XmlDocument xmlDoc = GetXML();
 
