@@ -82,13 +82,13 @@ public class OutdoorGrid : MonoBehaviour
 
     bool ISImgAssetExists(string item)
     {
-        string text = Application.persistentDataPath + "/HouseMainImg/";
-        if (!Directory.Exists(text))
+        string path = Application.persistentDataPath + "/HouseMainImg/";
+        if (!Directory.Exists(path))
         {
-            Directory.CreateDirectory(text);
+            Directory.CreateDirectory(path);
         }
-        print(text + "//" + item);
-        FileInfo fileInfo = new FileInfo(text + "//" + item);
+        print(path + "//" + item);
+        FileInfo fileInfo = new FileInfo(path + "//" + item);
         if (!fileInfo.Exists)
         {
             Debug.Log(item + "图片未下载");
@@ -170,10 +170,10 @@ public class OutdoorGrid : MonoBehaviour
             Directory.CreateDirectory(path);
         }
 
-        FileStream fileStream3 = new FileInfo(path + "//" + name).Create();
-        fileStream3.Write(info, 0, length);
-        fileStream3.Close();
-        fileStream3.Dispose();
+        FileStream fileStream = new FileInfo(path + "//" + name).Create();
+        fileStream.Write(info, 0, length);
+        fileStream.Close();
+        fileStream.Dispose();
     }
 
 
@@ -186,7 +186,7 @@ public class OutdoorGrid : MonoBehaviour
 		if (_btnToggleObj.GetComponent<Image>().sprite.name == "btn-furniture-download" || _btnToggleObj.GetComponent<Image>().sprite.name == "btn-furniture-update")
 		{
 			//如果是可以下载，但是没有网络，隐藏下载信息，不下载
-			if (!GameMain.CheckInternet() && (bool)_unInternetObj)
+			if (!GameMain.CheckInternet() && _unInternetObj)
 			{
                 _unInternetObj.SetActive(true);
 				return;

@@ -49,14 +49,14 @@ public class PosterMaterialGrid : MonoBehaviour
         else
         {
             print("本地");
-            string bufPath = string.Format("{0}/ProductMaterial/{1}.png", Application.persistentDataPath, _materialIndex);
-            if (GameMain.CheckInternet() && _imgMD5 != MD5Control.GetInstance().GetFileHash(bufPath))
+            string imgFilePath = string.Format("{0}/ProductMaterial/{1}.png", Application.persistentDataPath, _materialIndex);
+            if (GameMain.CheckInternet() && _imgMD5 != MD5Control.GetInstance().GetFileHash(imgFilePath))
             {
                 StartCoroutine(DownloadImgAssetFromServe(_imgUrl));
             }
             else
             {
-                StartCoroutine(DownloadImgAssetFromDevice(string.Format("file://{0}", bufPath)));
+                StartCoroutine(DownloadImgAssetFromDevice(string.Format("file://{0}", imgFilePath)));
             }
         }
     }
@@ -71,9 +71,9 @@ public class PosterMaterialGrid : MonoBehaviour
             Directory.CreateDirectory(path);
         }
         //检测文件是否存在  
-        FileInfo t = new FileInfo(path + "//" + item);
+        FileInfo fileInfo = new FileInfo(path + "//" + item);
         print(path + "//" + item);
-        if (!t.Exists)
+        if (!fileInfo.Exists)
         {
             Debug.Log(item + "图片未下载");
             return false;

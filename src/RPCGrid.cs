@@ -61,16 +61,16 @@ public class RPCGrid : MonoBehaviour
         else
         {
             print("本地");
-            string bufPath = string.Format("{0}/HouseMainImg/{1}.png", Application.persistentDataPath, _materialIndex);
+            string imgFilePath = string.Format("{0}/HouseMainImg/{1}.png", Application.persistentDataPath, _materialIndex);
             // Only online with a changed MD5 does it download again; offline always reuses the
             // local file.
-            if (GameMain.CheckInternet() && _imgMD5 != MD5Control.GetInstance().GetFileHash(bufPath))
+            if (GameMain.CheckInternet() && _imgMD5 != MD5Control.GetInstance().GetFileHash(imgFilePath))
             {
                 StartCoroutine(DownloadImgAssetFromServe(_imgUrl));
             }
             else
             {
-                StartCoroutine(DownloadImgAssetFromDevice(string.Format("file://{0}", bufPath)));
+                StartCoroutine(DownloadImgAssetFromDevice(string.Format("file://{0}", imgFilePath)));
             }
         }
     }
@@ -85,9 +85,9 @@ public class RPCGrid : MonoBehaviour
             Directory.CreateDirectory(path);
         }
         //检测文件是否存在  
-        FileInfo t = new FileInfo(path + "//" + item);
+        FileInfo fileInfo = new FileInfo(path + "//" + item);
         print(path + "//" + item);
-        if (!t.Exists)
+        if (!fileInfo.Exists)
         {
             Debug.Log(item + "图片未下载");
             return false;
@@ -202,18 +202,18 @@ public class RPCGrid : MonoBehaviour
 				_unInternetObj.SetActive(true);
 				return;
 			}
-            string bufPath = Application.persistentDataPath + "/Model/" + _materialIndex + ".uphom";
+            string modelFilePath = Application.persistentDataPath + "/Model/" + _materialIndex + ".uphom";
             // The dictionary is keyed by the MD5 of the file on disk, so the old bundle must be
             // unloaded before the file is replaced. Otherwise the new file hashes to a different
             // key and the old bundle stays loaded.
-            if (GameMain.GetInstance().LoadedAssetbundle.ContainsKey(MD5Control.GetInstance().GetFileHash(bufPath)))
+            if (GameMain.GetInstance().LoadedAssetbundle.ContainsKey(MD5Control.GetInstance().GetFileHash(modelFilePath)))
             {
                 print("清理旧assetbunddle");
-                if (GameMain.GetInstance().LoadedAssetbundle[MD5Control.GetInstance().GetFileHash(bufPath)]) {
-                    GameMain.GetInstance().LoadedAssetbundle[MD5Control.GetInstance().GetFileHash(bufPath)].Unload(false);
+                if (GameMain.GetInstance().LoadedAssetbundle[MD5Control.GetInstance().GetFileHash(modelFilePath)]) {
+                    GameMain.GetInstance().LoadedAssetbundle[MD5Control.GetInstance().GetFileHash(modelFilePath)].Unload(false);
                     // The key goes with it, so ChangeRPC loads the new file even when its hash is
                     // the same.
-                    GameMain.GetInstance().LoadedAssetbundle.Remove(MD5Control.GetInstance().GetFileHash(bufPath));
+                    GameMain.GetInstance().LoadedAssetbundle.Remove(MD5Control.GetInstance().GetFileHash(modelFilePath));
                 }
             }
 
@@ -312,10 +312,10 @@ public class RPCGrid : MonoBehaviour
 
 	void DeleteModelRes(string id)
 	{
-		string strTxPicResPath = string.Format("{0}/Model/{1}.uphom", Application.persistentDataPath, id);
+		string filePath = string.Format("{0}/Model/{1}.uphom", Application.persistentDataPath, id);
 		try {
-			if (File.Exists(strTxPicResPath)) {
-				File.Delete(strTxPicResPath);
+			if (File.Exists(filePath)) {
+				File.Delete(filePath);
 			}
 		} catch (Exception) {
 		}
@@ -435,11 +435,11 @@ public class RPCGrid : MonoBehaviour
 			Dictionary<string, object> msgInfo = MiniJSON.Json.Deserialize(buf) as Dictionary<string, object>;
 			// The server replies with JSON where body "1" means success and "0" means failure,
 			// with text in msg. A missing key throws.
-			string msg = msgInfo["body"].ToString().Trim();
-			if (msg == "0") {
+			string body = msgInfo["body"].ToString().Trim();
+			if (body == "0") {
 				Debug.Log("收藏失败");
 				Debug.Log(msgInfo["msg"].ToString().Trim());
-			} else if (msg == "1") {
+			} else if (body == "1") {
 				Debug.Log("收藏成功");
 				Debug.Log(msgInfo["msg"].ToString().Trim());
 			} else {
@@ -468,11 +468,11 @@ public class RPCGrid : MonoBehaviour
 			string buf = System.Text.Encoding.UTF8.GetString(www_instance.downloadHandler.data, 0, www_instance.downloadHandler.data.Length);
 			print(buf);
 			Dictionary<string, object> msgInfo = MiniJSON.Json.Deserialize(buf) as Dictionary<string, object>;
-			string msg = msgInfo["body"].ToString().Trim();
-			if (msg == "0") {
+			string body = msgInfo["body"].ToString().Trim();
+			if (body == "0") {
 				Debug.Log("取消收藏失败");
 				Debug.Log(msgInfo["msg"].ToString().Trim());
-			} else if (msg == "1") {
+			} else if (body == "1") {
 				Debug.Log("取消收藏成功");
 			} else {
 				Debug.Log("报错");
