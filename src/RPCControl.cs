@@ -64,9 +64,9 @@ public class RPCControl : MonoBehaviour
 		// height. The offset between the down point and the current point on that plane is added
 		// to the start position, so it does not jump to the finger.
 		if (_moveRPCObj) {
-			Vector3 _cameraScreenPos = GetPlaneInteractivePoint(mScreenDownPosition, _moveRPCObj.transform.position.y, null);
-			Vector3 _newCameraScreenPos = GetPlaneInteractivePoint(Input.mousePosition, _moveRPCObj.transform.position.y, null) - _cameraScreenPos;
-			_moveRPCObj.transform.position = mWorldDownPosition + _newCameraScreenPos;
+			Vector3 downPlanePoint = GetPlaneInteractivePoint(mScreenDownPosition, _moveRPCObj.transform.position.y, null);
+			Vector3 dragOffset = GetPlaneInteractivePoint(Input.mousePosition, _moveRPCObj.transform.position.y, null) - downPlanePoint;
+			_moveRPCObj.transform.position = mWorldDownPosition + dragOffset;
 		}
 	}
 
@@ -170,13 +170,13 @@ public class RPCControl : MonoBehaviour
 	public void BtnCopyRPCOnClicked()
 	{
 		if (_pickedRPCObj) {
-			GameObject _bufRPC = Instantiate(_pickedRPCObj);
+			GameObject rpcCopy = Instantiate(_pickedRPCObj);
 			// The copy is offset along the object's right axis by the larger footprint side of its
 			// BoxCollider, so the copy sits beside it. For example, with a size of (2,1,3) it is
 			// shifted 3 units.
-			_bufRPC.transform.position = _pickedRPCObj.transform.position + _pickedRPCObj.transform.right * Mathf.Max(_pickedRPCObj.GetComponent<BoxCollider>().size.x, _pickedRPCObj.GetComponent<BoxCollider>().size.z);
-			_bufRPC.GetComponentInChildren<Outline>().OutlineColor = new Color(64f/255, 1, 1);
-			GameMain.GetInstance().RPCList.Add(_bufRPC);
+			rpcCopy.transform.position = _pickedRPCObj.transform.position + _pickedRPCObj.transform.right * Mathf.Max(_pickedRPCObj.GetComponent<BoxCollider>().size.x, _pickedRPCObj.GetComponent<BoxCollider>().size.z);
+			rpcCopy.GetComponentInChildren<Outline>().OutlineColor = new Color(64f/255, 1, 1);
+			GameMain.GetInstance().RPCList.Add(rpcCopy);
 		}
 	}
 
@@ -194,7 +194,7 @@ public class RPCControl : MonoBehaviour
 
 	/// <summary>
 	/// Intersects the screen ray with the horizontal plane y = plane. For example, with the origin
-	/// at y 10 and d.y -0.5, plane 0 gives num 20. A ray parallel to the plane returns
+	/// at y 10 and d.y -0.5, plane 0 gives distance 20. A ray parallel to the plane returns
 	/// Vector3.zero.
 	/// </summary>
 	public static Vector3 GetPlaneInteractivePoint(Vector3 screenPosition, float plane = 0f, Camera camera = null)
@@ -205,9 +205,9 @@ public class RPCControl : MonoBehaviour
 		Vector3 d = ray.direction;
 		if (d.y.Equals(0))
 			return Vector3.zero;
-		float num = (plane - ray.origin.y) / d.y;
+		float distance = (plane - ray.origin.y) / d.y;
 
-		return ray.origin + ray.direction * num;
+		return ray.origin + ray.direction * distance;
 	}
 
 
