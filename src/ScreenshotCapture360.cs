@@ -28,7 +28,7 @@ public class ScreenshotCapture360 : MonoBehaviour {
     public GameObject _uiRootObj;
     public GameObject _unInternetTipObj;
     private string path;
-    private byte[] returnedTextureFromLoadAsset;
+    private byte[] renderedFaceBytes;
 
     private Material equirectangularConverter;
 
@@ -201,12 +201,12 @@ public class ScreenshotCapture360 : MonoBehaviour {
                     break;
 
             }
-            Quaternion q2 = _panoramicCameraObj.transform.localRotation;
-            print(q2.eulerAngles);
+            Quaternion faceRotation = _panoramicCameraObj.transform.localRotation;
+            print(faceRotation.eulerAngles);
             // The render coroutine hands back its bytes through a shared field, so they must be
             // read right after the yield and before the next render overwrites them.
             yield return StartCoroutine(GetPanoramicMainTex1(_panoramicCameraObj, index.ToString()));
-            panoramicMainTex.Add(returnedTextureFromLoadAsset);
+            panoramicMainTex.Add(renderedFaceBytes);
             index++;
         }
         // Turn the panoramic camera off only after all faces are rendered. Its transform was
@@ -219,100 +219,100 @@ public class ScreenshotCapture360 : MonoBehaviour {
         // For every renderer with a selected material, collect its id into a comma list, which can
         // repeat ids. Also group the distinct renderer names under each id. Ids from the user's
         // own materials are collected the same way into separate lists.
-        foreach (var dicInfo in GameMain.GetInstance().Model.GetComponent<FurnitureResourceInfo>()._furnitureMeshRenderer)
+        foreach (var partRenderer in GameMain.GetInstance().Model.GetComponent<FurnitureResourceInfo>()._furnitureMeshRenderer)
         {
-            if (dicInfo && dicInfo.GetComponent<FurnitureResourceInfoMeshRender>() && !string.IsNullOrEmpty(dicInfo.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMaterialIndex))
+            if (partRenderer && partRenderer.GetComponent<FurnitureResourceInfoMeshRender>() && !string.IsNullOrEmpty(partRenderer.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMaterialIndex))
             {
-                print(dicInfo.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMaterialIndex);
+                print(partRenderer.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMaterialIndex);
                 if (string.IsNullOrEmpty(materialId))
                 {
-                    materialId = dicInfo.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMaterialIndex;
+                    materialId = partRenderer.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMaterialIndex;
                 }
                 else
                 {
-                    materialId += "," + dicInfo.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMaterialIndex;
+                    materialId += "," + partRenderer.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMaterialIndex;
                 }
-                if (materialClass.ContainsKey(dicInfo.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMaterialIndex))
+                if (materialClass.ContainsKey(partRenderer.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMaterialIndex))
                 {
-                    if (!materialClass[dicInfo.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMaterialIndex].Contains(dicInfo.GetComponent<FurnitureResourceInfoMeshRender>().name))
+                    if (!materialClass[partRenderer.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMaterialIndex].Contains(partRenderer.GetComponent<FurnitureResourceInfoMeshRender>().name))
                     {
-                        materialClass[dicInfo.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMaterialIndex].Add(dicInfo.GetComponent<FurnitureResourceInfoMeshRender>().name);
+                        materialClass[partRenderer.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMaterialIndex].Add(partRenderer.GetComponent<FurnitureResourceInfoMeshRender>().name);
                     }
                 }
                 else
                 {
-                    materialClass.Add(dicInfo.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMaterialIndex, new List<string>() { dicInfo.GetComponent<FurnitureResourceInfoMeshRender>().name });
+                    materialClass.Add(partRenderer.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMaterialIndex, new List<string>() { partRenderer.GetComponent<FurnitureResourceInfoMeshRender>().name });
                 }
             }
-            if (dicInfo && dicInfo.GetComponent<FurnitureResourceInfoMeshRender>() && !string.IsNullOrEmpty(dicInfo.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMyMaterialIndex))
+            if (partRenderer && partRenderer.GetComponent<FurnitureResourceInfoMeshRender>() && !string.IsNullOrEmpty(partRenderer.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMyMaterialIndex))
             {
-                print(dicInfo.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMyMaterialIndex);
+                print(partRenderer.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMyMaterialIndex);
                 if (string.IsNullOrEmpty(myMaterialId))
                 {
-                    myMaterialId = dicInfo.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMyMaterialIndex;
+                    myMaterialId = partRenderer.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMyMaterialIndex;
                 }
                 else
                 {
-                    myMaterialId += "," + dicInfo.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMyMaterialIndex;
+                    myMaterialId += "," + partRenderer.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMyMaterialIndex;
                 }
-                if (myMaterialClass.ContainsKey(dicInfo.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMyMaterialIndex))
+                if (myMaterialClass.ContainsKey(partRenderer.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMyMaterialIndex))
                 {
-                    if (!myMaterialClass[dicInfo.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMyMaterialIndex].Contains(dicInfo.GetComponent<FurnitureResourceInfoMeshRender>().name))
+                    if (!myMaterialClass[partRenderer.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMyMaterialIndex].Contains(partRenderer.GetComponent<FurnitureResourceInfoMeshRender>().name))
                     {
-                        myMaterialClass[dicInfo.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMyMaterialIndex].Add(dicInfo.GetComponent<FurnitureResourceInfoMeshRender>().name);
+                        myMaterialClass[partRenderer.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMyMaterialIndex].Add(partRenderer.GetComponent<FurnitureResourceInfoMeshRender>().name);
                     }
                 }
                 else
                 {
-                    myMaterialClass.Add(dicInfo.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMyMaterialIndex, new List<string>() { dicInfo.GetComponent<FurnitureResourceInfoMeshRender>().name });
+                    myMaterialClass.Add(partRenderer.GetComponent<FurnitureResourceInfoMeshRender>().SellectedMyMaterialIndex, new List<string>() { partRenderer.GetComponent<FurnitureResourceInfoMeshRender>().name });
                 }
             }
         }
         print(materialId);
         print(myMaterialId);
-        string mC = "";
-        string myMC = "";
+        string materialClassText = "";
+        string myMaterialClassText = "";
         // Serializes a group map as "id:name,name;" per entry. For example, {12:[Seat,Leg],
         // 7:[Back]} gives "12:Seat,Leg;7:Back;", with a trailing semicolon. An empty map gives "".
-        foreach (KeyValuePair<string, List<string>> dic in materialClass)
+        foreach (KeyValuePair<string, List<string>> classEntry in materialClass)
         {
-            mC += dic.Key + ":";
-            for (int i = 0; i < dic.Value.Count; i++)
+            materialClassText += classEntry.Key + ":";
+            for (int i = 0; i < classEntry.Value.Count; i++)
             {
-                if (i != dic.Value.Count - 1)
+                if (i != classEntry.Value.Count - 1)
                 {
-                    mC += dic.Value[i] + ",";
+                    materialClassText += classEntry.Value[i] + ",";
                 }
                 else
                 {
-                    mC += dic.Value[i];
+                    materialClassText += classEntry.Value[i];
                 }
             }
-            mC += ";";
+            materialClassText += ";";
         }
-        foreach (KeyValuePair<string, List<string>> dic in myMaterialClass)
+        foreach (KeyValuePair<string, List<string>> classEntry in myMaterialClass)
         {
-            myMC += dic.Key + ":";
-            for (int i = 0; i < dic.Value.Count; i++)
+            myMaterialClassText += classEntry.Key + ":";
+            for (int i = 0; i < classEntry.Value.Count; i++)
             {
-                if (i != dic.Value.Count - 1)
+                if (i != classEntry.Value.Count - 1)
                 {
-                    myMC += dic.Value[i] + ",";
+                    myMaterialClassText += classEntry.Value[i] + ",";
                 }
                 else
                 {
-                    myMC += dic.Value[i];
+                    myMaterialClassText += classEntry.Value[i];
                 }
             }
-            myMC += ";";
+            myMaterialClassText += ";";
         }
-        print(mC);
+        print(materialClassText);
         // The square screenshot is sent as a 512x512 JPG thumbnail. The upload runs as its own
         // coroutine, so this method continues and frees the screenshot without waiting.
-        StartCoroutine(AddPanoramicNew(panoramicMainTex, GameMain.GetInstance().CompressTexture(m_tex, 512, 512).EncodeToJPG(), materialId, myMaterialId, mC, myMC));
+        StartCoroutine(AddPanoramicNew(panoramicMainTex, GameMain.GetInstance().CompressTexture(m_tex, 512, 512).EncodeToJPG(), materialId, myMaterialId, materialClassText, myMaterialClassText));
         // Clear the shared buffer so the last face's bytes are not held once the list has been
         // handed off.
-        returnedTextureFromLoadAsset = null;
+        renderedFaceBytes = null;
         Destroy(m_tex);
         Resources.UnloadUnusedAssets();
     }
@@ -334,7 +334,7 @@ public class ScreenshotCapture360 : MonoBehaviour {
         capture.Apply();
         byte[] bytes = capture.EncodeToJPG();
         Destroy(capture);
-        returnedTextureFromLoadAsset = bytes;
+        renderedFaceBytes = bytes;
         // Detach the render texture so the camera stops drawing into it, and reset the active
         // target so later screen reads use the back buffer.
         camera.targetTexture = null;
@@ -359,7 +359,7 @@ public class ScreenshotCapture360 : MonoBehaviour {
         RenderTexture.active = currentRT;
         byte[] bytes = shotPicTex.EncodeToJPG();
         Destroy(shotPicTex);
-        returnedTextureFromLoadAsset = bytes;
+        renderedFaceBytes = bytes;
     }
 
     private IEnumerator AddPanoramicNew(List<byte[]> panoramicTex, byte[] mainTex, string material_id, string my_material_id, string material_class, string my_material_class)
