@@ -231,9 +231,9 @@ public class PosterControl : MonoBehaviour
 
                         for (int i = 0; i < newmaterialinfo.Count; i++)
                         {
-                            Dictionary<string, object> treeTypeData = newmaterialinfo[i] as Dictionary<string, object>;
+                            Dictionary<string, object> materialRow = newmaterialinfo[i] as Dictionary<string, object>;
                             // Rows whose catid is "26" or "27" are left off the poster.
-                            if (treeTypeData["catid"].ToString().Trim()!="26" && treeTypeData["catid"].ToString().Trim() != "27")
+                            if (materialRow["catid"].ToString().Trim()!="26" && materialRow["catid"].ToString().Trim() != "27")
                             {
                                 newMaterial.Add(newmaterialinfo[i]);
 
@@ -316,32 +316,32 @@ public class PosterControl : MonoBehaviour
                 // straight after.
                 posterMaterialGrid.transform.parent = _contentObj.transform;
                 posterMaterialGrid.transform.GetComponent<RectTransform>().localScale = Vector3.one;
-                Dictionary<string, object> treeData = newMaterial[2 * i] as Dictionary<string, object>;
+                Dictionary<string, object> leftRow = newMaterial[2 * i] as Dictionary<string, object>;
 
                 posterMaterialGrid.GetComponent<PosterMaterial>()._posterMaterialGridLeft._materialIndex =
-                    treeData["itemid"].ToString().Trim();
+                    leftRow["itemid"].ToString().Trim();
                 posterMaterialGrid.GetComponent<PosterMaterial>()._posterMaterialGridLeft._imgUrl =
-                        treeData["thumb"].ToString().Trim();
+                        leftRow["thumb"].ToString().Trim();
                 posterMaterialGrid.GetComponent<PosterMaterial>()._posterMaterialGridLeft._imgMD5 =
-                    treeData["thumb_md5"].ToString().Trim();
+                    leftRow["thumb_md5"].ToString().Trim();
                 posterMaterialGrid.GetComponent<PosterMaterial>()._posterMaterialGridLeft._lblTitleObj.text =
-                    treeData["title"].ToString().Trim();
+                    leftRow["title"].ToString().Trim();
                 posterMaterialGrid.GetComponent<PosterMaterial>()._posterMaterialGridLeft._lblSeriesNameObj.text =
-                    treeData["sername"].ToString().Trim();
+                    leftRow["sername"].ToString().Trim();
                 string structureString = "";
                 // Rows carrying a catid key are looked up in materialClass. Rows without one are
                 // looked up in myMaterialClass. An item id missing from the dictionary leaves the
                 // structure label empty.
-                if (treeData.ContainsKey("catid"))
+                if (leftRow.ContainsKey("catid"))
                 {
-                    if (materialClass.ContainsKey(treeData["itemid"].ToString().Trim()))
+                    if (materialClass.ContainsKey(leftRow["itemid"].ToString().Trim()))
                     {
                         int structureIndex = 0;
                         // Joins that item's values with commas. For example, ["a","b"] gives
                         // "a,b".
-                        foreach (string itemStr in materialClass[treeData["itemid"].ToString().Trim()])
+                        foreach (string itemStr in materialClass[leftRow["itemid"].ToString().Trim()])
                         {
-                            if (structureIndex != materialClass[treeData["itemid"].ToString().Trim()].Count - 1)
+                            if (structureIndex != materialClass[leftRow["itemid"].ToString().Trim()].Count - 1)
                             {
                                 structureString += itemStr + ",";
                             }
@@ -357,12 +357,12 @@ public class PosterControl : MonoBehaviour
                 }
                 else
                 {
-                    if (myMaterialClass.ContainsKey(treeData["itemid"].ToString().Trim()))
+                    if (myMaterialClass.ContainsKey(leftRow["itemid"].ToString().Trim()))
                     {
                         int structureIndex = 0;
-                        foreach (string itemStr in myMaterialClass[treeData["itemid"].ToString().Trim()])
+                        foreach (string itemStr in myMaterialClass[leftRow["itemid"].ToString().Trim()])
                         {
-                            if (structureIndex != myMaterialClass[treeData["itemid"].ToString().Trim()].Count - 1)
+                            if (structureIndex != myMaterialClass[leftRow["itemid"].ToString().Trim()].Count - 1)
                             {
                                 structureString += itemStr + ",";
                             }
@@ -383,27 +383,27 @@ public class PosterControl : MonoBehaviour
                 // lookup and join as the left cell.
                 if (2 * i + 1 < newMaterial.Count)
                 {
-                    Dictionary<string, object> treeData1 = newMaterial[2 * i + 1] as Dictionary<string, object>;
+                    Dictionary<string, object> rightRow = newMaterial[2 * i + 1] as Dictionary<string, object>;
 
                     posterMaterialGrid.GetComponent<PosterMaterial>()._posterMaterialGridRight._materialIndex =
-                        treeData1["itemid"].ToString().Trim();
+                        rightRow["itemid"].ToString().Trim();
                     posterMaterialGrid.GetComponent<PosterMaterial>()._posterMaterialGridRight._imgUrl =
-                        treeData1["thumb"].ToString().Trim();
+                        rightRow["thumb"].ToString().Trim();
                     posterMaterialGrid.GetComponent<PosterMaterial>()._posterMaterialGridRight._imgMD5 =
-                        treeData1["thumb_md5"].ToString().Trim();
+                        rightRow["thumb_md5"].ToString().Trim();
                     posterMaterialGrid.GetComponent<PosterMaterial>()._posterMaterialGridRight._lblTitleObj.text =
-                        treeData1["title"].ToString().Trim();
+                        rightRow["title"].ToString().Trim();
                     posterMaterialGrid.GetComponent<PosterMaterial>()._posterMaterialGridRight._lblSeriesNameObj.text =
-                        treeData1["sername"].ToString().Trim();
+                        rightRow["sername"].ToString().Trim();
                     string structureString1 = "";
-                    if (treeData1.ContainsKey("catid"))
+                    if (rightRow.ContainsKey("catid"))
                     {
-                        if (materialClass.ContainsKey(treeData1["itemid"].ToString().Trim()))
+                        if (materialClass.ContainsKey(rightRow["itemid"].ToString().Trim()))
                         {
                             int structureIndex1 = 0;
-                            foreach (string itemStr in materialClass[treeData1["itemid"].ToString().Trim()])
+                            foreach (string itemStr in materialClass[rightRow["itemid"].ToString().Trim()])
                             {
-                                if (structureIndex1 != materialClass[treeData1["itemid"].ToString().Trim()].Count - 1)
+                                if (structureIndex1 != materialClass[rightRow["itemid"].ToString().Trim()].Count - 1)
                                 {
                                     structureString1 += itemStr + ",";
                                 }
@@ -419,12 +419,12 @@ public class PosterControl : MonoBehaviour
                     }
                     else
                     {
-                        if (myMaterialClass.ContainsKey(treeData1["itemid"].ToString().Trim()))
+                        if (myMaterialClass.ContainsKey(rightRow["itemid"].ToString().Trim()))
                         {
                             int structureIndex1 = 0;
-                            foreach (string itemStr in myMaterialClass[treeData1["itemid"].ToString().Trim()])
+                            foreach (string itemStr in myMaterialClass[rightRow["itemid"].ToString().Trim()])
                             {
-                                if (structureIndex1 != myMaterialClass[treeData1["itemid"].ToString().Trim()].Count - 1)
+                                if (structureIndex1 != myMaterialClass[rightRow["itemid"].ToString().Trim()].Count - 1)
                                 {
                                     structureString1 += itemStr + ",";
                                 }
@@ -586,7 +586,7 @@ public class PosterControl : MonoBehaviour
         // The list is reversed because MergeImage stacks from the bottom row upward. The last,
         // shortest slice must land at y=0 and the first slice at the top.
         combineTex.Reverse();
-        Texture2D panoramaCode = MergeImage(combineTex);
+        Texture2D mergedPoster = MergeImage(combineTex);
         foreach (Texture2D slice in combineTex) Destroy(slice);
 
         try
@@ -594,7 +594,7 @@ public class PosterControl : MonoBehaviour
             // A result other than Granted (Denied or ShouldAsk: nothing was saved) shows the
             // gallery-permission tip and ends the coroutine. Granted shows the success tip.
             // Exceptions are only printed. The merged texture is destroyed in every case.
-            if (NativeGallery.SaveImageToGallery(panoramaCode, Application.productName,
+            if (NativeGallery.SaveImageToGallery(mergedPoster, Application.productName,
                     "My img {0}.png", null) != NativeGallery.Permission.Granted)
             {
                 _permissionTipsObj.GetComponent<PermissionTips>()._tipsObj.text =
@@ -614,7 +614,7 @@ public class PosterControl : MonoBehaviour
         }
         finally
         {
-            Destroy(panoramaCode);
+            Destroy(mergedPoster);
         }
     }
 
@@ -817,18 +817,18 @@ public class PosterControl : MonoBehaviour
         _btnSharePosterObj.SetActive(true);
 
         combineTex.Reverse();
-        Texture2D panoramaCode = MergeImage(combineTex);
+        Texture2D mergedPoster = MergeImage(combineTex);
         foreach (Texture2D slice in combineTex) Destroy(slice);
 
         // Only the PNG file is needed after this, so the merged texture is destroyed right after
         // encoding. The file is overwritten on every share.
-        byte[] bytes = panoramaCode.EncodeToPNG();
-        Destroy(panoramaCode);
+        byte[] bytes = mergedPoster.EncodeToPNG();
+        Destroy(mergedPoster);
         System.IO.File.WriteAllBytes(Application.persistentDataPath + "/shareposter.png", bytes);
         ShareContent content = new ShareContent();
-        content.SetText(((object) this._inputTitleObj.text).ToString().Trim());
+        content.SetText(this._inputTitleObj.text.Trim());
         content.SetImagePath(Application.persistentDataPath + "/shareposter.png");
-        content.SetTitle(((object) this._inputTitleObj.text).ToString().Trim());
+        content.SetTitle(this._inputTitleObj.text.Trim());
         content.SetShareType(2);
         content.SetEnableClientShare(true);
         ssdk.ShowPlatformList(new PlatformType[] { PlatformType.WeChat, PlatformType.WeChatMoments }, content, 100, 100);
@@ -877,12 +877,12 @@ public class PosterControl : MonoBehaviour
 
         Texture2D combinedTexture = new Texture2D(maxWidth, totalHeight);
 
-        int height = 0;
+        int offsetX = 0;
 
-        // wh is the running y offset: the sum of the heights of the slices before this one. For
+        // offsetY is the running y offset: the sum of the heights of the slices before this one. For
         // slices of 440, 2400 and 2400, the offsets are 0, 440 and 2840, inside a 5240-high
         // texture.
-        int wh = 0;
+        int offsetY = 0;
 
         for (int i = 0; i < tex.Count; i++)
         {
@@ -891,14 +891,14 @@ public class PosterControl : MonoBehaviour
 
             if (i > 0)
             {
-                combinedTexture.SetPixels32(height, wh = wh + tex[i - 1].height, tex[i].width, tex[i].height, c);
+                combinedTexture.SetPixels32(offsetX, offsetY = offsetY + tex[i - 1].height, tex[i].width, tex[i].height, c);
 
             }
 
             else
             {
 
-                combinedTexture.SetPixels32(height, wh, tex[i].width, tex[i].height, c);
+                combinedTexture.SetPixels32(offsetX, offsetY, tex[i].width, tex[i].height, c);
 
             }
 
