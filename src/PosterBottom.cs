@@ -28,11 +28,11 @@ public class PosterBottom : MonoBehaviour {
             // No stored URL means no footer image is shown.
             return;
         }
-        string[] s = bottomUrl.Split('/');
+        string[] urlParts = bottomUrl.Split('/');
 
         // The file name is the last URL segment, so two URLs ending in the same name share one
         // cached file.
-        _imgFileName=s[s.Length - 1];
+        _imgFileName=urlParts[urlParts.Length - 1];
 
         _localFileUrl = string.Format("{0}/Logo/", Application.persistentDataPath);
         _imgUrl = bottomUrl;
@@ -103,7 +103,7 @@ public class PosterBottom : MonoBehaviour {
                 CreateModelFile(_localFileUrl, fileName, info, length);
 
 
-                float scaleratio = (float)www.texture.height / (float)www.texture.width;
+                float scaleratio = (float)www.texture.height / www.texture.width;
 
                 this.gameObject.GetComponent<Image>().sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0.5f, 0.5f));
 
@@ -144,7 +144,7 @@ public class PosterBottom : MonoBehaviour {
                 if (www.isDone)
                 {
                     print("aaaaaaa");
-                    float scaleratio = (float)www.texture.height / (float)www.texture.width;
+                    float scaleratio = (float)www.texture.height / www.texture.width;
 
                     this.gameObject.GetComponent<Image>().sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0.5f, 0.5f));
 

@@ -19,18 +19,18 @@ public class Watermark : MonoBehaviour
     void Start()
     {
         string url = PlayerPrefs.GetString("CompanyLogo");//公司logo   
-        string sql = PlayerPrefs.GetString("LoadLogo");//客户logo
+        string customerLogoUrl = PlayerPrefs.GetString("LoadLogo");//客户logo
 
-        if (!string.IsNullOrEmpty(sql))
+        if (!string.IsNullOrEmpty(customerLogoUrl))
         {
             print("111111111111111");
             // The cache file name is the last '/' segment of the URL. A URL ending in
             // /img/logo.png is cached as logo.png, so two URLs with the same last segment share
             // one cached file.
-            string[] img = sql.Split('/');
-            _imgFileName = img[img.Length - 1];
+            string[] urlParts = customerLogoUrl.Split('/');
+            _imgFileName = urlParts[urlParts.Length - 1];
             _localFileUrl = string.Format("{0}/Logo/", Application.persistentDataPath);
-            _imgUrl = sql;
+            _imgUrl = customerLogoUrl;
             // With no connection only a cached copy can be shown. If there is none for the
             // customer logo, the default is used.
             if (!GameMain.CheckInternet())
@@ -69,8 +69,8 @@ public class Watermark : MonoBehaviour
             // The company logo is used only when no customer logo is stored.
             if (!string.IsNullOrEmpty(url))
             {
-                string[] img = url.Split('/');
-                _imgFileName = img[img.Length - 1];
+                string[] urlParts = url.Split('/');
+                _imgFileName = urlParts[urlParts.Length - 1];
                 _localFileUrl = string.Format("{0}/Logo/", Application.persistentDataPath);
                 _imgUrl = url;
                 if (!GameMain.CheckInternet())
@@ -151,7 +151,7 @@ public class Watermark : MonoBehaviour
                     CreateModelFile(_localFileUrl, fileName, data, length);
                     // Height stays at 100 and width follows the aspect ratio. A 300 x 150 image
                     // becomes 200 x 100.
-                    float size = (float)www.texture.width / (float)www.texture.height;
+                    float size = (float)www.texture.width / www.texture.height;
                     _watermarkObj.GetComponent<Image>().sprite = Sprite.Create(www.texture, new Rect(0f, 0f, www.texture.width, www.texture.height), new Vector2(0.5f, 0.5f));
                     _watermarkObj.GetComponent<RectTransform>().sizeDelta = new Vector2(size * 100, 100);
                     _posterLogoObj.GetComponent<Image>().sprite = Sprite.Create(www.texture, new Rect(0f, 0f, www.texture.width, www.texture.height), new Vector2(0.5f, 0.5f));
@@ -200,7 +200,7 @@ public class Watermark : MonoBehaviour
                     if (www.isDone)
                     {
                         print("aaaaaaa");
-                        float size = (float)www.texture.width / (float)www.texture.height;
+                        float size = (float)www.texture.width / www.texture.height;
                         print(size);
                         _watermarkObj.GetComponent<Image>().sprite = Sprite.Create(www.texture, new Rect(0f, 0f, www.texture.width, www.texture.height), new Vector2(0.5f, 0.5f));
                         _watermarkObj.GetComponent<RectTransform>().sizeDelta = new Vector2(size * 100, 100);
