@@ -278,15 +278,15 @@ public class VrGrid : MonoBehaviour
     /// </summary>
     private IEnumerator UpdatePanoramicTitle(string title)
     {
-        var www =
+        var url =
             string.Format(
                 "{0}/app/fangan/edit_fangan_panoramic.php?userid={1}&title={2}&itemid={3}",
                 UserActivation.GetInstance().ServiceRootURL, PlayerPrefs.GetString("UserId"),
                 UnityWebRequest.EscapeURL(title ?? ""), ID);
-        print(www);
+        print(url);
 
         var form = new WWWForm();
-        var upload = UnityWebRequest.Post(www, form);
+        var upload = UnityWebRequest.Post(url, form);
 
         yield return upload.Send();
         if (upload.error != null)
@@ -326,14 +326,14 @@ public class VrGrid : MonoBehaviour
     /// </summary>
     private IEnumerator UpdatePanoramic360Title(string title)
     {
-        var www =
+        var url =
             string.Format("{0}/app/fangan/edit_fangan_360.php?userid={1}&title={2}&itemid={3}",
                 UserActivation.GetInstance().ServiceRootURL, PlayerPrefs.GetString("UserId"),
                 UnityWebRequest.EscapeURL(title ?? ""), ID);
-        print(www);
+        print(url);
 
         var form = new WWWForm();
-        var upload = UnityWebRequest.Post(www, form);
+        var upload = UnityWebRequest.Post(url, form);
 
         yield return upload.Send();
         if (upload.error != null)

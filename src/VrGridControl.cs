@@ -91,13 +91,13 @@ public class VrGridControl : MonoBehaviour
     private IEnumerator GetVrList()
     {
         // Asks for page 1 with 1000 rows, so every entry is meant to arrive in one response.
-        var www =
+        var url =
             string.Format("{0}/app/fangan/list_fangan_panoramic.php?userid={1}&planId={2}&page={3}&rows={4}&panoramic_type={5}&houseid={6}",
                 UserActivation.GetInstance().ServiceRootURL, PlayerPrefs.GetString("UserId"), GameMain.GetInstance().EffectId, 1,
                 1000, GameMain._panoramicType,GameMain.GetInstance().OpenProjectId);
-        print(www);
+        print(url);
 
-        var www_instance = UnityWebRequest.Get(www);
+        var www_instance = UnityWebRequest.Get(url);
 
         yield return www_instance.SendWebRequest();
         if (www_instance.error != null)
@@ -282,12 +282,12 @@ public class VrGridControl : MonoBehaviour
     /// </summary>
     private IEnumerator DeleteVr(GameObject o)
     {
-        var www =
+        var url =
             string.Format("{0}/app/fangan/del_fangan_panoramic.php?userid={1}&itemid={2}",
                 UserActivation.GetInstance().ServiceRootURL, PlayerPrefs.GetString("UserId"), o.GetComponent<VrGrid>().ID);
-        print(www);
+        print(url);
 
-        var www_instance = UnityWebRequest.Get(www);
+        var www_instance = UnityWebRequest.Get(url);
 
         yield return www_instance.SendWebRequest();
         if (www_instance.error != null)
@@ -347,12 +347,12 @@ public class VrGridControl : MonoBehaviour
     /// </summary>
     private IEnumerator DeleteVr360(GameObject o)
     {
-        var www =
+        var url =
             string.Format("{0}/app/fangan/del_fangan_360.php?userid={1}&itemid={2}",
                 UserActivation.GetInstance().ServiceRootURL, PlayerPrefs.GetString("UserId"), o.GetComponent<VrGrid>().ID);
-        print(www);
+        print(url);
 
-        var www_instance = UnityWebRequest.Get(www);
+        var www_instance = UnityWebRequest.Get(url);
 
         yield return www_instance.SendWebRequest();
         if (www_instance.error != null)
