@@ -577,13 +577,13 @@ public class OutdoorDiyGrid : MonoBehaviour
 
                 // The server reports success with body "1" and failure with "0"; on failure
                 // listModel stays empty and nothing is rebuilt through this path.
-                string str = deserialized["body"].ToString().Trim();
-                if (str == "0")
+                string serviceCode = deserialized["body"].ToString().Trim();
+                if (serviceCode == "0")
                 {
                     Debug.Log("获取场景DIY模型更新失败");
                     Debug.Log(deserialized["msg"].ToString().Trim());
                 }
-                else if (str == "1")
+                else if (serviceCode == "1")
                 {
                     Debug.Log("获取场景DIY模型更新成功");
                     listModel = deserialized["rows"] as List<object>;

@@ -72,11 +72,11 @@ public class ScreenShotRect : MonoBehaviour {
                 // Converts panel units to screen pixels. Both operands are float, so the ratio is
                 // not truncated.
                 float scale = Screen.width / this.gameObject.GetComponent<RectTransform>().sizeDelta.x;
-                // cha is how far the last page would run past the content. With the numbers above
+                // overrun is how far the last page would run past the content. With the numbers above
                 // it is 1000 * 3 - 2500 = 500, so the last strip is 500 panel units high before
                 // scaling.
-                float cha = minHeight * (i+1) - totalHeight;
-                h = (int) ((minHeight - cha) * (scale));
+                float overrun = minHeight * (i+1) - totalHeight;
+                h = (int) ((minHeight - overrun) * (scale));
 
             }
             // The coroutine is awaited so that returnedTexture holds this page before it is read.
