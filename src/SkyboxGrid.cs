@@ -57,15 +57,15 @@ public class SkyboxGrid : MonoBehaviour
         else
         {
             print("本地");
-            string fileRelativePath = string.Format("{0}/HouseMainImg/{1}.png", Application.persistentDataPath, _materialIndex);
+            string imgFilePath = string.Format("{0}/HouseMainImg/{1}.png", Application.persistentDataPath, _materialIndex);
             // When offline, a stale cached image is still shown rather than nothing.
-            if (GameMain.CheckInternet() && _imgMD5 != MD5Control.GetInstance().GetFileHash(fileRelativePath))
+            if (GameMain.CheckInternet() && _imgMD5 != MD5Control.GetInstance().GetFileHash(imgFilePath))
             {
                 StartCoroutine(DownloadImgAssetFromServe(_imgUrl));
                 return;
             }
 
-            StartCoroutine(DownloadImgAssetFromDevice(string.Format("file://{0}", fileRelativePath)));
+            StartCoroutine(DownloadImgAssetFromDevice(string.Format("file://{0}", imgFilePath)));
         }
     }
 
@@ -273,13 +273,13 @@ public class SkyboxGrid : MonoBehaviour
 
     private void DeleteModelRes(string id)
     {
-        string fileRelativePath = string.Format("{0}/Model/{1}.uphom", Application.persistentDataPath, id);
+        string modelFilePath = string.Format("{0}/Model/{1}.uphom", Application.persistentDataPath, id);
 
         try
         {
-            if (System.IO.File.Exists(fileRelativePath))
+            if (System.IO.File.Exists(modelFilePath))
             {
-                System.IO.File.Delete(fileRelativePath);
+                System.IO.File.Delete(modelFilePath);
             }
         }
         catch (Exception)

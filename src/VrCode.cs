@@ -41,13 +41,13 @@ public class VrCode : MonoBehaviour {
         else
         {
             print("本地");
-            string fileRelativePath = string.Format("{0}/VRCode/{1}/{2}.png", Application.persistentDataPath, PlayerPrefs.GetString("UserId"),ID);
-            if (GameMain.CheckInternet() && _imgMD5 != MD5Control.GetInstance().GetFileHash(fileRelativePath))
+            string imgFilePath = string.Format("{0}/VRCode/{1}/{2}.png", Application.persistentDataPath, PlayerPrefs.GetString("UserId"),ID);
+            if (GameMain.CheckInternet() && _imgMD5 != MD5Control.GetInstance().GetFileHash(imgFilePath))
             {
                 StartCoroutine(DownloadImgAssetFromServe(_imgUrl));
                 return;
             }
-            StartCoroutine(DownloadImgAssetFromDevice(string.Format("file://{0}", fileRelativePath)));
+            StartCoroutine(DownloadImgAssetFromDevice(string.Format("file://{0}", imgFilePath)));
         }
 
     }
