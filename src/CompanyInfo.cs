@@ -113,7 +113,7 @@ public class CompanyInfo : MonoBehaviour {
             return true;
         }
     }
-    IEnumerator DownloadProductDetailImgFromServe(string url, string fileName)
+    IEnumerator DownloadCompanyInfoImgFromServe(string url, string fileName)
     {
         print(url);
         WWW www = new WWW(url);

@@ -35,7 +35,7 @@ public class CompanyInfoImg : MonoBehaviour
             {
                 // A missing cached file triggers a download, which also writes the file so later
                 // starts load it from disk.
-                StartCoroutine(DownloadProductDetailImgFromServe(_imgUrl, _imgFileName));
+                StartCoroutine(DownloadCompanyInfoImgFromServe(_imgUrl, _imgFileName));
             }
         }
     }
@@ -56,7 +56,7 @@ public class CompanyInfoImg : MonoBehaviour
         else { return true; }
 
     }
-    IEnumerator DownloadProductDetailImgFromServe(string url, string fileName)
+    IEnumerator DownloadCompanyInfoImgFromServe(string url, string fileName)
     {
         print(url);
         WWW asset = new WWW(url);

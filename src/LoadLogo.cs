@@ -50,7 +50,7 @@ public class LoadLogo : MonoBehaviour {
             if (ISImgAssetExists (_localFileUrl + _imgFileName)) {
                 StartCoroutine (DownloadImgAssetFromDevice (string.Format ("file://{0}/{1}", _localFileUrl, _imgFileName)));
             } else {
-                StartCoroutine (DownloadProductDetailImgFromServe (_imgUrl, _imgFileName));
+                StartCoroutine (DownloadLogoImgFromServe (_imgUrl, _imgFileName));
             }
         }
         else if (!string.IsNullOrEmpty (companyLogoUrl)) {
@@ -81,7 +81,7 @@ public class LoadLogo : MonoBehaviour {
             if (ISImgAssetExists (_localFileUrl + _imgFileName)) {
                 StartCoroutine (DownloadImgAssetFromDevice (string.Format ("file://{0}/{1}", _localFileUrl, _imgFileName)));
             } else {
-                StartCoroutine (DownloadProductDetailImgFromServe (_imgUrl, _imgFileName));
+                StartCoroutine (DownloadLogoImgFromServe (_imgUrl, _imgFileName));
             }
         }
         else
@@ -120,7 +120,7 @@ public class LoadLogo : MonoBehaviour {
     /// 下载产品图片
     /// </summary>
     /// <returns></returns>
-    IEnumerator DownloadProductDetailImgFromServe(string url, string fileName)
+    IEnumerator DownloadLogoImgFromServe(string url, string fileName)
     {
         print(url);
         WWW www = new WWW(url);

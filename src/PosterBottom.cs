@@ -61,7 +61,7 @@ public class PosterBottom : MonoBehaviour {
             }
             else
             {
-                StartCoroutine(DownloadProductDetailImgFromServe(_imgUrl, _imgFileName));
+                StartCoroutine(DownloadPosterBottomImgFromServe(_imgUrl, _imgFileName));
             }
             
         }
@@ -86,7 +86,7 @@ public class PosterBottom : MonoBehaviour {
             return true;
         }
     }
-    IEnumerator DownloadProductDetailImgFromServe(string url,string fileName)
+    IEnumerator DownloadPosterBottomImgFromServe(string url,string fileName)
     {
         print(url);
         print(fileName);

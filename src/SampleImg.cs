@@ -39,7 +39,7 @@ public class SampleImg : MonoBehaviour
             if (!ISImgAssetExists(_localFileUrl + _imgFileName))
             {
                 // Online but not cached: download once, write it to the cache, then display.
-                StartCoroutine(DownloadProductDetailImgFromServe(_imgUrl, _imgFileName));
+                StartCoroutine(DownloadSampleImgFromServe(_imgUrl, _imgFileName));
             }
             else
             {
@@ -79,7 +79,7 @@ public class SampleImg : MonoBehaviour
     ///  下载商品详情的图片
     /// </summary>
     /// <returns></returns>
-    private IEnumerator DownloadProductDetailImgFromServe(string url,string fileName)
+    private IEnumerator DownloadSampleImgFromServe(string url,string fileName)
     {
         print(url);
        

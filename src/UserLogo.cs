@@ -53,7 +53,7 @@ public class UserLogo : MonoBehaviour
                 }
                 else
                 {
-                    StartCoroutine(DownloadProductDetailImgFromServe(_imgUrl, _imgFileName));
+                    StartCoroutine(DownloadLogoImgFromServe(_imgUrl, _imgFileName));
                 }
             }
         }
@@ -90,7 +90,7 @@ public class UserLogo : MonoBehaviour
     /// <param name="url">地址</param>
     /// <param name="fileName">文件名称</param>
     /// <returns></returns>
-    IEnumerator DownloadProductDetailImgFromServe(string url, string fileName)
+    IEnumerator DownloadLogoImgFromServe(string url, string fileName)
     {
         print(url);
         print(fileName);

@@ -60,7 +60,7 @@ public class Watermark : MonoBehaviour
                 }
                 else
                 {
-                    StartCoroutine(DownloadProductDetailImgFromServe(_imgUrl, _imgFileName));
+                    StartCoroutine(DownloadLogoImgFromServe(_imgUrl, _imgFileName));
                 }
             }
         }
@@ -96,7 +96,7 @@ public class Watermark : MonoBehaviour
                     }
                     else
                     {
-                        StartCoroutine(DownloadProductDetailImgFromServe(_imgUrl, _imgFileName));
+                        StartCoroutine(DownloadLogoImgFromServe(_imgUrl, _imgFileName));
                     }
                 }
             }
@@ -133,7 +133,7 @@ public class Watermark : MonoBehaviour
     /// Downloads the logo, caches the raw bytes on disk for the next start, then builds both
     /// sprites. On an error nothing is cached and the images keep their current sprite.
     /// </summary>
-    IEnumerator DownloadProductDetailImgFromServe(string url, string fileName)
+    IEnumerator DownloadLogoImgFromServe(string url, string fileName)
     {
         print(url);
         using (WWW www = new WWW(url))
