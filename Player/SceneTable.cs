@@ -62,7 +62,7 @@ namespace ShowroomPlayer
                 case "Menu": MenuScene(); break;
                 case "Main": MainScene(); break;
                 case "PersonHome": PersonHomeScene(); break;
-                case "demo": case "aaaa": Root("aaaa", typeof(BundleSceneLoader)); break;   // the bundle-scene scaffold; its Day button reloads "demo"
+                case "demo": Root("BundleSceneLoader", typeof(BundleSceneLoader)); break;   // the bundle-scene scaffold; its Day button reloads "demo"
                 case "UIListTest": Root("UIListTest", typeof(UIListTest)); break;   // child "Horizontal" made on demand
                 case "UIController":
                     Placeholders.Child(Root("UIController", typeof(MList), typeof(UIController)), "Item");   // BaseList's template
