@@ -1364,7 +1364,7 @@ public class MaterialControl : MonoBehaviour
                 Debug.Log("获取我的素材系列成功");
                 var rows = Json.Serialize(dataDictionary["rows"]);
                 print(rows);
-                PlayerPrefs.SetString(string.Format("MyMaterialSeries"), rows);
+                PlayerPrefs.SetString("MyMaterialSeries", rows);
                 InitMyMaterialSeries();
             }
             else
@@ -1376,13 +1376,13 @@ public class MaterialControl : MonoBehaviour
 
     private void InitMyMaterialSeries()
     {
-        print(PlayerPrefs.GetString(string.Format("MyMaterialSeries")));
+        print(PlayerPrefs.GetString("MyMaterialSeries"));
 
         var productStyleList =
-            string.IsNullOrEmpty(PlayerPrefs.GetString(string.Format("MyMaterialSeries")))
+            string.IsNullOrEmpty(PlayerPrefs.GetString("MyMaterialSeries"))
                 ? new List<object>()
                 : Json.Deserialize(
-                        PlayerPrefs.GetString(string.Format("MyMaterialSeries"))) as
+                        PlayerPrefs.GetString("MyMaterialSeries")) as
                     List<object>;
         //添加全部
         productStyleList.Insert(0, Json.Deserialize(@"{

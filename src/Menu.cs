@@ -797,7 +797,7 @@ public class Menu : MonoBehaviour
 
                 string mydata = MiniJSON.Json.Serialize(response["rows"]);
                 print(mydata);
-                PlayerPrefs.SetString(string.Format("OutdoorModel"), mydata);
+                PlayerPrefs.SetString("OutdoorModel", mydata);
             }
             else
             {
@@ -1305,7 +1305,7 @@ public class Menu : MonoBehaviour
             }
             else //网络不可用
             {
-                string content = PlayerPrefs.GetString(string.Format("HomeStyle"));
+                string content = PlayerPrefs.GetString("HomeStyle");
                 List<object> Styles = MiniJSON.Json.Deserialize(content) as List<object>;
                 if (Styles == null) return;   // nothing cached yet: the list fills when opened online
                 print(Styles.Count);
@@ -1343,7 +1343,7 @@ public class Menu : MonoBehaviour
 
                 string content = MiniJSON.Json.Serialize(response["rows"]);
                 print(content);
-                PlayerPrefs.SetString(string.Format("HomeStyle"), content);
+                PlayerPrefs.SetString("HomeStyle", content);
 
                 List<object> Styles = MiniJSON.Json.Deserialize(content) as List<object>;
                 print(Styles.Count);
@@ -1417,7 +1417,7 @@ public class Menu : MonoBehaviour
             }
             else //网络不可用
             {
-                string content = PlayerPrefs.GetString(string.Format("HouseFloor"));
+                string content = PlayerPrefs.GetString("HouseFloor");
                 List<object> floors = MiniJSON.Json.Deserialize(content) as List<object>;
                 if (floors == null) return;   // nothing cached yet: the list fills when opened online
                 print(floors.Count);
@@ -1455,7 +1455,7 @@ public class Menu : MonoBehaviour
 
                 string content = MiniJSON.Json.Serialize(response["rows"]);
                 print(content);
-                PlayerPrefs.SetString(string.Format("HouseFloor"), content);
+                PlayerPrefs.SetString("HouseFloor", content);
 
                 List<object> floors = MiniJSON.Json.Deserialize(content) as List<object>;
                 print(floors.Count);

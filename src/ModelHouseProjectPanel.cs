@@ -128,7 +128,7 @@ public class ModelHouseProjectPanel : MonoBehaviour {
             string _rows = Json.Serialize(retval["rows"]);
             print(_rows);
             // The rows are stored as JSON so the offline path can rebuild the same list.
-            PlayerPrefs.SetString(string.Format("ModelHouseProject"), _rows);
+            PlayerPrefs.SetString("ModelHouseProject", _rows);
 
             List<object> _projectdata = Json.Deserialize(_rows) as List<object>;
             _currentPage = 1;

@@ -222,10 +222,10 @@ public class OutdoorControl : MonoBehaviour
     private void ProductMaterialDeviceInit()
     {
         List<object> productMaterialList = new List<object>();
-        if (!string.IsNullOrEmpty(PlayerPrefs.GetString(string.Format("Outdoor"))))
+        if (!string.IsNullOrEmpty(PlayerPrefs.GetString("Outdoor")))
         {
-            print(PlayerPrefs.GetString(string.Format("Outdoor")));
-            productMaterialList = MiniJSON.Json.Deserialize(PlayerPrefs.GetString(string.Format("Outdoor"))) as List<object>;
+            print(PlayerPrefs.GetString("Outdoor"));
+            productMaterialList = MiniJSON.Json.Deserialize(PlayerPrefs.GetString("Outdoor")) as List<object>;
         }
 
         _scrollViewControlData = productMaterialList;
@@ -344,7 +344,7 @@ public class OutdoorControl : MonoBehaviour
 
                 // The raw rows are cached for offline start. ProductMaterialDeviceInit reads the
                 // same "Outdoor" key.
-                PlayerPrefs.SetString(string.Format("Outdoor"), resultJson);
+                PlayerPrefs.SetString("Outdoor", resultJson);
 
                 print(productMaterialList.Count);
 
@@ -378,10 +378,10 @@ public class OutdoorControl : MonoBehaviour
     private void RPCListDeviceInit()
     {
         List<object> productMaterialList = new List<object>();
-        if (!string.IsNullOrEmpty(PlayerPrefs.GetString(string.Format("RPC"))))
+        if (!string.IsNullOrEmpty(PlayerPrefs.GetString("RPC")))
         {
-            print(PlayerPrefs.GetString(string.Format("RPC")));
-            productMaterialList = MiniJSON.Json.Deserialize(PlayerPrefs.GetString(string.Format("RPC"))) as List<object>;
+            print(PlayerPrefs.GetString("RPC"));
+            productMaterialList = MiniJSON.Json.Deserialize(PlayerPrefs.GetString("RPC")) as List<object>;
         }
 
         _scrollViewControlDataRPC = productMaterialList;
@@ -487,7 +487,7 @@ public class OutdoorControl : MonoBehaviour
 
                 List<object> productMaterialList = MiniJSON.Json.Deserialize(resultJson) as List<object>;
 
-                PlayerPrefs.SetString(string.Format("RPC"), resultJson);
+                PlayerPrefs.SetString("RPC", resultJson);
 
                 print(productMaterialList.Count);
 
@@ -521,10 +521,10 @@ public class OutdoorControl : MonoBehaviour
     private void SkyboxListDeviceInit()
     {
         List<object> productMaterialList = new List<object>();
-        if (!string.IsNullOrEmpty(PlayerPrefs.GetString(string.Format("Skybox"))))
+        if (!string.IsNullOrEmpty(PlayerPrefs.GetString("Skybox")))
         {
-            print(PlayerPrefs.GetString(string.Format("Skybox")));
-            productMaterialList = MiniJSON.Json.Deserialize(PlayerPrefs.GetString(string.Format("Skybox"))) as List<object>;
+            print(PlayerPrefs.GetString("Skybox"));
+            productMaterialList = MiniJSON.Json.Deserialize(PlayerPrefs.GetString("Skybox")) as List<object>;
         }
 
         _scrollViewControlDataSkybox = productMaterialList;
@@ -629,7 +629,7 @@ public class OutdoorControl : MonoBehaviour
 
                 List<object> productMaterialList = MiniJSON.Json.Deserialize(resultJson) as List<object>;
 
-                PlayerPrefs.SetString(string.Format("Skybox"), resultJson);
+                PlayerPrefs.SetString("Skybox", resultJson);
 
                 print(productMaterialList.Count);
 
